@@ -6,8 +6,6 @@ using IXLANO.Models.Api;
 using IXLANO.Models.Dashboard;
 using IXLANO.Models.GameControl;
 using IXLANO.Models.Setting;
-using IXLANO.Resources.Languages;
-using IXLANO.ViewModels.Pages;
 using Microsoft.Data.Sqlite;
 using System;
 using System.Collections.Generic;
@@ -16,7 +14,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using static Codemasters.F1_2021.UDPPacket2021;
 using static IXLANO.Api.Log;
 
 namespace IXLANO.Database

@@ -90,7 +90,7 @@ namespace IXLANO.Games
         {
             try
             {
-                GameSettingDetailsModel lstdata = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SOUND.GetHashCode()).FirstOrDefault();
+                GameSettingDetailsModel lstdata = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SOUND.GetHashCode()).FirstOrDefault();
                 if (lstdata != null && lstdata.value)
                 {
                     // The cast to UInt32 drops the fraction, so any speed below 1 gives 0 and
@@ -184,7 +184,7 @@ namespace IXLANO.Games
                 // vibrate when the plane is slow or on the ground.
                 if (SpeedKnots < 100) { SpeedKnots = 100; }
 
-                List<GameSettingDetailsModel> lstEngineMotors = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ENGINE.GetHashCode()).ToList().Where(x => x.value).ToList();
+                List<GameSettingDetailsModel> lstEngineMotors = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ENGINE.GetHashCode()).ToList().Where(x => x.value).ToList();
                 // Only engine rows the user enabled are kept. The ControlName value then picks the
                 // motor group for each engine layout: ALL, LEFT/RIGHT, or four quadrants.
                 if (lstEngineMotors.Count > 0)
@@ -223,7 +223,7 @@ namespace IXLANO.Games
                     }
                 }
 
-                GameSettingDetailsModel objGameSettingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.LANDING_GEAR.GetHashCode()).FirstOrDefault();
+                GameSettingDetailsModel objGameSettingDetails = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.LANDING_GEAR.GetHashCode()).FirstOrDefault();
                 if (data.GearPosition > 0 && objGameSettingDetails != null && objGameSettingDetails.value && data.GearPosition > 0)
                 {
                     // The gear effect only fires while the gear position is changing, compared
@@ -248,7 +248,7 @@ namespace IXLANO.Games
                     }
                 }
 
-                objGameSettingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.FLAPS.GetHashCode()).FirstOrDefault();
+                objGameSettingDetails = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.FLAPS.GetHashCode()).FirstOrDefault();
                 if (data.TrailingEdgeFlapsLeftPercent > 0 || data.TrailingEdgeFlapsRightPercent > 0)
                 {
                     if (objGameSettingDetails != null && objGameSettingDetails.value)
@@ -285,7 +285,7 @@ namespace IXLANO.Games
                     }
                 }
 
-                List<GameSettingDetailsModel> lstGForceMotors = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.G_FORCE.GetHashCode()).ToList().Where(x => x.value).ToList();
+                List<GameSettingDetailsModel> lstGForceMotors = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.G_FORCE.GetHashCode()).ToList().Where(x => x.value).ToList();
                 if (data.GForce > 0 || data.GForce < 0)
                 {
                     // G-force only plays while PlaneAltitudeAboveGround is false. Positive g
@@ -308,7 +308,7 @@ namespace IXLANO.Games
                     }
                 }
 
-                objGameSettingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED_AIR_BREAK.GetHashCode()).FirstOrDefault();
+                objGameSettingDetails = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED_AIR_BREAK.GetHashCode()).FirstOrDefault();
                 if (data.SpoilersHandleLeftPosition > 0 || data.SpoilersHandleRightPosition > 0)
                 {
                     if (objGameSettingDetails != null && objGameSettingDetails.value)
@@ -351,7 +351,7 @@ namespace IXLANO.Games
                         // gives 0. It only runs for values below 180 and while the plane is
                         // moving.
                         amplitude = (UInt32)Math.Max((255 - (data.AngleOfAttackIndicator * 1.4)), 0);
-                        objGameSettingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.STALL.GetHashCode()).FirstOrDefault();
+                        objGameSettingDetails = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.STALL.GetHashCode()).FirstOrDefault();
                         if (objGameSettingDetails != null && objGameSettingDetails.value)
                         {
                             sendDataToMotors(objGameSettingDetails, duration, amplitude, true);
@@ -366,7 +366,7 @@ namespace IXLANO.Games
                         // Ground roll is 1.41 times the raw true airspeed, so 100 knots gives 141.
                         // It only plays while PlaneAltitudeAboveGround is true.
                         amplitude = (UInt32)(data.AirspeedTrueInKnot * 1.41);
-                        objGameSettingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.Suspension.GetHashCode()).FirstOrDefault();
+                        objGameSettingDetails = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.Suspension.GetHashCode()).FirstOrDefault();
                         if (objGameSettingDetails != null && objGameSettingDetails.value)
                         {
                             sendDataToMotors(objGameSettingDetails, duration, amplitude, true);

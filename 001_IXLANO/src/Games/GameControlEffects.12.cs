@@ -1,5 +1,4 @@
 using IXLANO.Api;
-using IXLANO.Api.Games;
 using IXLANO.Common;
 using IXLANO.Database;
 using IXLANO.Games.WarThunder;

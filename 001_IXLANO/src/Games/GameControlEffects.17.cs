@@ -2,9 +2,6 @@ using JalreRex;
 using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Database;
-using iRacingSdkWrapper;
-using iRacingSdkWrapper.Bitfields;
-using iRSDKSharp;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -12,7 +9,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using EngineStatus = IXLANO.Common.EngineStatus;
 
 namespace IXLANO.Games
 {

@@ -5,7 +5,6 @@ using IXLANO.Games.AssettoCorsa;
 using IXLANO.Games.F12020;
 using IXLANO.Games.XPlane;
 using IXLANO.Models.GameControl;
-using Microsoft.FlightSimulator.SimConnect;
 using System;
 using System.Collections.Generic;
 using System.Linq;

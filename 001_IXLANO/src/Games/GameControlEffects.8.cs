@@ -6,7 +6,6 @@ using IXLANO.Common;
 using IXLANO.Database;
 using IXLANO.Games.DirtRally;
 using IXLANO.Models.GameControl;
-using Sentry;
 using static IXLANO.Common.Effects;
 
 namespace IXLANO.Games

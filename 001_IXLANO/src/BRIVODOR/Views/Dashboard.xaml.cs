@@ -1,6 +1,5 @@
 using BRIVODOR.Properties;
 using IXLANO.Common;
-using IXLANO.Utils;
 using IXLANO.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using IXLANO.Common;
-using IXLANO.Utils;
 using IXLANO.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

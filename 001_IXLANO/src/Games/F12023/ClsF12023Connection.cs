@@ -3,9 +3,6 @@ using System;
 using System.Net.Sockets;
 using IXLANO.Api;
 using System.Windows;
-using Sentry;
-using JalreRex.FFB;
-using IXLANO.Utils;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 

@@ -1,5 +1,4 @@
 using IXLANO.Api;
-using IXLANO.Games.CodemastersF1;
 using IXLANO.UDP;
 using System;
 using System.Runtime.InteropServices;
