@@ -478,9 +478,7 @@ namespace IXLANO.ViewModels
                 ResendEmailApiModel resendEmailApiModel = new ResendEmailApiModel();
                 resendEmailApiModel.email = email;
                 var responseData = new API().sendRequest(BRIVODOR.Properties.Settings.Default.resendVerfication, resendEmailApiModel, true);
-                // Here the response is serialized back to text and parsed as ResponseReturn,
-                // unlike the login path, which uses the returned object directly.
-                ResponseReturn? data = JsonSerializer.Deserialize<ResponseReturn>(responseData.ToString());
+                ResponseReturn? data = responseData;
                 if (data != null)
                 {
                     if (data.code == Convert.ToInt32(ResponseCode.success))
@@ -497,7 +495,7 @@ namespace IXLANO.ViewModels
                 }
                 else
                 {
-                    // A null parse result is reported as the server not responding.
+                    // No response is reported as the server not responding.
                     MessageBox.Show(Constant.servernotrespondingMsg, "Alert", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
