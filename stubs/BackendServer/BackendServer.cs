@@ -81,8 +81,8 @@ namespace BackendStandIn
                     case "/api/login": reply = login(body); break;
                     case "/api/resend-verification": reply = resendVerification(body); break;
                     case "/api/forgot-password": reply = forgotPassword(body); break;
-                    case "/api/category": reply = envelope(Codes.OK, "Categories", readData("games.json")["categories"]); break;
-                    case "/api/game": reply = games(); break;
+                    case "/api/categories": reply = envelope(Codes.OK, "Categories", readData("games.json")["categories"]); break;
+                    case "/api/games": reply = games(); break;
                     case "/api/feedback": reply = feedback(body); break;
                     case "/api/analytics": reply = analytics(body); break;
                     default: reply = envelope(Codes.NOT_FOUND, "Not found: " + path); break;

@@ -1,15 +1,15 @@
 // Stands in for the IXLANO backend web service: the code numbers it answers with in the envelope's
-// "code" field. They must equal the app's IXLANO.Common.ResponseCode and APICodes values.
+// "code" field. They are the app's IXLANO.Common.ResponseCode and APICodes values (Enums.cs).
 namespace BackendStandIn
 {
     public static class Codes
     {
         // ResponseCode (sign-in)
         public const int success = 200;
-        public const int notAuthorizedCode = 201;
-        public const int accountNotVerifiedCode = 202;
-        public const int accountInactiveCode = 203;
-        public const int errorCode = 205;
+        public const int errorCode = 202;
+        public const int notAuthorizedCode = 203;
+        public const int accountInactiveCode = 205;
+        public const int accountNotVerifiedCode = 206;
 
         // APICodes (feedback, analytics and anything else)
         public const int OK = 200;
