@@ -161,9 +161,13 @@ namespace IXLANO.Tests
             var packets = new BlockingCollection<BeamNGTelemetryPacket>();
             int port = freePort();
             var connection = new BeamNgDriveConnection("127.0.0.1", port);
-            connection.receiveBeamNgData += packets.Add;
             try
             {
+                // A datagram before GameViewModel subscribes must not stop receiving.
+                send(port, new byte[1228]);
+                System.Threading.Thread.Sleep(200);
+                connection.receiveBeamNgData += packets.Add;
+
                 byte[] datagram = new byte[1228];
                 put(datagram, 0, 20f);                  // speed
                 put(datagram, 4, 3000f);                // rpm

@@ -31,9 +31,7 @@ namespace IXLANO.Games.BeamNgDrive
             if (e.gameData.Length == 1228)
             {
                 BeamNGTelemetryPacket receivedData = byteArrayToStructure<BeamNGTelemetryPacket>(e.gameData);
-                // Raised without a null check, so a packet arriving with no subscriber throws
-                // NullReferenceException.
-                receiveBeamNgData((receivedData));
+                receiveBeamNgData?.Invoke((receivedData));
             }
         }
 
