@@ -13,7 +13,7 @@ namespace IXLANO.Constants
         public static List<LanguageModel> languages;
         public static readonly string ApplicationFolderPath = Forms.Application.StartupPath;
         public static readonly string DegradeFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", "Degrade");
-        public static readonly string ApplicationDatabasePath = Path.Combine(ApplicationFolderPath, "IXLANO");
+        public static string ApplicationDatabasePath = Path.Combine(ApplicationFolderPath, "IXLANO");
 
         public static readonly string LocalDBName = "UserDB.db";
         public static readonly string DirtRally2_0UDP = @"Documents\My Games\DiRT Rally 2.0\hardwaresettings";

@@ -634,9 +634,9 @@ namespace IXLANO.Database
             // IndexOutOfRangeException, which the catch turns into false. The column name is
             // spliced into the SQL, but it only ever comes from this fixed array.
             string[] columnsName = { "IsFirstMotorOn", "IsSecondMotorOn", "IsFourthMotorOn", "IsThirdMotorOn", "IsFifthMotorOn", "IsSixethMotorOn", "IsSeventhMotorOn", "IsEightMotorOn" };
-            string sql = "UPDATE Game_Setting_Details SET " + columnsName[btnNumber - 1] + "=@SetValue WHERE Game_SD_Id=@Game_Setting_Id";
             try
             {
+                string sql = "UPDATE Game_Setting_Details SET " + columnsName[btnNumber - 1] + "=@SetValue WHERE Game_SD_Id=@Game_Setting_Id";
                 using (SqliteConnection conn = new SqliteConnection(databasePath))
                 {
                     conn.Open();
