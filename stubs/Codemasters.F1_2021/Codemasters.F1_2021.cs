@@ -148,7 +148,4 @@ namespace Codemasters.F1_2021
     public class ParticipantPacket : Packet { }
     public class FinalClassificationPacket : Packet { }
     public class LobbyInfoPacket : Packet { }
-
-    /// <summary>Named by IXLANO's Database.cs (using static); nothing in it is used.</summary>
-    public static class UDPPacket2021 { }
 }

@@ -1,0 +1,324 @@
+using IXLANO.Games.F12020;
+using IXLANO.Games.F12021;
+using IXLANO.Games.F12022;
+using IXLANO.Games.F12023;
+using IXLANO.Games.F12024;
+using IXLANO.Games.F12025;
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace IXLANO.Tests
+{
+    /// <summary>
+    /// Sends datagrams in the games' public UDP layouts to each F1 connection on 127.0.0.1 and checks
+    /// the packets it raises. The player car is car 3; every other car is left zero.
+    /// </summary>
+    public class F1Tests
+    {
+        const byte Player = 3;
+
+        static int freePort()
+        {
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
+
+        static void send(int port, params byte[][] datagrams)
+        {
+            using (var client = new UdpClient())
+                foreach (byte[] d in datagrams)
+                    client.Send(d, d.Length, new IPEndPoint(IPAddress.Loopback, port));
+        }
+
+        static T next<T>(BlockingCollection<object> raised)
+        {
+            Assert.True(raised.TryTake(out object packet, 5000), "nothing raised");
+            return Assert.IsType<T>(packet);
+        }
+
+        static void nothingMore(BlockingCollection<object> raised)
+        {
+            Assert.False(raised.TryTake(out object packet, 300), "unexpected " + packet);
+        }
+
+        /// <summary>Header: 24 bytes with the id at byte 5 up to format 2022, 29 bytes with the id at byte 6 from 2023.</summary>
+        static byte[] datagram(int length, ushort format, byte packetId, out int header)
+        {
+            var bytes = new byte[length];
+            BitConverter.GetBytes(format).CopyTo(bytes, 0);
+            header = format >= 2023 ? 29 : 24;
+            bytes[format >= 2023 ? 6 : 5] = packetId;
+            bytes[header - 2] = Player;
+            return bytes;
+        }
+
+        /// <summary>Car telemetry: 180 kph, throttle 0.75, brake 0.25, gear 5, 11000 rpm, rev lights 98 %, front left on grass, rear left on gravel.</summary>
+        static byte[] telemetry(int length, ushort format)
+        {
+            byte[] bytes = datagram(length, format, 6, out int header);
+            int car = header + Player * (format == 2020 ? 58 : 60);
+            BitConverter.GetBytes((ushort)180).CopyTo(bytes, car);
+            BitConverter.GetBytes(0.75f).CopyTo(bytes, car + 2);
+            BitConverter.GetBytes(0.25f).CopyTo(bytes, car + 10);
+            bytes[car + 15] = 5;
+            BitConverter.GetBytes((ushort)11000).CopyTo(bytes, car + 16);
+            bytes[car + 19] = 98;
+            int surface = car + (format == 2020 ? 54 : 56); // rear left, rear right, front left, front right
+            bytes[surface] = 4;
+            bytes[surface + 2] = 7;
+            return bytes;
+        }
+
+        /// <summary>Motion: the player's longitudinal g is 1.5; the player's wheel block at wheelsAt holds 0.1, 0.2, 0.3, 0.4 (RL, RR, FL, FR).</summary>
+        static byte[] motion(int length, ushort format, int wheelsAt = -1)
+        {
+            byte[] bytes = datagram(length, format, 0, out int header);
+            BitConverter.GetBytes(1.5f).CopyTo(bytes, header + Player * 60 + 40);
+            if (wheelsAt >= 0)
+                wheels(bytes, wheelsAt);
+            return bytes;
+        }
+
+        /// <summary>Motion ex: suspension position (RL, RR, FL, FR) right after the 29-byte header.</summary>
+        static byte[] motionEx(int length, ushort format)
+        {
+            byte[] bytes = datagram(length, format, 13, out int header);
+            wheels(bytes, header);
+            return bytes;
+        }
+
+        static void wheels(byte[] bytes, int offset)
+        {
+            for (int i = 0; i < 4; i++)
+                BitConverter.GetBytes(0.1f * (i + 1)).CopyTo(bytes, offset + i * 4);
+        }
+
+        static void assertTelemetry(byte playerCarIndex, ushort speedKph, float speedMph, float throttle, float brake, sbyte gear,
+            ushort engineRpm, byte revLights, Enum surfaceFrontLeft, Enum surfaceRearLeft, Enum packetType)
+        {
+            Assert.Equal(Player, playerCarIndex);
+            Assert.Equal(180, speedKph);
+            Assert.Equal(111.8, speedMph, 1);
+            Assert.Equal(0.75f, throttle);
+            Assert.Equal(0.25f, brake);
+            Assert.Equal(5, gear);
+            Assert.Equal(11000, engineRpm);
+            Assert.Equal(98, revLights);
+            Assert.Equal("Grass", surfaceFrontLeft.ToString());
+            Assert.Equal("Gravel", surfaceRearLeft.ToString());
+            Assert.Equal("CarTelemetry", packetType.ToString());
+        }
+
+        static void assertWheels(float rearLeft, float rearRight, float frontLeft, float frontRight)
+        {
+            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 0.4f }, new[] { rearLeft, rearRight, frontLeft, frontRight });
+        }
+
+        [Fact]
+        public void F12020TelemetryAndMotionAreRaisedDecoded()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12020Connection(port);
+            connection.OnCarTelemetryDataReceive += p => raised.Add(p);
+            connection.OnMotionDataReceive += p => raised.Add(p);
+            try
+            {
+                // F1 2020: 1307-byte telemetry, 1464-byte motion with suspension velocity after the positions.
+                send(port, telemetry(1307, 2020), motion(1464, 2020, 24 + 22 * 60 + 16));
+                var t = next<Codemasters.F1_2020.TelemetryPacket>(raised);
+                var c = t.FieldTelemetryData[t.PlayerCarIndex];
+                assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
+                var m = next<Codemasters.F1_2020.MotionPacket>(raised);
+                Assert.Equal(1.5f, m.FieldMotionData[m.PlayerCarIndex].gForceLongitudinal);
+                var w = m.SuspensionVelocity;
+                assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void F12021TelemetryAndMotionAreRaisedDecoded()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12021Connection(port);
+            connection.OnCarTelemetryDataReceive += p => raised.Add(p);
+            connection.OnMotionDataReceive += p => raised.Add(p);
+            try
+            {
+                send(port, telemetry(1347, 2021), motion(1464, 2021, 24 + 22 * 60));
+                var t = next<Codemasters.F1_2021.TelemetryPacket>(raised);
+                var c = t.FieldTelemetryData[t.PlayerCarIndex];
+                assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
+                var m = next<Codemasters.F1_2021.MotionPacket>(raised);
+                Assert.Equal(1.5f, m.FieldMotionData[m.PlayerCarIndex].gForceLongitudinal);
+                var w = m.SuspensionPosition;
+                assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void F122TelemetryAndMotionAreRaisedDecoded()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12022Connection(port);
+            connection.OnCarTelemetryDataReceive += p => raised.Add(p);
+            connection.OnMotionDataReceive += p => raised.Add(p);
+            try
+            {
+                send(port, telemetry(1347, 2022), motion(1464, 2022, 24 + 22 * 60));
+                var t = next<Codemasters.F1_2021.TelemetryPacket>(raised);
+                var c = t.FieldTelemetryData[t.PlayerCarIndex];
+                assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
+                var w = next<Codemasters.F1_2021.MotionPacket>(raised).SuspensionPosition;
+                assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void F123TelemetryMotionAndMotionExAreRaisedDecoded()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12023Connection(port);
+            connection.OnCarTelemetryDataReceive += (p, p21) => raised.Add((object)p ?? p21);
+            connection.OnMotionDataReceive += (p, p21) => raised.Add((object)p ?? p21);
+            connection.OnMotionExDataReceive += p => raised.Add(p);
+            try
+            {
+                send(port, telemetry(1352, 2023), motion(1349, 2023), motionEx(217, 2023));
+                var t = next<F1_2023.TelemetryPacket>(raised);
+                var c = t.FieldTelemetryData[t.PlayerCarIndex];
+                assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
+                var m = next<F1_2023.MotionPacket>(raised);
+                Assert.Equal(1.5f, m.FieldMotionData[m.PlayerCarIndex].gForceLongitudinal);
+                var ex = next<F1_2023.MotionEx>(raised);
+                Assert.Equal(F1_2023.PacketType.MotionEx, ex.PacketType);
+                var w = ex.SuspensionPosition;
+                assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void F123TakesThe2021FormatByItsPacketFormatField()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12023Connection(port);
+            connection.OnCarTelemetryDataReceive += (p, p21) => raised.Add((object)p ?? p21);
+            connection.OnMotionDataReceive += (p, p21) => raised.Add((object)p ?? p21);
+            try
+            {
+                // In these datagrams byte 6 is 0, so only the packet format field points to byte 5.
+                send(port, telemetry(1347, 2021), motion(1464, 2021, 24 + 22 * 60));
+                var t = next<Codemasters.F1_2021.TelemetryPacket>(raised);
+                var c = t.FieldTelemetryData[t.PlayerCarIndex];
+                assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
+                var w = next<Codemasters.F1_2021.MotionPacket>(raised).SuspensionPosition;
+                assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void F124TelemetryMotionAndMotionExAreRaisedDecoded()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12024Connection(port);
+            connection.OnCarTelemetryDataReceive += (p, p21) => raised.Add((object)p ?? p21);
+            connection.OnMotionDataReceive += (p, p21) => raised.Add((object)p ?? p21);
+            connection.OnMotionExDataReceive += (p, p23) => raised.Add((object)p ?? p23);
+            try
+            {
+                send(port, telemetry(1352, 2024), motion(1349, 2024), motionEx(237, 2024), telemetry(1347, 2021));
+                var t = next<F1_2024.TelemetryPacket>(raised);
+                var c = t.FieldTelemetryData[t.PlayerCarIndex];
+                assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
+                var m = next<F1_2023.MotionPacket>(raised);
+                Assert.Equal(1.5f, m.FieldMotionData[m.PlayerCarIndex].gForceLongitudinal);
+                var ex = next<F1_2024.MotionEx>(raised);
+                Assert.Equal(F1_2024.PacketType.MotionEx, ex.PacketType);
+                var w = ex.SuspensionPosition;
+                assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                var t21 = next<Codemasters.F1_2021.TelemetryPacket>(raised);
+                var c21 = t21.FieldTelemetryData[t21.PlayerCarIndex];
+                assertTelemetry(t21.PlayerCarIndex, c21.SpeedKph, c21.SpeedMph, c21.Throttle, c21.Brake, c21.Gear, c21.EngineRpm, c21.RevLightsPercentage, c21.SurfaceType_FrontLeft, c21.SurfaceType_RearLeft, t21.PacketType);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void F125TelemetryMotionAndMotionExAreRaisedDecoded()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12025Connection(port);
+            connection.OnCarTelemetryDataReceive += p => raised.Add(p);
+            connection.OnMotionDataReceive += p => raised.Add(p);
+            connection.OnMotionExDataReceive += (p, p24, p23) => raised.Add((object)p ?? (object)p24 ?? p23);
+            try
+            {
+                send(port, telemetry(1352, 2025), motion(1349, 2025), motionEx(273, 2025), motionEx(237, 2024));
+                var t = next<F1_2025.Packets.TelemetryPacket>(raised);
+                var c = t.FieldTelemetryData[t.PlayerCarIndex];
+                assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
+                var m = next<F1_2025.Packets.MotionPacket>(raised);
+                Assert.Equal(1.5f, m.FieldMotionData[m.PlayerCarIndex].gForceLongitudinal);
+                var ex = next<F1_2025.Packets.MotionExPacket>(raised);
+                Assert.Equal(F1_2025.Enums.PacketType.MotionEx, ex.PacketType);
+                var w = ex.SuspensionPosition;
+                assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                var w24 = next<F1_2024.MotionEx>(raised).SuspensionPosition;
+                assertWheels(w24.RearLeft, w24.RearRight, w24.FrontLeft, w24.FrontRight);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void DatagramOfAnotherPacketTypeIsIgnored()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12025Connection(port);
+            connection.OnCarTelemetryDataReceive += p => raised.Add(p);
+            connection.OnMotionDataReceive += p => raised.Add(p);
+            connection.OnMotionExDataReceive += (p, p24, p23) => raised.Add((object)p ?? (object)p24 ?? p23);
+            try
+            {
+                // A lap data packet (id 2) of F1 25, then a telemetry packet to show the stream goes on.
+                send(port, datagram(1285, 2025, 2, out _), telemetry(1352, 2025));
+                next<F1_2025.Packets.TelemetryPacket>(raised);
+                nothingMore(raised);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void SameDatagramTwiceIsRaisedOnce()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12021Connection(port);
+            connection.OnCarTelemetryDataReceive += p => raised.Add(p);
+            connection.OnMotionDataReceive += p => raised.Add(p);
+            try
+            {
+                byte[] sample = telemetry(1347, 2021);
+                send(port, sample, sample, motion(1464, 2021));
+                next<Codemasters.F1_2021.TelemetryPacket>(raised);
+                next<Codemasters.F1_2021.MotionPacket>(raised);
+                nothingMore(raised);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+    }
+}
