@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using IXLANO.Games.AssettoCorsa;
 using IXLANO.Games.AssettoCorsaCompetizione;
 using Xunit;
 
@@ -147,6 +152,103 @@ namespace IXLANO.Tests
             finally
             {
                 assettoCorsa.Stop();
+            }
+        }
+
+        #endregion
+
+        #region Assetto Corsa over UDP
+
+        private static void writeName(BinaryWriter writer, string name)
+        {
+            byte[] field = new byte[100];
+            Encoding.Unicode.GetBytes(name + "%").CopyTo(field, 0);
+            writer.Write(field);
+        }
+
+        private static byte[] acHandshakeResponse()
+        {
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                writeName(writer, "ks_ferrari_458");
+                writeName(writer, "Test Driver");
+                writer.Write(4242);
+                writer.Write(1);
+                writeName(writer, "monza");
+                writeName(writer, "full");
+                return stream.ToArray();
+            }
+        }
+
+        private static byte[] acCarInfo()
+        {
+            byte[] data = new byte[328];
+            using (var writer = new BinaryWriter(new MemoryStream(data)))
+            {
+                writer.Write((short)'a');
+                writer.Seek(4, SeekOrigin.Begin); writer.Write(328);
+                writer.Write(140f);                           // speed_Kmh
+                writer.Seek(28 + 8, SeekOrigin.Begin); writer.Write(0.7f); // accG_frontal
+                writer.Seek(60, SeekOrigin.Begin); writer.Write(0.5f);     // brake
+                writer.Seek(68, SeekOrigin.Begin); writer.Write(6500f);    // engineRPM
+                writer.Seek(76, SeekOrigin.Begin); writer.Write(3);        // gear
+                for (int i = 0; i < 4; i++)
+                {
+                    writer.Seek(84 + 7 * 16 + 4 * i, SeekOrigin.Begin); writer.Write(0.5f + i);   // Dy
+                    writer.Seek(84 + 13 * 16 + 4 * i, SeekOrigin.Begin); writer.Write(0.1f * i); // suspensionHeight
+                }
+            }
+            return data;
+        }
+
+        [Fact]
+        public void AcUdpConnectionShakesHandsSubscribesAndRaisesCarUpdates()
+        {
+            var cars = new BlockingCollection<AcConverter.RTCarInfo>();
+            using (var game = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                game.Client.ReceiveTimeout = 5000;
+                int port = ((IPEndPoint)game.Client.LocalEndPoint).Port;
+                var connection = new AcUdpConnection("127.0.0.1", AcUdpConnection.ConnectionType.CarInfo, port);
+                connection.CarUpdate += carInfo => cars.Add(carInfo);
+                connection.StartConnection();
+                IPEndPoint app = null;
+                try
+                {
+                    byte[] handshake = game.Receive(ref app);
+                    Assert.Equal(12, handshake.Length);
+                    Assert.Equal(0, BitConverter.ToInt32(handshake, 8));
+
+                    // Unanswered, the handshake comes again from a new socket.
+                    IPEndPoint first = app;
+                    handshake = game.Receive(ref app);
+                    Assert.Equal(0, BitConverter.ToInt32(handshake, 8));
+                    Assert.NotEqual(first.Port, app.Port);
+
+                    game.Send(acHandshakeResponse(), 408, app);
+                    byte[] subscribe = game.Receive(ref app);
+                    Assert.Equal(1, BitConverter.ToInt32(subscribe, 8));
+                    Assert.Equal("monza", connection.sessionInfo.trackName);
+                    Assert.Equal("Test Driver", connection.sessionInfo.driverName);
+
+                    game.Send(acCarInfo(), 328, app);
+                    AcConverter.RTCarInfo car = next(cars);
+                    Assert.Equal(3, car.gear);
+                    Assert.Equal(6500f, car.engineRPM);
+                    Assert.Equal(140f, car.speed_Kmh);
+                    Assert.Equal(0.5f, car.brake);
+                    Assert.Equal(0.7f, car.accG_frontal);
+                    Assert.Equal(new[] { 0.5f, 1.5f, 2.5f, 3.5f }, car.Dy);
+                    Assert.Equal(0.3f, car.suspensionHeight[3], 5);
+                }
+                finally
+                {
+                    connection.timer.Stop();
+                    connection.Disconnect(false);
+                }
+                byte[] dismiss = game.Receive(ref app);
+                Assert.Equal(3, BitConverter.ToInt32(dismiss, 8));
             }
         }
 
