@@ -5,8 +5,16 @@ using System.IO.MemoryMappedFiles;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json.Nodes;
+using IXLANO.Common;
+using IXLANO.Constants;
 using IXLANO.Games.AssettoCorsa;
 using IXLANO.Games.AssettoCorsaCompetizione;
+using IXLANO.Games.RaceRoom;
+using IXLANO.Games.RaceRoom.Data;
+using IXLANO.Games.rFactor2;
+using IXLANO.Games.rFactor2.Structs;
+using Microsoft.Win32;
 using Xunit;
 
 namespace IXLANO.Tests
@@ -18,15 +26,19 @@ namespace IXLANO.Tests
     /// </summary>
     public class ShmRacingTests
     {
-        /// <summary>One named map as a game creates it.</summary>
+        /// <summary>
+        /// One named map as a game creates it, cleared. RFactor2Connection.Stop leaves its maps open, so a
+        /// name can outlive the test that made it: CreateOrOpen takes it over.
+        /// </summary>
         private sealed class GameMap : IDisposable
         {
             private readonly MemoryMappedFile map;
 
             public GameMap(string name, int size)
             {
-                map = MemoryMappedFile.CreateNew(name, size);
+                map = MemoryMappedFile.CreateOrOpen(name, size);
                 View = map.CreateViewAccessor();
+                View.WriteArray(0, new byte[size], 0, size);
             }
 
             public MemoryMappedViewAccessor View { get; }
@@ -152,6 +164,271 @@ namespace IXLANO.Tests
             finally
             {
                 assettoCorsa.Stop();
+            }
+        }
+
+        #endregion
+
+        #region rFactor 2 / Le Mans Ultimate
+
+        /// <summary>
+        /// A game folder made for the test and registered under the Uninstall key, where
+        /// CommonFunctions.getInstalledAppPath finds installed games by display name.
+        /// </summary>
+        private sealed class InstalledGame : IDisposable
+        {
+            private readonly string subKey = Constant.uninstallKey + "\\IXLANO.Tests." + Guid.NewGuid().ToString("N");
+
+            public InstalledGame(string displayName)
+            {
+                Folder = Path.Combine(Path.GetTempPath(), "ixlano-" + Path.GetRandomFileName());
+                Directory.CreateDirectory(Folder);
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(subKey))
+                {
+                    key.SetValue("DisplayName", displayName);
+                    key.SetValue("InstallLocation", Folder);
+                }
+            }
+
+            public string Folder { get; }
+
+            public void Dispose()
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(subKey, false);
+                Directory.Delete(Folder, true);
+            }
+        }
+
+        // Plug-in layout: telemetry vehicles of 1888 bytes from offset 16; scoring info at 12 (548 bytes),
+        // then scoring vehicles of 584 bytes from offset 560.
+        private const int TelemetrySize = 16 + 128 * 1888, ScoringSize = 560 + 128 * 584, ExtendedSize = 10152;
+
+        /// <summary>The plug-in's three maps.</summary>
+        private sealed class PluginMaps : IDisposable
+        {
+            public readonly GameMap Telemetry = new GameMap("$rFactor2SMMP_Telemetry$", TelemetrySize);
+            public readonly GameMap Scoring = new GameMap("$rFactor2SMMP_Scoring$", ScoringSize);
+            public readonly GameMap Extended = new GameMap("$rFactor2SMMP_Extended$", ExtendedSize);
+
+            public void writeScoring(params (int id, sbyte control, bool isPlayer)[] vehicles)
+            {
+                Scoring.View.Write(12 + 104, vehicles.Length);
+                for (int i = 0; i < vehicles.Length; i++)
+                {
+                    long v = 560 + i * 584;
+                    Scoring.View.Write(v, vehicles[i].id);
+                    Scoring.View.Write(v + 196, (byte)(vehicles[i].isPlayer ? 1 : 0));
+                    Scoring.View.Write(v + 197, vehicles[i].control);
+                }
+            }
+
+            public void writeTelemetry(int slot, int id, double elapsedTime, int gear, double rpm)
+            {
+                long v = 16 + slot * 1888;
+                Telemetry.View.Write(v, id);
+                Telemetry.View.Write(v + 184, 10.0);     // mLocalVel.x
+                Telemetry.View.Write(v + 200, -30.0);    // mLocalVel.z
+                Telemetry.View.Write(v + 352, gear);
+                Telemetry.View.Write(v + 356, rpm);
+                Telemetry.View.Write(v + 420, 0.75);     // mFilteredThrottle
+                Telemetry.View.Write(v + 428, 0.25);     // mFilteredBrake
+                Telemetry.View.Write(v + 532, 9000.0);   // mEngineMaxRPM
+                for (int w = 0; w < 4; w++)
+                {
+                    Telemetry.View.Write(v + 848 + w * 260 + 8, 0.05 + 0.01 * w); // mRideHeight
+                    Telemetry.View.Write(v + 848 + w * 260 + 176, (byte)(w == 2 ? 5 : 0)); // mSurfaceType
+                }
+                Telemetry.View.Write(v + 12, elapsedTime);
+            }
+
+            public void Dispose()
+            {
+                Telemetry.Dispose();
+                Scoring.Dispose();
+                Extended.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RFactor2ConnectInstallsThePluginAndRaisesThePlayersTelemetry()
+        {
+            var frames = new BlockingCollection<VehicleTelemetry>();
+            using (var game = new InstalledGame("rFactor 2"))
+            using (var maps = new PluginMaps())
+            {
+                Directory.CreateDirectory(Path.Combine(game.Folder, "Bin64", "Plugins"));
+                new InitializeGames().initializeRFactor2();
+                Assert.True(File.Exists(Path.Combine(game.Folder, "Bin64", "Plugins", "rFactor2SharedMemoryMapPlugin64.dll")));
+
+                maps.writeScoring((3, (sbyte)rFactor2Constants.rF2Control.Local_AI, false), (7, (sbyte)rFactor2Constants.rF2Control.Player, true));
+                maps.writeTelemetry(0, 3, 5.0, 2, 3000);
+                maps.writeTelemetry(1, 7, 5.0, 4, 7200);
+
+                var connection = new RFactor2Connection();
+                connection.Start();
+                connection.receiveRFactor2Data += vehicle => frames.Add(vehicle);
+                try
+                {
+                    VehicleTelemetry t = next(frames);
+                    Assert.Equal(7, t.mID);
+                    Assert.Equal(4, t.mGear);
+                    Assert.Equal(7200, t.mEngineRPM);
+                    Assert.Equal(9000, t.mEngineMaxRPM);
+                    Assert.Equal(0.75, t.mFilteredThrottle);
+                    Assert.Equal(0.25, t.mFilteredBrake);
+                    Assert.Equal(10.0, t.mLocalVel.x);
+                    Assert.Equal(-30.0, t.mLocalVel.z);
+                    Assert.Equal(0.08, t.mWheels[3].mRideHeight, 10);
+                    Assert.Equal(5, t.mWheels[2].mSurfaceType);
+                }
+                finally
+                {
+                    connection.Stop();
+                }
+            }
+        }
+
+        private static string documentsGameFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Le Mans Ultimate");
+
+        [Fact]
+        public void LeMansUltimateConnectInstallsAndEnablesThePluginAndRaisesEachNewFrameOnce()
+        {
+            bool documentsHadGame = Directory.Exists(documentsGameFolder);
+            var frames = new BlockingCollection<VehicleTelemetry>();
+            using (var game = new InstalledGame("Le Mans Ultimate"))
+            using (var maps = new PluginMaps())
+            {
+                try
+                {
+                    Assert.True(new InitializeGames().initializeLeMansUltimate());
+                    Assert.True(File.Exists(Path.Combine(game.Folder, "Plugins", "rFactor2SharedMemoryMapPlugin64.dll")));
+                    foreach (string config in new[] { Path.Combine(game.Folder, "CustomPluginVariables.json"), Path.Combine(game.Folder, "UserData", "player", "CustomPluginVariables.json") })
+                    {
+                        JsonNode plugin = JsonNode.Parse(File.ReadAllText(config))["rFactor2SharedMemoryMapPlugin64.dll"];
+                        Assert.Equal(1, plugin[" Enabled"].GetValue<int>());
+                        Assert.Equal(1, plugin["EnableDirectMemoryAccess"].GetValue<int>());
+                    }
+
+                    maps.writeScoring((12, (sbyte)rFactor2Constants.rF2Control.Player, true));
+                    maps.writeTelemetry(0, 12, 61.5, 3, 5000);
+
+                    var connection = new RFactor2Connection();
+                    connection.Start();
+                    connection.receiveRFactor2Data += vehicle => frames.Add(vehicle);
+                    try
+                    {
+                        Assert.Equal(3, next(frames).mGear);
+                        // The plug-in's frame is read every millisecond but raised once per elapsed time.
+                        Assert.False(frames.TryTake(out _, 300));
+                        maps.writeTelemetry(0, 12, 61.52, 4, 5200);
+                        Assert.Equal(4, next(frames).mGear);
+                    }
+                    finally
+                    {
+                        connection.Stop();
+                    }
+                }
+                finally
+                {
+                    if (!documentsHadGame && Directory.Exists(documentsGameFolder))
+                    {
+                        Directory.Delete(documentsGameFolder, true);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ConfigureLeMansUltimateEnablesThePluginInAnExistingConfigAndKeepsTheRest()
+        {
+            bool documentsHadGame = Directory.Exists(documentsGameFolder);
+            using (var game = new InstalledGame("Le Mans Ultimate"))
+            {
+                try
+                {
+                    string config = Path.Combine(game.Folder, "CustomPluginVariables.json");
+                    File.WriteAllText(config, "{ \"Other.dll\": { \" Enabled\": 1 }, \"rFactor2SharedMemoryMapPlugin64.dll\": { \" Enabled\": 0, \"EnableDirectMemoryAccess\": 0, \"OwnSetting\": 7 } }");
+
+                    Assert.True(await new InitializeGames().configureGameById((int)GameList.LE_MANS_ULTIMATE));
+
+                    JsonNode root = JsonNode.Parse(File.ReadAllText(config));
+                    JsonNode plugin = root["rFactor2SharedMemoryMapPlugin64.dll"];
+                    Assert.Equal(1, plugin[" Enabled"].GetValue<int>());
+                    Assert.Equal(1, plugin["EnableDirectMemoryAccess"].GetValue<int>());
+                    Assert.Equal(1, plugin["EnableHWControlInput"].GetValue<int>());
+                    Assert.Equal(7, plugin["OwnSetting"].GetValue<int>());
+                    Assert.Equal(1, root["Other.dll"][" Enabled"].GetValue<int>());
+                }
+                finally
+                {
+                    if (!documentsHadGame && Directory.Exists(documentsGameFolder))
+                    {
+                        Directory.Delete(documentsGameFolder, true);
+                    }
+                }
+            }
+        }
+
+        #endregion
+
+        #region RaceRoom
+
+        // Offsets in the R3E layout (1-byte packed, 39320 bytes); the player's block starts at 36.
+        private const int R3eSize = 39320;
+
+        private static void writeR3eFrame(MemoryMappedViewAccessor view, int ticks, int gear, float speed)
+        {
+            view.Write(36 + 124, -3.0);                  // Player.LocalAcceleration.Z
+            view.Write(36 + 236, 2.0);                   // Player.LocalAngularVelocity.Y
+            for (int i = 0; i < 4; i++)
+            {
+                view.Write(36 + 348 + 8 * i, 0.01 * (i + 1)); // Player.SuspensionDeflection
+                view.Write(1580 + 4 * i, i == 1 ? 0f : speed); // TireSpeed
+                view.Write(1884 + 4 * i, i == 3 ? 5 : 1);     // TireOnMtrl
+            }
+            view.Write(1336, speed);                     // CarSpeed
+            view.Write(1340, 600f);                      // EngineRps
+            view.Write(1344, 800f);                      // MaxEngineRps
+            view.Write(1352, gear);
+            view.Write(1440, 0.6f);                      // Brake
+            view.Write(36, ticks);                       // Player.GameSimulationTicks
+        }
+
+        [Fact]
+        public void RaceRoomFramesReachOnReceiveGameDataWhileTheSimulationRuns()
+        {
+            var frames = new BlockingCollection<Shared>();
+            using (var r3e = new GameMap("$R3E", R3eSize))
+            {
+                writeR3eFrame(r3e.View, 400, 3, 40f);
+                var raceRoom = new RaceRoomConnection();
+                raceRoom.connect();
+                raceRoom.onReceiveGameData += data => frames.Add(data);
+                try
+                {
+                    Shared s = next(frames);
+                    Assert.Equal(3, s.Gear);
+                    Assert.Equal(40f, s.CarSpeed);
+                    Assert.Equal(600f, s.EngineRps);
+                    Assert.Equal(800f, s.MaxEngineRps);
+                    Assert.Equal(0.6f, s.Brake);
+                    Assert.Equal(-3.0, s.Player.LocalAcceleration.Z);
+                    Assert.Equal(2.0, s.Player.LocalAngularVelocity.Y);
+                    Assert.Equal(0.04, s.Player.SuspensionDeflection.RearRight, 10);
+                    Assert.Equal(5, s.TireOnMtrl.RearRight);
+                    Assert.Equal(1, s.TireOnMtrl.FrontLeft);
+                    Assert.Equal(0f, s.TireSpeed.FrontRight);
+                    Assert.Equal(40f, s.TireSpeed.RearLeft);
+
+                    // Paused: the tick stands still and nothing is raised.
+                    Assert.False(frames.TryTake(out s, 200));
+                    writeR3eFrame(r3e.View, 401, 4, 42f);
+                    Assert.Equal(4, next(frames).Gear);
+                }
+                finally
+                {
+                    raceRoom.disConnect();
+                }
             }
         }
 
