@@ -162,7 +162,7 @@ namespace IXLANO.Games
                     {
                         _lastReceivedData = udpPackage;
 
-                        OnReciveDataFromGame.Invoke(this, new GameDataEventArgs(udpPackage));
+                        OnReciveDataFromGame?.Invoke(this, new GameDataEventArgs(udpPackage));
                     }
                     
                     // Re-arms the receive. If anything above throws, this line is skipped and no
