@@ -209,7 +209,7 @@ namespace IXLANO.Games
                     }
                     else if (data.NumberOfEngines == 4)
                     {
-                        if (data.GeneralEngPctMaxRpm1 > 0 || data.GeneralEngRpm2 > 0 || data.GeneralEngPctMaxRpm3 > 0 || data.GeneralEngPctMaxRpm4 > 0)
+                        if (data.GeneralEngPctMaxRpm1 > 0 || data.GeneralEngPctMaxRpm2 > 0 || data.GeneralEngPctMaxRpm3 > 0 || data.GeneralEngPctMaxRpm4 > 0)
                         {
                             uint amplitudeForEngine1 = (UInt32)Math.Min((data.GeneralEngPctMaxRpm1 * SpeedKnots) / 100, 255);
                             uint amplitudeForEngine2 = (UInt32)Math.Min((data.GeneralEngPctMaxRpm2 * SpeedKnots) / 100, 255);

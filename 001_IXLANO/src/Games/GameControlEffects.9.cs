@@ -174,7 +174,7 @@ namespace IXLANO.Games
                 if (obj.PlayerCarDriverIncidentCount.Value > incidentCount)
                 {
                     effectDetils = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.INCIDENT.GetHashCode()).FirstOrDefault();
-                    incidentCount = obj.PlayerCarMyIncidentCount.Value;
+                    incidentCount = obj.PlayerCarDriverIncidentCount.Value;
                     if (effectDetils != null && effectDetils.value)
                     {
                         interval = 500;
@@ -337,11 +337,11 @@ namespace IXLANO.Games
                                             }
                                             if (kvp.Key.ToUpper().Contains("LR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("RR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
                                             }
                                         }
                                     }
@@ -419,11 +419,11 @@ namespace IXLANO.Games
                                             }
                                             if (kvp.Key.ToUpper().Contains("LR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("RR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
                                             }
                                         }
                                     }

@@ -204,7 +204,7 @@ namespace IXLANO.Games
                
 
                 // Only suspension rows the user has switched on are loaded, and the loop below
-                // pairs them with the corners by index.
+                // finds each corner's row by its control name.
                 var suspensionConfig = IXLANO.Database.Database.gameSettingDetails
                     .Where(x => x.Game_Setting_Id == Effects.Suspension.GetHashCode() && x.value)
                     .ToList();
@@ -229,7 +229,7 @@ namespace IXLANO.Games
                     // stays silent.
                     for (int i = 0; i < suspensionData.Length; i++)
                     {
-                        if (suspensionData[i].Current > suspensionData[i].Previous && suspensionConfig[i].value)
+                        if (suspensionData[i].Current > suspensionData[i].Previous)
                         {
                             // The rise in normalized travel is scaled by 1000, so a jump from 0.40
                             // to 0.55 gives an intensity of 150.
@@ -253,14 +253,14 @@ namespace IXLANO.Games
                     }
                 }
 
-                // Only enabled rumble rows are kept, and the blocks below read them by position
-                // zero to three, front left through rear right.
+                // Only enabled rumble rows are kept, and each block below plays only when its
+                // corner has a row, found by control name.
                 List<GameSettingDetailsModel> suspensionsConfig = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value).ToList();
 
                 if (suspensionsConfig != null && suspensionsConfig.Count > 0 && System.Convert.ToInt32(dataPacket.Speed) > 0)
                 {
                     // Detalhes do painel da suspensão frontal esquerda (Front left panel suspension details)
-                    if (suspensionsConfig[0].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontLeft > 0 || dataPacket.WheelOnRumbleStripFrontLeft > 0)
                         {
@@ -273,7 +273,7 @@ namespace IXLANO.Games
                     }
 
                     // Detalhes do painel da suspensão frontal direita (Front right panel suspension details)
-                    if (suspensionsConfig[1].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontRight > 0 || dataPacket.WheelOnRumbleStripFrontRight > 0)
                         {
@@ -284,7 +284,7 @@ namespace IXLANO.Games
                     }
 
                     // Detalhes do painel da suspensão traseira esquerda (Rear left panel suspension details)
-                    if (suspensionsConfig[2].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleRearLeft > 0 || dataPacket.WheelOnRumbleStripRearLeft > 0)
                         {
@@ -294,7 +294,7 @@ namespace IXLANO.Games
                     }
 
                     // Detalhes do painel da suspensão traseira direita (Rear right panel suspension details)
-                    if (suspensionsConfig[3].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleRearRight > 0 || dataPacket.WheelOnRumbleStripRearRight > 0)
                         {
@@ -437,7 +437,7 @@ namespace IXLANO.Games
                
 
                 // Only suspension rows the user has switched on are loaded, and the loop below
-                // pairs them with the corners by index.
+                // finds each corner's row by its control name.
                 var suspensionConfig = IXLANO.Database.Database.gameSettingDetails
                     .Where(x => x.Game_Setting_Id == Effects.Suspension.GetHashCode() && x.value)
                     .ToList();
@@ -456,7 +456,7 @@ namespace IXLANO.Games
 
                     for (int i = 0; i < suspensionData.Length; i++)
                     {
-                        if (suspensionData[i].Current > suspensionData[i].Previous && suspensionConfig[i].value)
+                        if (suspensionData[i].Current > suspensionData[i].Previous)
                         {
                             // The rise in normalized travel is scaled by 1000, so a jump from 0.40
                             // to 0.55 gives an intensity of 150.
@@ -477,14 +477,14 @@ namespace IXLANO.Games
                     }
                 }
 
-                // Only enabled rumble rows are kept, and the blocks below read them by position
-                // zero to three, front left through rear right.
+                // Only enabled rumble rows are kept, and each block below plays only when its
+                // corner has a row, found by control name.
                 List<GameSettingDetailsModel> suspensionsConfig = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value).ToList();
 
                 if (suspensionsConfig != null && suspensionsConfig.Count > 0 && System.Convert.ToInt32(dataPacket.Speed) > 0)
                 {
                     // Detalhes do painel da suspensão frontal esquerda (Front left panel suspension details)
-                    if (suspensionsConfig[0].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontLeft > 0 || dataPacket.WheelOnRumbleStripFrontLeft > 0)
                         {
@@ -497,7 +497,7 @@ namespace IXLANO.Games
                     }
 
                     // Detalhes do painel da suspensão frontal direita (Front right panel suspension details)
-                    if (suspensionsConfig[1].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontRight > 0 || dataPacket.WheelOnRumbleStripFrontRight > 0)
                         {
@@ -508,7 +508,7 @@ namespace IXLANO.Games
                     }
 
                     // Detalhes do painel da suspensão traseira esquerda (Rear left panel suspension details)
-                    if (suspensionsConfig[2].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleRearLeft > 0 || dataPacket.WheelOnRumbleStripRearLeft > 0)
                         {
@@ -518,7 +518,7 @@ namespace IXLANO.Games
                     }
 
                     // Detalhes do painel da suspensão traseira direita (Rear right panel suspension details)
-                    if (suspensionsConfig[3].value)
+                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleRearRight > 0 || dataPacket.WheelOnRumbleStripRearRight > 0)
                         {
