@@ -2693,6 +2693,7 @@ namespace IXLANO.ViewModels
         private void carTelemetryData2020(Codemasters.F1_2020.TelemetryPacket packet)
         {
             effects.updateCarTelemetryF12020(packet);
+            TelemetryRecieved(true);
         }
 
         private void lapTelemetryData2020(Codemasters.F1_2020.LapPacket packet)
@@ -2702,6 +2703,7 @@ namespace IXLANO.ViewModels
         private void motionTelemetryData2020(Codemasters.F1_2020.MotionPacket packet)
         {
             effects.motionTelemetryDataF12020(packet);
+            TelemetryRecieved(true);
         }
 
         private void finalClassificationTelemetryData2020(Codemasters.F1_2020.FinalClassificationPacket packet)
@@ -2783,11 +2785,13 @@ namespace IXLANO.ViewModels
         private void carTelemetryData20212022(Codemasters.F1_2021.TelemetryPacket packet)
         {
             effects.carTelemetryData20212022(packet);
+            TelemetryRecieved(true);
         }
 
         private void carMotionData20212022(Codemasters.F1_2021.MotionPacket packet)
         {
             effects.carMotionTelemetryDataF12021(packet);
+            TelemetryRecieved(true);
         }
 
         private void connectF12023(bool connect)
@@ -2850,6 +2854,7 @@ namespace IXLANO.ViewModels
                 {
                     effects.carTelemetryF12023(packet);
                 }
+                TelemetryRecieved(true);
             }
             catch (Exception ex)
             {
@@ -2889,11 +2894,13 @@ namespace IXLANO.ViewModels
             if (packet != null)
             {
                 effects.carMotionTelemetryDataF12023(packet);
+                TelemetryRecieved(true);
                 return;
             }
             else
             {
                 effects.carMotionTelemetryDataF12021(packet21);
+                TelemetryRecieved(true);
                 return;
             }
         }
@@ -2901,6 +2908,7 @@ namespace IXLANO.ViewModels
         private void motionExTelemetryDataF12023(F1_2023.MotionEx packet)
         {
             effects.motionExtraTelemetryDataF12023(packet);
+            TelemetryRecieved(true);
         }
         private void connectF12024(bool connect)
         {
