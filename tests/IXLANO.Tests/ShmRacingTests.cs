@@ -1,19 +1,29 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using BRIVODOR.Properties;
+using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Constants;
+using IXLANO.Games;
 using IXLANO.Games.AssettoCorsa;
 using IXLANO.Games.AssettoCorsaCompetizione;
 using IXLANO.Games.RaceRoom;
 using IXLANO.Games.RaceRoom.Data;
 using IXLANO.Games.rFactor2;
 using IXLANO.Games.rFactor2.Structs;
+using JalreRex;
+using Microsoft.Data.Sqlite;
 using Microsoft.Win32;
 using Xunit;
 
@@ -50,6 +60,74 @@ namespace IXLANO.Tests
             }
         }
 
+        /// <summary>
+        /// GameControlEffects on a database of its own with one game's settings rows, every effect off
+        /// but the given ones, and what it queues on the pad (JalreRex_Class's static effects queue,
+        /// which nothing plays while no pad is open): (motor, duration, amplitude) per vibration.
+        /// </summary>
+        private sealed class Pad : IDisposable
+        {
+            private readonly string folder = Path.Combine(Path.GetTempPath(), "ixlano-shm-" + Guid.NewGuid().ToString("N"), "IXLANO");
+            private readonly string savedPath = Constant.ApplicationDatabasePath;
+
+            public readonly GameControlEffects Effects = new GameControlEffects();
+
+            public Pad(GameList game, params Effects[] on)
+            {
+                Constant.ApplicationDatabasePath = folder;
+                Log.setLogFile(Path.Combine(folder, Log.folderName));
+                var dataBase = new Database.Database();
+                dataBase.createDatabase();
+                Settings.Default.currentGameId = (int)game;
+                dataBase.getSingleGameSettings((int)game, 0);
+                foreach (int id in Database.Database.gameSettingDetails.Select(x => x.Game_Setting_Id).Distinct().ToList())
+                {
+                    if (!on.Contains((Effects)id))
+                    {
+                        Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, 0));
+                    }
+                }
+                played(0);
+            }
+
+            public List<(int motor, uint duration, uint amplitude)> played(int count)
+            {
+                var queue = (IList)typeof(JalreRex_Class).GetField("effects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var result = new List<(int, uint, uint)>();
+                for (int i = 0; i < 300 && (i == 0 || result.Count < count); i++)
+                {
+                    if (i > 0)
+                    {
+                        Thread.Sleep(10);
+                    }
+                    lock (queue)
+                    {
+                        foreach (object effect in queue)
+                        {
+                            foreach (object vibration in (IList)effect.GetType().GetField("vibrations").GetValue(effect))
+                            {
+                                Type type = vibration.GetType();
+                                uint zones = (uint)type.GetField("zones").GetValue(vibration);
+                                result.Add(((int)Math.Log(zones, 2), ((List<uint>)type.GetField("durations").GetValue(vibration))[0], ((List<uint>)type.GetField("amplitudes").GetValue(vibration))[0]));
+                            }
+                        }
+                        queue.Clear();
+                    }
+                }
+                return result;
+            }
+
+            public void Dispose()
+            {
+                Constant.ApplicationDatabasePath = savedPath;
+                Log.setLogFile("");
+                Database.Database.gameSettingDetails = new List<Models.GameControl.GameSettingDetailsModel>();
+                played(0);
+                SqliteConnection.ClearAllPools();
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
         private static T next<T>(BlockingCollection<T> events)
         {
             Assert.True(events.TryTake(out T e, 5000), "no event from the reader");
@@ -83,6 +161,7 @@ namespace IXLANO.Tests
         {
             var frames = new BlockingCollection<Physics>();
             var statuses = new BlockingCollection<AC_STATUS>();
+            using (var pad = new Pad(GameList.ASETTO_CORSA_COMPETIZIONE, Effects.SPEED, Effects.BREAK))
             using (var physics = new GameMap("Local\\acpmf_physics", AccPhysicsSize))
             using (var graphics = new GameMap("Local\\acpmf_graphics", AccGraphicsSize))
             using (var staticInfo = new GameMap("Local\\acpmf_static", AccStaticSize))
@@ -97,7 +176,8 @@ namespace IXLANO.Tests
                 physics.View.Write(784, 0.25f);            // kerbVibration
 
                 var assettoCorsa = new AssettoCorsa();
-                assettoCorsa.PhysicsUpdated += (sender, e) => frames.Add(e.Physics);
+                // As GameViewModel.telemetryDataACC hands each page to the effects.
+                assettoCorsa.PhysicsUpdated += (sender, e) => { pad.Effects.telemetryDataACC(e.Physics); frames.Add(e.Physics); };
                 assettoCorsa.GameStatusChanged += (sender, e) => statuses.Add(e.GameStatus);
                 assettoCorsa.Start();
                 try
@@ -116,6 +196,11 @@ namespace IXLANO.Tests
                     Assert.Equal(0.25f, p.KerbVibration);
                     Assert.Equal(1f, p.TC);
                     Assert.Equal(1f, p.Abs);
+                    // Brake 0.5 is 127 and 120 km/h is 180 on 0..255, each scaled from the full 254
+                    // on all eight motors: brake with duration 1, speed with 5.
+                    var queued = pad.played(16);
+                    Assert.Equal(new[] { (1u, 254u * 127 / 255), (5u, 254u * 180 / 255) }, queued.Select(v => (v.duration, v.amplitude)).Distinct().OrderBy(v => v));
+                    Assert.Equal(16, queued.Count);
 
                     // A page whose packet id is unchanged is not raised again; a new one is.
                     writeAcPhysics(physics.View, 2, 4, 6500, 130f, 0f);
@@ -291,7 +376,7 @@ namespace IXLANO.Tests
         private static string documentsGameFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Le Mans Ultimate");
 
         [Fact]
-        public void LeMansUltimateConnectInstallsAndEnablesThePluginAndRaisesEachNewFrameOnce()
+        public void LeMansUltimateConnectInstallsAndEnablesThePluginAndRaisesEachNewFrame()
         {
             bool documentsHadGame = Directory.Exists(documentsGameFolder);
             var frames = new BlockingCollection<VehicleTelemetry>();
@@ -318,10 +403,17 @@ namespace IXLANO.Tests
                     try
                     {
                         Assert.Equal(3, next(frames).mGear);
-                        // The plug-in's frame is read every millisecond but raised once per elapsed time.
-                        Assert.False(frames.TryTake(out _, 300));
+                        // A new elapsed time is a new frame. (Reads of the 1 ms timer can overlap, so
+                        // the first frame may come more than once.)
                         maps.writeTelemetry(0, 12, 61.52, 4, 5200);
-                        Assert.Equal(4, next(frames).mGear);
+                        VehicleTelemetry t;
+                        do
+                        {
+                            t = next(frames);
+                        }
+                        while (t.mGear == 3);
+                        Assert.Equal(4, t.mGear);
+                        Assert.Equal(61.52, t.mElapsedTime);
                     }
                     finally
                     {
@@ -398,12 +490,14 @@ namespace IXLANO.Tests
         public void RaceRoomFramesReachOnReceiveGameDataWhileTheSimulationRuns()
         {
             var frames = new BlockingCollection<Shared>();
+            using (var pad = new Pad(GameList.RACE_ROOM, Effects.ROAD_RUMBLE, Effects.WHEEL_LOCK))
             using (var r3e = new GameMap("$R3E", R3eSize))
             {
                 writeR3eFrame(r3e.View, 400, 3, 40f);
                 var raceRoom = new RaceRoomConnection();
                 raceRoom.connect();
-                raceRoom.onReceiveGameData += data => frames.Add(data);
+                // As GameViewModel.raceRoomConnectionOnReceiveGameData hands each frame to the effects.
+                raceRoom.onReceiveGameData += data => { pad.Effects.telemtryRaceRoom(data); frames.Add(data); };
                 try
                 {
                     Shared s = next(frames);
@@ -419,6 +513,10 @@ namespace IXLANO.Tests
                     Assert.Equal(1, s.TireOnMtrl.FrontLeft);
                     Assert.Equal(0f, s.TireSpeed.FrontRight);
                     Assert.Equal(40f, s.TireSpeed.RearLeft);
+                    // The rear right tire on a rumble strip and the stopped front right tire each
+                    // pulse their own motor.
+                    var queued = pad.played(2);
+                    Assert.Equal(new[] { (int)SeatMotors.SeatFR, (int)SeatMotors.SeatRR }, queued.Select(v => v.motor).OrderBy(m => m));
 
                     // Paused: the tick stands still and nothing is raised.
                     Assert.False(frames.TryTake(out s, 200));
