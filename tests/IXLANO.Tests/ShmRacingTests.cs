@@ -65,7 +65,7 @@ namespace IXLANO.Tests
         /// but the given ones, and what it queues on the pad (JalreRex_Class's static effects queue,
         /// which nothing plays while no pad is open): (motor, duration, amplitude) per vibration.
         /// </summary>
-        private sealed class Pad : IDisposable
+        internal sealed class Pad : IDisposable
         {
             private readonly string folder = Path.Combine(Path.GetTempPath(), "ixlano-shm-" + Guid.NewGuid().ToString("N"), "IXLANO");
             private readonly string savedPath = Constant.ApplicationDatabasePath;

@@ -14,6 +14,7 @@ using BRIVODOR.Properties;
 using Google.FlatBuffers;
 using IXLANO.Common;
 using IXLANO.Constants;
+using IXLANO.Games;
 using IXLANO.Games.Automobilista;
 using IXLANO.Games.BeamNgDrive;
 using IXLANO.Games.DirtRally;
@@ -31,6 +32,16 @@ namespace IXLANO.Tests
     /// </summary>
     public class UdpRacingTests
     {
+        /// <summary>
+        /// sendDataToMotors' amplitude for a speed-scaled pulse at the template's full sliders.
+        /// </summary>
+        static uint full(uint speed) => 254 * speed / 255;
+
+        static List<(uint, uint)> pulses(ShmRacingTests.Pad pad)
+        {
+            return pad.played(1).Select(v => (v.duration, v.amplitude)).Distinct().OrderBy(v => v).ToList();
+        }
+
         public UdpRacingTests()
         {
             // UdpGameConnection(port) parses this before it binds.
@@ -90,8 +101,10 @@ namespace IXLANO.Tests
 
             var frames = new BlockingCollection<Frame>();
             int port = freePort();
+            var pad = new ShmRacingTests.Pad(GameList.KARTKRAFT, Effects.SPEED, Effects.BREAK, Effects.RPMS, Effects.ACCELERATION_G_FOURCE);
             var connection = new Clskartkraft(port);
-            connection.OnReciveDataFromGame += (sender, e) => frames.Add(e.gameData);
+            // As GameViewModel.telemetryDataKartKraft hands each frame to the effects.
+            connection.OnReciveDataFromGame += (sender, e) => { pad.Effects.telemetryDataKartKraft(e.gameData); frames.Add(e.gameData); };
             try
             {
                 send(port, builder.SizedByteArray());
@@ -104,11 +117,14 @@ namespace IXLANO.Tests
                 Assert.Equal(2.5f, frame.Motion.Value.AccelerationX);
                 Assert.Equal(14000f, frame.VehicleConfig.Value.RpmLimit);
                 Assert.Equal(16000f, frame.VehicleConfig.Value.RpmMax);
+                // Speed 12.5 is 60, brake 0.5 is 127, 9000 of 16000 rpm is 143, acceleration 2.5 is 62.
+                Assert.Equal(new List<(uint, uint)> { (16, full(60)), (16, full(62)), (16, full(127)), (16, full(143)) }, pulses(pad));
             }
             finally
             {
                 connection.DisconnectUDP();
                 connection.Dispose();
+                pad.Dispose();
             }
         }
 
@@ -117,8 +133,10 @@ namespace IXLANO.Tests
         {
             var packets = new BlockingCollection<UDPTelemetryData>();
             int port = freePort();
+            var pad = new ShmRacingTests.Pad(GameList.AMS_2, Effects.SPEED, Effects.BREAK, Effects.RPMS);
             var connection = new ClsAutomobilistaConnection(port);
-            connection.GetDataFromGame += packets.Add;
+            // As GameViewModel.telemetryDataAutoPC2PC3 hands each packet to the effects.
+            connection.GetDataFromGame += packet => { pad.Effects.telemetryDataAutoPC2PC3(packet); packets.Add(packet); };
             try
             {
                 byte[] timings = new byte[993];
@@ -147,11 +165,14 @@ namespace IXLANO.Tests
                 Assert.Equal(new byte[] { 1, 0, 0, 4 }, packet.sTerrain);
                 Assert.Equal(new ushort[] { 12, 0, 0, 15 }, packet.sSuspensionRideHeight);
                 Assert.False(packets.TryTake(out _, 300));
+                // Automobilista 2: speed 41.5 times 4 is 166, 6000 of 8000 rpm is 191, brake 200.
+                Assert.Equal(new List<(uint, uint)> { (80, full(166)), (80, full(191)), (80, full(200)) }, pulses(pad));
             }
             finally
             {
                 connection.DisconnectUDP();
                 connection.Dispose();
+                pad.Dispose();
             }
         }
 
@@ -206,8 +227,10 @@ namespace IXLANO.Tests
         {
             var packets = new BlockingCollection<DirtRallGameData>();
             int port = freePort();
+            var pad = new ShmRacingTests.Pad(GameList.DIRT_RALLY_2, Effects.SPEED, Effects.BREAK, Effects.RPMS);
             var connection = new DirtRallyConnection(port);
-            connection.GetDataFromGame += packets.Add;
+            // As GameViewModel.getDataFromGame hands each packet to the effects.
+            connection.GetDataFromGame += packet => { pad.Effects.telemetryDirtRally2(packet); packets.Add(packet); };
             try
             {
                 byte[] datagram = new byte[264];
@@ -228,11 +251,15 @@ namespace IXLANO.Tests
                 Assert.Equal(-0.8f, packet.g_force_lon);
                 Assert.Equal(650f, packet.rpm);
                 Assert.Equal(800f, packet.max_rpm);
+                // Braking at 25 m/s is 250 for 100 ms, which the speed (90 km/h) and rpm (650 of
+                // 800 is 207) pulses keep.
+                Assert.Equal(new List<(uint, uint)> { (100, full(90)), (100, full(207)), (100, full(250)) }, pulses(pad));
             }
             finally
             {
                 connection.DisconnectUDP();
                 connection.Dispose();
+                pad.Dispose();
             }
         }
 
@@ -267,8 +294,10 @@ namespace IXLANO.Tests
 
             var packets = new BlockingCollection<WRCPacket>();
             int port = freePort();
+            var pad = new ShmRacingTests.Pad(GameList.WRC, Effects.SPEED, Effects.BREAK, Effects.RPMS);
             var connection = new WRCConnection(port);
-            connection.GetDataFromGame += packets.Add;
+            // As GameViewModel.getWRCDataFromGame hands each packet to the effects.
+            connection.GetDataFromGame += packet => { pad.Effects.telemetryDataWRC(packet); packets.Add(packet); };
             try
             {
                 send(port, datagram.ToArray());
@@ -287,11 +316,15 @@ namespace IXLANO.Tests
                 Assert.Equal(7500f, packet.vehicleEngineRpmMax);
                 Assert.Equal(5500f, packet.vehicleEngineRpmCurrent);
                 Assert.Equal(0.4f, packet.vehicleBrake);
+                // 30 m/s is 129 (km/h times 1.2), so speed 193 and brake 0.4 * 129 * 2 = 103;
+                // 5500 of 7500 rpm is 187.
+                Assert.Equal(new List<(uint, uint)> { (1, full(103)), (1, full(193)), (16, full(187)) }, pulses(pad));
             }
             finally
             {
                 connection.DisconnectUDP();
                 connection.Dispose();
+                pad.Dispose();
             }
         }
 
