@@ -338,6 +338,7 @@ namespace JalreRex
                 }
 
                 log.LogWrite("Start device thread...");
+                taskExitFlag = false;
                 playbackThread = new Thread(new ParameterizedThreadStart(JalreRexPlayAsync));
                 // The port name is passed to the thread, which opens its own SerialPort; this
                 // method does not wait for that open to succeed.
@@ -934,14 +935,15 @@ namespace JalreRex
                             uint delatTimeMsec = (uint)(vibrationElement.stepTimestampMS - milliseconds);
                             vibrationElement.currentMotorPower[i]
                                 = (uint)((vibrationElement.amplitudes[(int)vibrationElement.playbackStep - 1]
-                                    - (uint)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * (float)delatTimeMsec / 50f)) / 2.55);
+                                    - (int)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * (float)delatTimeMsec / 50f)) / 2.55);
                         }
                     }
                 }
                 return vibrationElement;
             }
-            // The step is over, so the next point is applied at once at full value, and its
-            // duration sets when the following step ends. Amplitude 255 maps to 100.
+            // The step is over, so the next point starts where its ramp starts (at its own value
+            // when it has no ramp), and its duration sets when the following step ends. Amplitude
+            // 255 maps to 100.
             if (vibrationElement.playbackStep < vibrationElement.durations.Count)
             {
                 for (int i = 0; i < 8; i++)
@@ -949,7 +951,8 @@ namespace JalreRex
                     if ((vibrationElement.zones & (1 << i)) != 0)
                     {
                         vibrationElement.currentMotorPower[i]
-                            = (uint)(vibrationElement.amplitudes[(int)vibrationElement.playbackStep] / 2.55);
+                            = (uint)((vibrationElement.amplitudes[(int)vibrationElement.playbackStep]
+                                - vibrationElement.ramps50ms[(int)vibrationElement.playbackStep] * vibrationElement.durations[(int)vibrationElement.playbackStep] / 50f) / 2.55);
                     }
                     else
                     {
