@@ -29,5 +29,18 @@ namespace BRIVODOR.Views
         {
             this.callBack.changePage(screenName);
         }
+
+        /// <summary>
+        /// The view model takes the combo box and reads the bound index. Selections made while the
+        /// view is being built (the list filling, the saved language being set) are not language
+        /// changes, so only those after the view is loaded are passed on.
+        /// </summary>
+        private void selectLanguageComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (selectLanguageComboBox.IsLoaded)
+            {
+                viewModel.languageChangedCommand.Execute(sender);
+            }
+        }
     }
 }
