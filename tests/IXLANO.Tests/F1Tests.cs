@@ -1,3 +1,5 @@
+using IXLANO.Common;
+using IXLANO.Games;
 using IXLANO.Games.F12020;
 using IXLANO.Games.F12021;
 using IXLANO.Games.F12022;
@@ -6,6 +8,7 @@ using IXLANO.Games.F12024;
 using IXLANO.Games.F12025;
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -14,11 +17,15 @@ namespace IXLANO.Tests
 {
     /// <summary>
     /// Sends datagrams in the games' public UDP layouts to each F1 connection on 127.0.0.1 and checks
-    /// the packets it raises. The player car is car 3; every other car is left zero.
+    /// the packets it raises and, where GameControlEffects has the game's handlers, what they queue on
+    /// the pad. The player car is car 3; every other car is left zero.
     /// </summary>
     public class F1Tests
     {
         const byte Player = 3;
+
+        /// <summary>Motor masks: every motor; each wheel's seat motor.</summary>
+        const uint All = 0xFF, FL = 1u << (int)SeatMotors.SeatFL, FR = 1u << (int)SeatMotors.SeatFR, RL = 1u << (int)SeatMotors.SeatRL, RR = 1u << (int)SeatMotors.SeatRR;
 
         static int freePort()
         {
@@ -82,18 +89,63 @@ namespace IXLANO.Tests
             return bytes;
         }
 
-        /// <summary>Motion ex: suspension position (RL, RR, FL, FR) right after the 29-byte header.</summary>
-        static byte[] motionEx(int length, ushort format)
+        /// <summary>Motion ex: suspension position (RL, RR, FL, FR) right after the 29-byte header: 0.1, 0.2, 0.3, 0.4 times step / 0.1.</summary>
+        static byte[] motionEx(int length, ushort format, float step = 0.1f)
         {
             byte[] bytes = datagram(length, format, 13, out int header);
-            wheels(bytes, header);
+            wheels(bytes, header, step);
             return bytes;
         }
 
-        static void wheels(byte[] bytes, int offset)
+        static void wheels(byte[] bytes, int offset, float step = 0.1f)
         {
             for (int i = 0; i < 4; i++)
-                BitConverter.GetBytes(0.1f * (i + 1)).CopyTo(bytes, offset + i * 4);
+                BitConverter.GetBytes(step * (i + 1)).CopyTo(bytes, offset + i * 4);
+        }
+
+        /// <summary>
+        /// The 16 ms pulses queued on the pad, in order, as runs of one amplitude with the motors each
+        /// reached. sendDataToMotors drives a setting's motors in ascending order, so a motor not above
+        /// the one before starts the next run.
+        /// </summary>
+        static List<(uint amplitude, uint motors)> runs(List<(int motor, uint duration, uint amplitude)> queued)
+        {
+            var result = new List<(uint amplitude, uint motors)>();
+            int previous = int.MaxValue;
+            foreach (var (motor, duration, amplitude) in queued)
+            {
+                Assert.Equal(16u, duration);
+                if (motor > previous && result[result.Count - 1].amplitude == amplitude)
+                    result[result.Count - 1] = (amplitude, result[result.Count - 1].motors | 1u << motor);
+                else
+                    result.Add((amplitude, 1u << motor));
+                previous = motor;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Telemetry then motion from F1Tests' datagrams with brake, road rumble and acceleration on, in
+        /// the 2021 format (levels scaled by the slider, 2.55 * 100 = 254): brake 0.25 * 255 = 63 on every
+        /// motor, rumble 111.8 mph * 1.35 = 150 under the wheels on grass and gravel, then 1.5 g at
+        /// throttle 0.75 unscaled.
+        /// </summary>
+        static readonly List<(uint, uint)> Format2021 = new List<(uint, uint)> { (Pad.full(63), All), (Pad.full(150), FL | RL), (254, All) };
+
+        /// <summary>As GameViewModel.connectF12023 joins the F1 23 connection to the effects (its handlers inlined).</summary>
+        static void joinF12023(ClsF12023Connection connection, GameControlEffects effects)
+        {
+            connection.OnCarTelemetryDataReceive += (packet, packet21) =>
+            {
+                if (packet == null) effects.carTelemetryData20212022(packet21);
+                else if (packet21 == null) effects.carTelemetryF12023(packet);
+            };
+            connection.OnMotionDataReceive += (packet, packet21) =>
+            {
+                if (packet != null) effects.carMotionTelemetryDataF12023(packet);
+                else effects.carMotionTelemetryDataF12021(packet21);
+            };
+            connection.OnMotionExDataReceive += effects.motionExtraTelemetryDataF12023;
         }
 
         static void assertTelemetry(byte playerCarIndex, ushort speedKph, float speedMph, float throttle, float brake, sbyte gear,
@@ -118,13 +170,17 @@ namespace IXLANO.Tests
         }
 
         [Fact]
-        public void F12020TelemetryAndMotionAreRaisedDecoded()
+        public void F12020TelemetryAndMotionAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();
             var raised = new BlockingCollection<object>();
+            using var pad = new Pad(GameList.F1_2020, Effects.ROAD_RUMBLE, Effects.ACCELERATION_G_FOURCE);
             var connection = new ClsF12020Connection(port);
             connection.OnCarTelemetryDataReceive += p => raised.Add(p);
             connection.OnMotionDataReceive += p => raised.Add(p);
+            // As GameViewModel.connectF12020 (carTelemetryData2020, motionTelemetryData2020).
+            connection.OnCarTelemetryDataReceive += pad.Effects.updateCarTelemetryF12020;
+            connection.OnMotionDataReceive += pad.Effects.motionTelemetryDataF12020;
             try
             {
                 // F1 2020: 1307-byte telemetry, 1464-byte motion with suspension velocity after the positions.
@@ -136,18 +192,25 @@ namespace IXLANO.Tests
                 Assert.Equal(1.5f, m.FieldMotionData[m.PlayerCarIndex].gForceLongitudinal);
                 var w = m.SuspensionVelocity;
                 assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                // Rumble under the wheels on grass and gravel, then 1.5 g at throttle 0.75: F1 2020 plays
+                // every level at the slider's full 254.
+                Assert.Equal(new List<(uint, uint)> { (254, FL | RL), (254, All) }, runs(pad.played(10)));
             }
             finally { connection.DisconnectUDP(); }
         }
 
         [Fact]
-        public void F12021TelemetryAndMotionAreRaisedDecoded()
+        public void F12021TelemetryAndMotionAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();
             var raised = new BlockingCollection<object>();
+            using var pad = new Pad(GameList.F1_2021, Effects.BREAK, Effects.ROAD_RUMBLE, Effects.ACCELERATION_G_FOURCE);
             var connection = new ClsF12021Connection(port);
             connection.OnCarTelemetryDataReceive += p => raised.Add(p);
             connection.OnMotionDataReceive += p => raised.Add(p);
+            // As GameViewModel.connectF12021 (carTelemetryData20212022, carMotionData20212022).
+            connection.OnCarTelemetryDataReceive += pad.Effects.carTelemetryData20212022;
+            connection.OnMotionDataReceive += pad.Effects.carMotionTelemetryDataF12021;
             try
             {
                 send(port, telemetry(1347, 2021), motion(1464, 2021, 24 + 22 * 60));
@@ -158,18 +221,23 @@ namespace IXLANO.Tests
                 Assert.Equal(1.5f, m.FieldMotionData[m.PlayerCarIndex].gForceLongitudinal);
                 var w = m.SuspensionPosition;
                 assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                Assert.Equal(Format2021, runs(pad.played(18)));
             }
             finally { connection.DisconnectUDP(); }
         }
 
         [Fact]
-        public void F122TelemetryAndMotionAreRaisedDecoded()
+        public void F122TelemetryAndMotionAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();
             var raised = new BlockingCollection<object>();
+            using var pad = new Pad(GameList.F1_22, Effects.BREAK, Effects.ROAD_RUMBLE, Effects.ACCELERATION_G_FOURCE);
             var connection = new ClsF12022Connection(port);
             connection.OnCarTelemetryDataReceive += p => raised.Add(p);
             connection.OnMotionDataReceive += p => raised.Add(p);
+            // As GameViewModel.connectF12022: F1 22 shares F1 2021's handlers.
+            connection.OnCarTelemetryDataReceive += pad.Effects.carTelemetryData20212022;
+            connection.OnMotionDataReceive += pad.Effects.carMotionTelemetryDataF12021;
             try
             {
                 send(port, telemetry(1347, 2022), motion(1464, 2022, 24 + 22 * 60));
@@ -178,22 +246,26 @@ namespace IXLANO.Tests
                 assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
                 var w = next<Codemasters.F1_2021.MotionPacket>(raised).SuspensionPosition;
                 assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                Assert.Equal(Format2021, runs(pad.played(18)));
             }
             finally { connection.DisconnectUDP(); }
         }
 
         [Fact]
-        public void F123TelemetryMotionAndMotionExAreRaisedDecoded()
+        public void F123TelemetryMotionAndMotionExAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();
             var raised = new BlockingCollection<object>();
+            using var pad = new Pad(GameList.F1_23, Effects.BREAK, Effects.ROAD_RUMBLE, Effects.ACCELERATION_G_FOURCE, Effects.Suspension);
             var connection = new ClsF12023Connection(port);
             connection.OnCarTelemetryDataReceive += (p, p21) => raised.Add((object)p ?? p21);
             connection.OnMotionDataReceive += (p, p21) => raised.Add((object)p ?? p21);
             connection.OnMotionExDataReceive += p => raised.Add(p);
+            joinF12023(connection, pad.Effects);
             try
             {
-                send(port, telemetry(1352, 2023), motion(1349, 2023), motionEx(217, 2023));
+                // The second motion ex doubles every suspension position.
+                send(port, telemetry(1352, 2023), motion(1349, 2023), motionEx(217, 2023), motionEx(217, 2023, 0.2f));
                 var t = next<F1_2023.TelemetryPacket>(raised);
                 var c = t.FieldTelemetryData[t.PlayerCarIndex];
                 assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
@@ -203,18 +275,25 @@ namespace IXLANO.Tests
                 Assert.Equal(F1_2023.PacketType.MotionEx, ex.PacketType);
                 var w = ex.SuspensionPosition;
                 assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                // As in the 2021 format, but F1 23 scales the acceleration too (286 -> 284); the first
+                // motion ex only sets where each wheel stands, the second pulses each wheel by its rise
+                // times 100: FL 30, FR 40, RL 10, RR 20.
+                Assert.Equal(new List<(uint, uint)> { (Pad.full(63), All), (Pad.full(150), FL | RL), (Pad.full(286), All),
+                    (Pad.full(30), FL), (Pad.full(40), FR), (Pad.full(10), RL), (Pad.full(20), RR) }, runs(pad.played(22)));
             }
             finally { connection.DisconnectUDP(); }
         }
 
         [Fact]
-        public void F123TakesThe2021FormatByItsPacketFormatField()
+        public void F123TakesThe2021FormatByItsPacketFormatFieldAndReachesThePad()
         {
             int port = freePort();
             var raised = new BlockingCollection<object>();
+            using var pad = new Pad(GameList.F1_23, Effects.BREAK, Effects.ROAD_RUMBLE, Effects.ACCELERATION_G_FOURCE);
             var connection = new ClsF12023Connection(port);
             connection.OnCarTelemetryDataReceive += (p, p21) => raised.Add((object)p ?? p21);
             connection.OnMotionDataReceive += (p, p21) => raised.Add((object)p ?? p21);
+            joinF12023(connection, pad.Effects);
             try
             {
                 // In these datagrams byte 6 is 0, so only the packet format field points to byte 5.
@@ -224,6 +303,7 @@ namespace IXLANO.Tests
                 assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
                 var w = next<Codemasters.F1_2021.MotionPacket>(raised).SuspensionPosition;
                 assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                Assert.Equal(Format2021, runs(pad.played(18)));
             }
             finally { connection.DisconnectUDP(); }
         }
