@@ -2,8 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using BRIVODOR.Properties;
 using FakePad;
+using IXLANO.Common;
+using IXLANO.Games.Forza;
 using JalreRex;
 using Xunit;
 
@@ -210,6 +215,41 @@ namespace IXLANO.Tests
             Assert.InRange((DateTime.UtcNow - unplugged).TotalMilliseconds, 650, 4000);
             // usbControlConnection(false) checks the port before it drops the pad object.
             Assert.False(pad.CheckIfDevConnected());
+        }
+
+        [Fact]
+        public void ForzaTelemetryReachesThePadAsMotorLevels()
+        {
+            connect();
+            // The game page: GameControlEffects queues on its own pad object, which is never opened; the
+            // dashboard's opened pad plays the library's queue.
+            using var game = new Pad(GameList.FORZA_MOTORSPORT, Effects.RPMS);
+            int port;
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            var forza = new ClsForza(port, "127.0.0.1");
+            // As GameViewModel.telemetryDataForza for Forza Motorsport.
+            forza.OnReceiveDataFromGame += (sender, e) => game.Effects.telemetryDataForza7(e.gameData);
+            try
+            {
+                // A sled datagram: 6000 of 8000 rpm (idle 800) is 255 * 6000 / 8000 = 191 on every motor,
+                // at the slider's 254 190, on the pad's 0..100 scale 74, for 16 ms.
+                byte[] datagram = new byte[232];
+                BitConverter.GetBytes(8000f).CopyTo(datagram, 8);
+                BitConverter.GetBytes(800f).CopyTo(datagram, 12);
+                BitConverter.GetBytes(6000f).CopyTo(datagram, 16);
+                using (var sender = new UdpClient())
+                    sender.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, port));
+
+                Assert.True(fake.WaitFor(c => Enumerable.Range(0, 8).All(m => c.Any(x => x.Text == "M" + m + "0")), 3000));
+                foreach (int motor in Enumerable.Range(0, 8))
+                    Assert.Equal(new[] { "M" + motor + "74", "M" + motor + "0" }, motorCommands(fake.Received, motor).Select(c => c.Text));
+            }
+            finally
+            {
+                forza.DisconnectUDP();
+                forza.Dispose();
+            }
         }
     }
 }
