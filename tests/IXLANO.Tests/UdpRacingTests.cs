@@ -32,12 +32,9 @@ namespace IXLANO.Tests
     /// </summary>
     public class UdpRacingTests
     {
-        /// <summary>
-        /// sendDataToMotors' amplitude for a speed-scaled pulse at the template's full sliders.
-        /// </summary>
-        static uint full(uint speed) => 254 * speed / 255;
+        static uint full(uint level) => Pad.full(level);
 
-        static List<(uint, uint)> pulses(ShmRacingTests.Pad pad)
+        static List<(uint, uint)> pulses(Pad pad)
         {
             return pad.played(1).Select(v => (v.duration, v.amplitude)).Distinct().OrderBy(v => v).ToList();
         }
@@ -101,7 +98,7 @@ namespace IXLANO.Tests
 
             var frames = new BlockingCollection<Frame>();
             int port = freePort();
-            var pad = new ShmRacingTests.Pad(GameList.KARTKRAFT, Effects.SPEED, Effects.BREAK, Effects.RPMS, Effects.ACCELERATION_G_FOURCE);
+            var pad = new Pad(GameList.KARTKRAFT, Effects.SPEED, Effects.BREAK, Effects.RPMS, Effects.ACCELERATION_G_FOURCE);
             var connection = new Clskartkraft(port);
             // As GameViewModel.telemetryDataKartKraft hands each frame to the effects.
             connection.OnReciveDataFromGame += (sender, e) => { pad.Effects.telemetryDataKartKraft(e.gameData); frames.Add(e.gameData); };
@@ -133,7 +130,7 @@ namespace IXLANO.Tests
         {
             var packets = new BlockingCollection<UDPTelemetryData>();
             int port = freePort();
-            var pad = new ShmRacingTests.Pad(GameList.AMS_2, Effects.SPEED, Effects.BREAK, Effects.RPMS);
+            var pad = new Pad(GameList.AMS_2, Effects.SPEED, Effects.BREAK, Effects.RPMS);
             var connection = new ClsAutomobilistaConnection(port);
             // As GameViewModel.telemetryDataAutoPC2PC3 hands each packet to the effects.
             connection.GetDataFromGame += packet => { pad.Effects.telemetryDataAutoPC2PC3(packet); packets.Add(packet); };
@@ -227,7 +224,7 @@ namespace IXLANO.Tests
         {
             var packets = new BlockingCollection<DirtRallGameData>();
             int port = freePort();
-            var pad = new ShmRacingTests.Pad(GameList.DIRT_RALLY_2, Effects.SPEED, Effects.BREAK, Effects.RPMS);
+            var pad = new Pad(GameList.DIRT_RALLY_2, Effects.SPEED, Effects.BREAK, Effects.RPMS);
             var connection = new DirtRallyConnection(port);
             // As GameViewModel.getDataFromGame hands each packet to the effects.
             connection.GetDataFromGame += packet => { pad.Effects.telemetryDirtRally2(packet); packets.Add(packet); };
@@ -294,7 +291,7 @@ namespace IXLANO.Tests
 
             var packets = new BlockingCollection<WRCPacket>();
             int port = freePort();
-            var pad = new ShmRacingTests.Pad(GameList.WRC, Effects.SPEED, Effects.BREAK, Effects.RPMS);
+            var pad = new Pad(GameList.WRC, Effects.SPEED, Effects.BREAK, Effects.RPMS);
             var connection = new WRCConnection(port);
             // As GameViewModel.getWRCDataFromGame hands each packet to the effects.
             connection.GetDataFromGame += packet => { pad.Effects.telemetryDataWRC(packet); packets.Add(packet); };
