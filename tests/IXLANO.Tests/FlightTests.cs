@@ -1,0 +1,359 @@
+using BRIVODOR.Properties;
+using IXLANO.Common;
+using IXLANO.Games.DCS;
+using IXLANO.Games.IL_2_Sturmovik;
+using IXLANO.Games.IL_2_Sturmovik.Events;
+using IXLANO.Games.IL_2_Sturmovik.Motion;
+using IXLANO.Games.IL_2_Sturmovik.State;
+using IXLANO.Games.WarThunder;
+using Microsoft.Win32;
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace IXLANO.Tests
+{
+    /// <summary>
+    /// The flight games: each test plays the game's side itself (datagrams in the game's format,
+    /// its local web API, its install folder) on 127.0.0.1 and in temporary folders.
+    /// </summary>
+    public class FlightTests
+    {
+        static int freePort()
+        {
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+        }
+
+        static void send(int port, params byte[][] datagrams)
+        {
+            using (var client = new UdpClient())
+                foreach (byte[] d in datagrams)
+                    client.Send(d, d.Length, new IPEndPoint(IPAddress.Loopback, port));
+        }
+
+        static T next<T>(BlockingCollection<object> raised)
+        {
+            Assert.True(raised.TryTake(out object item, 5000), "nothing raised");
+            return Assert.IsType<T>(item);
+        }
+
+        static string tempFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ixlano-flight-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void DcsExportDatagramsReachReceiveDCSData()
+        {
+            var raised = new BlockingCollection<object>();
+            var connection = new DCSConnection();
+            connection.connect();
+            connection.receiveDCSData += (sender, e) => raised.Add(e);
+            try
+            {
+                // As the export script formats a frame.
+                send(DCSConnection.port, Encoding.ASCII.GetBytes("IAS=120.500;LG=1.000;FLAPS=0.500;SB=0.250;STALL=19.000;GFORCE=-1.500;WEAPONCOUNT=300;DAMAGE=2;EJECTION=1"));
+                DCSModel frame = next<DCSModel>(raised);
+                Assert.Equal(120.5f, frame.IAS);
+                Assert.Equal(1f, frame.LG);
+                Assert.Equal(0.5f, frame.FLAPS);
+                Assert.Equal(0.25f, frame.SB);
+                Assert.Equal(19f, frame.STALL);
+                Assert.Equal(-1.5f, frame.GFORCE);
+                Assert.Equal(300f, frame.WEAPONCOUNT);
+                Assert.Equal(2f, frame.DAMAGE);
+                Assert.Equal("1", frame.EJECTION);
+            }
+            finally
+            {
+                connection.DisconnectUDP();
+            }
+        }
+
+        static byte[] il2Motion(float accZ)
+        {
+            var bytes = new byte[44];
+            BitConverter.GetBytes(0x494C0100u).CopyTo(bytes, 0);
+            BitConverter.GetBytes(1.5f).CopyTo(bytes, 32); // accX
+            BitConverter.GetBytes(accZ).CopyTo(bytes, 40);
+            return bytes;
+        }
+
+        /// <summary>A telemetry packet: indicators (id, values), then events (type, payload).</summary>
+        static byte[] il2Telemetry((ushort id, float[] values)[] indicators, params (ushort type, byte[] payload)[] events)
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            writer.Write(0x54000101u);
+            writer.Write((ushort)0);
+            writer.Write(1234u);
+            writer.Write((byte)indicators.Length);
+            foreach (var indicator in indicators)
+            {
+                writer.Write(indicator.id);
+                writer.Write((byte)indicator.values.Length);
+                foreach (float value in indicator.values) writer.Write(value);
+            }
+            writer.Write((byte)events.Length);
+            foreach (var gameEvent in events)
+            {
+                writer.Write(gameEvent.type);
+                writer.Write((byte)gameEvent.payload.Length);
+                writer.Write(gameEvent.payload);
+            }
+            byte[] bytes = stream.ToArray();
+            BitConverter.GetBytes((ushort)bytes.Length).CopyTo(bytes, 4);
+            return bytes;
+        }
+
+        static byte[] il2Name(string name)
+        {
+            byte[] ascii = Encoding.ASCII.GetBytes(name);
+            return new[] { (byte)ascii.Length }.Concat(ascii).ToArray();
+        }
+
+        [Fact]
+        public void Il2MotionStateAndEventsReachTheirEventsAndTheVehicleNameSelectsTheSubType()
+        {
+            var raised = new BlockingCollection<object>();
+            int port = freePort();
+            var connection = new IL2Connection(port);
+            connection.MotionDataReceived += raised.Add;
+            connection.StateDataReceived += raised.Add;
+            connection.EventDataReceived += raised.Add;
+            try
+            {
+                send(port, il2Motion(6.5f));
+                Assert.Equal(6.5f, next<MotionData>(raised).accZ);
+
+                send(port, il2Telemetry(
+                    new (ushort, float[])[]
+                    {
+                        (0, new[] { 2400f, 2300f }),          // engine RPM
+                        (1, new[] { 101325f, 100000f }),      // manifold pressure: not kept
+                        (4, new[] { 1f, 0.5f, 0.25f }),       // landing gears
+                        (8, new[] { 0.5f, 19.62f, 0f }),      // acceleration, m/s²
+                        (9, new[] { 12f, 0.08f }),            // stall buffet frequency, amplitude
+                        (10, new[] { 350f }),                 // above ground
+                        (11, new[] { 0.4f }),                 // flaps
+                        (12, new[] { 0.75f }),                // air brake
+                    },
+                    (1, new byte[24]),                        // engine setup: not raised
+                    (0, il2Name("Pz.Kpfw.VI Ausf.H1")),
+                    (9, new byte[] { 0 }),
+                    (7, new byte[24]),
+                    (42, new byte[3])));                      // unknown type: skipped
+
+                StateData state = next<StateData>(raised);
+                Assert.Equal(8, state.length);
+                Assert.Equal(2, state.EngineCount);
+                Assert.Equal(new[] { 2400f, 2300f, 0f, 0f }, state.RPM);
+                Assert.Equal(3, state.LandingGearCount);
+                Assert.Equal(new[] { 1f, 0.5f, 0.25f, 0f }, state.LandingGearPosition);
+                Assert.Equal(2f, state.Gforce, 3);
+                Assert.Equal(0.08f, state.StallBuffetAmplitude);
+                Assert.Equal(350f, state.AboveGroundLevelMetres);
+                Assert.Equal(0.4f, state.FlapsPosition);
+                Assert.Equal(0.75f, state.AirBrakePosition);
+
+                var vehicle = next<AircraftNameEvent>(raised);
+                Assert.Equal("Pz.Kpfw.VI Ausf.H1", vehicle.name);
+                // GameViewModel picks the sub-type the same way: names compared without spaces.
+                var match = IL2Connection.vehiclesNameIl2.FirstOrDefault(name => name.Key.Replace(" ", "").Equals(vehicle.name.Replace(" ", "")));
+                Assert.Equal(1, match.Value);
+                next<GunFiredEvent>(raised);
+                next<HitEvent>(raised);
+                Assert.False(raised.TryTake(out object more, 300), "unexpected " + more);
+            }
+            finally
+            {
+                connection.DisconnectUDP();
+                connection.Dispose();
+            }
+        }
+
+        [Fact]
+        public void WarThunderIndicatorsAndStateArePolledFromTheGamesLocalApi()
+        {
+            // The game serves its API on 127.0.0.1:8111, the address WarThunderConnection polls.
+            using (var game = new HttpListener())
+            {
+                game.Prefixes.Add("http://127.0.0.1:8111/");
+                game.Start();
+                var serving = new Thread(() =>
+                {
+                    try
+                    {
+                        while (game.IsListening)
+                        {
+                            HttpListenerContext request = game.GetContext();
+                            string body = request.Request.Url.AbsolutePath == "/indicators"
+                                ? "{\"valid\": true, \"army\": \"air\", \"type\": \"yak-3\", \"speed\": 97.5, \"weapon1\": 1.0}"
+                                : "{\"valid\": true, \"IAS, km/h\": 410, \"flaps, %\": 20, \"gear, %\": 100, \"throttle 1, %\": 105, \"AoA, deg\": 4.5, \"Ny\": 2.25}";
+                            byte[] bytes = Encoding.UTF8.GetBytes(body);
+                            try
+                            {
+                                request.Response.ContentType = "application/json";
+                                request.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                                request.Response.Close();
+                            }
+                            catch (IOException) { } // the poll gave up waiting (100 ms)
+                        }
+                    }
+                    catch (HttpListenerException) { }
+                    catch (ObjectDisposedException) { }
+                    catch (InvalidOperationException) { }
+                }) { IsBackground = true };
+                serving.Start();
+
+                Indicators indicators = null;
+                State state = null;
+                var connection = new WarThunderConnection();
+                connection.OnReciveIndicatorsDataFromGame += (sender, e) => indicators = (Indicators)e.gameData;
+                connection.OnReciveStateDataFromGame += (sender, e) => state = (State)e.gameData;
+                connection.connect();
+                try
+                {
+                    // The poll runs on a Windows Forms timer: pump messages as the app's UI thread does.
+                    var clock = Stopwatch.StartNew();
+                    while ((indicators == null || state == null) && clock.ElapsedMilliseconds < 10000)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(5);
+                    }
+                }
+                finally
+                {
+                    connection.disconnect();
+                    game.Stop();
+                }
+
+                Assert.NotNull(indicators);
+                Assert.Equal("air", indicators.army);
+                Assert.Equal("yak-3", indicators.type);
+                Assert.Equal(97.5, indicators.speed);
+                Assert.Equal(1.0, indicators.weapon1);
+                Assert.NotNull(state);
+                Assert.True(state.valid);
+                Assert.Equal(410, state.IAS);
+                Assert.Equal(20, state.flaps);
+                Assert.Equal(100, state.gear);
+                Assert.Equal(105, state.throttle);
+                Assert.Equal(4.5, state.AoA);
+                Assert.Equal(2.25, state.Ny);
+            }
+        }
+
+        /// <summary>
+        /// Evaluates a C# expression against the app in a new Mono process (Mono's C# shell) whose
+        /// profile folder is home: Mono reads HOME once, when a process starts. Returns the last
+        /// line it printed.
+        /// </summary>
+        static string runWithProfile(string home, string expression)
+        {
+            var start = new ProcessStartInfo("csharp", $"-r:\"{typeof(InitializeGames).Assembly.Location}\" -e \"System.Console.WriteLine({expression});\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process shell = Process.Start(start))
+            {
+                string output = shell.StandardOutput.ReadToEnd();
+                Assert.True(shell.WaitForExit(60000));
+                return output.Trim().Split('\n').Last().Trim();
+            }
+        }
+
+        [Fact]
+        public void ConfigureDcsInstallsTheExportScriptAndRunsItFromExportLua()
+        {
+            // No user profile can be found through WMI here, so the job falls back to the profile
+            // folder of the account: HOME.
+            string home = tempFolder();
+            try
+            {
+                string scripts = Path.Combine(home, "Saved Games", "DCS", "Scripts");
+                Directory.CreateDirectory(scripts);
+                string exportLua = Path.Combine(scripts, "Export.lua");
+                File.WriteAllText(exportLua, "dofile(lfs.writedir()..[[Scripts\\Other\\Other.lua]])\n");
+
+                Assert.Equal("True", runWithProfile(home, "new IXLANO.Common.InitializeGames().configureGameById(59).Result"));
+
+                string script = File.ReadAllText(Path.Combine(scripts, "IXLANOExport.lua"));
+                Assert.Equal(Resources.export_dcs, script);
+                Assert.Contains("port = " + DCSConnection.port, script);
+                string[] expected =
+                {
+                    "dofile(lfs.writedir()..[[Scripts\\Other\\Other.lua]])",
+                    "local HFSlfs=require('lfs');",
+                    "dofile(HFSlfs.writedir()..'Scripts/IXLANOExport.lua')",
+                };
+                Assert.Equal(expected, File.ReadAllLines(exportLua));
+
+                // On every connect again: nothing is added twice.
+                Assert.Equal("True", runWithProfile(home, "new IXLANO.Common.InitializeGames().initializeDCS()"));
+                Assert.Equal(expected, File.ReadAllLines(exportLua));
+            }
+            finally
+            {
+                Directory.Delete(home, true);
+            }
+        }
+
+        [Fact]
+        public void ConfigureIl2AddsTheMissingDeviceAndAnotherAddressToADeviceOnAnotherPort()
+        {
+            // Mono keeps the registry in files: point it at a temporary folder unless a test already
+            // opened it, then add the game's uninstall entry there.
+            string folder = tempFolder();
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(folder, "registry"));
+            string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\ixlano-test-" + Guid.NewGuid().ToString("N");
+            RegistryKey machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            int savedPort = Settings.Default.gamePortNumber;
+            try
+            {
+                string game = Path.Combine(folder, "IL-2 Sturmovik Battle of Stalingrad");
+                Directory.CreateDirectory(Path.Combine(game, "data"));
+                using (RegistryKey entry = machine.CreateSubKey(uninstall))
+                {
+                    entry.SetValue("DisplayName", "IL-2 Sturmovik: Battle of Stalingrad");
+                    entry.SetValue("InstallLocation", game);
+                }
+                string startup = Path.Combine(game, "data", "startup.cfg");
+                File.WriteAllText(startup, "[KEY = graphics]\r\n\tfullscreen = true\r\n[END]\r\n[KEY = telemetrydevice]\r\n\taddr = \"127.0.0.1\"\r\n\tdecimation = 2\r\n\tenable = true\r\n\tport = 4322\r\n[END]\r\n");
+                Settings.Default.gamePortNumber = 29373;
+
+                Assert.True(new InitializeGames().configureGameById(65).Result);
+
+                string config = File.ReadAllText(startup);
+                Assert.Contains("[KEY = graphics]\r\n\tfullscreen = true\r\n[END]", config);
+                Assert.Contains("\tport = 4322\n\taddr1 = \"127.0.0.1:29373\"\n[END]", config);
+                Assert.Contains("[KEY = motiondevice]\r\n\taddr = \"127.0.0.1\"\r\n\tdecimation = 2\r\n\tenable = true\r\n\tport = 29373\r\n[END]", config);
+
+                // Run again, as on every connect: both devices already send to the port.
+                Assert.True(new InitializeGames().configureGameById(65).Result);
+                Assert.Equal(config, File.ReadAllText(startup));
+            }
+            finally
+            {
+                Settings.Default.gamePortNumber = savedPort;
+                machine.DeleteSubKeyTree(uninstall, false);
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
