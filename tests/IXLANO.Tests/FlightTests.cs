@@ -1,19 +1,29 @@
 using BRIVODOR.Properties;
+using IXLANO.Api;
 using IXLANO.Common;
+using IXLANO.Constants;
+using IXLANO.Games;
 using IXLANO.Games.DCS;
 using IXLANO.Games.IL_2_Sturmovik;
 using IXLANO.Games.IL_2_Sturmovik.Events;
 using IXLANO.Games.IL_2_Sturmovik.Motion;
 using IXLANO.Games.IL_2_Sturmovik.State;
+using IXLANO.Games.MSFS2020;
 using IXLANO.Games.WarThunder;
+using JalreRex;
+using Microsoft.Data.Sqlite;
+using Microsoft.FlightSimulator.SimConnect;
 using Microsoft.Win32;
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -53,31 +63,155 @@ namespace IXLANO.Tests
             return folder;
         }
 
-        [Fact]
-        public void DcsExportDatagramsReachReceiveDCSData()
+        /// <summary>
+        /// GameControlEffects on a database of its own with one game's settings rows for a
+        /// sub-type, every effect off but the given ones, and what it queues on the pad
+        /// (JalreRex_Class's static effects queue, which nothing plays while no pad is open).
+        /// </summary>
+        private sealed class Seat : IDisposable
         {
-            var raised = new BlockingCollection<object>();
-            var connection = new DCSConnection();
-            connection.connect();
-            connection.receiveDCSData += (sender, e) => raised.Add(e);
-            try
+            private readonly string folder = Path.Combine(Path.GetTempPath(), "ixlano-flight-" + Guid.NewGuid().ToString("N"), "IXLANO");
+            private readonly string savedPath = Constant.ApplicationDatabasePath;
+
+            public readonly GameControlEffects Effects = new GameControlEffects();
+
+            public Seat(GameList game, int subType, params Effects[] on)
             {
-                // As the export script formats a frame.
-                send(DCSConnection.port, Encoding.ASCII.GetBytes("IAS=120.500;LG=1.000;FLAPS=0.500;SB=0.250;STALL=19.000;GFORCE=-1.500;WEAPONCOUNT=300;DAMAGE=2;EJECTION=1"));
-                DCSModel frame = next<DCSModel>(raised);
-                Assert.Equal(120.5f, frame.IAS);
-                Assert.Equal(1f, frame.LG);
-                Assert.Equal(0.5f, frame.FLAPS);
-                Assert.Equal(0.25f, frame.SB);
-                Assert.Equal(19f, frame.STALL);
-                Assert.Equal(-1.5f, frame.GFORCE);
-                Assert.Equal(300f, frame.WEAPONCOUNT);
-                Assert.Equal(2f, frame.DAMAGE);
-                Assert.Equal("1", frame.EJECTION);
+                Constant.ApplicationDatabasePath = folder;
+                Log.setLogFile(Path.Combine(folder, Log.folderName));
+                var dataBase = new Database.Database();
+                dataBase.createDatabase();
+                Settings.Default.currentGameId = (int)game;
+                dataBase.getSingleGameSettings((int)game, subType);
+                foreach (int id in Database.Database.gameSettingDetails.Select(x => x.Game_Setting_Id).Distinct().ToList())
+                {
+                    if (!on.Contains((Effects)id))
+                    {
+                        Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, subType));
+                    }
+                }
+                played(0);
             }
-            finally
+
+            /// <summary>
+            /// The vibrations queued so far, waiting up to 3 s for count of them: (motor,
+            /// duration, amplitude).
+            /// </summary>
+            public List<(int motor, uint duration, uint amplitude)> played(int count)
             {
-                connection.DisconnectUDP();
+                var queue = (IList)typeof(JalreRex_Class).GetField("effects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                var result = new List<(int, uint, uint)>();
+                for (int i = 0; i < 300 && (i == 0 || result.Count < count); i++)
+                {
+                    if (i > 0)
+                    {
+                        Thread.Sleep(10);
+                    }
+                    lock (queue)
+                    {
+                        foreach (object effect in queue)
+                        {
+                            foreach (object vibration in (IList)effect.GetType().GetField("vibrations").GetValue(effect))
+                            {
+                                Type type = vibration.GetType();
+                                uint zones = (uint)type.GetField("zones").GetValue(vibration);
+                                result.Add(((int)Math.Log(zones, 2), ((List<uint>)type.GetField("durations").GetValue(vibration))[0], ((List<uint>)type.GetField("amplitudes").GetValue(vibration))[0]));
+                            }
+                        }
+                        queue.Clear();
+                    }
+                }
+                return result;
+            }
+
+            public void Dispose()
+            {
+                Constant.ApplicationDatabasePath = savedPath;
+                Log.setLogFile("");
+                Database.Database.gameSettingDetails = new List<Models.GameControl.GameSettingDetailsModel>();
+                played(0);
+                SqliteConnection.ClearAllPools();
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        /// <summary>The distinct (duration, amplitude) pulses, whatever the motors.</summary>
+        static List<(uint, uint)> pulses(List<(int motor, uint duration, uint amplitude)> queued)
+        {
+            return queued.Select(p => (p.duration, p.amplitude)).Distinct().OrderBy(p => p).ToList();
+        }
+
+        static List<int> motors(List<(int motor, uint duration, uint amplitude)> queued)
+        {
+            return queued.Select(p => p.motor).Distinct().OrderBy(m => m).ToList();
+        }
+
+        /// <summary>Full strength (254 at slider and master 100) scaled by a speed on 0..255.</summary>
+        static uint full(uint speed) => 254 * speed / 255;
+
+        static readonly List<int> seatMotors = new[] { SeatMotors.SeatFR, SeatMotors.SeatFL, SeatMotors.SeatRR, SeatMotors.SeatRL }.Select(m => (int)m).OrderBy(m => m).ToList();
+
+        static readonly List<int> rearMotors = new[] { SeatMotors.SeatRR, SeatMotors.SeatRL }.Select(m => (int)m).OrderBy(m => m).ToList();
+
+        [Fact]
+        public void MsfsFramesReachTheEffects()
+        {
+            using (var seat = new Seat(GameList.MICROSOFT_FLIGHT_SIMULATOR, 0, Effects.G_FORCE))
+            {
+                // As GameViewModel.connectMSFS joins them.
+                var connection = new MSFSConnection();
+                connection.receiveMSFSData += (sender, e) => seat.Effects.telemetryDataMSFS(e);
+                try
+                {
+                    // -4 g in the air: |g| * 25 = 100 on the rear motors.
+                    SimConnect.supplySimObjectData(new MSFSConnection.StructData { NumberOfEngines = 2, AirspeedTrueInKnot = 150, GForce = -4 });
+                    var queued = seat.played(2);
+                    Assert.Equal(new List<(uint, uint)> { (16, full(100)) }, pulses(queued));
+                    Assert.Equal(rearMotors, motors(queued));
+                }
+                finally
+                {
+                    connection.closeConnection();
+                    connection.receiveDataTimer.Enabled = false;
+                    connection.checkExeTimer.Enabled = false;
+                }
+            }
+        }
+
+        [Fact]
+        public void DcsExportDatagramsReachTheEffects()
+        {
+            var raised = new BlockingCollection<DCSModel>();
+            using (var seat = new Seat(GameList.DCS_WORLD, 0, Effects.G_FORCE))
+            {
+                // As GameViewModel.connectDCS joins them.
+                var connection = new DCSConnection();
+                connection.connect();
+                connection.receiveDCSData += (sender, e) => { seat.Effects.telemetryDataDCS(e); raised.Add(e); };
+                try
+                {
+                    // As the export script formats a frame.
+                    send(DCSConnection.port, Encoding.ASCII.GetBytes("IAS=120.500;LG=1.000;FLAPS=0.500;SB=0.250;STALL=12.000;GFORCE=-1.500;WEAPONCOUNT=300;DAMAGE=2;EJECTION=1"));
+                    Assert.True(raised.TryTake(out DCSModel frame, 5000), "nothing raised");
+                    Assert.Equal(120.5f, frame.IAS);
+                    Assert.Equal(1f, frame.LG);
+                    Assert.Equal(0.5f, frame.FLAPS);
+                    Assert.Equal(0.25f, frame.SB);
+                    Assert.Equal(12f, frame.STALL);
+                    Assert.Equal(-1.5f, frame.GFORCE);
+                    Assert.Equal(300f, frame.WEAPONCOUNT);
+                    Assert.Equal(2f, frame.DAMAGE);
+                    Assert.Equal("1", frame.EJECTION);
+
+                    // -1.5 g: 1.5 * 100 / 4 = 37, half as much again on the rear motors (55), for 16 ms.
+                    var queued = seat.played(2);
+                    Assert.Equal(new List<(uint, uint)> { (16, full(55)) }, pulses(queued));
+                    Assert.Equal(rearMotors, motors(queued));
+                }
+                finally
+                {
+                    connection.DisconnectUDP();
+                }
             }
         }
 
@@ -124,62 +258,72 @@ namespace IXLANO.Tests
         }
 
         [Fact]
-        public void Il2MotionStateAndEventsReachTheirEventsAndTheVehicleNameSelectsTheSubType()
+        public void Il2MotionStateAndEventsReachTheEffectsAndTheVehicleNameSelectsTheSubType()
         {
             var raised = new BlockingCollection<object>();
-            int port = freePort();
-            var connection = new IL2Connection(port);
-            connection.MotionDataReceived += raised.Add;
-            connection.StateDataReceived += raised.Add;
-            connection.EventDataReceived += raised.Add;
-            try
+            // IL-2's sub-types: 3 aircraft (index 0), 4 tank (index 1).
+            using (var seat = new Seat(GameList.IL_2_STURMOVIK_BATTLE_OF_STALINGRAD, 3, Effects.ACCELERATION_G_FOURCE, Effects.GUN_FIRE))
             {
-                send(port, il2Motion(6.5f));
-                Assert.Equal(6.5f, next<MotionData>(raised).accZ);
+                // As GameViewModel.connectIL2Sturmovik joins them.
+                int port = freePort();
+                var connection = new IL2Connection(port);
+                connection.MotionDataReceived += data => { seat.Effects.telemetryDataIL2SturmovicMotion(data); raised.Add(data); };
+                connection.StateDataReceived += data => { seat.Effects.telemetryDataIL2SturmovicState(data); raised.Add(data); };
+                connection.EventDataReceived += data => { seat.Effects.telemetryDataIL2SturmovicEvent(data); raised.Add(data); };
+                try
+                {
+                    // Vertical acceleration above 4: a 100 ms pulse at full strength.
+                    send(port, il2Motion(6.5f));
+                    Assert.Equal(6.5f, next<MotionData>(raised).accZ);
+                    Assert.Equal(new List<(uint, uint)> { (100, 254) }, pulses(seat.played(8)));
 
-                send(port, il2Telemetry(
-                    new (ushort, float[])[]
-                    {
-                        (0, new[] { 2400f, 2300f }),          // engine RPM
-                        (1, new[] { 101325f, 100000f }),      // manifold pressure: not kept
-                        (4, new[] { 1f, 0.5f, 0.25f }),       // landing gears
-                        (8, new[] { 0.5f, 19.62f, 0f }),      // acceleration, m/s²
-                        (9, new[] { 12f, 0.08f }),            // stall buffet frequency, amplitude
-                        (10, new[] { 350f }),                 // above ground
-                        (11, new[] { 0.4f }),                 // flaps
-                        (12, new[] { 0.75f }),                // air brake
-                    },
-                    (1, new byte[24]),                        // engine setup: not raised
-                    (0, il2Name("Pz.Kpfw.VI Ausf.H1")),
-                    (9, new byte[] { 0 }),
-                    (7, new byte[24]),
-                    (42, new byte[3])));                      // unknown type: skipped
+                    send(port, il2Telemetry(
+                        new (ushort, float[])[]
+                        {
+                            (0, new[] { 2400f, 2300f }),          // engine RPM
+                            (1, new[] { 101325f, 100000f }),      // manifold pressure: not kept
+                            (4, new[] { 1f, 0.5f, 0.25f }),       // landing gears
+                            (8, new[] { 0.5f, 19.62f, 0f }),      // acceleration, m/s²
+                            (9, new[] { 12f, 0.08f }),            // stall buffet frequency, amplitude
+                            (10, new[] { 350f }),                 // above ground
+                            (11, new[] { 0.4f }),                 // flaps
+                            (12, new[] { 0.75f }),                // air brake
+                        },
+                        (1, new byte[24]),                        // engine setup: not raised
+                        (0, il2Name("Pz.Kpfw.VI Ausf.H1")),
+                        (9, new byte[] { 0 }),
+                        (7, new byte[24]),
+                        (42, new byte[3])));                      // unknown type: skipped
 
-                StateData state = next<StateData>(raised);
-                Assert.Equal(8, state.length);
-                Assert.Equal(2, state.EngineCount);
-                Assert.Equal(new[] { 2400f, 2300f, 0f, 0f }, state.RPM);
-                Assert.Equal(3, state.LandingGearCount);
-                Assert.Equal(new[] { 1f, 0.5f, 0.25f, 0f }, state.LandingGearPosition);
-                Assert.Equal(2f, state.Gforce, 3);
-                Assert.Equal(0.08f, state.StallBuffetAmplitude);
-                Assert.Equal(350f, state.AboveGroundLevelMetres);
-                Assert.Equal(0.4f, state.FlapsPosition);
-                Assert.Equal(0.75f, state.AirBrakePosition);
+                    StateData state = next<StateData>(raised);
+                    Assert.Equal(8, state.length);
+                    Assert.Equal(2, state.EngineCount);
+                    Assert.Equal(new[] { 2400f, 2300f, 0f, 0f }, state.RPM);
+                    Assert.Equal(3, state.LandingGearCount);
+                    Assert.Equal(new[] { 1f, 0.5f, 0.25f, 0f }, state.LandingGearPosition);
+                    Assert.Equal(2f, state.Gforce, 3);
+                    Assert.Equal(0.08f, state.StallBuffetAmplitude);
+                    Assert.Equal(350f, state.AboveGroundLevelMetres);
+                    Assert.Equal(0.4f, state.FlapsPosition);
+                    Assert.Equal(0.75f, state.AirBrakePosition);
 
-                var vehicle = next<AircraftNameEvent>(raised);
-                Assert.Equal("Pz.Kpfw.VI Ausf.H1", vehicle.name);
-                // GameViewModel picks the sub-type the same way: names compared without spaces.
-                var match = IL2Connection.vehiclesNameIl2.FirstOrDefault(name => name.Key.Replace(" ", "").Equals(vehicle.name.Replace(" ", "")));
-                Assert.Equal(1, match.Value);
-                next<GunFiredEvent>(raised);
-                next<HitEvent>(raised);
-                Assert.False(raised.TryTake(out object more, 300), "unexpected " + more);
-            }
-            finally
-            {
-                connection.DisconnectUDP();
-                connection.Dispose();
+                    var vehicle = next<AircraftNameEvent>(raised);
+                    Assert.Equal("Pz.Kpfw.VI Ausf.H1", vehicle.name);
+                    // GameViewModel picks the sub-type index so: names compared without spaces.
+                    var match = IL2Connection.vehiclesNameIl2.FirstOrDefault(name => name.Key.Replace(" ", "").Equals(vehicle.name.Replace(" ", "")));
+                    Assert.Equal(1, match.Value);
+                    next<GunFiredEvent>(raised);
+                    next<HitEvent>(raised);
+                    Assert.False(raised.TryTake(out object more, 300), "unexpected " + more);
+
+                    // Only the gun fire is on among the state's and the events' effects: 1 ms.
+                    Assert.Equal(new List<(uint, uint)> { (1, 254) }, pulses(seat.played(8)));
+                }
+                finally
+                {
+                    connection.DisconnectUDP();
+                    connection.Dispose();
+                }
             }
         }
 
@@ -219,24 +363,32 @@ namespace IXLANO.Tests
 
                 Indicators indicators = null;
                 State state = null;
-                var connection = new WarThunderConnection();
-                connection.OnReciveIndicatorsDataFromGame += (sender, e) => indicators = (Indicators)e.gameData;
-                connection.OnReciveStateDataFromGame += (sender, e) => state = (State)e.gameData;
-                connection.connect();
-                try
+                List<(int motor, uint duration, uint amplitude)> queued;
+                // War Thunder's sub-types: 1 tank, 2 aircraft.
+                using (var seat = new Seat(GameList.WAR_THUNDER, 2, Effects.G_FORCE))
                 {
-                    // The poll runs on a Windows Forms timer: pump messages as the app's UI thread does.
-                    var clock = Stopwatch.StartNew();
-                    while ((indicators == null || state == null) && clock.ElapsedMilliseconds < 10000)
+                    // As GameViewModel.connectWarThunder joins them (the indicators' effects are in
+                    // GameControlEffects.12, not built yet).
+                    var connection = new WarThunderConnection();
+                    connection.OnReciveIndicatorsDataFromGame += (sender, e) => indicators = (Indicators)e.gameData;
+                    connection.OnReciveStateDataFromGame += (sender, e) => { seat.Effects.telemetryDataWarThunderState((State)e.gameData); state = (State)e.gameData; };
+                    connection.connect();
+                    try
                     {
-                        Application.DoEvents();
-                        Thread.Sleep(5);
+                        // The poll runs on a Windows Forms timer: pump messages as the app's UI thread does.
+                        var clock = Stopwatch.StartNew();
+                        while ((indicators == null || state == null) && clock.ElapsedMilliseconds < 10000)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(5);
+                        }
                     }
-                }
-                finally
-                {
-                    connection.disconnect();
-                    game.Stop();
+                    finally
+                    {
+                        connection.disconnect();
+                        game.Stop();
+                    }
+                    queued = seat.played(4);
                 }
 
                 Assert.NotNull(indicators);
@@ -252,6 +404,10 @@ namespace IXLANO.Tests
                 Assert.Equal(105, state.throttle);
                 Assert.Equal(4.5, state.AoA);
                 Assert.Equal(2.25, state.Ny);
+
+                // Ny 2.25: 2.25 * 16 = 36 on the four seat motors, for 16 ms.
+                Assert.Equal(new List<(uint, uint)> { (16, 36) }, pulses(queued));
+                Assert.Equal(seatMotors, motors(queued));
             }
         }
 
@@ -316,19 +472,16 @@ namespace IXLANO.Tests
         [Fact]
         public void ConfigureIl2AddsTheMissingDeviceAndAnotherAddressToADeviceOnAnotherPort()
         {
-            // Mono keeps the registry in files: point it at a temporary folder unless a test already
-            // opened it, then add the game's uninstall entry there.
+            // A game folder made for the test, registered under the Uninstall key (kept in files by
+            // Mono), where getInstalledAppPath finds installed games by display name.
             string folder = tempFolder();
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(folder, "registry"));
-            string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\ixlano-test-" + Guid.NewGuid().ToString("N");
-            RegistryKey machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            string uninstall = Constant.uninstallKey + "\\IXLANO.Tests." + Guid.NewGuid().ToString("N");
             int savedPort = Settings.Default.gamePortNumber;
             try
             {
                 string game = Path.Combine(folder, "IL-2 Sturmovik Battle of Stalingrad");
                 Directory.CreateDirectory(Path.Combine(game, "data"));
-                using (RegistryKey entry = machine.CreateSubKey(uninstall))
+                using (RegistryKey entry = Registry.LocalMachine.CreateSubKey(uninstall))
                 {
                     entry.SetValue("DisplayName", "IL-2 Sturmovik: Battle of Stalingrad");
                     entry.SetValue("InstallLocation", game);
@@ -351,7 +504,7 @@ namespace IXLANO.Tests
             finally
             {
                 Settings.Default.gamePortNumber = savedPort;
-                machine.DeleteSubKeyTree(uninstall, false);
+                Registry.LocalMachine.DeleteSubKeyTree(uninstall, false);
                 Directory.Delete(folder, true);
             }
         }
