@@ -1,8 +1,6 @@
 using BRIVODOR.Properties;
-using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Constants;
-using IXLANO.Games;
 using IXLANO.Games.DCS;
 using IXLANO.Games.IL_2_Sturmovik;
 using IXLANO.Games.IL_2_Sturmovik.Events;
@@ -10,12 +8,9 @@ using IXLANO.Games.IL_2_Sturmovik.Motion;
 using IXLANO.Games.IL_2_Sturmovik.State;
 using IXLANO.Games.MSFS2020;
 using IXLANO.Games.WarThunder;
-using JalreRex;
-using Microsoft.Data.Sqlite;
 using Microsoft.FlightSimulator.SimConnect;
 using Microsoft.Win32;
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,7 +18,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -63,78 +57,6 @@ namespace IXLANO.Tests
             return folder;
         }
 
-        /// <summary>
-        /// GameControlEffects on a database of its own with one game's settings rows for a
-        /// sub-type, every effect off but the given ones, and what it queues on the pad
-        /// (JalreRex_Class's static effects queue, which nothing plays while no pad is open).
-        /// </summary>
-        private sealed class Seat : IDisposable
-        {
-            private readonly string folder = Path.Combine(Path.GetTempPath(), "ixlano-flight-" + Guid.NewGuid().ToString("N"), "IXLANO");
-            private readonly string savedPath = Constant.ApplicationDatabasePath;
-
-            public readonly GameControlEffects Effects = new GameControlEffects();
-
-            public Seat(GameList game, int subType, params Effects[] on)
-            {
-                Constant.ApplicationDatabasePath = folder;
-                Log.setLogFile(Path.Combine(folder, Log.folderName));
-                var dataBase = new Database.Database();
-                dataBase.createDatabase();
-                Settings.Default.currentGameId = (int)game;
-                dataBase.getSingleGameSettings((int)game, subType);
-                foreach (int id in Database.Database.gameSettingDetails.Select(x => x.Game_Setting_Id).Distinct().ToList())
-                {
-                    if (!on.Contains((Effects)id))
-                    {
-                        Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, subType));
-                    }
-                }
-                played(0);
-            }
-
-            /// <summary>
-            /// The vibrations queued so far, waiting up to 3 s for count of them: (motor,
-            /// duration, amplitude).
-            /// </summary>
-            public List<(int motor, uint duration, uint amplitude)> played(int count)
-            {
-                var queue = (IList)typeof(JalreRex_Class).GetField("effects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                var result = new List<(int, uint, uint)>();
-                for (int i = 0; i < 300 && (i == 0 || result.Count < count); i++)
-                {
-                    if (i > 0)
-                    {
-                        Thread.Sleep(10);
-                    }
-                    lock (queue)
-                    {
-                        foreach (object effect in queue)
-                        {
-                            foreach (object vibration in (IList)effect.GetType().GetField("vibrations").GetValue(effect))
-                            {
-                                Type type = vibration.GetType();
-                                uint zones = (uint)type.GetField("zones").GetValue(vibration);
-                                result.Add(((int)Math.Log(zones, 2), ((List<uint>)type.GetField("durations").GetValue(vibration))[0], ((List<uint>)type.GetField("amplitudes").GetValue(vibration))[0]));
-                            }
-                        }
-                        queue.Clear();
-                    }
-                }
-                return result;
-            }
-
-            public void Dispose()
-            {
-                Constant.ApplicationDatabasePath = savedPath;
-                Log.setLogFile("");
-                Database.Database.gameSettingDetails = new List<Models.GameControl.GameSettingDetailsModel>();
-                played(0);
-                SqliteConnection.ClearAllPools();
-                Directory.Delete(Path.GetDirectoryName(folder), true);
-            }
-        }
-
         /// <summary>The distinct (duration, amplitude) pulses, whatever the motors.</summary>
         static List<(uint, uint)> pulses(List<(int motor, uint duration, uint amplitude)> queued)
         {
@@ -146,9 +68,6 @@ namespace IXLANO.Tests
             return queued.Select(p => p.motor).Distinct().OrderBy(m => m).ToList();
         }
 
-        /// <summary>Full strength (254 at slider and master 100) scaled by a speed on 0..255.</summary>
-        static uint full(uint speed) => 254 * speed / 255;
-
         static readonly List<int> seatMotors = new[] { SeatMotors.SeatFR, SeatMotors.SeatFL, SeatMotors.SeatRR, SeatMotors.SeatRL }.Select(m => (int)m).OrderBy(m => m).ToList();
 
         static readonly List<int> rearMotors = new[] { SeatMotors.SeatRR, SeatMotors.SeatRL }.Select(m => (int)m).OrderBy(m => m).ToList();
@@ -156,17 +75,17 @@ namespace IXLANO.Tests
         [Fact]
         public void MsfsFramesReachTheEffects()
         {
-            using (var seat = new Seat(GameList.MICROSOFT_FLIGHT_SIMULATOR, 0, Effects.G_FORCE))
+            using (var pad = new Pad(GameList.MICROSOFT_FLIGHT_SIMULATOR, 0, Effects.G_FORCE))
             {
                 // As GameViewModel.connectMSFS joins them.
                 var connection = new MSFSConnection();
-                connection.receiveMSFSData += (sender, e) => seat.Effects.telemetryDataMSFS(e);
+                connection.receiveMSFSData += (sender, e) => pad.Effects.telemetryDataMSFS(e);
                 try
                 {
                     // -4 g in the air: |g| * 25 = 100 on the rear motors.
                     SimConnect.supplySimObjectData(new MSFSConnection.StructData { NumberOfEngines = 2, AirspeedTrueInKnot = 150, GForce = -4 });
-                    var queued = seat.played(2);
-                    Assert.Equal(new List<(uint, uint)> { (16, full(100)) }, pulses(queued));
+                    var queued = pad.played(2);
+                    Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)) }, pulses(queued));
                     Assert.Equal(rearMotors, motors(queued));
                 }
                 finally
@@ -182,12 +101,12 @@ namespace IXLANO.Tests
         public void DcsExportDatagramsReachTheEffects()
         {
             var raised = new BlockingCollection<DCSModel>();
-            using (var seat = new Seat(GameList.DCS_WORLD, 0, Effects.G_FORCE))
+            using (var pad = new Pad(GameList.DCS_WORLD, 0, Effects.G_FORCE))
             {
                 // As GameViewModel.connectDCS joins them.
                 var connection = new DCSConnection();
                 connection.connect();
-                connection.receiveDCSData += (sender, e) => { seat.Effects.telemetryDataDCS(e); raised.Add(e); };
+                connection.receiveDCSData += (sender, e) => { pad.Effects.telemetryDataDCS(e); raised.Add(e); };
                 try
                 {
                     // As the export script formats a frame.
@@ -204,8 +123,8 @@ namespace IXLANO.Tests
                     Assert.Equal("1", frame.EJECTION);
 
                     // -1.5 g: 1.5 * 100 / 4 = 37, half as much again on the rear motors (55), for 16 ms.
-                    var queued = seat.played(2);
-                    Assert.Equal(new List<(uint, uint)> { (16, full(55)) }, pulses(queued));
+                    var queued = pad.played(2);
+                    Assert.Equal(new List<(uint, uint)> { (16, Pad.full(55)) }, pulses(queued));
                     Assert.Equal(rearMotors, motors(queued));
                 }
                 finally
@@ -262,20 +181,20 @@ namespace IXLANO.Tests
         {
             var raised = new BlockingCollection<object>();
             // IL-2's sub-types: 3 aircraft (index 0), 4 tank (index 1).
-            using (var seat = new Seat(GameList.IL_2_STURMOVIK_BATTLE_OF_STALINGRAD, 3, Effects.ACCELERATION_G_FOURCE, Effects.GUN_FIRE))
+            using (var pad = new Pad(GameList.IL_2_STURMOVIK_BATTLE_OF_STALINGRAD, 3, Effects.ACCELERATION_G_FOURCE, Effects.GUN_FIRE))
             {
                 // As GameViewModel.connectIL2Sturmovik joins them.
                 int port = freePort();
                 var connection = new IL2Connection(port);
-                connection.MotionDataReceived += data => { seat.Effects.telemetryDataIL2SturmovicMotion(data); raised.Add(data); };
-                connection.StateDataReceived += data => { seat.Effects.telemetryDataIL2SturmovicState(data); raised.Add(data); };
-                connection.EventDataReceived += data => { seat.Effects.telemetryDataIL2SturmovicEvent(data); raised.Add(data); };
+                connection.MotionDataReceived += data => { pad.Effects.telemetryDataIL2SturmovicMotion(data); raised.Add(data); };
+                connection.StateDataReceived += data => { pad.Effects.telemetryDataIL2SturmovicState(data); raised.Add(data); };
+                connection.EventDataReceived += data => { pad.Effects.telemetryDataIL2SturmovicEvent(data); raised.Add(data); };
                 try
                 {
                     // Vertical acceleration above 4: a 100 ms pulse at full strength.
                     send(port, il2Motion(6.5f));
                     Assert.Equal(6.5f, next<MotionData>(raised).accZ);
-                    Assert.Equal(new List<(uint, uint)> { (100, 254) }, pulses(seat.played(8)));
+                    Assert.Equal(new List<(uint, uint)> { (100, 254) }, pulses(pad.played(8)));
 
                     send(port, il2Telemetry(
                         new (ushort, float[])[]
@@ -317,7 +236,7 @@ namespace IXLANO.Tests
                     Assert.False(raised.TryTake(out object more, 300), "unexpected " + more);
 
                     // Only the gun fire is on among the state's and the events' effects: 1 ms.
-                    Assert.Equal(new List<(uint, uint)> { (1, 254) }, pulses(seat.played(8)));
+                    Assert.Equal(new List<(uint, uint)> { (1, 254) }, pulses(pad.played(8)));
                 }
                 finally
                 {
@@ -365,13 +284,13 @@ namespace IXLANO.Tests
                 State state = null;
                 List<(int motor, uint duration, uint amplitude)> queued;
                 // War Thunder's sub-types: 1 tank, 2 aircraft.
-                using (var seat = new Seat(GameList.WAR_THUNDER, 2, Effects.G_FORCE))
+                using (var pad = new Pad(GameList.WAR_THUNDER, 2, Effects.G_FORCE))
                 {
                     // As GameViewModel.connectWarThunder joins them (the indicators' effects are in
                     // GameControlEffects.12, not built yet).
                     var connection = new WarThunderConnection();
                     connection.OnReciveIndicatorsDataFromGame += (sender, e) => indicators = (Indicators)e.gameData;
-                    connection.OnReciveStateDataFromGame += (sender, e) => { seat.Effects.telemetryDataWarThunderState((State)e.gameData); state = (State)e.gameData; };
+                    connection.OnReciveStateDataFromGame += (sender, e) => { pad.Effects.telemetryDataWarThunderState((State)e.gameData); state = (State)e.gameData; };
                     connection.connect();
                     try
                     {
@@ -388,7 +307,7 @@ namespace IXLANO.Tests
                         connection.disconnect();
                         game.Stop();
                     }
-                    queued = seat.played(4);
+                    queued = pad.played(4);
                 }
 
                 Assert.NotNull(indicators);

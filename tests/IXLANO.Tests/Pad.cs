@@ -29,19 +29,24 @@ namespace IXLANO.Tests
 
         public readonly GameControlEffects Effects = new GameControlEffects();
 
-        public Pad(GameList game, params Effects[] on)
+        public Pad(GameList game, params Effects[] on) : this(game, 0, on)
+        {
+        }
+
+        /// <summary>The rows of one vehicle sub-type (game_subtype id) of a game that has them.</summary>
+        public Pad(GameList game, int subType, params Effects[] on)
         {
             Constant.ApplicationDatabasePath = folder;
             Log.setLogFile(Path.Combine(folder, Log.folderName));
             var dataBase = new Database.Database();
             dataBase.createDatabase();
             Settings.Default.currentGameId = (int)game;
-            dataBase.getSingleGameSettings((int)game, 0);
+            dataBase.getSingleGameSettings((int)game, subType);
             foreach (int id in Database.Database.gameSettingDetails.Select(x => x.Game_Setting_Id).Distinct().ToList())
             {
                 if (!on.Contains((Effects)id))
                 {
-                    Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, 0));
+                    Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, subType));
                 }
             }
             played(0);
