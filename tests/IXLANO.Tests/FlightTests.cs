@@ -8,6 +8,7 @@ using IXLANO.Games.IL_2_Sturmovik.Motion;
 using IXLANO.Games.IL_2_Sturmovik.State;
 using IXLANO.Games.MSFS2020;
 using IXLANO.Games.WarThunder;
+using IXLANO.Games.XPlane;
 using Microsoft.FlightSimulator.SimConnect;
 using Microsoft.Win32;
 using System;
@@ -75,7 +76,7 @@ namespace IXLANO.Tests
         [Fact]
         public void MsfsFramesReachTheEffects()
         {
-            using (var pad = new Pad(GameList.MICROSOFT_FLIGHT_SIMULATOR, 0, Effects.G_FORCE))
+            using (var pad = new Pad(GameList.MICROSOFT_FLIGHT_SIMULATOR, Effects.G_FORCE))
             {
                 // As GameViewModel.connectMSFS joins them.
                 var connection = new MSFSConnection();
@@ -101,7 +102,7 @@ namespace IXLANO.Tests
         public void DcsExportDatagramsReachTheEffects()
         {
             var raised = new BlockingCollection<DCSModel>();
-            using (var pad = new Pad(GameList.DCS_WORLD, 0, Effects.G_FORCE))
+            using (var pad = new Pad(GameList.DCS_WORLD, Effects.G_FORCE))
             {
                 // As GameViewModel.connectDCS joins them.
                 var connection = new DCSConnection();
@@ -327,6 +328,119 @@ namespace IXLANO.Tests
                 // Ny 2.25: 2.25 * 16 = 36 on the four seat motors, for 16 ms.
                 Assert.Equal(new List<(uint, uint)> { (16, 36) }, pulses(queued));
                 Assert.Equal(seatMotors, motors(queued));
+            }
+        }
+
+        /// <summary>An RREF reply: "RREF," then (id, value) pairs.</summary>
+        static byte[] rrefReply(params (int id, float value)[] values)
+        {
+            var bytes = new List<byte>(Encoding.ASCII.GetBytes("RREF,"));
+            foreach (var (id, value) in values)
+            {
+                bytes.AddRange(BitConverter.GetBytes(id));
+                bytes.AddRange(BitConverter.GetBytes(value));
+            }
+            return bytes.ToArray();
+        }
+
+        /// <summary>
+        /// The RREF requests the sim receives: 413 bytes, "RREF\0", rate, id, the dataref's name.
+        /// </summary>
+        static List<(int rate, int id, string name)> rrefRequests(UdpClient sim, int count, ref IPEndPoint from)
+        {
+            var requests = new List<(int, int, string)>();
+            for (int i = 0; i < count; i++)
+            {
+                byte[] request = sim.Receive(ref from);
+                Assert.Equal(413, request.Length);
+                Assert.Equal("RREF\0", Encoding.ASCII.GetString(request, 0, 5));
+                requests.Add((BitConverter.ToInt32(request, 5), BitConverter.ToInt32(request, 9), Encoding.ASCII.GetString(request, 13, 400).TrimEnd('\0')));
+            }
+            return requests;
+        }
+
+        [Fact]
+        public void XPlaneRrefRepliesReachTheEffects()
+        {
+            string folder = tempFolder();
+            // The simulator's process, which the connection looks for (WMI) every 3 s before it
+            // sends its requests.
+            File.Copy("/bin/sleep", Path.Combine(folder, "X-Plane.exe"));
+            Process xPlane = Process.Start(Path.Combine(folder, "X-Plane.exe"), "60");
+            var raised = new List<(EffectType effect, int index, float value)>();
+            try
+            {
+                using (var pad = new Pad(GameList.X_PLANE_12, Effects.ENGINE))
+                using (var sim = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                using (var simReplies = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                using (var window = new Control())
+                {
+                    sim.Client.ReceiveTimeout = 10000;
+                    IntPtr handle = window.Handle;
+                    // As GameViewModel.connectXPlane joins them; values reach the window's thread.
+                    var connection = new XplaneConnection(window, "127.0.0.1", ((IPEndPoint)sim.Client.LocalEndPoint).Port);
+                    connection.onDataReceived += (subscription, effect) =>
+                    {
+                        pad.Effects.telemetryDataXPlane(effect, subscription);
+                        raised.Add((effect, subscription.ArrayIndex, subscription.Value));
+                    };
+                    void pump(int count)
+                    {
+                        var clock = Stopwatch.StartNew();
+                        while (raised.Count < count && clock.ElapsedMilliseconds < 5000)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(5);
+                        }
+                    }
+                    try
+                    {
+                        // One request a value at rate 100, array datarefs element by element.
+                        IPEndPoint app = null;
+                        var requests = rrefRequests(sim, 88, ref app);
+                        Assert.All(requests, r => Assert.Equal(100, r.rate));
+                        Assert.Equal(Enumerable.Range(1, 88), requests.Select(r => r.id));
+                        Assert.Equal("sim/flightmodel/position/indicated_airspeed", requests[0].name);
+                        int id(string name) => requests.Single(r => r.name == name).id;
+                        int engines = id("sim/aircraft/engine/acf_num_engines");
+                        int n1Second = id("sim/cockpit2/engine/indicators/N1_percent[1]");
+
+                        // The replies go to the requests' source, where the connection also listens
+                        // on a second socket. Linux hands a datagram from the port the requests went
+                        // to over to the sending socket, which is connected to it (Windows to the
+                        // listening one), so the sim answers from another port.
+                        // 150 knots, four engines, the second at 80 % N1: N1 * knots / 100 = 120 on
+                        // the second engine's corner, rear left.
+                        byte[] reply = rrefReply((1, 150f), (engines, 4f), (n1Second, 80f));
+                        simReplies.Send(reply, reply.Length, app);
+                        pump(3);
+                        Assert.Equal(new[] { (EffectType.INDICATED_AIRSPEED, 0, 150f), (EffectType.NUMBER_OF_ENGINES, 0, 4f), (EffectType.ENGINE_N1_PERCENT, 1, 80f) }, raised);
+                        var queued = pad.played(1);
+                        Assert.Equal(new List<(uint, uint)> { (16, Pad.full(120)) }, pulses(queued));
+                        Assert.Equal(new List<int> { (int)SeatMotors.SeatRL }, motors(queued));
+
+                        // Only changed values are passed on.
+                        reply = rrefReply((1, 150f), (engines, 4f), (n1Second, 90f));
+                        simReplies.Send(reply, reply.Length, app);
+                        pump(4);
+                        Assert.Equal((EffectType.ENGINE_N1_PERCENT, 1, 90f), raised.Last());
+                        Assert.Equal(4, raised.Count);
+                    }
+                    finally
+                    {
+                        connection.disconnect(true);
+                    }
+
+                    // Once the sim has answered, disconnecting cancels every request (rate 0).
+                    IPEndPoint from = null;
+                    Assert.All(rrefRequests(sim, 88, ref from), r => Assert.Equal(0, r.rate));
+                }
+            }
+            finally
+            {
+                xPlane.Kill();
+                xPlane.WaitForExit();
+                Directory.Delete(folder, true);
             }
         }
 
