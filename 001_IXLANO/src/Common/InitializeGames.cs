@@ -431,8 +431,6 @@ namespace IXLANO.Common
                 // is returned.
                 if (!string.IsNullOrEmpty(gameDirectory))
                 {
-                    DirectorySecurity securityRules = Directory.GetAccessControl(gameDirectory);
-
                     string gsiPath = Path.Combine(gameDirectory, "csgo", "cfg");
                     Directory.CreateDirectory(gsiPath);
 

@@ -1,5 +1,5 @@
 using System;
-using CoreAudioApi;
+using NAudio.CoreAudioApi;
 using IXLANO.Api;
 using System.Timers;
 
@@ -118,7 +118,7 @@ namespace IXLANO.Games
                 {
                     // The default endpoint is fetched again on every tick, so switching output
                     // devices takes effect at the next tick.
-                    this.Device = Audio_Devices_Enumerator.GetDefaultAudioEndpoint(EDataFlow.eRender, ERole.eMultimedia);
+                    this.Device = Audio_Devices_Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
                     decimal x_level;
                     x_level = 0;
 

@@ -1,0 +1,236 @@
+using BRIVODOR.Properties;
+using GTA;
+using GTA.Math;
+using GTAVTelemetryPlugin;
+using IXLANO.Common;
+using IXLANO.Constants;
+using IXLANO.Games.CounterStrike2;
+using IXLANO.Games.CounterStrike2.Nodes;
+using IXLANO.Games.GTAV;
+using Microsoft.Win32;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace IXLANO.Tests
+{
+    /// <summary>
+    /// Counter-Strike 2 (game-state POSTs to the connector on 127.0.0.1) and GTA V (the plug-in's
+    /// blocks read from the named maps in this process), and their configure jobs against game
+    /// folders made for the test and registered in Mono's file-backed registry.
+    /// </summary>
+    public class OtherGamesTests
+    {
+        static bool waitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++) Thread.Sleep(10);
+            return condition();
+        }
+
+        static int freePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// A game folder in the temp folder, registered under the uninstall key with the display
+        /// name the configure job looks for; the topmost key that did not exist is removed again.
+        /// </summary>
+        sealed class InstalledGame : IDisposable
+        {
+            public readonly string path = Path.Combine(Path.GetTempPath(), "ixlano-game-" + Guid.NewGuid().ToString("N"));
+            readonly string created;
+
+            public InstalledGame(string displayName)
+            {
+                Directory.CreateDirectory(path);
+                string entry = Constant.uninstallKey + @"\IXLANO.Tests." + Guid.NewGuid().ToString("N");
+                created = entry;
+                for (string parent = entry.Substring(0, entry.LastIndexOf('\\')); parent.Length > 0 && Registry.LocalMachine.OpenSubKey(parent) == null; parent = parent.Contains("\\") ? parent.Substring(0, parent.LastIndexOf('\\')) : "") created = parent;
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(entry))
+                {
+                    key.SetValue("DisplayName", displayName);
+                    key.SetValue("InstallLocation", path);
+                }
+            }
+
+            public void Dispose()
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(created);
+                Directory.Delete(path, true);
+            }
+        }
+
+        static string cs2State(int health, int armor, int flashed, int burning, string weaponState, int clip, string roundPhase, string winTeam = null, string roundWins = "")
+        {
+            return "{\"provider\":{\"name\":\"Counter-Strike: Global Offensive\",\"appid\":730},"
+                + "\"map\":{\"name\":\"de_dust2\",\"phase\":\"live\",\"team_ct\":{\"score\":1},\"team_t\":{\"score\":0},\"round_wins\":{" + roundWins + "}},"
+                + "\"round\":{\"phase\":\"" + roundPhase + "\"" + (winTeam == null ? "" : ",\"win_team\":\"" + winTeam + "\"") + "},"
+                + "\"player\":{\"name\":\"test\",\"state\":{\"health\":" + health + ",\"armor\":" + armor + ",\"helmet\":true,\"flashed\":" + flashed + ",\"smoked\":0,\"burning\":" + burning + "},"
+                + "\"weapons\":{\"weapon_0\":{\"name\":\"weapon_knife\",\"type\":\"Knife\",\"state\":\"holstered\"},"
+                + "\"weapon_1\":{\"name\":\"weapon_mp9\",\"type\":\"Submachine Gun\",\"ammo_clip\":" + clip + ",\"ammo_clip_max\":30,\"state\":\"" + weaponState + "\"}}},"
+                + "\"previously\":{\"round\":{\"phase\":\"live\"}}}";
+        }
+
+        [Fact]
+        public void CounterStrike2PostsRaiseTheirGameStates()
+        {
+            int savedPort = CounterStrike2Connector.port;
+            CounterStrike2Connector.port = freePort();
+            var connector = new CounterStrike2Connector();
+            var states = new ConcurrentQueue<GameState>();
+            connector.connect();
+            connector.receiveCs2Data += states.Enqueue;
+            try
+            {
+                string[] posts =
+                {
+                    cs2State(100, 100, 0, 0, "active", 30, "live"),
+                    cs2State(100, 100, 0, 0, "active", 28, "live"),
+                    cs2State(70, 90, 255, 0, "reloading", 28, "live"),
+                    cs2State(40, 90, 0, 120, "active", 30, "live"),
+                    cs2State(0, 0, 0, 0, "holstered", 30, "over", "CT", "\"2\":\"t_win_bomb\",\"1\":\"ct_win_elimination\""),
+                };
+                using (var client = new WebClient())
+                {
+                    foreach (string post in posts)
+                    {
+                        client.UploadString("http://127.0.0.1:" + CounterStrike2Connector.port + "/", "POST", post);
+                    }
+                }
+                Assert.True(waitFor(() => states.Count == posts.Length));
+
+                GameState[] received = states.ToArray();
+                Assert.Equal(new[] { 30, 28, 28, 30, -1 }, received.Select(s => s.Player.Weapons.ActiveWeapon.AmmoClip).ToArray());
+                Assert.Equal(new[] { WeaponState.Active, WeaponState.Active, WeaponState.Reloading, WeaponState.Active, WeaponState.Undefined }, received.Select(s => s.Player.Weapons.ActiveWeapon.State).ToArray());
+                Assert.Equal(WeaponType.SubmachineGun, received[0].Player.Weapons.ActiveWeapon.Type);
+                Assert.Equal("weapon_mp9", received[0].Player.Weapons.ActiveWeapon.Name);
+                Assert.Equal(160u, received[0].Player.Weapons.ActiveWeapon.WeaponDamageWeight);
+                Assert.Equal(new[] { 200, 200, 160, 130, 0 }, received.Select(s => s.Player.State.Health + s.Player.State.Armor).ToArray());
+                Assert.Equal(255, received[2].Player.State.Flashed);
+                Assert.Equal(120, received[3].Player.State.Burning);
+
+                GameState roundOver = received[4];
+                Assert.Equal(RoundPhase.Over, roundOver.Round.Phase);
+                Assert.Equal(RoundWinTeam.CT, roundOver.Round.WinTeam);
+                Assert.Equal(new[] { RoundWinReason.CTWinElimination, RoundWinReason.TWinBomb }, roundOver.Map.RoundWins.RoundWinReasons.ToArray());
+                Assert.Equal(RoundPhase.Live, roundOver.Previously.Round.Phase);
+            }
+            finally
+            {
+                connector.disConnect();
+                CounterStrike2Connector.port = savedPort;
+            }
+        }
+
+        [Fact]
+        public void GtaVPluginBlocksReachTheConnection()
+        {
+            var connection = new GtaVConnection();
+            var player = new List<GTAVPlayerData>();
+            var vehicle = new List<GTAVVehicleData>();
+            connection.connect();
+            connection.receiveGTAVData += data =>
+            {
+                lock (player)
+                {
+                    if (data is GTAVPlayerData p) player.Add(p);
+                    else vehicle.Add((GTAVVehicleData)data);
+                }
+            };
+            GTAVTelemetryClient plugin = new GTAVTelemetryClient();
+            try
+            {
+                // Before the plug-in writes, the blocks are zeros and nothing is raised.
+                Thread.Sleep(100);
+                Assert.Empty(player);
+
+                Ped ped = new Ped { Health = 150, Armor = 20, IsAlive = true, Velocity = new Vector3(2, 0, 0) };
+                ped.CurrentVehicle = new Vehicle { Speed = 25f, CurrentRPM = 0.6f, CurrentGear = 3, Throttle = 0.9f };
+                ped.Weapons.Current = new Weapon { Ammo = 60, AmmoInClip = 9 };
+                Game.Player = new Player { Character = ped, WantedLevel = 2 };
+                plugin.DoTick();
+
+                Assert.True(waitFor(() => { lock (player) return vehicle.Count > 0; }));
+                lock (player)
+                {
+                    GTAVPlayerData p = player.Last();
+                    Assert.Equal(150, p.Health);
+                    Assert.Equal(20, p.Armor);
+                    Assert.Equal(2, p.WantedLevel);
+                    Assert.Equal(9, p.AmmoInClip);
+                    Assert.Equal(1, p.InVehicle);
+                    Assert.Equal(2f, p.VelocityX);
+                    GTAVVehicleData v = vehicle.Last();
+                    Assert.Equal(25f, v.Speed);
+                    Assert.Equal(0.6f, v.CurrentRPM);
+                    Assert.Equal(3, v.CurrentGear);
+                    Assert.Equal(0.9f, v.Throttle);
+                }
+            }
+            finally
+            {
+                connection.disConnect();
+                plugin.Abort();
+                Game.Player = null;
+            }
+        }
+
+        [Fact]
+        public async Task ConfigureCounterStrike2WritesTheConfigNamingTheConnectorPort()
+        {
+            using (var game = new InstalledGame("Counter-Strike 2"))
+            {
+                // A CS2 install has game\csgo\cfg; the job adds the older csgo\cfg.
+                Directory.CreateDirectory(Path.Combine(game.path, "game", "csgo", "cfg"));
+                Assert.True(await new InitializeGames().configureGameById(69));
+
+                foreach (string folder in new[] { Path.Combine(game.path, "csgo", "cfg"), Path.Combine(game.path, "game", "csgo", "cfg") })
+                {
+                    string cfg = File.ReadAllText(Path.Combine(folder, "gamestate_integration_IXLANO.cfg"));
+                    Assert.Equal(Resources.gamestate_integration_IXLANO, cfg);
+                    Assert.Equal("http://127.0.0.1:" + CounterStrike2Connector.port, Regex.Match(cfg, "\"uri\"\\s+\"([^\"]*)\"").Groups[1].Value);
+                    foreach (string data in new[] { "map", "map_round_wins", "round", "player_state", "player_weapons" })
+                    {
+                        Assert.Matches("\"" + data + "\"\\s+\"1\"", cfg);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public async Task ConfigureGta5InstallsThePluginAndKeepsTheHostFiles()
+        {
+            using (var game = new InstalledGame("Grand Theft Auto V"))
+            {
+                string plugin = Path.Combine(game.path, "Scripts", "GTAVTelemetryPlugin.dll");
+                Directory.CreateDirectory(Path.GetDirectoryName(plugin));
+                File.WriteAllText(plugin, "old build");
+                File.WriteAllText(Path.Combine(game.path, "args.txt"), "-player's own");
+
+                Assert.True(await new InitializeGames().configureGameById(70));
+
+                // The plug-in is the one built from 003, replaced on every run.
+                Assert.Equal(File.ReadAllBytes(typeof(GTAVTelemetryClient).Assembly.Location), File.ReadAllBytes(plugin));
+                foreach (string file in new[] { "ScriptHookV.dll", "xinput1_4.dll", "dinput8.dll", "ScriptHookVDotNet3.dll", "ScriptHookVDotNet.asi", "ScriptHookVDotNet.ini" })
+                {
+                    Assert.True(File.Exists(Path.Combine(game.path, file)), file);
+                }
+                Assert.Equal("-player's own", File.ReadAllText(Path.Combine(game.path, "args.txt")));
+            }
+        }
+    }
+}
