@@ -2,13 +2,19 @@ using BRIVODOR.Properties;
 using GTA;
 using GTA.Math;
 using GTAVTelemetryPlugin;
+using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Constants;
+using IXLANO.Games;
 using IXLANO.Games.CounterStrike2;
+using IXLANO.Games.CounterStrike2.Events;
 using IXLANO.Games.CounterStrike2.Nodes;
 using IXLANO.Games.GTAV;
+using JalreRex;
+using Microsoft.Data.Sqlite;
 using Microsoft.Win32;
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +40,87 @@ namespace IXLANO.Tests
         {
             for (int i = 0; i < 300 && !condition(); i++) Thread.Sleep(10);
             return condition();
+        }
+
+        /// <summary>
+        /// At slider 100 and master 100 sendDataToMotors' base amplitude is 254; speed-scaled
+        /// effects give 254 * speed / 255.
+        /// </summary>
+        static uint full(uint speed) => 254 * speed / 255;
+
+        /// <summary>
+        /// GameControlEffects on a database of its own with one game's settings rows, every effect
+        /// off but the given ones, and the pulses it queues on the pad (JalreRex_Class's static
+        /// effects queue, which nothing plays while no pad is open).
+        /// </summary>
+        sealed class Pad : IDisposable
+        {
+            readonly string folder = Path.Combine(Path.GetTempPath(), "ixlano-other-" + Guid.NewGuid().ToString("N"), "IXLANO");
+            readonly string savedPath = Constant.ApplicationDatabasePath;
+            readonly HashSet<(uint, uint)> seen = new HashSet<(uint, uint)>();
+
+            public readonly GameControlEffects Effects = new GameControlEffects();
+
+            public Pad(GameList game, params Effects[] on)
+            {
+                Constant.ApplicationDatabasePath = folder;
+                Log.setLogFile(Path.Combine(folder, Log.folderName));
+                var dataBase = new Database.Database();
+                dataBase.createDatabase();
+                Settings.Default.currentGameId = (int)game;
+                dataBase.getSingleGameSettings((int)game, 0);
+                foreach (int id in Database.Database.gameSettingDetails.Select(x => x.Game_Setting_Id).Distinct().ToList())
+                {
+                    if (!on.Contains((Effects)id))
+                    {
+                        Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, 0));
+                    }
+                }
+                take();
+            }
+
+            void take()
+            {
+                var queue = (IList)typeof(JalreRex_Class).GetField("effects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                lock (queue)
+                {
+                    foreach (object effect in queue)
+                    {
+                        foreach (object vibration in (IList)effect.GetType().GetField("vibrations").GetValue(effect))
+                        {
+                            Type type = vibration.GetType();
+                            seen.Add((((List<uint>)type.GetField("durations").GetValue(vibration))[0], ((List<uint>)type.GetField("amplitudes").GetValue(vibration))[0]));
+                        }
+                    }
+                    queue.Clear();
+                }
+            }
+
+            /// <summary>
+            /// The distinct (duration, amplitude) pulses queued since the last call, sorted; waits
+            /// a moment for late ones.
+            /// </summary>
+            public (uint, uint)[] pulses()
+            {
+                for (int i = 0; i < 30; i++)
+                {
+                    Thread.Sleep(10);
+                    take();
+                }
+                var result = seen.OrderBy(p => p).ToArray();
+                seen.Clear();
+                return result;
+            }
+
+            public void Dispose()
+            {
+                Constant.ApplicationDatabasePath = savedPath;
+                Log.setLogFile("");
+                Database.Database.gameSettingDetails = new List<Models.GameControl.GameSettingDetailsModel>();
+                take();
+                SqliteConnection.ClearAllPools();
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
         }
 
         static int freePort()
@@ -86,53 +173,56 @@ namespace IXLANO.Tests
         }
 
         [Fact]
-        public void CounterStrike2PostsRaiseTheirGameStates()
+        public void CounterStrike2PostsReachTheEffects()
         {
-            int savedPort = CounterStrike2Connector.port;
-            CounterStrike2Connector.port = freePort();
-            var connector = new CounterStrike2Connector();
-            var states = new ConcurrentQueue<GameState>();
-            connector.connect();
-            connector.receiveCs2Data += states.Enqueue;
-            try
+            using (var pad = new Pad(GameList.COUNTER_STRIKE_2, Effects.WEAPON_FIRE, Effects.RECEIVE_DAMAGE, Effects.FLASHED, Effects.BURNING))
             {
-                string[] posts =
+                int savedPort = CounterStrike2Connector.port;
+                CounterStrike2Connector.port = freePort();
+                var connector = new CounterStrike2Connector();
+                var states = new ConcurrentQueue<GameState>();
+                connector.connect();
+                // As the game page joins them.
+                connector.receiveCs2Data += pad.Effects.telemetryCounterStrike2;
+                connector.receiveCs2Data += states.Enqueue;
+                try
                 {
-                    cs2State(100, 100, 0, 0, "active", 30, "live"),
-                    cs2State(100, 100, 0, 0, "active", 28, "live"),
-                    cs2State(70, 90, 255, 0, "reloading", 28, "live"),
-                    cs2State(40, 90, 0, 120, "active", 30, "live"),
-                    cs2State(0, 0, 0, 0, "holstered", 30, "over", "CT", "\"2\":\"t_win_bomb\",\"1\":\"ct_win_elimination\""),
-                };
-                using (var client = new WebClient())
-                {
-                    foreach (string post in posts)
+                    string[] posts =
                     {
-                        client.UploadString("http://127.0.0.1:" + CounterStrike2Connector.port + "/", "POST", post);
+                        cs2State(100, 100, 0, 0, "active", 30, "live"),
+                        // Two shots: 60 ms at the SMG's weight, 160.
+                        cs2State(100, 100, 0, 0, "active", 28, "live"),
+                        // 40 of health and armor lost: 255 * 40 / 100 * 2 = 204; flashed: 255.
+                        cs2State(70, 90, 255, 0, "reloading", 28, "live"),
+                        // 30 lost: 153; burning: 120.
+                        cs2State(40, 90, 0, 120, "active", 30, "live"),
+                        cs2State(40, 90, 0, 0, "holstered", 30, "over", "CT", "\"2\":\"t_win_bomb\",\"1\":\"ct_win_elimination\""),
+                    };
+                    using (var client = new WebClient())
+                    {
+                        foreach (string post in posts)
+                        {
+                            client.UploadString("http://127.0.0.1:" + CounterStrike2Connector.port + "/", "POST", post);
+                        }
                     }
+                    Assert.True(waitFor(() => states.Count == posts.Length));
+
+                    Assert.Equal(new[] { (60u, full(120)), (60u, full(153)), (60u, full(160)), (60u, full(204)), (60u, full(255)) }, pad.pulses());
+
+                    GameState roundOver = states.Last();
+                    Assert.Equal(WeaponType.Undefined, roundOver.Player.Weapons.ActiveWeapon.Type);
+                    Assert.Equal(-1, roundOver.Player.Weapons.ActiveWeapon.AmmoClip);
+                    Assert.Equal(RoundPhase.Over, roundOver.Round.Phase);
+                    var roundEnd = new RoundEndEventArgs(roundOver);
+                    Assert.Equal(RoundWinTeam.CT, roundEnd.Winner);
+                    Assert.Equal(RoundWinReason.TWinBomb, roundEnd.Reason);
+                    Assert.Equal(RoundPhase.Live, new RoundPhaseChangedEventArgs(roundOver).PreviousPhase);
                 }
-                Assert.True(waitFor(() => states.Count == posts.Length));
-
-                GameState[] received = states.ToArray();
-                Assert.Equal(new[] { 30, 28, 28, 30, -1 }, received.Select(s => s.Player.Weapons.ActiveWeapon.AmmoClip).ToArray());
-                Assert.Equal(new[] { WeaponState.Active, WeaponState.Active, WeaponState.Reloading, WeaponState.Active, WeaponState.Undefined }, received.Select(s => s.Player.Weapons.ActiveWeapon.State).ToArray());
-                Assert.Equal(WeaponType.SubmachineGun, received[0].Player.Weapons.ActiveWeapon.Type);
-                Assert.Equal("weapon_mp9", received[0].Player.Weapons.ActiveWeapon.Name);
-                Assert.Equal(160u, received[0].Player.Weapons.ActiveWeapon.WeaponDamageWeight);
-                Assert.Equal(new[] { 200, 200, 160, 130, 0 }, received.Select(s => s.Player.State.Health + s.Player.State.Armor).ToArray());
-                Assert.Equal(255, received[2].Player.State.Flashed);
-                Assert.Equal(120, received[3].Player.State.Burning);
-
-                GameState roundOver = received[4];
-                Assert.Equal(RoundPhase.Over, roundOver.Round.Phase);
-                Assert.Equal(RoundWinTeam.CT, roundOver.Round.WinTeam);
-                Assert.Equal(new[] { RoundWinReason.CTWinElimination, RoundWinReason.TWinBomb }, roundOver.Map.RoundWins.RoundWinReasons.ToArray());
-                Assert.Equal(RoundPhase.Live, roundOver.Previously.Round.Phase);
-            }
-            finally
-            {
-                connector.disConnect();
-                CounterStrike2Connector.port = savedPort;
+                finally
+                {
+                    connector.disConnect();
+                    CounterStrike2Connector.port = savedPort;
+                }
             }
         }
 
