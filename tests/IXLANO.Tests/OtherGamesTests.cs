@@ -2,26 +2,20 @@ using BRIVODOR.Properties;
 using GTA;
 using GTA.Math;
 using GTAVTelemetryPlugin;
-using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Constants;
-using IXLANO.Games;
 using IXLANO.Games.CounterStrike2;
 using IXLANO.Games.CounterStrike2.Events;
 using IXLANO.Games.CounterStrike2.Nodes;
 using IXLANO.Games.GTAV;
-using JalreRex;
-using Microsoft.Data.Sqlite;
 using Microsoft.Win32;
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -42,85 +36,10 @@ namespace IXLANO.Tests
             return condition();
         }
 
-        /// <summary>
-        /// At slider 100 and master 100 sendDataToMotors' base amplitude is 254; speed-scaled
-        /// effects give 254 * speed / 255.
-        /// </summary>
-        static uint full(uint speed) => 254 * speed / 255;
-
-        /// <summary>
-        /// GameControlEffects on a database of its own with one game's settings rows, every effect
-        /// off but the given ones, and the pulses it queues on the pad (JalreRex_Class's static
-        /// effects queue, which nothing plays while no pad is open).
-        /// </summary>
-        sealed class Pad : IDisposable
+        /// <summary>The distinct (duration, amplitude) pulses, whatever the motors.</summary>
+        static (uint, uint)[] pulses(List<(int motor, uint duration, uint amplitude)> queued)
         {
-            readonly string folder = Path.Combine(Path.GetTempPath(), "ixlano-other-" + Guid.NewGuid().ToString("N"), "IXLANO");
-            readonly string savedPath = Constant.ApplicationDatabasePath;
-            readonly HashSet<(uint, uint)> seen = new HashSet<(uint, uint)>();
-
-            public readonly GameControlEffects Effects = new GameControlEffects();
-
-            public Pad(GameList game, params Effects[] on)
-            {
-                Constant.ApplicationDatabasePath = folder;
-                Log.setLogFile(Path.Combine(folder, Log.folderName));
-                var dataBase = new Database.Database();
-                dataBase.createDatabase();
-                Settings.Default.currentGameId = (int)game;
-                dataBase.getSingleGameSettings((int)game, 0);
-                foreach (int id in Database.Database.gameSettingDetails.Select(x => x.Game_Setting_Id).Distinct().ToList())
-                {
-                    if (!on.Contains((Effects)id))
-                    {
-                        Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, 0));
-                    }
-                }
-                take();
-            }
-
-            void take()
-            {
-                var queue = (IList)typeof(JalreRex_Class).GetField("effects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                lock (queue)
-                {
-                    foreach (object effect in queue)
-                    {
-                        foreach (object vibration in (IList)effect.GetType().GetField("vibrations").GetValue(effect))
-                        {
-                            Type type = vibration.GetType();
-                            seen.Add((((List<uint>)type.GetField("durations").GetValue(vibration))[0], ((List<uint>)type.GetField("amplitudes").GetValue(vibration))[0]));
-                        }
-                    }
-                    queue.Clear();
-                }
-            }
-
-            /// <summary>
-            /// The distinct (duration, amplitude) pulses queued since the last call, sorted; waits
-            /// a moment for late ones.
-            /// </summary>
-            public (uint, uint)[] pulses()
-            {
-                for (int i = 0; i < 30; i++)
-                {
-                    Thread.Sleep(10);
-                    take();
-                }
-                var result = seen.OrderBy(p => p).ToArray();
-                seen.Clear();
-                return result;
-            }
-
-            public void Dispose()
-            {
-                Constant.ApplicationDatabasePath = savedPath;
-                Log.setLogFile("");
-                Database.Database.gameSettingDetails = new List<Models.GameControl.GameSettingDetailsModel>();
-                take();
-                SqliteConnection.ClearAllPools();
-                Directory.Delete(Path.GetDirectoryName(folder), true);
-            }
+            return queued.Select(p => (p.duration, p.amplitude)).Distinct().OrderBy(p => p).ToArray();
         }
 
         static int freePort()
@@ -207,7 +126,7 @@ namespace IXLANO.Tests
                     }
                     Assert.True(waitFor(() => states.Count == posts.Length));
 
-                    Assert.Equal(new[] { (60u, full(120)), (60u, full(153)), (60u, full(160)), (60u, full(204)), (60u, full(255)) }, pad.pulses());
+                    Assert.Equal(new[] { (60u, Pad.full(120)), (60u, Pad.full(153)), (60u, Pad.full(160)), (60u, Pad.full(204)), (60u, Pad.full(255)) }, pulses(pad.played(0)));
 
                     GameState roundOver = states.Last();
                     Assert.Equal(WeaponType.Undefined, roundOver.Player.Weapons.ActiveWeapon.Type);
