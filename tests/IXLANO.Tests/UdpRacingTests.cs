@@ -178,16 +178,18 @@ namespace IXLANO.Tests
         {
             var packets = new BlockingCollection<BeamNGTelemetryPacket>();
             int port = freePort();
+            var pad = new Pad(GameList.BEAMNG_DRIVE, Effects.SPEED, Effects.BREAK, Effects.RPMS);
             var connection = new BeamNgDriveConnection("127.0.0.1", port);
             try
             {
                 // A datagram before GameViewModel subscribes must not stop receiving.
                 send(port, new byte[1228]);
                 System.Threading.Thread.Sleep(200);
-                connection.receiveBeamNgData += packets.Add;
+                // As GameViewModel.receiveBeamNgData hands each packet to the effects.
+                connection.receiveBeamNgData += packet => { pad.Effects.beamNgDriveTelemetry(packet); packets.Add(packet); };
 
                 byte[] datagram = new byte[1228];
-                put(datagram, 0, 20f);                  // speed
+                put(datagram, 0, 20.5f);                // speed
                 put(datagram, 4, 3000f);                // rpm
                 put(datagram, 8, 7000f);                // max_rpm
                 put(datagram, 12, 3);                   // gear
@@ -201,7 +203,7 @@ namespace IXLANO.Tests
                 send(port, datagram);
 
                 Assert.True(packets.TryTake(out BeamNGTelemetryPacket packet, 5000));
-                Assert.Equal(20f, packet.speed);
+                Assert.Equal(20.5f, packet.speed);
                 Assert.Equal(3000f, packet.rpm);
                 Assert.Equal(7000f, packet.max_rpm);
                 Assert.Equal(3, packet.gear);
@@ -212,10 +214,13 @@ namespace IXLANO.Tests
                 Assert.Equal(10, packet.wheel_contactMaterial_fl);
                 Assert.Equal(19, packet.wheel_contactMaterial_rr);
                 Assert.False(packets.TryTake(out _, 300));
+                // 20.5 m/s is 73 km/h, 3000 of 7000 rpm is 109, brake 0.25 is 63.
+                Assert.Equal(new List<(uint, uint)> { (16, full(63)), (16, full(73)), (16, full(109)) }, pulses(pad));
             }
             finally
             {
                 connection.disConnect();
+                pad.Dispose();
             }
         }
 
