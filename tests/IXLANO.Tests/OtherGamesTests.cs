@@ -146,55 +146,60 @@ namespace IXLANO.Tests
         }
 
         [Fact]
-        public void GtaVPluginBlocksReachTheConnection()
+        public void GtaVPluginBlocksReachTheEffects()
         {
-            var connection = new GtaVConnection();
-            var player = new List<GTAVPlayerData>();
-            var vehicle = new List<GTAVVehicleData>();
-            connection.connect();
-            connection.receiveGTAVData += data =>
+            using (var pad = new Pad(GameList.GTA_5, Effects.WEAPON_FIRE, Effects.WANTED, Effects.SPEED, Effects.RPMS, Effects.GEAR_SHIFT))
             {
-                lock (player)
+                var connection = new GtaVConnection();
+                connection.connect();
+                // As the game page joins them.
+                connection.receiveGTAVData += data =>
                 {
-                    if (data is GTAVPlayerData p) player.Add(p);
-                    else vehicle.Add((GTAVVehicleData)data);
-                }
-            };
-            GTAVTelemetryClient plugin = new GTAVTelemetryClient();
-            try
-            {
-                // Before the plug-in writes, the blocks are zeros and nothing is raised.
-                Thread.Sleep(100);
-                Assert.Empty(player);
-
-                Ped ped = new Ped { Health = 150, Armor = 20, IsAlive = true, Velocity = new Vector3(2, 0, 0) };
-                ped.CurrentVehicle = new Vehicle { Speed = 25f, CurrentRPM = 0.6f, CurrentGear = 3, Throttle = 0.9f };
-                ped.Weapons.Current = new Weapon { Ammo = 60, AmmoInClip = 9 };
-                Game.Player = new Player { Character = ped, WantedLevel = 2 };
-                plugin.DoTick();
-
-                Assert.True(waitFor(() => { lock (player) return vehicle.Count > 0; }));
-                lock (player)
+                    if (data is GTAVPlayerData)
+                    {
+                        pad.Effects.telemetryGTA5Player((GTAVPlayerData)data);
+                    }
+                    else if (data is GTAVVehicleData)
+                    {
+                        pad.Effects.telemetryGTA5Vehicle((GTAVVehicleData)data);
+                    }
+                };
+                GTAVTelemetryClient plugin = new GTAVTelemetryClient();
+                try
                 {
-                    GTAVPlayerData p = player.Last();
-                    Assert.Equal(150, p.Health);
-                    Assert.Equal(20, p.Armor);
-                    Assert.Equal(2, p.WantedLevel);
-                    Assert.Equal(9, p.AmmoInClip);
-                    Assert.Equal(1, p.InVehicle);
-                    Assert.Equal(2f, p.VelocityX);
-                    GTAVVehicleData v = vehicle.Last();
-                    Assert.Equal(25f, v.Speed);
-                    Assert.Equal(0.6f, v.CurrentRPM);
-                    Assert.Equal(3, v.CurrentGear);
-                    Assert.Equal(0.9f, v.Throttle);
+                    // Until the plug-in writes, the blocks are zeros and nothing is raised.
+                    Thread.Sleep(100);
+                    Assert.Empty(pad.played(0));
+
+                    Ped ped = new Ped { Health = 150, Armor = 20, IsAlive = true };
+                    ped.CurrentVehicle = new Vehicle { Speed = 25f, CurrentRPM = 0.6f, CurrentGear = 3 };
+                    ped.Weapons.Current = new Weapon { Ammo = 60, AmmoInClip = 9 };
+                    Game.Player = new Player { Character = ped, WantedLevel = 2 };
+                    plugin.DoTick();
+                    // On every read: speed 25 * 3.6 = 90, RPM 0.6 * 255 = 153; the first gear seen:
+                    // 30 ms at 255; two stars: a burst of 156, then 176 230 ms later.
+                    var queued = new List<(int, uint, uint)>();
+                    waitFor(() => { queued.AddRange(pad.played(0)); return pulses(queued).Length >= 5; });
+                    Assert.Equal(new[] { (1u, Pad.full(90)), (1u, Pad.full(153)), (1u, Pad.full(156)), (1u, Pad.full(176)), (30u, Pad.full(255)) }, pulses(queued));
+
+                    // Out of the car, one shot: 60 ms at 255; then nothing, the car's effects
+                    // waiting for the player to get back in.
+                    ped.CurrentVehicle = null;
+                    ped.Weapons.Current.AmmoInClip = 8;
+                    plugin.DoTick();
+                    queued.Clear();
+                    Assert.True(waitFor(() => { queued.AddRange(pad.played(0)); return pulses(queued).Contains((60u, Pad.full(255))); }));
+                    Thread.Sleep(100);
+                    pad.played(0);
+                    Thread.Sleep(200);
+                    Assert.Empty(pad.played(0));
                 }
-            }
-            finally
-            {
-                connection.disConnect();
-                plugin.Abort();
-                Game.Player = null;
+                finally
+                {
+                    connection.disConnect();
+                    plugin.Abort();
+                    Game.Player = null;
+                }
             }
         }
 
