@@ -148,6 +148,48 @@ namespace IXLANO.Tests
             connection.OnMotionExDataReceive += effects.motionExtraTelemetryDataF12023;
         }
 
+        /// <summary>
+        /// As GameViewModel.connectF12024 joins the F1 24 connection to the effects (its handlers
+        /// inlined): motion goes through F1 23's motionTelemetryDataF12023.
+        /// </summary>
+        static void joinF12024(ClsF12024Connection connection, GameControlEffects effects)
+        {
+            connection.OnCarTelemetryDataReceive += (packet, packet21) =>
+            {
+                if (packet != null) effects.carTelemetryF12024(packet);
+                else effects.carTelemetryData20212022(packet21);
+            };
+            connection.OnMotionDataReceive += (packet, packet21) =>
+            {
+                if (packet != null) effects.carMotionTelemetryDataF12023(packet);
+                else effects.carMotionTelemetryDataF12021(packet21);
+            };
+            connection.OnMotionExDataReceive += (packet, packet23) =>
+            {
+                if (packet != null) effects.motionExtraTelemetryDataF12024(packet);
+                else effects.motionExtraTelemetryDataF12023(packet23);
+            };
+        }
+
+        /// <summary>As GameViewModel.connectF12025 joins the F1 25 connection to the effects (its handlers inlined).</summary>
+        static void joinF12025(ClsF12025Connection connection, GameControlEffects effects)
+        {
+            connection.OnCarTelemetryDataReceive += packet =>
+            {
+                if (packet != null) effects.carTelemetryF12025(packet);
+            };
+            connection.OnMotionExDataReceive += (packet, packet24, packet23) =>
+            {
+                if (packet != null) effects.motionExTelemetryF12025(packet);
+                else if (packet24 != null) effects.motionExtraTelemetryDataF12024(packet24);
+                else if (packet23 != null) effects.motionExtraTelemetryDataF12023(packet23);
+            };
+            connection.OnMotionDataReceive += packet =>
+            {
+                if (packet != null) effects.motionTelemetryF12025(packet);
+            };
+        }
+
         static void assertTelemetry(byte playerCarIndex, ushort speedKph, float speedMph, float throttle, float brake, sbyte gear,
             ushort engineRpm, byte revLights, Enum surfaceFrontLeft, Enum surfaceRearLeft, Enum packetType)
         {
@@ -164,9 +206,9 @@ namespace IXLANO.Tests
             Assert.Equal("CarTelemetry", packetType.ToString());
         }
 
-        static void assertWheels(float rearLeft, float rearRight, float frontLeft, float frontRight)
+        static void assertWheels(float rearLeft, float rearRight, float frontLeft, float frontRight, float step = 0.1f)
         {
-            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 0.4f }, new[] { rearLeft, rearRight, frontLeft, frontRight });
+            Assert.Equal(new[] { step, step * 2, step * 3, step * 4 }, new[] { rearLeft, rearRight, frontLeft, frontRight });
         }
 
         [Fact]
@@ -309,17 +351,20 @@ namespace IXLANO.Tests
         }
 
         [Fact]
-        public void F124TelemetryMotionAndMotionExAreRaisedDecoded()
+        public void F124TelemetryMotionAndMotionExAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();
             var raised = new BlockingCollection<object>();
+            using var pad = new Pad(GameList.F1_24, Effects.BREAK, Effects.ROAD_RUMBLE, Effects.ACCELERATION_G_FOURCE, Effects.Suspension);
             var connection = new ClsF12024Connection(port);
             connection.OnCarTelemetryDataReceive += (p, p21) => raised.Add((object)p ?? p21);
             connection.OnMotionDataReceive += (p, p21) => raised.Add((object)p ?? p21);
             connection.OnMotionExDataReceive += (p, p23) => raised.Add((object)p ?? p23);
+            joinF12024(connection, pad.Effects);
             try
             {
-                send(port, telemetry(1352, 2024), motion(1349, 2024), motionEx(237, 2024), telemetry(1347, 2021));
+                // The second motion ex doubles every suspension position.
+                send(port, telemetry(1352, 2024), motion(1349, 2024), motionEx(237, 2024), motionEx(237, 2024, 0.2f), telemetry(1347, 2021));
                 var t = next<F1_2024.TelemetryPacket>(raised);
                 var c = t.FieldTelemetryData[t.PlayerCarIndex];
                 assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
@@ -329,25 +374,34 @@ namespace IXLANO.Tests
                 Assert.Equal(F1_2024.PacketType.MotionEx, ex.PacketType);
                 var w = ex.SuspensionPosition;
                 assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                next<F1_2024.MotionEx>(raised);
                 var t21 = next<Codemasters.F1_2021.TelemetryPacket>(raised);
                 var c21 = t21.FieldTelemetryData[t21.PlayerCarIndex];
                 assertTelemetry(t21.PlayerCarIndex, c21.SpeedKph, c21.SpeedMph, c21.Throttle, c21.Brake, c21.Gear, c21.EngineRpm, c21.RevLightsPercentage, c21.SurfaceType_FrontLeft, c21.SurfaceType_RearLeft, t21.PacketType);
+                // As F1 23 (F1 24 shares its motion handler); the 2021-format telemetry then goes
+                // through F1 2021's handler: brake and rumble again.
+                Assert.Equal(new List<(uint, uint)> { (Pad.full(63), All), (Pad.full(150), FL | RL), (Pad.full(286), All),
+                    (Pad.full(30), FL), (Pad.full(40), FR), (Pad.full(10), RL), (Pad.full(20), RR),
+                    (Pad.full(63), All), (Pad.full(150), FL | RL) }, runs(pad.played(32)));
             }
             finally { connection.DisconnectUDP(); }
         }
 
         [Fact]
-        public void F125TelemetryMotionAndMotionExAreRaisedDecoded()
+        public void F125TelemetryMotionAndMotionExAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();
             var raised = new BlockingCollection<object>();
+            using var pad = new Pad(GameList.F1_25, Effects.BREAK, Effects.ROAD_RUMBLE, Effects.ACCELERATION_G_FOURCE, Effects.Suspension);
             var connection = new ClsF12025Connection(port);
             connection.OnCarTelemetryDataReceive += p => raised.Add(p);
             connection.OnMotionDataReceive += p => raised.Add(p);
             connection.OnMotionExDataReceive += (p, p24, p23) => raised.Add((object)p ?? (object)p24 ?? p23);
+            joinF12025(connection, pad.Effects);
             try
             {
-                send(port, telemetry(1352, 2025), motion(1349, 2025), motionEx(273, 2025), motionEx(237, 2024));
+                // Suspension positions: 0.1 to 0.4, then doubled (F1 25 format), then tripled (F1 24 format).
+                send(port, telemetry(1352, 2025), motion(1349, 2025), motionEx(273, 2025), motionEx(273, 2025, 0.2f), motionEx(237, 2024, 0.3f));
                 var t = next<F1_2025.Packets.TelemetryPacket>(raised);
                 var c = t.FieldTelemetryData[t.PlayerCarIndex];
                 assertTelemetry(t.PlayerCarIndex, c.SpeedKph, c.SpeedMph, c.Throttle, c.Brake, c.Gear, c.EngineRpm, c.RevLightsPercentage, c.SurfaceType_FrontLeft, c.SurfaceType_RearLeft, t.PacketType);
@@ -357,8 +411,15 @@ namespace IXLANO.Tests
                 Assert.Equal(F1_2025.Enums.PacketType.MotionEx, ex.PacketType);
                 var w = ex.SuspensionPosition;
                 assertWheels(w.RearLeft, w.RearRight, w.FrontLeft, w.FrontRight);
+                next<F1_2025.Packets.MotionExPacket>(raised);
                 var w24 = next<F1_2024.MotionEx>(raised).SuspensionPosition;
-                assertWheels(w24.RearLeft, w24.RearRight, w24.FrontLeft, w24.FrontRight);
+                assertWheels(w24.RearLeft, w24.RearRight, w24.FrontLeft, w24.FrontRight, 0.3f);
+                // F1 25 rumbles at speed times 1.75 (111.8 * 1.75 = 195) and pulses each wheel's
+                // suspension by its rise times 130 (FL 39, FR 52, RL 13, RR 26); the F1 24 motion
+                // ex goes through F1 24's handler, rise times 100.
+                Assert.Equal(new List<(uint, uint)> { (Pad.full(63), All), (Pad.full(195), FL | RL), (Pad.full(286), All),
+                    (Pad.full(39), FL), (Pad.full(52), FR), (Pad.full(13), RL), (Pad.full(26), RR),
+                    (Pad.full(30), FL), (Pad.full(40), FR), (Pad.full(10), RL), (Pad.full(20), RR) }, runs(pad.played(26)));
             }
             finally { connection.DisconnectUDP(); }
         }
