@@ -7,10 +7,7 @@ using IXLANO.Games.Forza;
 using IXLANO.Games.IRacing;
 using IXLANO.Games.Minecraft;
 using IXLANO.Games.MSFS2020;
-using JalreRex;
-using Microsoft.Data.Sqlite;
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -18,7 +15,6 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -32,53 +28,25 @@ namespace IXLANO.Tests
     /// </summary>
     public class EffectsTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ixlano-fx-" + Guid.NewGuid().ToString("N"), "IXLANO");
-        private readonly string savedPath = Constant.ApplicationDatabasePath;
-        private readonly Database.Database dataBase;
         private readonly GameControlEffects effects = new GameControlEffects();
-
-        /// <summary>
-        /// At slider 100 and master 100 sendDataToMotors' base amplitude is (int)(2.55 * 100),
-        /// which is 254 in double arithmetic; speed-scaled effects then give 254 * speed / 255.
-        /// </summary>
-        private static uint full(uint speed) => 254 * speed / 255;
-
-        public EffectsTests()
-        {
-            Constant.ApplicationDatabasePath = folder;
-            Log.setLogFile(Path.Combine(folder, Log.folderName));
-            dataBase = new Database.Database();
-            dataBase.createDatabase();
-            played();
-        }
+        private Pad pad;
+        private Database.Database dataBase;
 
         public void Dispose()
         {
-            Constant.ApplicationDatabasePath = savedPath;
-            Log.setLogFile("");
+            pad?.Dispose();
             Constant.IsiRacingScreen = false;
-            Database.Database.gameSettingDetails = new List<Models.GameControl.GameSettingDetailsModel>();
-            GameControlEffects.maxRpm = 0;
-            played();
-            SqliteConnection.ClearAllPools();
-            Directory.Delete(Path.GetDirectoryName(folder), true);
         }
 
         /// <summary>
-        /// Loads the game's rows as the game page does, then switches every effect off but the
-        /// given ones, as the user's toggles do.
+        /// Loads the game's rows (a database of its own) with every effect off but the given ones,
+        /// as the user's toggles do.
         /// </summary>
         private void load(GameList game, params Effects[] on)
         {
-            Settings.Default.currentGameId = (int)game;
-            dataBase.getSingleGameSettings((int)game, 0);
-            foreach (int id in Database.Database.gameSettingDetails.Select(x => x.Game_Setting_Id).Distinct().ToList())
-            {
-                if (!on.Contains((Effects)id))
-                {
-                    Assert.True(dataBase.updateSingleGameSettings(id, false, (int)game, 0));
-                }
-            }
+            pad?.Dispose();
+            pad = new Pad(game, on);
+            dataBase = new Database.Database();
         }
 
         private Models.GameControl.GameSettingDetailsModel row(Effects effect, string controlName)
@@ -86,31 +54,8 @@ namespace IXLANO.Tests
             return Database.Database.gameSettingDetails.Single(x => x.Game_Setting_Id == (int)effect && x.ControlName == controlName);
         }
 
-        /// <summary>
-        /// Takes every vibration queued so far: motor index (the bit of its zone mask), duration,
-        /// amplitude.
-        /// </summary>
-        private static List<(int motor, uint duration, uint amplitude)> played()
-        {
-            var queue = (IList)typeof(JalreRex_Class).GetField("effects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var result = new List<(int, uint, uint)>();
-            lock (queue)
-            {
-                foreach (object effect in queue)
-                {
-                    foreach (object vibration in (IList)effect.GetType().GetField("vibrations").GetValue(effect))
-                    {
-                        Type type = vibration.GetType();
-                        uint zones = (uint)type.GetField("zones").GetValue(vibration);
-                        uint duration = ((List<uint>)type.GetField("durations").GetValue(vibration))[0];
-                        uint amplitude = ((List<uint>)type.GetField("amplitudes").GetValue(vibration))[0];
-                        result.Add(((int)Math.Log(zones, 2), duration, amplitude));
-                    }
-                }
-                queue.Clear();
-            }
-            return result;
-        }
+        /// <summary>Takes every vibration queued so far: motor index, duration, amplitude.</summary>
+        private List<(int motor, uint duration, uint amplitude)> played() => pad.played(0);
 
         /// <summary>The distinct (duration, amplitude) pulses, whatever the motors.</summary>
         private static List<(uint, uint)> pulses(List<(int motor, uint duration, uint amplitude)> queued)
@@ -174,7 +119,7 @@ namespace IXLANO.Tests
             Assert.True(dataBase.updateSingleGameSettings((int)Effects.SPEED, false, (int)GameList.FORZA_MOTORSPORT, 0));
             effects.telemetryDataForza7(new DataPacket { Speed = 50, CurrentEngineRpm = 6000, EngineMaxRpm = 8000 });
             // Only the revs: 255 * 6000 / 8000 = 191.
-            Assert.Equal(new List<(uint, uint)> { (16, full(191)) }, pulses(played()));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(191)) }, pulses(played()));
         }
 
         #endregion
@@ -224,13 +169,13 @@ namespace IXLANO.Tests
             using (var sim = new IRacingSim())
             {
                 sim.frame(effects, ("RPM", 3500f));
-                Assert.Equal(new List<(uint, uint)> { (16, full(127)) }, pulses(played()));
+                Assert.Equal(new List<(uint, uint)> { (16, Pad.full(127)) }, pulses(played()));
                 sim.frame(effects, ("RPM", 8000f));
                 sim.frame(effects, ("RPM", 4000f));
-                Assert.Equal(new List<(uint, uint)> { (16, full(127)), (16, full(255)) }, pulses(played()));
+                Assert.Equal(new List<(uint, uint)> { (16, Pad.full(127)), (16, Pad.full(255)) }, pulses(played()));
                 GameControlEffects.maxRpm = 0;
                 sim.frame(effects, ("RPM", 3500f));
-                Assert.Equal(new List<(uint, uint)> { (16, full(127)) }, pulses(played()));
+                Assert.Equal(new List<(uint, uint)> { (16, Pad.full(127)) }, pulses(played()));
             }
         }
 
@@ -246,7 +191,7 @@ namespace IXLANO.Tests
             effects.telemetryDataForza7(new DataPacket { Speed = 20, NormalizedSuspensionTravelFrontLeft = 0.55f, NormalizedSuspensionTravelFrontRight = 0.4f, NormalizedSuspensionTravelRearLeft = 0.4f, NormalizedSuspensionTravelRearRight = 0.3f });
             var queued = played();
             Assert.Equal(new List<int> { FL }, motors(queued));
-            Assert.Equal(new List<(uint, uint)> { (16, full(150)) }, pulses(queued));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(150)) }, pulses(queued));
         }
 
         [Fact]
@@ -257,7 +202,7 @@ namespace IXLANO.Tests
             effects.telemetryDataForza7(new DataPacket { Speed = 40, NormalizedSuspensionTravelFrontRight = 0.5f, WheelOnRumbleStripFrontRight = 1 });
             var queued = played();
             Assert.Equal(new List<int> { FR }, motors(queued));
-            Assert.Equal(new List<(uint, uint)> { (16, full(100)) }, pulses(queued));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)) }, pulses(queued));
         }
 
         [Fact]
@@ -273,7 +218,7 @@ namespace IXLANO.Tests
             // Suspension rise 1000 * 0.5 = 500 (IsSpeed: 254 * 500 / 255), rumble 5 * 40 * 0.5 = 100.
             var queued = played();
             Assert.Equal(new List<int> { RL }, motors(queued));
-            Assert.Equal(new List<(uint, uint)> { (16, full(100)), (16, 254 * 500 / 255) }, pulses(queued));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)), (16, 254 * 500 / 255) }, pulses(queued));
         }
 
         [Fact]
@@ -296,7 +241,7 @@ namespace IXLANO.Tests
                 sim.frame(effects, ("Gear", 3), ("Speed", 30f), ("Throttle", 1f), ("LongAccel", 1.5f), ("RPM", 5050f));
                 queued = played();
                 Assert.Equal(new List<int> { RL }, motors(queued));
-                Assert.Equal(new List<(uint, uint)> { (60, full(200)) }, pulses(queued));
+                Assert.Equal(new List<(uint, uint)> { (60, Pad.full(200)) }, pulses(queued));
             }
         }
 
@@ -328,7 +273,7 @@ namespace IXLANO.Tests
             // use, left at 0), 100 knots: 60.
             effects.telemetryDataMSFS(new MSFSConnection.StructData { NumberOfEngines = 4, AirspeedTrueInKnot = 100, GeneralEngPctMaxRpm2 = 60 });
             var queued = played();
-            Assert.Contains((RL, 16u, full(60)), queued);
+            Assert.Contains((RL, 16u, Pad.full(60)), queued);
         }
 
         #endregion
@@ -345,17 +290,6 @@ namespace IXLANO.Tests
         {
             using (var sender = new UdpClient())
                 sender.Send(datagram, datagram.Length, new IPEndPoint(IPAddress.Loopback, port));
-        }
-
-        private static List<(int motor, uint duration, uint amplitude)> waitForPlayed(int count)
-        {
-            var queued = new List<(int, uint, uint)>();
-            for (int i = 0; i < 300 && queued.Count < count; i++)
-            {
-                Thread.Sleep(10);
-                queued.AddRange(played());
-            }
-            return queued;
         }
 
         [Fact]
@@ -407,9 +341,9 @@ namespace IXLANO.Tests
             {
                 send(port, datagram);
                 var expected = dash > 0
-                    ? new List<(uint, uint)> { (16, full(100)), (16, full(180)), (16, full(191)) }
-                    : new List<(uint, uint)> { (16, full(191)) };
-                Assert.Equal(expected, pulses(waitForPlayed(8 * expected.Count)));
+                    ? new List<(uint, uint)> { (16, Pad.full(100)), (16, Pad.full(180)), (16, Pad.full(191)) }
+                    : new List<(uint, uint)> { (16, Pad.full(191)) };
+                Assert.Equal(expected, pulses(pad.played(8 * expected.Count)));
             }
             finally
             {
@@ -432,13 +366,13 @@ namespace IXLANO.Tests
                 send(port, Encoding.UTF8.GetBytes("hello"));
                 send(port, Encoding.UTF8.GetBytes("{\"X\":0,\"Z\":0,\"Health\":15.5,\"Fall\":0}"));
                 // Damage: 250 for 16 ms.
-                Assert.Equal(new List<(uint, uint)> { (16, full(250)) }, pulses(waitForPlayed(8)));
-                Assert.Contains("_connection_OnReciveDataFromGame", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, Log.folderName)).Single()));
+                Assert.Equal(new List<(uint, uint)> { (16, Pad.full(250)) }, pulses(pad.played(8)));
+                Assert.Contains("_connection_OnReciveDataFromGame", File.ReadAllText(Directory.GetFiles(Log.checkLogfilePath()).Single()));
 
                 // A fall of 4.8 blocks: 4 * 25 = 100 for 30 ms; a jump in the same sample takes
                 // the fall's values.
                 send(port, Encoding.UTF8.GetBytes("{\"X\":0,\"Z\":0,\"Health\":15.5,\"Fall\":4.8,\"Jump\":true}"));
-                Assert.Equal(new List<(uint, uint)> { (30, full(100)) }, pulses(waitForPlayed(16)));
+                Assert.Equal(new List<(uint, uint)> { (30, Pad.full(100)) }, pulses(pad.played(16)));
             }
             finally
             {
