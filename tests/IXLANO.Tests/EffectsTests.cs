@@ -367,7 +367,7 @@ namespace IXLANO.Tests
                 send(port, Encoding.UTF8.GetBytes("{\"X\":0,\"Z\":0,\"Health\":15.5,\"Fall\":0}"));
                 // Damage: 250 for 16 ms.
                 Assert.Equal(new List<(uint, uint)> { (16, Pad.full(250)) }, pulses(pad.played(8)));
-                Assert.Contains("_connection_OnReciveDataFromGame", File.ReadAllText(Directory.GetFiles(Log.checkLogfilePath()).Single()));
+                Assert.Contains("_connection_OnReciveDataFromGame", File.ReadAllText(Directory.GetFiles(Path.Combine(Constant.ApplicationDatabasePath, Log.folderName)).Single()));
 
                 // A fall of 4.8 blocks: 4 * 25 = 100 for 30 ms; a jump in the same sample takes
                 // the fall's values.

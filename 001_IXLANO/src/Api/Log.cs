@@ -1,3 +1,4 @@
+using BRIVODOR.Properties;
 using IXLANO.Constants;
 using IXLANO.Models.Common;
 using System;
@@ -44,11 +45,16 @@ namespace IXLANO.Api
         }
 
         /// <summary>
-        /// The folder the log is written to.
+        /// The log folder of the settings; an empty one is first set to the default folder and saved.
         /// </summary>
         public static string checkLogfilePath()
         {
-            return logFolder;
+            if (string.IsNullOrWhiteSpace(Settings.Default.logFilePath))
+            {
+                Settings.Default.logFilePath = defaultLogFolder();
+                Settings.Default.Save();
+            }
+            return Settings.Default.logFilePath;
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace BRIVODOR
         [STAThread]
         static void Main()
         {
-            Log.setLogFile(Settings.Default.logFilePath);
+            Log.setLogFile(Log.checkLogfilePath());
             new IXLANO.Database.Database().createDatabase();
             new CommonFunctions().addLanguageToList(Settings.Default.StartLanguage);
             new System.Windows.Application();
