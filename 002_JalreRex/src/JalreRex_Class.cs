@@ -16,7 +16,7 @@ namespace JalreRex
         static volatile bool taskExitFlag = false;
         static volatile bool padUpdateNeededFlag = false;
         static volatile bool convertionFrom6to8Zones = false;
-        private bool requestedAudioActiveMode;
+        static volatile bool requestedAudioActiveMode;
         private Thread playbackThread;
         private string selectedPortName;
         private char[] delimiters = new char[] { '(', ')' };

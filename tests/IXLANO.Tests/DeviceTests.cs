@@ -114,7 +114,8 @@ namespace IXLANO.Tests
             Assert.Equal(180u, pad.VibrationIntencityValue);
 
             lock (reports) reports.Clear();
-            pad.SetAudioMode(false);
+            // GameControlEffects switches audio off on its own, never-opened instance.
+            new JalreRex_Class().SetAudioMode(false);
             Assert.True(fake.WaitFor(c => c.Last(x => x.Text.StartsWith("A")).Text == "A0", 3000));
             Assert.True(waitUntil(() => { lock (reports) return reports.Contains(Tuple.Create(false, 180u)); }, 3000));
             Assert.False(pad.AudioCaptureModeActive);
