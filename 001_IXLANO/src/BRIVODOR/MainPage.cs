@@ -41,6 +41,7 @@ namespace BRIVODOR
             StartPosition = FormStartPosition.CenterScreen;
             elementHost = new ElementHost { Dock = DockStyle.Fill };
             labelAppVersion = new Label { Dock = DockStyle.Bottom, TextAlign = ContentAlignment.MiddleRight };
+            labelAppVersion.Text = new CommonFunctions().getTitleFromKey("Title") + " v " + Application.ProductVersion;
             Controls.Add(elementHost);
             Controls.Add(labelAppVersion);
 
