@@ -131,7 +131,8 @@ namespace IXLANO.Tests
             ResponseReturn response = new API().sendRequest(Settings.Default.game);
             Assert.Equal(200, response.code);
             List<GameItemModel> games = JsonSerializer.Deserialize<List<GameItemModel>>(response.data);
-            Assert.Equal(Enum.GetValues(typeof(GameList)).Cast<int>().OrderBy(i => i), games.Select(g => g.id).OrderBy(i => i));
+            // The truck simulators have no effects and no connection in the app.
+            Assert.Equal(Enum.GetValues(typeof(GameList)).Cast<GameList>().Except(new[] { GameList.EURO_TRUCK_SIMULATOR_2, GameList.AMERICAN_TRUCK_SIMULATOR }).Cast<int>().OrderBy(i => i), games.Select(g => g.id).OrderBy(i => i));
             // The dashboard's filter needs every game in at least one of its categories.
             Assert.All(games, g => Assert.NotEmpty(g.categoryId.Intersect(Constant.categoryList.Select(c => c.id))));
 

@@ -72,7 +72,8 @@ INSERT INTO IXLANOSettings (ID, Settings_Name, Setting_Value, IsActive) VALUES
 
 INSERT INTO RollbackVersions (version, versionurl) VALUES ('1.0.0', 'http://127.0.0.1:5080/dl/IXLANO_Setup.zip');
 
--- Games (Common.GameList, plus 53, the sound card, which GameViewModel.connectGame connects).
+-- Games (Common.GameList but 50 and 51, the truck simulators, which have no effects; plus 53,
+-- the sound card, which GameViewModel.connectGame connects).
 -- An address and port only where the game's connection takes one; Config_Required where
 -- InitializeGames.configureGameById has a configure job.
 INSERT INTO Game (Game_Id, Map_id, Game_Name, Game_Ip, Game_Port, Config_Required) VALUES
@@ -90,8 +91,6 @@ INSERT INTO Game (Game_Id, Map_id, Game_Name, Game_Ip, Game_Port, Config_Require
   (47, 47, 'Project CARS 3', '127.0.0.1', 5606, 0),
   (48, 48, 'F1 2020', '127.0.0.1', 20777, 0),
   (49, 49, 'KartKraft', '127.0.0.1', 5000, 0),
-  (50, 50, 'Euro Truck Simulator 2', '', 0, 0),
-  (51, 51, 'American Truck Simulator', '', 0, 0),
   (53, 53, 'Sound Card', '', 0, 0),
   (54, 54, 'F1 22', '127.0.0.1', 20777, 0),
   (56, 56, 'rFactor 2', '', 0, 0),
