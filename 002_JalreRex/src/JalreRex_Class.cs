@@ -509,7 +509,10 @@ namespace JalreRex
             // The cached entry is copied so that playback progress does not change the cache. The
             // vibration list is new, but the sound player object is shared.
             Effect effectData = new Effect(cachedEffects.ElementAt(cachedEffectId));
-            effects.Add(effectData);
+            lock (effects)
+            {
+                effects.Add(effectData);
+            }
             log.LogWrite("Play effect ID " + effectID + " from cache requested");
             return true;
         }
@@ -532,9 +535,12 @@ namespace JalreRex
             {
                 // Remaining plays are kept as a single entry holding the count; EffectsPlayer
                 // counts it down each time the queued copy finishes.
-                Effect additionalEffectData = new Effect(effects.Last());
+                Effect additionalEffectData = new Effect(cachedEffects.Find(a => a.id == effectID));
                 additionalEffectData.playbackNumber = playNumber - 1;
-                effectsRepeated.Add(additionalEffectData);
+                lock (effectsRepeated)
+                {
+                    effectsRepeated.Add(additionalEffectData);
+                }
             }
             return true;
         }
@@ -638,9 +644,15 @@ namespace JalreRex
                 {
                     // This relies on the effect just queued by the call above being the last one
                     // in the list.
-                    Effect additionalEffectData = new Effect(effects.Last());
-                    additionalEffectData.playbackNumber = playNumber - 1;
-                    effectsRepeated.Add(additionalEffectData);
+                    lock (effects)
+                    {
+                        Effect additionalEffectData = new Effect(effects.Last());
+                        additionalEffectData.playbackNumber = playNumber - 1;
+                        lock (effectsRepeated)
+                        {
+                            effectsRepeated.Add(additionalEffectData);
+                        }
+                    }
                 }
                 return true;
             }
