@@ -112,6 +112,15 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void GameWithoutCategoriesIsReadBackWithAnEmptyList()
+        {
+            Assert.True(dataBase.addGame(new GameItemModel { id = 5, name = "Forza Horizon 5", imageName = "", updatedId = 1, status = 1, gameId = 5 }));
+
+            Assert.Empty(dataBase.getAllGames().Single(x => x.iD == 5).categoryId);
+            Assert.Empty(dataBase.getSingleGame(5).categoryId);
+        }
+
+        [Fact]
         public void GameSettingsAreReadForOneSubType()
         {
             List<GameSettingDetailsModel> aircraft = dataBase.getSingleGameSettings((int)GameList.WAR_THUNDER, 2);

@@ -426,7 +426,7 @@ namespace IXLANO.Database
                                     iD = Convert.ToInt32(rdr["id"]),
                                     gameName = Convert.ToString(rdr["name"]),
                                     image = !string.IsNullOrEmpty(Convert.ToString(rdr["image_name"])) ? Convert.ToString(rdr["image_name"]) : "pack://application:,,,/IXLANO;component/Images/no_image.png",
-                                    categoryId = Convert.ToString(rdr["category_id"]).Split(',').Select(int.Parse).ToList(),
+                                    categoryId = Convert.ToString(rdr["category_id"]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList(),
                                     isVisible = "Collapsed",
                                     actionRequiredButtonVisibility = isActionRequiredButtonVisibility(Convert.ToInt32(rdr["id"]))
                                 };
@@ -984,7 +984,7 @@ namespace IXLANO.Database
                                 gameItemModel.updatedAt = Convert.ToString(rdr["updated_at"]);
                                 gameItemModel.deletedAt = Convert.ToString(rdr["deleted_at"]);
                                 gameItemModel.gameId = Convert.ToInt32(rdr["game_id"]);
-                                gameItemModel.categoryId = Convert.ToString(rdr["category_id"]).Split(',').Select(int.Parse).ToList();
+                                gameItemModel.categoryId = Convert.ToString(rdr["category_id"]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
 
                             }
                         }
