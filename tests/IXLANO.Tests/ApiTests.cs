@@ -96,6 +96,14 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void LoginEmailCheckTakesLongerDomainLabels()
+        {
+            // As LoginViewModel checks the address before it sends the request.
+            Assert.True(new CommonFunctions().checkEmailFormate("ann@mail.example.info"));
+            Assert.False(new CommonFunctions().checkEmailFormate("ann@example"));
+        }
+
+        [Fact]
         public void ResendVerificationSucceedsForAnUnverifiedAccountOnly()
         {
             Assert.Equal((int)ResponseCode.success, new API().sendRequest(Settings.Default.resendVerfication, new ResendEmailApiModel { email = "bob@example.com" }, true).code);

@@ -40,7 +40,7 @@ namespace IXLANO.Constants
         public static string emptyReEnterPasswordAlertMsg = "Please enter confirm password";
         public static string defaultEmaliText = "E-mail";
         public static string defaultNameText = "Name";
-        public static readonly string emailRegex = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$";
+        public static readonly string emailRegex = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$";
         public static readonly string passwordRegex = "^.{6,40}$";
         public static string defaultPasswordText = "Enter your password";
         public static string emptyNameAlertMsg = "Please enter name";
