@@ -393,6 +393,30 @@ namespace IXLANO.Tests
             }
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task ConfigureLeMansUltimateFailsAndWritesNothingWhenTheGameIsNotInstalled()
+        {
+            bool documentsHadGame = Directory.Exists(documentsGameFolder);
+            string folder = Path.Combine(Path.GetTempPath(), "ixlano-" + Path.GetRandomFileName());
+            string oldDirectory = Environment.CurrentDirectory;
+            Directory.CreateDirectory(folder);
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                Assert.False(await new InitializeGames().configureGameById((int)GameList.LE_MANS_ULTIMATE));
+                Assert.Empty(Directory.GetFileSystemEntries(folder));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = oldDirectory;
+                Directory.Delete(folder, true);
+                if (!documentsHadGame && Directory.Exists(documentsGameFolder))
+                {
+                    Directory.Delete(documentsGameFolder, true);
+                }
+            }
+        }
+
         #endregion
 
         #region RaceRoom

@@ -465,6 +465,12 @@ namespace IXLANO.Common
             {
 
                 string gamePath= commonFunctions.getInstalledAppPath("Le Mans Ultimate");
+                // A game that is not installed gives an empty path, which would name the working
+                // directory: nothing is written then.
+                if (string.IsNullOrEmpty(gamePath))
+                {
+                    return false;
+                }
                 string pluginsPath = Path.Combine(gamePath, "Plugins"); ;
                 Console.WriteLine("Plugin Folder Path: " + pluginsPath);
                 // The plugins folder is created if it is missing. Config setup runs regardless,
