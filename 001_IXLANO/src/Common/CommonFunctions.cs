@@ -399,8 +399,8 @@ namespace IXLANO.Common
             try
             {
                 DirectoryInfo dInfo = new DirectoryInfo(path);
-                SecurityIdentifier securityId = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                SecurityIdentifier builtinUsersSid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+                // Full control and ownership go to the user the app runs as, not to every local account.
+                SecurityIdentifier securityId = WindowsIdentity.GetCurrent().User;
                 DirectorySecurity dSecurity = dInfo.GetAccessControl();
 
                 dSecurity.AddAccessRule(new FileSystemAccessRule(
@@ -410,7 +410,7 @@ namespace IXLANO.Common
                     PropagationFlags.None,
                     AccessControlType.Allow));
 
-                dSecurity.SetOwner(builtinUsersSid);
+                dSecurity.SetOwner(securityId);
 
                 dInfo.SetAccessControl(dSecurity);
                 foreach (string file in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
@@ -427,7 +427,7 @@ namespace IXLANO.Common
                             PropagationFlags.None,
                             AccessControlType.Allow));
 
-                        fileSecurity.SetOwner(builtinUsersSid);
+                        fileSecurity.SetOwner(securityId);
 
                         fileInfo.SetAccessControl(fileSecurity);
                     }
@@ -448,7 +448,7 @@ namespace IXLANO.Common
                             InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                             PropagationFlags.None,
                             AccessControlType.Allow));
-                        dirSecurity.SetOwner(builtinUsersSid);
+                        dirSecurity.SetOwner(securityId);
 
                         dirInfo.SetAccessControl(dirSecurity);
                     }
