@@ -98,6 +98,9 @@ namespace IXLANO.Common
         [return: MarshalAs(UnmanagedType.Bool)]
         static extern bool OpenProcessToken(IntPtr processHandle,
             UInt32 desiredAccess, out IntPtr tokenHandle);
+        [DllImport("kernel32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        static extern bool CloseHandle(IntPtr handle);
         public string getInstalledAppPath(string gameName)
         {
             try {
@@ -329,6 +332,8 @@ namespace IXLANO.Common
                     {
                         using (var wi = new System.Security.Principal.WindowsIdentity(tokenHandle))
                         {
+                            // The identity holds its own duplicate of the token.
+                            CloseHandle(tokenHandle);
                             string fullName = wi.Name; // DOMAIN\Username or MACHINE\Username
                             return fullName.Contains("\\") ? fullName.Split('\\')[1] : fullName;
                         }
@@ -337,6 +342,10 @@ namespace IXLANO.Common
                 catch (Exception ex)
                 {
                     Api.Log.writeLog("getInteractiveLoggedInUsername", ex, Api.Log.LogLeval.ERROR, true);
+                }
+                finally
+                {
+                    proc.Dispose();
                 }
             }
 
