@@ -589,8 +589,9 @@ namespace IXLANO
             // a separator.
             start_path = new DirectoryInfo(TextBox1.Text + "\\");
             dest_path = new DirectoryInfo(TextBox2.Text + "\\");
-            // The source must already exist. Nothing is moved or recorded when it does not.
-            if (!start_path.Exists) {
+            // The source must be given and already exist. Nothing is moved or recorded when it does
+            // not. An empty box would otherwise name the drive root.
+            if (string.IsNullOrWhiteSpace(TextBox1.Text) || !start_path.Exists) {
                 MessageBox.Show("Source directory does not exist.\r\nPlease select a valid start directory.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }

@@ -121,6 +121,17 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void EmptySourceIsRefused()
+        {
+            File.WriteAllText(db, "");
+
+            // Analysis only and no database, so a walk from the drive root would change nothing.
+            withForm(form => { form.chkSoloAnalisi.Checked = true; form.CheckBox1.Checked = false; form.TextBox2.Text = destination; form.Button1.PerformClick(); });
+
+            Assert.StartsWith("Source directory does not exist.", messages.Last());
+        }
+
+        [Fact]
         public void AnalysisOnlyMovesNothingAndStillRecordsRows()
         {
             File.WriteAllText(db, "");
