@@ -226,6 +226,7 @@ namespace IXLANO
         private System.Data.OleDb.OleDbConnection c;
         private System.Data.OleDb.OleDbCommand cmd;
         private long DBErr;
+        private long ArchiveErr;
         private System.Windows.Forms.DateTimePicker _DateTimePicker1;
         internal virtual System.Windows.Forms.DateTimePicker DateTimePicker1 {
             get { return _DateTimePicker1; }
@@ -601,8 +602,10 @@ namespace IXLANO
                 dest_path.Create();
             }
 
+            DBErr = 0;
+            ArchiveErr = 0;
             NavigatePath(start_path);
-            MessageBox.Show("Completed.\r\nDatabase errors:" + DBErr);
+            MessageBox.Show("Completed.\r\nDatabase errors:" + DBErr + "\r\nArchive errors:" + ArchiveErr);
 
         }
 
@@ -681,6 +684,9 @@ namespace IXLANO
                     // pointing at a file that was never moved.
                     CreateShortCut(original, fi);
                 } catch (IOException err) {
+                    // A file that could not be moved or given its shortcut is counted, and the
+                    // total appears in the completion message.
+                    ArchiveErr += 1;
                 }
             }
         }

@@ -117,7 +117,23 @@ namespace IXLANO.Tests
             Assert.True(File.Exists(shortcut));
             Assert.False(File.Exists(Path.Combine(destination, "kept.lnk")));
             Assert.StartsWith("This process will archive", messages[0]);
-            Assert.Equal("Completed.\r\nDatabase errors:0", messages.Last());
+            Assert.Equal("Completed.\r\nDatabase errors:0\r\nArchive errors:0", messages.Last());
+        }
+
+        [Fact]
+        public void FileAlreadyInTheArchiveStaysAndIsReportedAsArchiveError()
+        {
+            File.WriteAllText(db, "");
+            string oldFile = file(Path.Combine("sub", "old.txt"), old);
+            string archived = Path.Combine(destination, "sub", "old.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(archived));
+            File.WriteAllText(archived, "earlier");
+
+            withForm(archive);
+
+            Assert.True(File.Exists(oldFile));
+            Assert.Equal("earlier", File.ReadAllText(archived));
+            Assert.Equal("Completed.\r\nDatabase errors:0\r\nArchive errors:1", messages.Last());
         }
 
         [Fact]
@@ -170,7 +186,7 @@ namespace IXLANO.Tests
             withForm(form => { form.CheckBox1.Checked = false; archive(form); });
 
             Assert.Empty(rows());
-            Assert.Equal("Completed.\r\nDatabase errors:0", messages.Last());
+            Assert.Equal("Completed.\r\nDatabase errors:0\r\nArchive errors:0", messages.Last());
         }
 
         [Fact]
@@ -182,7 +198,7 @@ namespace IXLANO.Tests
             withForm(archive);
 
             Assert.StartsWith("Error opening DB connection.\r\nCould not find file '" + db + "'", messages[0]);
-            Assert.Equal("Completed.\r\nDatabase errors:2", messages.Last());
+            Assert.Equal("Completed.\r\nDatabase errors:2\r\nArchive errors:0", messages.Last());
             Assert.False(File.Exists(db));
         }
 
