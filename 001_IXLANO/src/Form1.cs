@@ -657,7 +657,7 @@ namespace IXLANO
 
             // Only files whose last write time is strictly earlier than the limit are moved. A
             // file written exactly at the limit stays in place.
-            if (DateTime.Compare(fi.LastWriteTimeUtc, limit) < 0) {
+            if (DateTime.Compare(fi.LastWriteTime, limit) < 0) {
                 string fp = fi.FullName;
                 string tp = dest_path.FullName;
                 // Removing the source root's length leaves the path relative to that root, which
