@@ -536,10 +536,10 @@ namespace IXLANO
             cmd.CommandText = "cmdInsertHFiles";
             cmd.Connection = c;
             cmd.Parameters.Add("ParamDate", System.Data.OleDb.OleDbType.Date);
-            // Precision 9 with scale 0 means whole numbers only, up to 999,999,999, so this
-            // parameter holds a file size in bytes.
+            // Precision 19 with scale 0 means whole numbers only, up to 19 digits, so this
+            // parameter holds any file size in bytes.
             System.Data.OleDb.OleDbParameter parameterSize = cmd.Parameters.Add("ParamSize", System.Data.OleDb.OleDbType.Decimal);
-            parameterSize.Precision = 9;
+            parameterSize.Precision = 19;
             parameterSize.Scale = 0;
             cmd.Parameters.Add("ParamFullName", System.Data.OleDb.OleDbType.BSTR);
             try {
