@@ -226,6 +226,7 @@ namespace IXLANO
         private System.Data.OleDb.OleDbConnection c;
         private System.Data.OleDb.OleDbCommand cmd;
         private long DBErr;
+        private long ArchiveErr;
         private System.Windows.Forms.DateTimePicker _DateTimePicker1;
         internal virtual System.Windows.Forms.DateTimePicker DateTimePicker1 {
             get { return _DateTimePicker1; }
@@ -535,10 +536,10 @@ namespace IXLANO
             cmd.CommandText = "cmdInsertHFiles";
             cmd.Connection = c;
             cmd.Parameters.Add("ParamDate", System.Data.OleDb.OleDbType.Date);
-            // Precision 9 with scale 0 means whole numbers only, up to 999,999,999, so this
-            // parameter holds a file size in bytes.
+            // Precision 19 with scale 0 means whole numbers only, up to 19 digits, so this
+            // parameter holds any file size in bytes.
             System.Data.OleDb.OleDbParameter parameterSize = cmd.Parameters.Add("ParamSize", System.Data.OleDb.OleDbType.Decimal);
-            parameterSize.Precision = 9;
+            parameterSize.Precision = 19;
             parameterSize.Scale = 0;
             cmd.Parameters.Add("ParamFullName", System.Data.OleDb.OleDbType.BSTR);
             try {
@@ -589,8 +590,9 @@ namespace IXLANO
             // a separator.
             start_path = new DirectoryInfo(TextBox1.Text + "\\");
             dest_path = new DirectoryInfo(TextBox2.Text + "\\");
-            // The source must already exist. Nothing is moved or recorded when it does not.
-            if (!start_path.Exists) {
+            // The source must be given and already exist. Nothing is moved or recorded when it does
+            // not. An empty box would otherwise name the drive root.
+            if (string.IsNullOrWhiteSpace(TextBox1.Text) || !start_path.Exists) {
                 MessageBox.Show("Source directory does not exist.\r\nPlease select a valid start directory.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
@@ -600,8 +602,10 @@ namespace IXLANO
                 dest_path.Create();
             }
 
+            DBErr = 0;
+            ArchiveErr = 0;
             NavigatePath(start_path);
-            MessageBox.Show("Completed.\r\nDatabase errors:" + DBErr);
+            MessageBox.Show("Completed.\r\nDatabase errors:" + DBErr + "\r\nArchive errors:" + ArchiveErr);
 
         }
 
@@ -653,7 +657,7 @@ namespace IXLANO
 
             // Only files whose last write time is strictly earlier than the limit are moved. A
             // file written exactly at the limit stays in place.
-            if (DateTime.Compare(fi.LastWriteTimeUtc, limit) < 0) {
+            if (DateTime.Compare(fi.LastWriteTime, limit) < 0) {
                 string fp = fi.FullName;
                 string tp = dest_path.FullName;
                 // Removing the source root's length leaves the path relative to that root, which
@@ -680,6 +684,9 @@ namespace IXLANO
                     // pointing at a file that was never moved.
                     CreateShortCut(original, fi);
                 } catch (IOException err) {
+                    // A file that could not be moved or given its shortcut is counted, and the
+                    // total appears in the completion message.
+                    ArchiveErr += 1;
                 }
             }
         }

@@ -98,6 +98,9 @@ namespace IXLANO.Common
         [return: MarshalAs(UnmanagedType.Bool)]
         static extern bool OpenProcessToken(IntPtr processHandle,
             UInt32 desiredAccess, out IntPtr tokenHandle);
+        [DllImport("kernel32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        static extern bool CloseHandle(IntPtr handle);
         public string getInstalledAppPath(string gameName)
         {
             try {
@@ -329,6 +332,8 @@ namespace IXLANO.Common
                     {
                         using (var wi = new System.Security.Principal.WindowsIdentity(tokenHandle))
                         {
+                            // The identity holds its own duplicate of the token.
+                            CloseHandle(tokenHandle);
                             string fullName = wi.Name; // DOMAIN\Username or MACHINE\Username
                             return fullName.Contains("\\") ? fullName.Split('\\')[1] : fullName;
                         }
@@ -337,6 +342,10 @@ namespace IXLANO.Common
                 catch (Exception ex)
                 {
                     Api.Log.writeLog("getInteractiveLoggedInUsername", ex, Api.Log.LogLeval.ERROR, true);
+                }
+                finally
+                {
+                    proc.Dispose();
                 }
             }
 
@@ -399,8 +408,8 @@ namespace IXLANO.Common
             try
             {
                 DirectoryInfo dInfo = new DirectoryInfo(path);
-                SecurityIdentifier securityId = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                SecurityIdentifier builtinUsersSid = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+                // Full control and ownership go to the user the app runs as, not to every local account.
+                SecurityIdentifier securityId = WindowsIdentity.GetCurrent().User;
                 DirectorySecurity dSecurity = dInfo.GetAccessControl();
 
                 dSecurity.AddAccessRule(new FileSystemAccessRule(
@@ -410,7 +419,7 @@ namespace IXLANO.Common
                     PropagationFlags.None,
                     AccessControlType.Allow));
 
-                dSecurity.SetOwner(builtinUsersSid);
+                dSecurity.SetOwner(securityId);
 
                 dInfo.SetAccessControl(dSecurity);
                 foreach (string file in Directory.GetFiles(path, "*", SearchOption.AllDirectories))
@@ -427,7 +436,7 @@ namespace IXLANO.Common
                             PropagationFlags.None,
                             AccessControlType.Allow));
 
-                        fileSecurity.SetOwner(builtinUsersSid);
+                        fileSecurity.SetOwner(securityId);
 
                         fileInfo.SetAccessControl(fileSecurity);
                     }
@@ -448,7 +457,7 @@ namespace IXLANO.Common
                             InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                             PropagationFlags.None,
                             AccessControlType.Allow));
-                        dirSecurity.SetOwner(builtinUsersSid);
+                        dirSecurity.SetOwner(securityId);
 
                         dirInfo.SetAccessControl(dirSecurity);
                     }
