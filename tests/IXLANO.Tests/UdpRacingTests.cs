@@ -126,6 +126,35 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void KartKraftDownshiftIsNoMissedGear()
+        {
+            using var pad = new Pad(GameList.KARTKRAFT, Effects.GEAR_SHIFT, Effects.MISSED_GEAR);
+            Frame frame(sbyte gear)
+            {
+                var builder = new FlatBufferBuilder(64);
+                builder.StartTable(4);
+                int motion = builder.EndTable();
+                builder.StartTable(6);
+                builder.AddSbyte(5, gear, 0);
+                int dash = builder.EndTable();
+                builder.StartTable(2);
+                int config = builder.EndTable();
+                builder.StartTable(5);
+                builder.AddOffset(1, motion, 0);
+                builder.AddOffset(2, dash, 0);
+                builder.AddOffset(4, config, 0);
+                builder.Finish(builder.EndTable(), "KKFB");
+                return Frame.GetRootAsFrame(new ByteBuffer(builder.SizedByteArray()));
+            }
+            pad.Effects.telemetryDataKartKraft(frame(4));
+            // Fourth to third is only a gear shift (60 ms); third to fifth skips a gear (16 ms).
+            pad.Effects.telemetryDataKartKraft(frame(3));
+            Assert.Equal(new List<(uint, uint)> { (60, 254) }, pulses(pad));
+            pad.Effects.telemetryDataKartKraft(frame(5));
+            Assert.Equal(new List<(uint, uint)> { (16, 254), (60, 254) }, pulses(pad));
+        }
+
+        [Fact]
         public void AutomobilistaCarPhysicsDatagramRaisesTelemetryOtherTypesDropped()
         {
             var packets = new BlockingCollection<UDPTelemetryData>();

@@ -35,10 +35,10 @@ namespace IXLANO.Games
                     {
                         if (frame.Dash.Value.Gear > 1)
                         {
-                            // A missed gear is any change into a gear above 1 that is not exactly
-                            // one up from the stored gear. For example, 2 to 4 fires, and so does
-                            // 4 to 3.
-                            if ((Convert.ToInt32(gear) + 1) != frame.Dash.Value.Gear)
+                            // A missed gear is a change into a gear above 1 that skips past the
+                            // next gear up. For example, 2 to 4 fires; a downshift such as 4 to 3
+                            // does not.
+                            if ((Convert.ToInt32(gear) + 1) < frame.Dash.Value.Gear)
                             {
                                 var setting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.MISSED_GEAR.GetHashCode()).FirstOrDefault();
 
