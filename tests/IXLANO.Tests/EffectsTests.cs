@@ -3,6 +3,7 @@ using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Constants;
 using IXLANO.Games;
+using IXLANO.Games.AssettoCorsa;
 using IXLANO.Games.Forza;
 using IXLANO.Games.IRacing;
 using IXLANO.Games.Minecraft;
@@ -219,6 +220,30 @@ namespace IXLANO.Tests
             var queued = played();
             Assert.Equal(new List<int> { RL }, motors(queued));
             Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)), (16, 254 * 500 / 255) }, pulses(queued));
+        }
+
+        [Fact]
+        public void AcAndF123SuspensionWithFewerCornerRowsStillPlayTheRearWheel()
+        {
+            // Assetto Corsa over UDP: a rear left rise of 2^-9 * 50000 = 97.
+            load(GameList.ASSETO_CORSA, Effects.Suspension);
+            Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR RIGHT");
+            effects.telemetryDataAC(new AcConverter.RTCarInfo { speed_Kmh = 50, suspensionHeight = new[] { 0.5f, 0.5f, 0.5f, 0.5f } });
+            effects.telemetryDataAC(new AcConverter.RTCarInfo { speed_Kmh = 50, suspensionHeight = new[] { 0.5f, 0.5f, 0.501953125f, 0.5f } });
+            var queued = played();
+            Assert.Equal(new List<int> { RL }, motors(queued));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(97)) }, pulses(queued));
+
+            // F1 23 motion ex while moving: a rear left rise of 0.5 * 100 = 50.
+            load(GameList.F1_23, Effects.Suspension);
+            Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR RIGHT");
+            GameControlEffects.speedF1 = 100;
+            F1_2023.MotionEx motionEx(float rearLeft) => new F1_2023.MotionEx { PacketType = F1_2023.PacketType.MotionEx, SuspensionPosition = new F1_2023.WheelDataArray { FrontLeft = 10, FrontRight = 10, RearLeft = rearLeft, RearRight = 10 } };
+            effects.motionExtraTelemetryDataF12023(motionEx(10));
+            effects.motionExtraTelemetryDataF12023(motionEx(10.5f));
+            queued = played();
+            Assert.Equal(new List<int> { RL }, motors(queued));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(50)) }, pulses(queued));
         }
 
         [Fact]

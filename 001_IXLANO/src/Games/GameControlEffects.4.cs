@@ -176,7 +176,7 @@ namespace IXLANO.Games
                         // Fires only while the suspension height rises. A zero height, which is
                         // the stored value before the first packet, is skipped. The first moving
                         // packet only records heights.
-                        if (data1.Previous > 0 && data1.Current > 0 && data1.Current > data1.Previous && settings[i].value)
+                        if (data1.Previous > 0 && data1.Current > 0 && data1.Current > data1.Previous)
                         {
                             screemMark = 16;
                             // The height change is multiplied by 50000, so a rise of 0.002 gives

@@ -209,7 +209,7 @@ namespace IXLANO.Games
                 {
                     // A stored position of zero means no earlier reading, so the first packet only
                     // records positions. Only upward travel produces a pulse.
-                    if (packet.SuspensionPosition.FrontLeft > 0 && suspensionFl > 0 && packet.SuspensionPosition.FrontLeft > suspensionFl && gameSettingDetailsSuspension[0].value)
+                    if (packet.SuspensionPosition.FrontLeft > 0 && suspensionFl > 0 && packet.SuspensionPosition.FrontLeft > suspensionFl)
                     {
                         // Worked example: a rise from 10.2 to 10.7 gives 0.5 * 100 = 50.
                         motor1Vibration = (uint)((packet.SuspensionPosition.FrontLeft - suspensionFl) * 100);
@@ -217,21 +217,21 @@ namespace IXLANO.Games
                         sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), offset, motor1Vibration, true);
                     }
 
-                    if (packet.SuspensionPosition.FrontRight > 0 && suspensionFr > 0 && packet.SuspensionPosition.FrontRight > suspensionFr && gameSettingDetailsSuspension[1].value)
+                    if (packet.SuspensionPosition.FrontRight > 0 && suspensionFr > 0 && packet.SuspensionPosition.FrontRight > suspensionFr)
                     {
                         motor1Vibration = (uint)((packet.SuspensionPosition.FrontRight - suspensionFr) * 100);
 
                         sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), offset, motor1Vibration, true);
                     }
 
-                    if (packet.SuspensionPosition.RearLeft > 0 && suspensionRl > 0 && packet.SuspensionPosition.RearLeft > suspensionRl && gameSettingDetailsSuspension[2].value)
+                    if (packet.SuspensionPosition.RearLeft > 0 && suspensionRl > 0 && packet.SuspensionPosition.RearLeft > suspensionRl)
                     {
                         motor1Vibration = (uint)((packet.SuspensionPosition.RearLeft - suspensionRl) * 100);
 
                         sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), offset, motor1Vibration, true);
                     }
 
-                    if (packet.SuspensionPosition.RearRight > 0 && suspensionRr > 0 && packet.SuspensionPosition.RearRight > suspensionRr && gameSettingDetailsSuspension[3].value)
+                    if (packet.SuspensionPosition.RearRight > 0 && suspensionRr > 0 && packet.SuspensionPosition.RearRight > suspensionRr)
                     {
                         motor1Vibration = (uint)((packet.SuspensionPosition.RearRight - suspensionRr) * 100);
 
