@@ -206,16 +206,19 @@ namespace IXLANO.Tests
             Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)) }, pulses(queued));
         }
 
-        [Fact]
-        public void GameWithFewerCornerRowsStillPlaysItsRearWheels()
+        [Theory]
+        [InlineData(GameList.FORZA_MOTORSPORT)]
+        [InlineData(GameList.FORZA_HORIZON_5)]
+        public void GameWithFewerCornerRowsStillPlaysItsRearWheels(GameList game)
         {
             // A game whose rumble and suspension settings have rows for the left wheels only.
-            load(GameList.FORZA_HORIZON_5, Effects.ROAD_RUMBLE, Effects.Suspension);
+            load(game, Effects.ROAD_RUMBLE, Effects.Suspension);
             Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR RIGHT");
-            effects.telemetryDataForza5(new DataPacket { Speed = 20 });
+            Action<DataPacket> telemetry = game == GameList.FORZA_MOTORSPORT ? effects.telemetryDataForza7 : (Action<DataPacket>)effects.telemetryDataForza5;
+            telemetry(new DataPacket { Speed = 20 });
             played();
 
-            effects.telemetryDataForza5(new DataPacket { Speed = 40, NormalizedSuspensionTravelRearLeft = 0.5f, SurfaceRumbleRearLeft = 1 });
+            telemetry(new DataPacket { Speed = 40, NormalizedSuspensionTravelRearLeft = 0.5f, SurfaceRumbleRearLeft = 1 });
             // Suspension rise 1000 * 0.5 = 500 (IsSpeed: 254 * 500 / 255), rumble 5 * 40 * 0.5 = 100.
             var queued = played();
             Assert.Equal(new List<int> { RL }, motors(queued));
