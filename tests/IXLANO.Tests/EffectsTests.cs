@@ -4,6 +4,8 @@ using IXLANO.Common;
 using IXLANO.Constants;
 using IXLANO.Games;
 using IXLANO.Games.AssettoCorsa;
+using IXLANO.Games.Automobilista;
+using IXLANO.Games.DirtRally;
 using IXLANO.Games.Forza;
 using IXLANO.Games.IRacing;
 using IXLANO.Games.Minecraft;
@@ -178,6 +180,25 @@ namespace IXLANO.Tests
                 sim.frame(effects, ("RPM", 3500f));
                 Assert.Equal(new List<(uint, uint)> { (16, Pad.full(127)) }, pulses(played()));
             }
+        }
+
+        [Fact]
+        public void RpmAlertStaysQuietWhileTheGameReportsNoMaxRpm()
+        {
+            // Automobilista 2: within 50 rpm of the limit; then a frame with no revs and no limit,
+            // as in the menus.
+            load(GameList.AMS_2, Effects.RPM_ALERT);
+            effects.telemetryDataAutoPC2PC3(new UDPTelemetryData { sRpm = 7960, sMaxRpm = 8000 });
+            Assert.Equal(new List<(uint, uint)> { (80, 254) }, pulses(played()));
+            effects.telemetryDataAutoPC2PC3(new UDPTelemetryData());
+            Assert.Empty(played());
+
+            // DiRT Rally 2.0: within 5 of the limit, then the same empty frame.
+            load(GameList.DIRT_RALLY_2, Effects.RPM_ALERT);
+            effects.telemetryDirtRally2(new DirtRallyEnum.DirtRallGameData { rpm = 798, max_rpm = 800 });
+            Assert.Equal(new List<(uint, uint)> { (16, 254) }, pulses(played()));
+            effects.telemetryDirtRally2(new DirtRallyEnum.DirtRallGameData());
+            Assert.Empty(played());
         }
 
         [Fact]

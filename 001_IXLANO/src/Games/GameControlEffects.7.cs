@@ -341,9 +341,9 @@ namespace IXLANO.Games
                         sendDataToMotors(gameSettingDetailsModel, time, intensity, true);
                     }
                 }
-                // Fires within 50 rpm of the limit. When sMaxRpm is 0 this also holds for any
-                // positive rpm.
-                if (uDPTelemetryData.sRpm > (uDPTelemetryData.sMaxRpm - 50))
+                // Fires within 50 rpm of the limit. A frame with no limit (sMaxRpm 0, as in the
+                // menus) fires nothing.
+                if (uDPTelemetryData.sMaxRpm > 0 && uDPTelemetryData.sRpm > (uDPTelemetryData.sMaxRpm - 50))
                 {
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
                     if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)

@@ -68,7 +68,7 @@ namespace IXLANO.Games
                 }
 
                 //RPM_MEET
-                if (objDirtGame.rpm > objDirtGame.max_rpm - 5)
+                if (objDirtGame.max_rpm > 0 && objDirtGame.rpm > objDirtGame.max_rpm - 5)
                 {
                     gameSettingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
 
