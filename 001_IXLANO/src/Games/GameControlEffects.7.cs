@@ -278,15 +278,15 @@ namespace IXLANO.Games
                         {
                             intensity = (uint)((Math.Round(uDPTelemetryData.sSpeed, 1) - Cf_Speed) * 250);
                             Cf_Speed = Math.Round(uDPTelemetryData.sSpeed, 1);
-                            // The 200 ms set here stays in time for the later brake and rev-alert
-                            // pulses in this frame, unless those set time again. The brake pulse
-                            // does; the rev alert does not.
+                            // The acceleration pulse lasts 200 ms; time goes back to the 80 ms
+                            // default so the later pulses in this frame do not inherit it.
                             time = 200;
                             gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
                             if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                             {
                                 sendDataToMotors(gameSettingDetailsModel, time, intensity, true);
                             }
+                            time = 80;
 
                         }
                         else
@@ -309,6 +309,7 @@ namespace IXLANO.Games
                         {
                             sendDataToMotors(gameSettingDetailsModel, time, intensity, true);
                         }
+                        time = 80;
 
                     }
                     else
@@ -410,10 +411,10 @@ namespace IXLANO.Games
 
                     for (int i = 0; i < suspensionData.Length; i++)
                     {
-                        // No previous-value guard is used here. The shared previous fields start
-                        // at 0, or at whatever the F1 handler left, so the first rise can be
-                        // large.
-                        if (suspensionData[i].Current > suspensionData[i].Previous && suspensionModels.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
+                        // A previous value of 0 means no reading yet, so the first moving frame
+                        // only seeds the value. Values the F1 handler left in the shared fields
+                        // are still compared as they are.
+                        if (suspensionData[i].Previous > 0 && suspensionData[i].Current > suspensionData[i].Previous && suspensionModels.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
                         {
                             intensity = (uint)(100 * (suspensionData[i].Current - suspensionData[i].Previous));
 
