@@ -3,6 +3,9 @@ using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Constants;
 using IXLANO.Games;
+using IXLANO.Games.AssettoCorsa;
+using IXLANO.Games.Automobilista;
+using IXLANO.Games.DirtRally;
 using IXLANO.Games.Forza;
 using IXLANO.Games.IRacing;
 using IXLANO.Games.Minecraft;
@@ -180,6 +183,25 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void RpmAlertStaysQuietWhileTheGameReportsNoMaxRpm()
+        {
+            // Automobilista 2: within 50 rpm of the limit; then a frame with no revs and no limit,
+            // as in the menus.
+            load(GameList.AMS_2, Effects.RPM_ALERT);
+            effects.telemetryDataAutoPC2PC3(new UDPTelemetryData { sRpm = 7960, sMaxRpm = 8000 });
+            Assert.Equal(new List<(uint, uint)> { (80, 254) }, pulses(played()));
+            effects.telemetryDataAutoPC2PC3(new UDPTelemetryData());
+            Assert.Empty(played());
+
+            // DiRT Rally 2.0: within 5 of the limit, then the same empty frame.
+            load(GameList.DIRT_RALLY_2, Effects.RPM_ALERT);
+            effects.telemetryDirtRally2(new DirtRallyEnum.DirtRallGameData { rpm = 798, max_rpm = 800 });
+            Assert.Equal(new List<(uint, uint)> { (16, 254) }, pulses(played()));
+            effects.telemetryDirtRally2(new DirtRallyEnum.DirtRallGameData());
+            Assert.Empty(played());
+        }
+
+        [Fact]
         public void SuspensionPulsesOnlyWhereTravelRises()
         {
             load(GameList.FORZA_MOTORSPORT, Effects.Suspension);
@@ -205,20 +227,47 @@ namespace IXLANO.Tests
             Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)) }, pulses(queued));
         }
 
-        [Fact]
-        public void GameWithFewerCornerRowsStillPlaysItsRearWheels()
+        [Theory]
+        [InlineData(GameList.FORZA_MOTORSPORT)]
+        [InlineData(GameList.FORZA_HORIZON_5)]
+        public void GameWithFewerCornerRowsStillPlaysItsRearWheels(GameList game)
         {
             // A game whose rumble and suspension settings have rows for the left wheels only.
-            load(GameList.FORZA_HORIZON_5, Effects.ROAD_RUMBLE, Effects.Suspension);
+            load(game, Effects.ROAD_RUMBLE, Effects.Suspension);
             Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR RIGHT");
-            effects.telemetryDataForza5(new DataPacket { Speed = 20 });
+            Action<DataPacket> telemetry = game == GameList.FORZA_MOTORSPORT ? effects.telemetryDataForza7 : (Action<DataPacket>)effects.telemetryDataForza5;
+            telemetry(new DataPacket { Speed = 20 });
             played();
 
-            effects.telemetryDataForza5(new DataPacket { Speed = 40, NormalizedSuspensionTravelRearLeft = 0.5f, SurfaceRumbleRearLeft = 1 });
+            telemetry(new DataPacket { Speed = 40, NormalizedSuspensionTravelRearLeft = 0.5f, SurfaceRumbleRearLeft = 1 });
             // Suspension rise 1000 * 0.5 = 500 (IsSpeed: 254 * 500 / 255), rumble 5 * 40 * 0.5 = 100.
             var queued = played();
             Assert.Equal(new List<int> { RL }, motors(queued));
             Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)), (16, 254 * 500 / 255) }, pulses(queued));
+        }
+
+        [Fact]
+        public void AcAndF123SuspensionWithFewerCornerRowsStillPlayTheRearWheel()
+        {
+            // Assetto Corsa over UDP: a rear left rise of 2^-9 * 50000 = 97.
+            load(GameList.ASSETO_CORSA, Effects.Suspension);
+            Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR RIGHT");
+            effects.telemetryDataAC(new AcConverter.RTCarInfo { speed_Kmh = 50, suspensionHeight = new[] { 0.5f, 0.5f, 0.5f, 0.5f } });
+            effects.telemetryDataAC(new AcConverter.RTCarInfo { speed_Kmh = 50, suspensionHeight = new[] { 0.5f, 0.5f, 0.501953125f, 0.5f } });
+            var queued = played();
+            Assert.Equal(new List<int> { RL }, motors(queued));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(97)) }, pulses(queued));
+
+            // F1 23 motion ex while moving: a rear left rise of 0.5 * 100 = 50.
+            load(GameList.F1_23, Effects.Suspension);
+            Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR RIGHT");
+            GameControlEffects.speedF1 = 100;
+            F1_2023.MotionEx motionEx(float rearLeft) => new F1_2023.MotionEx { PacketType = F1_2023.PacketType.MotionEx, SuspensionPosition = new F1_2023.WheelDataArray { FrontLeft = 10, FrontRight = 10, RearLeft = rearLeft, RearRight = 10 } };
+            effects.motionExtraTelemetryDataF12023(motionEx(10));
+            effects.motionExtraTelemetryDataF12023(motionEx(10.5f));
+            queued = played();
+            Assert.Equal(new List<int> { RL }, motors(queued));
+            Assert.Equal(new List<(uint, uint)> { (16, Pad.full(50)) }, pulses(queued));
         }
 
         [Fact]
