@@ -8,6 +8,7 @@ using IXLANO.Models.Dashboard;
 using IXLANO.Models.Feedback;
 using IXLANO.Models.Login;
 using IXLANO.Models.ResendEmail;
+using IXLANO.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,6 +18,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -166,6 +168,19 @@ namespace IXLANO.Tests
             Assert.Equal((int)APICodes.UNPROCESSABLE_ENTITIES, refused.code);
             Assert.Contains("answer_ten", refused.msg);
             Assert.Single(Directory.GetFiles(Path.Combine(folder, "feedback")));
+        }
+
+        [Fact]
+        public async Task FailedRollbackDownloadReachesItsCaller()
+        {
+            // SettingViewModel.rollbackUpdateClicked builds and runs the rollback batch after this
+            // download; a version whose installer the server does not have must stop it there.
+            // Its constructor needs WPF, so the view model is made without it.
+            var settings = (SettingViewModel)FormatterServices.GetUninitializedObject(typeof(SettingViewModel));
+            var download = typeof(SettingViewModel).GetMethod("DownloadFileAsync", BindingFlags.NonPublic | BindingFlags.Instance);
+            string url = new Uri(new Uri(Settings.Default.login), "/dl/IXLANO_Setup.zip").AbsoluteUri;
+            Exception failure = await Assert.ThrowsAnyAsync<Exception>(() => (Task)download.Invoke(settings, new object[] { url, Path.Combine(folder, "IXLANO_Setup.Zip") }));
+            Assert.Contains("404", failure.Message);
         }
 
         [Fact]

@@ -469,6 +469,7 @@ namespace IXLANO.ViewModels
             catch (Exception ex)
             {
                 Api.Log.writeLog("DownloadFileAsync", ex, Api.Log.LogLeval.ERROR, true);
+                throw;
             }
         }
         private void createBatFile()
@@ -494,7 +495,7 @@ namespace IXLANO.ViewModels
                 }
 
                 // PowerShell command to extract the installer zip file
-                string Command = $"Expand-Archive -LiteralPath \"{installerZipPath}\" -DestinationPath \"{installerexePath}\"";
+                string Command = $"Expand-Archive -LiteralPath '{installerZipPath.Replace("'", "''")}' -DestinationPath '{installerexePath.Replace("'", "''")}'";
                 executePowerShellCommand(Command, installerZipPath);
 
 
@@ -505,7 +506,7 @@ namespace IXLANO.ViewModels
                 {
                     "@echo off",
                     "taskkill /F /IM IXLANO.exe",
-                    $"{mainAppPath} /S /v /qn /VERYSILENT /SUPPRESSMSGBOXES /NORESTART", // uninstall ixlano
+                    $"\"{mainAppPath}\" /S /v /qn /VERYSILENT /SUPPRESSMSGBOXES /NORESTART", // uninstall ixlano
                     $"\"{installerPath}\" /S /v\"/qn\"", // run the extracted installer silently
                     $"if exist \"{Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}\\IXLANO\\IXLANO.exe\" (", // Relaunch only if IXLANO.exe exists
                     $"    start \"\" \"{Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}\\IXLANO\\IXLANO.exe\"",
@@ -537,14 +538,15 @@ namespace IXLANO.ViewModels
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
-                process.WaitForExit();
-
+                // Both pipes are read before waiting, so a full pipe cannot block the extraction.
+                Task<string> errorTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorTask.Result;
+                process.WaitForExit();
 
                 if (process.ExitCode != 0)
                 {
-                    Console.WriteLine($"Error executing PowerShell command: {error}");
+                    throw new InvalidOperationException($"Error executing PowerShell command: {error}");
                 }
                 else
                 {
