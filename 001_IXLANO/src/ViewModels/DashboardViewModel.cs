@@ -905,6 +905,7 @@ namespace IXLANO.ViewModels
                 // fallback.
                 if (response == null)
                 {
+                    categoryList = Constants.Constant.categoryList;
                     updateFilterList(Constants.Constant.categoryList);
                     return;
                 }
