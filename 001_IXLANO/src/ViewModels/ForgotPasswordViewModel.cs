@@ -148,7 +148,7 @@ namespace IXLANO.ViewModels
                 Api.API api = new Api.API();
                 // The request carries only the entered address, which is the value held in the
                 // model at the moment of the click.
-                var result = api.sendRequest(BRIVODOR.Properties.Settings.Default.forgotPassword, resendEmailApiModel, true);
+                var result = await Task.Run(() => api.sendRequest(BRIVODOR.Properties.Settings.Default.forgotPassword, resendEmailApiModel, true));
 
                 if (result !=null)
                 {
