@@ -567,13 +567,14 @@ namespace IXLANO.ViewModels
                         }
                     }
                     // This only runs when no exception was thrown; if the send or the dictionary
-                    // lookups throw, the progress bar stays visible.
+                    // lookups throw, the catch below hides the progress bar.
                     progressBarVisibility = false;
                 }
 
                 catch (Exception ex)
                 {
                     Log.writeLog("sendButtonClicked", ex, Log.LogLeval.ERROR, true);
+                    progressBarVisibility = false;
                 }
             }
         }
