@@ -392,13 +392,19 @@ namespace IXLANO.ViewModels
                             MessageBox.Show(data.msg, "Alert", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
                     }
-                }               
+                }
+                else
+                {
+                    // No response is reported as the server not responding.
+                    MessageBox.Show(Constant.servernotrespondingMsg, "Alert", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
             }
             catch (Exception ex)
             {
-                // Any failure in validation, the request, deserialization or storage ends up here
-                // and is only logged, so the user sees no dialog.
+                // Any failure in validation, the request, deserialization or storage ends up here;
+                // it is logged and the user is told that something went wrong.
                 Log.writeLog("loginButtonClicked", ex, Log.LogLeval.ERROR, true);
+                MessageBox.Show(Constant.somethingWentWrongMsg, "Alert", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
         /// <summary>
