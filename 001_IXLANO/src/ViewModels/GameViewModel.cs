@@ -3440,8 +3440,9 @@ namespace IXLANO.ViewModels
                 effects.telemetryDataIL2SturmovicEvent(obj);
                 TelemetryRecieved(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.writeLog("iL2ConnectionEventDataReceived", ex, Log.LogLeval.ERROR, true);
             }
         }
 
