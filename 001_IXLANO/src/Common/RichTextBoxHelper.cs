@@ -31,9 +31,9 @@ namespace IXLANO.Common
             var richTextBox = obj as RichTextBox;
             if (richTextBox != null)
             {
-                // A null or non-FlowDocument value is passed through as null, leaving the box to
-                // supply its default document.
-                richTextBox.Document = e.NewValue as FlowDocument;
+                // The box takes no null document: a null or non-FlowDocument value gives it a new
+                // empty one.
+                richTextBox.Document = e.NewValue as FlowDocument ?? new FlowDocument();
             }
         }
 
