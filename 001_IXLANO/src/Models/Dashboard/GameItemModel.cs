@@ -92,7 +92,7 @@ namespace IXLANO.Models.Dashboard
         public int gameId
         {
             get { return GameId; }
-            set { GameId = value; OnPropertyChanged("GameId"); }
+            set { GameId = value; OnPropertyChanged("gameId"); }
         }
         [JsonPropertyName("category_id")]
         public List<int> categoryId
