@@ -288,7 +288,8 @@ namespace IXLANO.Tests
                     case "vehicle_gear_index_neutral": datagram.Add(0); break;
                     case "vehicle_gear_index_reverse": datagram.Add(10); break;
                     case "vehicle_gear_maximum": datagram.Add(6); break;
-                    case "stage_current_distance": case "stage_length": datagram.AddRange(BitConverter.GetBytes(1234.5)); break;
+                    case "stage_current_distance": datagram.AddRange(BitConverter.GetBytes(1234.5)); break;
+                    case "stage_length": datagram.AddRange(BitConverter.GetBytes(9876.25)); break;
                     default: datagram.AddRange(BitConverter.GetBytes(values.TryGetValue(channel, out float value) ? value : 0f)); break;
                 }
             }
@@ -318,6 +319,8 @@ namespace IXLANO.Tests
                 Assert.Equal(7500f, packet.vehicleEngineRpmMax);
                 Assert.Equal(5500f, packet.vehicleEngineRpmCurrent);
                 Assert.Equal(0.4f, packet.vehicleBrake);
+                Assert.Equal(1234.5, packet.stageCurrentDistance);
+                Assert.Equal(9876.25, packet.stageLength);
                 // 30 m/s is 129 (km/h times 1.2), so speed 193 and brake 0.4 * 129 * 2 = 103;
                 // 5500 of 7500 rpm is 187.
                 Assert.Equal(new List<(uint, uint)> { (1, full(103)), (1, full(193)), (16, full(187)) }, pulses(pad));

@@ -63,8 +63,8 @@ namespace IXLANO.Games.WRC
         {
             try {
                 // Only datagrams of exactly 237 bytes are decoded, and others are dropped without
-                // a log. loadBytes consumes 229 bytes: 41 bytes of leading fields plus 47 floats ×
-                // 4. The last 8 bytes are never read.
+                // a log. loadBytes consumes all 237 bytes: 41 bytes of leading fields, 45 floats ×
+                // 4 and the two 8-byte stage distances.
                 if (e.gameData.Length == 237) {
 
                     WRCPacket packet = new WRCPacket();
@@ -164,8 +164,8 @@ namespace IXLANO.Games.WRC
         public float vehicleSteering { get; set; }
         public float vehicleHandbrake { get; set; }
         public float stageCurrentTime { get; set; }
-        public float stageCurrentDistance { get; set; }
-        public float stageLength { get; set; }
+        public double stageCurrentDistance { get; set; }
+        public double stageLength { get; set; }
 
         /// <summary>
         /// Fields are read in declaration order with no padding. The bool and the four gear bytes
@@ -235,8 +235,8 @@ namespace IXLANO.Games.WRC
             vehicleSteering = readSingle(byteArrayManager);
             vehicleHandbrake = readSingle(byteArrayManager);
             stageCurrentTime = readSingle(byteArrayManager);
-            stageCurrentDistance = readSingle(byteArrayManager);
-            stageLength = readSingle(byteArrayManager);
+            stageCurrentDistance = readDouble(byteArrayManager);
+            stageLength = readDouble(byteArrayManager);
             }
             catch (Exception ex)
             {
@@ -254,6 +254,10 @@ namespace IXLANO.Games.WRC
         private float readSingle(ByteArrayManager byteArrayManager)
         {
             return BitConverter.ToSingle(byteArrayManager.nextBytes(4), 0);
+        }
+        private double readDouble(ByteArrayManager byteArrayManager)
+        {
+            return BitConverter.ToDouble(byteArrayManager.nextBytes(8), 0);
         }
 
         private Boolean readBoolean(ByteArrayManager byteArrayManager) {
