@@ -148,14 +148,33 @@ namespace Codemasters.F1_2020
     public class FinalClassificationPacket : Packet { }
     public class LobbyInfoPacket : Packet { }
 
+    /// <summary>Car status packet: 22 car records of 60 bytes.</summary>
     public class CarStatusPacket : Packet
     {
-        /// <summary>One car's status record; IXLANO reads none of its fields.</summary>
+        public CarStatusData[] FieldCarStatusData { get; set; }
+
+        public override void LoadBytes(byte[] bytes)
+        {
+            base.LoadBytes(bytes);
+            FieldCarStatusData = new CarStatusData[CarCount];
+            for (int i = 0; i < CarCount; i++)
+            {
+                var record = new byte[60];
+                Array.Copy(bytes, HeaderSize + i * 60, record, 0, 60);
+                FieldCarStatusData[i] = CarStatusData.CreateFromBytes(record);
+            }
+        }
+
+        /// <summary>One car's status record; only the fuel in tank and the maximum rpm are decoded.</summary>
         public class CarStatusData
         {
+            public float FuelInTank { get; set; }
+            public ushort MaxRpm { get; set; }
+
+            /// <summary>Takes the 60-byte record alone, without the header.</summary>
             public static CarStatusData CreateFromBytes(byte[] bytes)
             {
-                return new CarStatusData();
+                return new CarStatusData { FuelInTank = BitConverter.ToSingle(bytes, 5), MaxRpm = BitConverter.ToUInt16(bytes, 17) };
             }
         }
     }

@@ -242,6 +242,27 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void F12020CarStatusRaisesThePlayerCarsRecord()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12020Connection(port);
+            connection.OnCarStatusDataReceive += p => raised.Add(p);
+            try
+            {
+                // F1 2020 car status: 22 records of 60 bytes; the player's fuel in tank at 5, max rpm at 17.
+                byte[] status = datagram(1344, 2020, 7, out int header);
+                BitConverter.GetBytes(42.5f).CopyTo(status, header + Player * 60 + 5);
+                BitConverter.GetBytes((ushort)12000).CopyTo(status, header + Player * 60 + 17);
+                send(port, status);
+                var s = next<Codemasters.F1_2020.CarStatusPacket.CarStatusData>(raised);
+                Assert.Equal(42.5f, s.FuelInTank);
+                Assert.Equal(12000, s.MaxRpm);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
         public void F12021TelemetryAndMotionAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();

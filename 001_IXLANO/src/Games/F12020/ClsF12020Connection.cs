@@ -38,8 +38,8 @@ namespace IXLANO.Games.F12020
         public delegate void CarTelemetryDataReceive(Codemasters.F1_2020.TelemetryPacket packet);
         public delegate void SessionDataReceive(Codemasters.F1_2020.SessionPacket packet);
         /// <summary>
-        /// Unlike the other events, this one carries a single CarStatusData record rather than a
-        /// whole packet object.
+        /// Unlike the other events, this one carries a single CarStatusData record, the player
+        /// car's, rather than a whole packet object.
         /// </summary>
         public delegate void CarStatusDataReceive(Codemasters.F1_2020.CarStatusPacket.CarStatusData packet);
        
@@ -214,12 +214,11 @@ namespace IXLANO.Games.F12020
                                 break;
                             case Codemasters.F1_2020.PacketType.CarStatus:
                                 {
-                                    Codemasters.F1_2020.CarStatusPacket.CarStatusData packetStatus = new Codemasters.F1_2020.CarStatusPacket.CarStatusData();
-                                    // CreateFromBytes receives the whole datagram, header
-                                    // included. Its result replaces the instance created on the
-                                    // line above.
-                                    packetStatus = Codemasters.F1_2020.CarStatusPacket.CarStatusData.CreateFromBytes(packetData);
-                                    this.OnCarStatusDataReceive?.Invoke(packetStatus);
+                                    // Get the state object
+                                    var packetStatus = new Codemasters.F1_2020.CarStatusPacket();
+                                    packetStatus.LoadBytes(packetData);
+                                    // Subscribers get the player car's record.
+                                    this.OnCarStatusDataReceive?.Invoke(packetStatus.FieldCarStatusData[packetStatus.PlayerCarIndex]);
                                 }
                                 break;
                             case Codemasters.F1_2020.PacketType.FinalClassification:
