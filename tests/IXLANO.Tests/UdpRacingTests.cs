@@ -333,6 +333,24 @@ namespace IXLANO.Tests
             }
         }
 
+        [Fact]
+        public void ReceivingGoesOnAfterAHandlerThrows()
+        {
+            int port = freePort();
+            var received = new BlockingCollection<byte>();
+            var connection = new UdpGameConnection(port);
+            connection.OnReciveDataFromGame += (sender, e) => { received.Add(e.gameData[0]); if (e.gameData[0] == 1) throw new InvalidOperationException(); };
+            try
+            {
+                send(port, new byte[] { 1 });
+                Assert.True(received.TryTake(out _, 5000));
+                send(port, new byte[] { 2 });
+                Assert.True(received.TryTake(out byte second, 5000));
+                Assert.Equal(2, second);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
         /// <summary>
         /// A folder below the user profile, moved aside for the test and put back afterwards. The
         /// configure jobs write below the profile, which Mono takes from HOME when it starts.

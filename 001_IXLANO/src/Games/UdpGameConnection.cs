@@ -151,22 +151,27 @@ namespace IXLANO.Games
                     _timeoutTimer.Stop();
                     _timeoutTimer.Start();
                     byte[] udpPackage = new byte[1024];
-
+                    try
+                    {
                         udpPackage = _client.EndReceive(result, ref _endPoint);
                     
 
 
-                    // Identical consecutive packets are dropped, so handlers see only changes; the
-                    // first packet is always forwarded because the previous one is null.
-                    if(!areArraysEqual(udpPackage, _lastReceivedData))
-                    {
-                        _lastReceivedData = udpPackage;
+                        // Identical consecutive packets are dropped, so handlers see only changes; the
+                        // first packet is always forwarded because the previous one is null.
+                        if(!areArraysEqual(udpPackage, _lastReceivedData))
+                        {
+                            _lastReceivedData = udpPackage;
 
-                        OnReciveDataFromGame?.Invoke(this, new GameDataEventArgs(udpPackage));
+                            OnReciveDataFromGame?.Invoke(this, new GameDataEventArgs(udpPackage));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.writeLog("ReceiveCallback", ex, Log.LogLeval.ERROR, true);
                     }
                     
-                    // Re-arms the receive. If anything above throws, this line is skipped and no
-                    // further packets are received.
+                    // Re-arms the receive, also after a failed receive or a throwing handler.
                     _client.BeginReceive(ReceiveCallback, null); //call recursive back no emgrncy end point
                 }
                 else
