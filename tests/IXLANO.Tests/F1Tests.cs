@@ -348,6 +348,23 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void F123RaisesConnectStatusChanges()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<bool>();
+            var connection = new ClsF12023Connection(port);
+            connection.OnConnectStatusChanged += raised.Add;
+            try
+            {
+                send(port, telemetry(1352, 2023));
+                Assert.True(raised.TryTake(out bool connected, 5000) && connected);
+                // No datagram for 500 ms.
+                Assert.True(raised.TryTake(out connected, 5000) && !connected);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
         public void F123TakesThe2021FormatByItsPacketFormatFieldAndReachesThePad()
         {
             int port = freePort();

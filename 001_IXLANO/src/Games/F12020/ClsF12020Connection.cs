@@ -90,10 +90,6 @@ namespace IXLANO.Games.F12020
         /// </summary>
         public event ConnectStatusChanged OnConnectStatusChanged;
         public event SessionDataReceive OnSessionDataReceive;
-        /// <summary>
-        /// OnConnectStatusChanged is declared but never raised by this class; callers must read
-        /// Connected instead.
-        /// </summary>
         public event CarStatusDataReceive OnCarStatusDataReceive;
 
         #endregion
@@ -120,11 +116,12 @@ namespace IXLANO.Games.F12020
         }
 
         /// <summary>
-        /// Only the property is updated here. No event reaches subscribers.
+        /// Connected is set before the event fires, so handlers that read it see the new state.
         /// </summary>
         private void _connection_OnConnectStatusChanged(bool connected)
         {
             this.Connected = connected;
+            this.OnConnectStatusChanged?.Invoke(connected);
         }
 
         /// <summary>

@@ -92,10 +92,6 @@ namespace IXLANO.Games.F12022
         /// Called when the connection status changes
         /// </summary>
         public event ConnectStatusChanged OnConnectStatusChanged;
-        /// <summary>
-        /// OnConnectStatusChanged is declared but never raised by this class; callers must read
-        /// Connected instead.
-        /// </summary>
         public event SessionDataReceive OnSessionDataReceive;
         #endregion
         /// <summary>
@@ -123,11 +119,12 @@ namespace IXLANO.Games.F12022
         private object _Lock = new object();
 
         /// <summary>
-        /// Only the property is updated here. No event reaches subscribers.
+        /// Connected is set before the event fires, so handlers that read it see the new state.
         /// </summary>
         private void _connection_OnConnectStatusChanged(bool connected)
         {
             this.Connected = connected;
+            this.OnConnectStatusChanged?.Invoke(connected);
         }
 
         /// <summary>

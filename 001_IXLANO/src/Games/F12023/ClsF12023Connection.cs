@@ -91,6 +91,7 @@ namespace IXLANO.Games.F12023
         private void _connection_OnConnectStatusChanged(bool connected)
         {
             Connected = connected;
+            OnConnectStatusChanged?.Invoke(connected);
         }
 
         /// <summary>
