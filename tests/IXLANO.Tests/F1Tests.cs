@@ -463,6 +463,20 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void DisposeWithoutDisconnectReleasesThePort()
+        {
+            foreach (Func<int, Action> open in new Func<int, Action>[] { p => new ClsF12022Connection(p).Dispose, p => new ClsF12021Connection(p).Dispose,
+                p => new ClsF12023Connection(p).Dispose, p => new ClsF12024Connection(p).Dispose, p => new ClsF12025Connection(p).Dispose })
+            {
+                int port = freePort();
+                open(port)();
+                // Mono binds with address reuse, so only an exclusive bind shows the port still held.
+                using (var alone = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+                    alone.Bind(new IPEndPoint(IPAddress.Any, port));
+            }
+        }
+
+        [Fact]
         public void DatagramOfAnotherPacketTypeIsIgnored()
         {
             int port = freePort();

@@ -351,6 +351,20 @@ namespace IXLANO.Tests
             finally { connection.DisconnectUDP(); }
         }
 
+        [Fact]
+        public void DisposeWithoutDisconnectReleasesThePort()
+        {
+            // As at the end of a using block.
+            foreach (Func<int, IDisposable> open in new Func<int, IDisposable>[] { p => new UdpGameConnection(p), p => new DirtRallyConnection(p), p => new ClsAutomobilistaConnection(p) })
+            {
+                int port = freePort();
+                open(port).Dispose();
+                // Mono binds with address reuse, so only an exclusive bind shows the port still held.
+                using (var alone = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+                    alone.Bind(new IPEndPoint(IPAddress.Any, port));
+            }
+        }
+
         /// <summary>
         /// A folder below the user profile, moved aside for the test and put back afterwards. The
         /// configure jobs write below the profile, which Mono takes from HOME when it starts.

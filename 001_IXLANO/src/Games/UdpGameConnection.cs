@@ -63,6 +63,9 @@ namespace IXLANO.Games
 
         protected virtual void Dispose(bool disposing)
         {
+            // Releases the socket and timer unless DisconnectUDP already has.
+            if (disposing && _client != null)
+                DisconnectUDP();
         }
 
 

@@ -92,7 +92,9 @@ namespace IXLANO.Games.Automobilista
 
         protected virtual void Dispose(bool disposing)
         {
-
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
     }
 }

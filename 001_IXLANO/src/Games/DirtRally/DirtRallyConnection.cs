@@ -18,6 +18,9 @@ namespace IXLANO.Games.DirtRally
         }
         protected virtual void Dispose(bool disposing)
         {
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
         #endregion
         #region Prototypes
@@ -57,8 +60,8 @@ namespace IXLANO.Games.DirtRally
         #endregion
 
         /// <summary>
-        /// The UDP listener is created and both handlers are attached here. DisconnectUDP is the
-        /// only place they are detached and the listener released.
+        /// The UDP listener is created and both handlers are attached here. DisconnectUDP, also
+        /// called by Dispose, detaches them and releases the listener.
         /// </summary>
         public DirtRallyConnection(int port)
         {

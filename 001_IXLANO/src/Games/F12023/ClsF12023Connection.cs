@@ -30,6 +30,9 @@ namespace IXLANO.Games.F12023
 
         protected virtual void Dispose(bool disposing)
         {
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
 
         /// <summary>

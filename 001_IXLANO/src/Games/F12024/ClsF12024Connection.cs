@@ -29,6 +29,9 @@ namespace IXLANO.Games.F12024
 
         protected virtual void Dispose(bool disposing)
         {
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
 
         /// <summary>

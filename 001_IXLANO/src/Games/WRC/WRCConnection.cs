@@ -22,8 +22,8 @@ namespace IXLANO.Games.WRC
         public bool Connected { get; private set; }
 
         /// <summary>
-        /// Disposing releases nothing here. The UDP connection is closed and the handlers removed
-        /// only by DisconnectUDP.
+        /// Disposing closes the UDP connection and removes the handlers through DisconnectUDP, if
+        /// it has not been called.
         /// </summary>
         public void Dispose()
         {
@@ -33,7 +33,9 @@ namespace IXLANO.Games.WRC
 
         protected virtual void Dispose(bool disposing)
         {
-
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
 
         public WRCConnection(int port)
