@@ -183,9 +183,9 @@ namespace IXLANO.Games.F12022
                     GCHandle pinnedPacketHandle = GCHandle.Alloc(packetData, GCHandleType.Pinned);
                     try
                     {
-                        // This inner catch swallows every decode or handler exception without
-                        // logging, so the outer catch never runs. A bad packet is dropped and the
-                        // loop moves on to the next one.
+                        // This inner catch logs every decode or handler exception, so the outer
+                        // catch never runs. A bad packet is dropped and the loop moves on to the
+                        // next one.
                         try
                         {
                             // The packet kind is read from the header only; the whole datagram is
@@ -199,7 +199,7 @@ namespace IXLANO.Games.F12022
                                         var packet = new MotionPacket();
 #pragma warning restore IDE0017
                                         // Subscriber code runs inside the try, so an exception it
-                                        // throws is swallowed together with decode failures.
+                                        // throws is logged together with decode failures.
                                         packet.LoadBytes(packetData);
                                         this.OnMotionDataReceive?.Invoke(packet);
                                     }
@@ -277,8 +277,9 @@ namespace IXLANO.Games.F12022
                                     break;
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            IXLANO.Api.Log.writeLog("DeQueueF1Data", ex, IXLANO.Api.Log.LogLeval.ERROR, true);
                         }
                     }
                     catch (Exception e)
