@@ -242,6 +242,27 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void F12020CarStatusRaisesThePlayerCarsRecord()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<object>();
+            var connection = new ClsF12020Connection(port);
+            connection.OnCarStatusDataReceive += p => raised.Add(p);
+            try
+            {
+                // F1 2020 car status: 22 records of 60 bytes; the player's fuel in tank at 5, max rpm at 17.
+                byte[] status = datagram(1344, 2020, 7, out int header);
+                BitConverter.GetBytes(42.5f).CopyTo(status, header + Player * 60 + 5);
+                BitConverter.GetBytes((ushort)12000).CopyTo(status, header + Player * 60 + 17);
+                send(port, status);
+                var s = next<Codemasters.F1_2020.CarStatusPacket.CarStatusData>(raised);
+                Assert.Equal(42.5f, s.FuelInTank);
+                Assert.Equal(12000, s.MaxRpm);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
         public void F12021TelemetryAndMotionAreRaisedDecodedAndReachThePad()
         {
             int port = freePort();
@@ -322,6 +343,23 @@ namespace IXLANO.Tests
                 // times 100: FL 30, FR 40, RL 10, RR 20.
                 Assert.Equal(new List<(uint, uint)> { (Pad.full(63), All), (Pad.full(150), FL | RL), (Pad.full(286), All),
                     (Pad.full(30), FL), (Pad.full(40), FR), (Pad.full(10), RL), (Pad.full(20), RR) }, runs(pad.played(22)));
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void F123RaisesConnectStatusChanges()
+        {
+            int port = freePort();
+            var raised = new BlockingCollection<bool>();
+            var connection = new ClsF12023Connection(port);
+            connection.OnConnectStatusChanged += raised.Add;
+            try
+            {
+                send(port, telemetry(1352, 2023));
+                Assert.True(raised.TryTake(out bool connected, 5000) && connected);
+                // No datagram for 500 ms.
+                Assert.True(raised.TryTake(out connected, 5000) && !connected);
             }
             finally { connection.DisconnectUDP(); }
         }
@@ -422,6 +460,20 @@ namespace IXLANO.Tests
                     (Pad.full(30), FL), (Pad.full(40), FR), (Pad.full(10), RL), (Pad.full(20), RR) }, runs(pad.played(26)));
             }
             finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void DisposeWithoutDisconnectReleasesThePort()
+        {
+            foreach (Func<int, Action> open in new Func<int, Action>[] { p => new ClsF12022Connection(p).Dispose, p => new ClsF12021Connection(p).Dispose,
+                p => new ClsF12023Connection(p).Dispose, p => new ClsF12024Connection(p).Dispose, p => new ClsF12025Connection(p).Dispose })
+            {
+                int port = freePort();
+                open(port)();
+                // Mono binds with address reuse, so only an exclusive bind shows the port still held.
+                using (var alone = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+                    alone.Bind(new IPEndPoint(IPAddress.Any, port));
+            }
         }
 
         [Fact]

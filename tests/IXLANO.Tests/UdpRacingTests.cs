@@ -317,7 +317,8 @@ namespace IXLANO.Tests
                     case "vehicle_gear_index_neutral": datagram.Add(0); break;
                     case "vehicle_gear_index_reverse": datagram.Add(10); break;
                     case "vehicle_gear_maximum": datagram.Add(6); break;
-                    case "stage_current_distance": case "stage_length": datagram.AddRange(BitConverter.GetBytes(1234.5)); break;
+                    case "stage_current_distance": datagram.AddRange(BitConverter.GetBytes(1234.5)); break;
+                    case "stage_length": datagram.AddRange(BitConverter.GetBytes(9876.25)); break;
                     default: datagram.AddRange(BitConverter.GetBytes(values.TryGetValue(channel, out float value) ? value : 0f)); break;
                 }
             }
@@ -347,6 +348,8 @@ namespace IXLANO.Tests
                 Assert.Equal(7500f, packet.vehicleEngineRpmMax);
                 Assert.Equal(5500f, packet.vehicleEngineRpmCurrent);
                 Assert.Equal(0.4f, packet.vehicleBrake);
+                Assert.Equal(1234.5, packet.stageCurrentDistance);
+                Assert.Equal(9876.25, packet.stageLength);
                 // 30 m/s is 129 (km/h times 1.2), so speed 193 and brake 0.4 * 129 * 2 = 103;
                 // 5500 of 7500 rpm is 187.
                 Assert.Equal(new List<(uint, uint)> { (1, full(103)), (1, full(193)), (16, full(187)) }, pulses(pad));
@@ -356,6 +359,38 @@ namespace IXLANO.Tests
                 connection.DisconnectUDP();
                 connection.Dispose();
                 pad.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ReceivingGoesOnAfterAHandlerThrows()
+        {
+            int port = freePort();
+            var received = new BlockingCollection<byte>();
+            var connection = new UdpGameConnection(port);
+            connection.OnReciveDataFromGame += (sender, e) => { received.Add(e.gameData[0]); if (e.gameData[0] == 1) throw new InvalidOperationException(); };
+            try
+            {
+                send(port, new byte[] { 1 });
+                Assert.True(received.TryTake(out _, 5000));
+                send(port, new byte[] { 2 });
+                Assert.True(received.TryTake(out byte second, 5000));
+                Assert.Equal(2, second);
+            }
+            finally { connection.DisconnectUDP(); }
+        }
+
+        [Fact]
+        public void DisposeWithoutDisconnectReleasesThePort()
+        {
+            // As at the end of a using block.
+            foreach (Func<int, IDisposable> open in new Func<int, IDisposable>[] { p => new UdpGameConnection(p), p => new DirtRallyConnection(p), p => new ClsAutomobilistaConnection(p) })
+            {
+                int port = freePort();
+                open(port).Dispose();
+                // Mono binds with address reuse, so only an exclusive bind shows the port still held.
+                using (var alone = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+                    alone.Bind(new IPEndPoint(IPAddress.Any, port));
             }
         }
 

@@ -20,6 +20,9 @@ namespace IXLANO.Games.F12020
         }
         protected virtual void Dispose(bool disposing)
         {
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
 
         #endregion
@@ -38,8 +41,8 @@ namespace IXLANO.Games.F12020
         public delegate void CarTelemetryDataReceive(Codemasters.F1_2020.TelemetryPacket packet);
         public delegate void SessionDataReceive(Codemasters.F1_2020.SessionPacket packet);
         /// <summary>
-        /// Unlike the other events, this one carries a single CarStatusData record rather than a
-        /// whole packet object.
+        /// Unlike the other events, this one carries a single CarStatusData record, the player
+        /// car's, rather than a whole packet object.
         /// </summary>
         public delegate void CarStatusDataReceive(Codemasters.F1_2020.CarStatusPacket.CarStatusData packet);
        
@@ -90,10 +93,6 @@ namespace IXLANO.Games.F12020
         /// </summary>
         public event ConnectStatusChanged OnConnectStatusChanged;
         public event SessionDataReceive OnSessionDataReceive;
-        /// <summary>
-        /// OnConnectStatusChanged is declared but never raised by this class; callers must read
-        /// Connected instead.
-        /// </summary>
         public event CarStatusDataReceive OnCarStatusDataReceive;
 
         #endregion
@@ -120,11 +119,12 @@ namespace IXLANO.Games.F12020
         }
 
         /// <summary>
-        /// Only the property is updated here. No event reaches subscribers.
+        /// Connected is set before the event fires, so handlers that read it see the new state.
         /// </summary>
         private void _connection_OnConnectStatusChanged(bool connected)
         {
             this.Connected = connected;
+            this.OnConnectStatusChanged?.Invoke(connected);
         }
 
         /// <summary>
@@ -214,12 +214,11 @@ namespace IXLANO.Games.F12020
                                 break;
                             case Codemasters.F1_2020.PacketType.CarStatus:
                                 {
-                                    Codemasters.F1_2020.CarStatusPacket.CarStatusData packetStatus = new Codemasters.F1_2020.CarStatusPacket.CarStatusData();
-                                    // CreateFromBytes receives the whole datagram, header
-                                    // included. Its result replaces the instance created on the
-                                    // line above.
-                                    packetStatus = Codemasters.F1_2020.CarStatusPacket.CarStatusData.CreateFromBytes(packetData);
-                                    this.OnCarStatusDataReceive?.Invoke(packetStatus);
+                                    // Get the state object
+                                    var packetStatus = new Codemasters.F1_2020.CarStatusPacket();
+                                    packetStatus.LoadBytes(packetData);
+                                    // Subscribers get the player car's record.
+                                    this.OnCarStatusDataReceive?.Invoke(packetStatus.FieldCarStatusData[packetStatus.PlayerCarIndex]);
                                 }
                                 break;
                             case Codemasters.F1_2020.PacketType.FinalClassification:

@@ -23,6 +23,9 @@ namespace IXLANO.Games.F12021
         }
         protected virtual void Dispose(bool disposing)
         {
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
 
         #endregion
@@ -92,10 +95,6 @@ namespace IXLANO.Games.F12021
         /// Called when the connection status changes
         /// </summary>
         public event ConnectStatusChanged OnConnectStatusChanged;
-        /// <summary>
-        /// OnConnectStatusChanged is declared but never raised by this class; callers must read
-        /// Connected instead.
-        /// </summary>
         public event SessionDataReceive OnSessionDataReceive;
         #endregion
         /// <summary>
@@ -121,11 +120,12 @@ namespace IXLANO.Games.F12021
         private object _Lock = new object();
 
         /// <summary>
-        /// Only the property is updated here. No event reaches subscribers.
+        /// Connected is set before the event fires, so handlers that read it see the new state.
         /// </summary>
         private void _connection_OnConnectStatusChanged(bool connected)
         {
             this.Connected = connected;
+            this.OnConnectStatusChanged?.Invoke(connected);
         }
 
         /// <summary>

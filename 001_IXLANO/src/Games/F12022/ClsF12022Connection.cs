@@ -23,6 +23,9 @@ namespace IXLANO.Games.F12022
         }
         protected virtual void Dispose(bool disposing)
         {
+            // Closes the UDP connection and detaches the handlers unless DisconnectUDP already has.
+            if (disposing && _connection != null)
+                DisconnectUDP();
         }
 
         #endregion
@@ -92,10 +95,6 @@ namespace IXLANO.Games.F12022
         /// Called when the connection status changes
         /// </summary>
         public event ConnectStatusChanged OnConnectStatusChanged;
-        /// <summary>
-        /// OnConnectStatusChanged is declared but never raised by this class; callers must read
-        /// Connected instead.
-        /// </summary>
         public event SessionDataReceive OnSessionDataReceive;
         #endregion
         /// <summary>
@@ -123,11 +122,12 @@ namespace IXLANO.Games.F12022
         private object _Lock = new object();
 
         /// <summary>
-        /// Only the property is updated here. No event reaches subscribers.
+        /// Connected is set before the event fires, so handlers that read it see the new state.
         /// </summary>
         private void _connection_OnConnectStatusChanged(bool connected)
         {
             this.Connected = connected;
+            this.OnConnectStatusChanged?.Invoke(connected);
         }
 
         /// <summary>
@@ -183,9 +183,9 @@ namespace IXLANO.Games.F12022
                     GCHandle pinnedPacketHandle = GCHandle.Alloc(packetData, GCHandleType.Pinned);
                     try
                     {
-                        // This inner catch swallows every decode or handler exception without
-                        // logging, so the outer catch never runs. A bad packet is dropped and the
-                        // loop moves on to the next one.
+                        // This inner catch logs every decode or handler exception, so the outer
+                        // catch never runs. A bad packet is dropped and the loop moves on to the
+                        // next one.
                         try
                         {
                             // The packet kind is read from the header only; the whole datagram is
@@ -199,7 +199,7 @@ namespace IXLANO.Games.F12022
                                         var packet = new MotionPacket();
 #pragma warning restore IDE0017
                                         // Subscriber code runs inside the try, so an exception it
-                                        // throws is swallowed together with decode failures.
+                                        // throws is logged together with decode failures.
                                         packet.LoadBytes(packetData);
                                         this.OnMotionDataReceive?.Invoke(packet);
                                     }
@@ -277,8 +277,9 @@ namespace IXLANO.Games.F12022
                                     break;
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            IXLANO.Api.Log.writeLog("DeQueueF1Data", ex, IXLANO.Api.Log.LogLeval.ERROR, true);
                         }
                     }
                     catch (Exception e)
