@@ -3,10 +3,13 @@ using IXLANO.Api;
 using IXLANO.Common;
 using IXLANO.Constants;
 using IXLANO.Games;
+using IXLANO.Games.BeamNgDrive;
 using IXLANO.Games.Forza;
 using IXLANO.Games.IRacing;
 using IXLANO.Games.Minecraft;
 using IXLANO.Games.MSFS2020;
+using IXLANO.Games.RaceRoom.Data;
+using IXLANO.Games.rFactor2.Structs;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -219,6 +222,43 @@ namespace IXLANO.Tests
             var queued = played();
             Assert.Equal(new List<int> { RL }, motors(queued));
             Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)), (16, 254 * 500 / 255) }, pulses(queued));
+        }
+
+        [Fact]
+        public void SuspensionRowsOfSomeCornersStillPlayTheRearRight()
+        {
+            // Suspension rows for the front left and the rear right only; the rear right rises.
+            void corners(GameList game)
+            {
+                load(game, Effects.Suspension);
+                Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR LEFT");
+            }
+
+            // rFactor 2: ride height 0.5 to 0.5078125, 9000 * 0.0078125 = 70 for 1 ms.
+            corners(GameList.RFACTOR_2);
+            var car = new VehicleTelemetry { mLocalVel = new Vec3 { z = 20 }, mWheels = new Wheel[4] };
+            for (int i = 0; i < 4; i++) car.mWheels[i].mRideHeight = 0.5;
+            effects.telemetryDataFactor2(car);
+            car.mWheels[3].mRideHeight = 0.5078125;
+            effects.telemetryDataFactor2(car);
+            Assert.Equal(new List<(int, uint, uint)> { (RR, 1, Pad.full(70)) }, played());
+
+            // F1 25 motion ex: 0.5 to 1, 130 * 0.5 = 65.
+            corners(GameList.F1_25);
+            GameControlEffects.speedF1 = 100;
+            var motionEx = new F1_2025.Packets.MotionExPacket { PacketType = F1_2025.Enums.PacketType.MotionEx, SuspensionPosition = new F1_2025.Packets.WheelDataArray { FrontLeft = 0.5f, FrontRight = 0.5f, RearLeft = 0.5f, RearRight = 0.5f } };
+            effects.motionExTelemetryF12025(motionEx);
+            motionEx.SuspensionPosition.RearRight = 1f;
+            effects.motionExTelemetryF12025(motionEx);
+            Assert.Equal(new List<(int, uint, uint)> { (RR, 16, Pad.full(65)) }, played());
+
+            // BeamNG.drive: 0.5 to 0.5625, 1200 * 0.0625 = 75.
+            corners(GameList.BEAMNG_DRIVE);
+            var packet = new BeamNGTelemetryPacket { speed = 20, suspension_position_fl = 0.5f, suspension_position_fr = 0.5f, suspension_position_rl = 0.5f, suspension_position_rr = 0.5f };
+            effects.beamNgDriveTelemetry(packet);
+            packet.suspension_position_rr = 0.5625f;
+            effects.beamNgDriveTelemetry(packet);
+            Assert.Equal(new List<(int, uint, uint)> { (RR, 16, Pad.full(75)) }, played());
         }
 
         [Fact]

@@ -306,7 +306,7 @@ namespace IXLANO.Games
 
                         for (int i = 0; i < suspensionData.Length; i++)
                         {
-                            if (suspensionData[i].Previous > 0 && suspensionData[i].Current > 0 && suspensionData[i].Current > suspensionData[i].Previous && itemGameSettingDetails[i].value)
+                            if (suspensionData[i].Previous > 0 && suspensionData[i].Current > 0 && suspensionData[i].Current > suspensionData[i].Previous && itemGameSettingDetails.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
                             {
                                 value = (uint)(9000d * (suspensionData[i].Current - suspensionData[i].Previous));
                                 sendDataToMotors(itemGameSettingDetails.FirstOrDefault(x => x.ControlName.ToUpper() == suspensionData[i].ControlName), device, value, true);

@@ -400,9 +400,8 @@ namespace IXLANO.Games
 
                 if (suspensionSettings.Count > 0 && speedF1 > 1)
                 {
-                    // The order here is front left, front right, rear left, rear right. The index
-                    // check below also relies on the number of enabled settings, so a pulse needs
-                    // at least i + 1 enabled rows.
+                    // The order here is front left, front right, rear left, rear right. A corner
+                    // pulses when an enabled setting has its control name.
                     var suspensionData = new[]
                     {
         (Current: packet.SuspensionPosition.FrontLeft, Previous: suspensionFl, ControlName: "FRONT LEFT"),
@@ -419,8 +418,7 @@ namespace IXLANO.Games
                         if (suspensionData[i].Previous > 0 &&
                             suspensionData[i].Current > 0 &&
                             suspensionData[i].Current > suspensionData[i].Previous &&
-                            i < suspensionSettings.Count &&
-                            suspensionSettings[i].value)
+                            suspensionSettings.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
                         {
                             // The rise is scaled by 130, so a change of 0.5 gives 65.
                             _damage = (uint)(130f * (suspensionData[i].Current - suspensionData[i].Previous));

@@ -588,17 +588,15 @@ namespace IXLANO.Games
                         new { Current = beamNGTelemetryPacket.suspension_position_rr, Previous = suspensionRr, ControlName = "REAR RIGHT" }
                     };
 
-                    // suspensions[i] is taken by list position while the motor is looked up by
-                    // ControlName, so index i only lines up with a corner when the list holds
-                    // exactly the four corners in FL, FR, RL, RR order. A shorter list throws here
-                    // and the exception is logged below.
+                    // Each corner's enabled setting and its motor are looked up by ControlName, so
+                    // any subset of the four corners can be switched on.
                     for (int i = 0; i < suspensionData.Length; i++)
                     {
                         // Only compression, where the position rises since the last call, pulses.
                         // Zero readings on either side are skipped so a missing sample is not felt
                         // as a hit.
                         if (suspensionData[i].Previous > 0 && suspensionData[i].Current > 0 && 
-                            suspensionData[i].Current > suspensionData[i].Previous && suspensions[i].value)
+                            suspensionData[i].Current > suspensionData[i].Previous && suspensions.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
                         {
                             // Example: a rise of 0.05 gives velocity 60.
                             velocity = (uint)(1200 * (suspensionData[i].Current - suspensionData[i].Previous));
