@@ -262,6 +262,15 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void RaceRoomRevsLeaveTheLaterEffectsTheirOwnLength()
+        {
+            load(GameList.RACE_ROOM, Effects.RPMS, Effects.WHEEL_LOCK);
+            // Revs for 1 ms; every tire stopped at 72 km/h locks its wheel for 16 ms.
+            effects.telemtryRaceRoom(new Shared { CarSpeed = 20, EngineRps = 600, MaxEngineRps = 800 });
+            Assert.Equal(new List<(uint, uint)> { (1, 254), (16, 254) }, pulses(played()));
+        }
+
+        [Fact]
         public void IRacingWheelLockAndSlipPulseTheWheelTheyHappenOn()
         {
             Constant.IsiRacingScreen = true;

@@ -94,11 +94,12 @@ namespace IXLANO.Games
                 if (rpm > 0 && maxRpm > 0 && obj != null && obj.value)
                 {
                     // The force is the fraction of maximum rpm mapped onto 0..255. For example,
-                    // 6000 of 8000 rpm gives 191. Setting command to 1 carries into every later
-                    // block that does not reset it.
+                    // 6000 of 8000 rpm gives 191. The command goes back to 16 for the blocks
+                    // below.
                     force = (UInt32)((float)255 * (float)rpm / (float)maxRpm);
                     command = 1;
                     sendDataToMotors(obj, command, force);
+                    command = 16;
                 }
 
                 // ------------------------------------ Gforce ------------------------------------
@@ -206,9 +207,7 @@ namespace IXLANO.Games
                             sendDataToMotors(gameSettingDetailsModel.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), command, force);
                             sendDataToMotors(gameSettingDetailsModel.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), command, force);
                         }
-                        // This puts the command back to 16 for the wheel lock block, but only when
-                        // this block ran. Otherwise the value left by the RPM block is still in
-                        // effect.
+                        // This puts the command back to 16 for the wheel lock block.
                         command = 16;
                     }
                 }
