@@ -59,10 +59,9 @@ namespace IXLANO.Games
                 obj = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
                 if (obj != null && obj.value)
                 {
-                    // A gear change must be seen on two calls before it pulses, after which the
-                    // baseline moves and the counter resets. A single-sample flicker therefore
-                    // only raises the counter, and the counter is not cleared if the gear goes
-                    // back.
+                    // A gear change must be seen on two calls in a row before it pulses, after
+                    // which the baseline moves and the counter resets. A single-sample flicker
+                    // only raises the counter, and the gear going back clears it.
                     if (data.Gear != previousGear)
                     {
                         counter++;
@@ -74,6 +73,10 @@ namespace IXLANO.Games
                             previousGear = data.Gear;
                             counter = 0;
                         }
+                    }
+                    else
+                    {
+                        counter = 0;
                     }
                 }
 
