@@ -325,6 +325,28 @@ namespace IXLANO.Tests
             Assert.Contains((RL, 16u, Pad.full(60)), queued);
         }
 
+        [Fact]
+        public void MinecraftPulseTrainsStartOnceTheirSettingIsSwitchedOn()
+        {
+            load(GameList.MINECRAFT);
+            // Walking, then sprinting and sneaking, while their settings are off.
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 1 });
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 1, Sprinting = true, Sneaking = true });
+            Assert.Empty(played());
+
+            foreach (Effects effect in new[] { Effects.MOVEMENT, Effects.SPRINT, Effects.SNEAK })
+            {
+                Assert.True(dataBase.updateSingleGameSettings((int)effect, true, (int)GameList.MINECRAFT, 0));
+            }
+            // Walking: two pulses of 200; sprinting and sneaking: four of 250 each.
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 2 });
+            Assert.Equal(new List<(uint, uint)> { (1, Pad.full(200)) }, pulses(pad.played(16)));
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 2, Sprinting = true, Sneaking = true });
+            var trains = pad.played(64);
+            Assert.Equal(64, trains.Count);
+            Assert.Equal(new List<(uint, uint)> { (1, Pad.full(250)) }, pulses(trains));
+        }
+
         #endregion
 
         #region Games

@@ -57,10 +57,8 @@ namespace IXLANO.Games
                     {
                         if (!data.Sneaking)
                         {
-                            // The flag is set before the settings check, so if the movement
-                            // setting is missing or off it stays true and walking pulses never
-                            // start again.
-                            movementPulseActive = true;
+                            // The flag is only set when a train starts, since only the train
+                            // clears it; with the movement setting missing or off it stays false.
                             int pulseCount = 2;
                             uint pulseDuration = 1;
                             int pulseGap = 400;
@@ -68,6 +66,7 @@ namespace IXLANO.Games
                             objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.MOVEMENT);
                             if (objDetails != null && objDetails.value)
                             {
+                                movementPulseActive = true;
                                 var movementDetails = objDetails;
                                 // Pulse trains run on a pool thread so the sleeps do not hold up
                                 // telemetry processing. Two pulses 400 ms apart last about 800 ms
@@ -91,9 +90,8 @@ namespace IXLANO.Games
                 lastZ = data.Z;
                 if (data.Sprinting && !sprintingPulseActive)
                 {
-                    // Same pattern as walking: four pulses 200 ms apart, and the flag stays set
-                    // for good if the sprint setting is missing or off.
-                    sprintingPulseActive = true;
+                    // Same pattern as walking: four pulses 200 ms apart, and the flag is only set
+                    // when the sprint setting is on and a train starts.
                     int pulseCount = 4;
                     uint pulseDuration = 1;
                     int pulseGap = 200;
@@ -101,6 +99,7 @@ namespace IXLANO.Games
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.SPRINT);
                     if (objDetails != null && objDetails.value)
                     {
+                        sprintingPulseActive = true;
                         var sprintDetails = objDetails;
                         Task.Run(() =>
                         {
@@ -146,8 +145,7 @@ namespace IXLANO.Games
                 if (data.Sneaking && !sneakingPulseActive)
                 {
                     // Four pulses 600 ms apart hold the flag for about 2.4 s; as with the other
-                    // trains, it stays set if the sneak setting is missing or off.
-                    sneakingPulseActive = true;
+                    // trains, it is only set when the sneak setting is on.
                     int pulseCount = 4;
                     uint pulseDuration = 1;
                     int pulseGap = 600;
@@ -155,6 +153,7 @@ namespace IXLANO.Games
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.SNEAK);
                     if (objDetails != null && objDetails.value)
                     {
+                        sneakingPulseActive = true;
                         var sneakDetails = objDetails;
                         Task.Run(() =>
                         {
