@@ -440,10 +440,10 @@ namespace IXLANO.Tests
                 Assert.Equal(new List<(uint, uint)> { (16, Pad.full(250)) }, pulses(pad.played(8)));
                 Assert.Contains("_connection_OnReciveDataFromGame", File.ReadAllText(Directory.GetFiles(Path.Combine(Constant.ApplicationDatabasePath, Log.folderName)).Single()));
 
-                // A fall of 4.8 blocks: 4 * 25 = 100 for 30 ms; a jump in the same sample takes
-                // the fall's values.
+                // A fall of 4.8 blocks: 4 * 25 = 100 for 30 ms; a jump in the same sample keeps
+                // the defaults, 255 for 16 ms.
                 send(port, Encoding.UTF8.GetBytes("{\"X\":0,\"Z\":0,\"Health\":15.5,\"Fall\":4.8,\"Jump\":true}"));
-                Assert.Equal(new List<(uint, uint)> { (30, Pad.full(100)) }, pulses(pad.played(16)));
+                Assert.Equal(new List<(uint, uint)> { (16, 254), (30, Pad.full(100)) }, pulses(pad.played(16)));
             }
             finally
             {

@@ -42,9 +42,8 @@ namespace IXLANO.Games
             Models.GameControl.GameSettingDetailsModel objDetails;
             try
             {
-                // Defaults for one-shot effects. Later branches overwrite duration and speed and
-                // never reset them, so an effect's strength depends on which branches ran before
-                // it in the same packet.
+                // Defaults for one-shot effects. Damage and healing leave speed at 250 for the
+                // effects after them; the fall and water branches put both defaults back.
                 uint duration = 16;
                 uint speed = 255;
                 // Walking pulses only while not sprinting, so sprint and walk trains do not
@@ -188,6 +187,8 @@ namespace IXLANO.Games
                         speed = (uint)((uint)distanceFall * 25);
                         sendDataToMotors(objDetails, duration, speed, true);
                     }
+                    duration = 16;
+                    speed = 255;
                 }
                 if (data.Water)
                 {
@@ -196,6 +197,8 @@ namespace IXLANO.Games
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.WATER);
                     if (objDetails != null && objDetails.value)
                         sendDataToMotors(objDetails, duration, speed, true);
+                    duration = 16;
+                    speed = 255;
                 }
                 if (data.UsingItem)
                 {
