@@ -291,6 +291,10 @@ namespace IXLANO.Tests
                 queued = played();
                 Assert.Equal(new List<int> { RL }, motors(queued));
                 Assert.Equal(new List<(uint, uint)> { (60, Pad.full(200)) }, pulses(queued));
+
+                // RPM steady at full throttle: no slip, whatever strength the acceleration left.
+                sim.frame(effects, ("Gear", 3), ("Speed", 30f), ("Throttle", 1f), ("LongAccel", 1.5f), ("RPM", 5050f));
+                Assert.Empty(played());
             }
         }
 

@@ -373,6 +373,9 @@ namespace IXLANO.Games
                             // because the RPM jump of a shift would otherwise look like slip.
                             if ((DateTime.Now - lastGearShiftTime).TotalSeconds > 1)
                             {
+                                // The strength left by the effects above is cleared, so only a
+                                // rate of change inside a window below sets one.
+                                tactileChangeIntialInterval = 0;
                                 if (obj.Throttle.Value > 0.8f)
                                 {
                                     // Under throttle a moderate RPM rate of change with forward
@@ -399,9 +402,6 @@ namespace IXLANO.Games
                                     // is cleared and no slip effect is sent.
                                     tactileChangeIntialInterval = 0;
                                 }
-                                // A strength left over from an earlier effect in this frame can
-                                // still pass this check when the rate of change falls outside its
-                                // window.
                                 if (tactileChangeIntialInterval > 0)
                                 {
                                     interval = 60;
