@@ -204,6 +204,18 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void GtaVDamagePlaysWithinTheEffectsStrength()
+        {
+            using (var pad = new Pad(GameList.GTA_5, Effects.RECEIVE_DAMAGE))
+            {
+                pad.Effects.telemetryGTA5Player(new GTAVPlayerData { Health = 150, Armor = 20 });
+                pad.Effects.telemetryGTA5Player(new GTAVPlayerData { Health = 130, Armor = 20 });
+                // 20 points lost: 0.2 * 50 * 255, capped at 255.
+                Assert.Equal(new[] { (1u, Pad.full(255)) }, pulses(pad.played(8)));
+            }
+        }
+
+        [Fact]
         public async Task ConfigureCounterStrike2WritesTheConfigNamingTheConnectorPort()
         {
             using (var game = new InstalledGame("Counter-Strike 2"))

@@ -63,9 +63,9 @@ namespace IXLANO.Games
                     // consecutive calls triggers a pulse.
                     if (healthArmor < currentDamage)
                     {
-                        // The subtraction and the division by 100 run in integer arithmetic before
-                        // the scaling, so any loss under 100 points truncates to velocity 0.
-                        velocity = (uint)(((currentDamage - (healthArmor)) / 100) * 50 * 255);
+                        // currentDamage is a float, so the loss divides exactly: one point gives
+                        // 127, and from two points up the velocity is capped at 255.
+                        velocity = (uint)Math.Min(255, ((currentDamage - (healthArmor)) / 100) * 50 * 255);
                         sendDataToMotors(objDetails, duration, velocity, true);
                     }
                 }
