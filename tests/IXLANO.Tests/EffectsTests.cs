@@ -5,11 +5,14 @@ using IXLANO.Constants;
 using IXLANO.Games;
 using IXLANO.Games.AssettoCorsa;
 using IXLANO.Games.Automobilista;
+using IXLANO.Games.BeamNgDrive;
 using IXLANO.Games.DirtRally;
 using IXLANO.Games.Forza;
 using IXLANO.Games.IRacing;
 using IXLANO.Games.Minecraft;
 using IXLANO.Games.MSFS2020;
+using IXLANO.Games.RaceRoom.Data;
+using IXLANO.Games.rFactor2.Structs;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -271,6 +274,52 @@ namespace IXLANO.Tests
         }
 
         [Fact]
+        public void SuspensionRowsOfSomeCornersStillPlayTheRearRight()
+        {
+            // Suspension rows for the front left and the rear right only; the rear right rises.
+            void corners(GameList game)
+            {
+                load(game, Effects.Suspension);
+                Database.Database.gameSettingDetails.RemoveAll(x => x.ControlName == "FRONT RIGHT" || x.ControlName == "REAR LEFT");
+            }
+
+            // rFactor 2: ride height 0.5 to 0.5078125, 9000 * 0.0078125 = 70 for 1 ms.
+            corners(GameList.RFACTOR_2);
+            var car = new VehicleTelemetry { mLocalVel = new Vec3 { z = 20 }, mWheels = new Wheel[4] };
+            for (int i = 0; i < 4; i++) car.mWheels[i].mRideHeight = 0.5;
+            effects.telemetryDataFactor2(car);
+            car.mWheels[3].mRideHeight = 0.5078125;
+            effects.telemetryDataFactor2(car);
+            Assert.Equal(new List<(int, uint, uint)> { (RR, 1, Pad.full(70)) }, played());
+
+            // F1 25 motion ex: 0.5 to 1, 130 * 0.5 = 65.
+            corners(GameList.F1_25);
+            GameControlEffects.speedF1 = 100;
+            var motionEx = new F1_2025.Packets.MotionExPacket { PacketType = F1_2025.Enums.PacketType.MotionEx, SuspensionPosition = new F1_2025.Packets.WheelDataArray { FrontLeft = 0.5f, FrontRight = 0.5f, RearLeft = 0.5f, RearRight = 0.5f } };
+            effects.motionExTelemetryF12025(motionEx);
+            motionEx.SuspensionPosition.RearRight = 1f;
+            effects.motionExTelemetryF12025(motionEx);
+            Assert.Equal(new List<(int, uint, uint)> { (RR, 16, Pad.full(65)) }, played());
+
+            // BeamNG.drive: 0.5 to 0.5625, 1200 * 0.0625 = 75.
+            corners(GameList.BEAMNG_DRIVE);
+            var packet = new BeamNGTelemetryPacket { speed = 20, suspension_position_fl = 0.5f, suspension_position_fr = 0.5f, suspension_position_rl = 0.5f, suspension_position_rr = 0.5f };
+            effects.beamNgDriveTelemetry(packet);
+            packet.suspension_position_rr = 0.5625f;
+            effects.beamNgDriveTelemetry(packet);
+            Assert.Equal(new List<(int, uint, uint)> { (RR, 16, Pad.full(75)) }, played());
+        }
+
+        [Fact]
+        public void RaceRoomRevsLeaveTheLaterEffectsTheirOwnLength()
+        {
+            load(GameList.RACE_ROOM, Effects.RPMS, Effects.WHEEL_LOCK);
+            // Revs for 1 ms; every tire stopped at 72 km/h locks its wheel for 16 ms.
+            effects.telemtryRaceRoom(new Shared { CarSpeed = 20, EngineRps = 600, MaxEngineRps = 800 });
+            Assert.Equal(new List<(uint, uint)> { (1, 254), (16, 254) }, pulses(played()));
+        }
+
+        [Fact]
         public void IRacingWheelLockAndSlipPulseTheWheelTheyHappenOn()
         {
             Constant.IsiRacingScreen = true;
@@ -291,6 +340,10 @@ namespace IXLANO.Tests
                 queued = played();
                 Assert.Equal(new List<int> { RL }, motors(queued));
                 Assert.Equal(new List<(uint, uint)> { (60, Pad.full(200)) }, pulses(queued));
+
+                // RPM steady at full throttle: no slip, whatever strength the acceleration left.
+                sim.frame(effects, ("Gear", 3), ("Speed", 30f), ("Throttle", 1f), ("LongAccel", 1.5f), ("RPM", 5050f));
+                Assert.Empty(played());
             }
         }
 
@@ -323,6 +376,28 @@ namespace IXLANO.Tests
             effects.telemetryDataMSFS(new MSFSConnection.StructData { NumberOfEngines = 4, AirspeedTrueInKnot = 100, GeneralEngPctMaxRpm2 = 60 });
             var queued = played();
             Assert.Contains((RL, 16u, Pad.full(60)), queued);
+        }
+
+        [Fact]
+        public void MinecraftPulseTrainsStartOnceTheirSettingIsSwitchedOn()
+        {
+            load(GameList.MINECRAFT);
+            // Walking, then sprinting and sneaking, while their settings are off.
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 1 });
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 1, Sprinting = true, Sneaking = true });
+            Assert.Empty(played());
+
+            foreach (Effects effect in new[] { Effects.MOVEMENT, Effects.SPRINT, Effects.SNEAK })
+            {
+                Assert.True(dataBase.updateSingleGameSettings((int)effect, true, (int)GameList.MINECRAFT, 0));
+            }
+            // Walking: two pulses of 200; sprinting and sneaking: four of 250 each.
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 2 });
+            Assert.Equal(new List<(uint, uint)> { (1, Pad.full(200)) }, pulses(pad.played(16)));
+            effects.minecraftTelemetry(new MinecraftTelemetryData { X = 2, Sprinting = true, Sneaking = true });
+            var trains = pad.played(64);
+            Assert.Equal(64, trains.Count);
+            Assert.Equal(new List<(uint, uint)> { (1, Pad.full(250)) }, pulses(trains));
         }
 
         #endregion
@@ -418,10 +493,10 @@ namespace IXLANO.Tests
                 Assert.Equal(new List<(uint, uint)> { (16, Pad.full(250)) }, pulses(pad.played(8)));
                 Assert.Contains("_connection_OnReciveDataFromGame", File.ReadAllText(Directory.GetFiles(Path.Combine(Constant.ApplicationDatabasePath, Log.folderName)).Single()));
 
-                // A fall of 4.8 blocks: 4 * 25 = 100 for 30 ms; a jump in the same sample takes
-                // the fall's values.
+                // A fall of 4.8 blocks: 4 * 25 = 100 for 30 ms; a jump in the same sample keeps
+                // the defaults, 255 for 16 ms.
                 send(port, Encoding.UTF8.GetBytes("{\"X\":0,\"Z\":0,\"Health\":15.5,\"Fall\":4.8,\"Jump\":true}"));
-                Assert.Equal(new List<(uint, uint)> { (30, Pad.full(100)) }, pulses(pad.played(16)));
+                Assert.Equal(new List<(uint, uint)> { (16, 254), (30, Pad.full(100)) }, pulses(pad.played(16)));
             }
             finally
             {

@@ -59,10 +59,9 @@ namespace IXLANO.Games
                 obj = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
                 if (obj != null && obj.value)
                 {
-                    // A gear change must be seen on two calls before it pulses, after which the
-                    // baseline moves and the counter resets. A single-sample flicker therefore
-                    // only raises the counter, and the counter is not cleared if the gear goes
-                    // back.
+                    // A gear change must be seen on two calls in a row before it pulses, after
+                    // which the baseline moves and the counter resets. A single-sample flicker
+                    // only raises the counter, and the gear going back clears it.
                     if (data.Gear != previousGear)
                     {
                         counter++;
@@ -74,6 +73,10 @@ namespace IXLANO.Games
                             previousGear = data.Gear;
                             counter = 0;
                         }
+                    }
+                    else
+                    {
+                        counter = 0;
                     }
                 }
 
@@ -94,11 +97,12 @@ namespace IXLANO.Games
                 if (rpm > 0 && maxRpm > 0 && obj != null && obj.value)
                 {
                     // The force is the fraction of maximum rpm mapped onto 0..255. For example,
-                    // 6000 of 8000 rpm gives 191. Setting command to 1 carries into every later
-                    // block that does not reset it.
+                    // 6000 of 8000 rpm gives 191. The command goes back to 16 for the blocks
+                    // below.
                     force = (UInt32)((float)255 * (float)rpm / (float)maxRpm);
                     command = 1;
                     sendDataToMotors(obj, command, force);
+                    command = 16;
                 }
 
                 // ------------------------------------ Gforce ------------------------------------
@@ -206,9 +210,7 @@ namespace IXLANO.Games
                             sendDataToMotors(gameSettingDetailsModel.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), command, force);
                             sendDataToMotors(gameSettingDetailsModel.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), command, force);
                         }
-                        // This puts the command back to 16 for the wheel lock block, but only when
-                        // this block ran. Otherwise the value left by the RPM block is still in
-                        // effect.
+                        // This puts the command back to 16 for the wheel lock block.
                         command = 16;
                     }
                 }

@@ -42,9 +42,8 @@ namespace IXLANO.Games
             Models.GameControl.GameSettingDetailsModel objDetails;
             try
             {
-                // Defaults for one-shot effects. Later branches overwrite duration and speed and
-                // never reset them, so an effect's strength depends on which branches ran before
-                // it in the same packet.
+                // Defaults for one-shot effects. Damage and healing leave speed at 250 for the
+                // effects after them; the fall and water branches put both defaults back.
                 uint duration = 16;
                 uint speed = 255;
                 // Walking pulses only while not sprinting, so sprint and walk trains do not
@@ -57,10 +56,8 @@ namespace IXLANO.Games
                     {
                         if (!data.Sneaking)
                         {
-                            // The flag is set before the settings check, so if the movement
-                            // setting is missing or off it stays true and walking pulses never
-                            // start again.
-                            movementPulseActive = true;
+                            // The flag is only set when a train starts, since only the train
+                            // clears it; with the movement setting missing or off it stays false.
                             int pulseCount = 2;
                             uint pulseDuration = 1;
                             int pulseGap = 400;
@@ -68,6 +65,7 @@ namespace IXLANO.Games
                             objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.MOVEMENT);
                             if (objDetails != null && objDetails.value)
                             {
+                                movementPulseActive = true;
                                 var movementDetails = objDetails;
                                 // Pulse trains run on a pool thread so the sleeps do not hold up
                                 // telemetry processing. Two pulses 400 ms apart last about 800 ms
@@ -91,9 +89,8 @@ namespace IXLANO.Games
                 lastZ = data.Z;
                 if (data.Sprinting && !sprintingPulseActive)
                 {
-                    // Same pattern as walking: four pulses 200 ms apart, and the flag stays set
-                    // for good if the sprint setting is missing or off.
-                    sprintingPulseActive = true;
+                    // Same pattern as walking: four pulses 200 ms apart, and the flag is only set
+                    // when the sprint setting is on and a train starts.
                     int pulseCount = 4;
                     uint pulseDuration = 1;
                     int pulseGap = 200;
@@ -101,6 +98,7 @@ namespace IXLANO.Games
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.SPRINT);
                     if (objDetails != null && objDetails.value)
                     {
+                        sprintingPulseActive = true;
                         var sprintDetails = objDetails;
                         Task.Run(() =>
                         {
@@ -146,8 +144,7 @@ namespace IXLANO.Games
                 if (data.Sneaking && !sneakingPulseActive)
                 {
                     // Four pulses 600 ms apart hold the flag for about 2.4 s; as with the other
-                    // trains, it stays set if the sneak setting is missing or off.
-                    sneakingPulseActive = true;
+                    // trains, it is only set when the sneak setting is on.
                     int pulseCount = 4;
                     uint pulseDuration = 1;
                     int pulseGap = 600;
@@ -155,6 +152,7 @@ namespace IXLANO.Games
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.SNEAK);
                     if (objDetails != null && objDetails.value)
                     {
+                        sneakingPulseActive = true;
                         var sneakDetails = objDetails;
                         Task.Run(() =>
                         {
@@ -189,6 +187,8 @@ namespace IXLANO.Games
                         speed = (uint)((uint)distanceFall * 25);
                         sendDataToMotors(objDetails, duration, speed, true);
                     }
+                    duration = 16;
+                    speed = 255;
                 }
                 if (data.Water)
                 {
@@ -197,6 +197,8 @@ namespace IXLANO.Games
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.WATER);
                     if (objDetails != null && objDetails.value)
                         sendDataToMotors(objDetails, duration, speed, true);
+                    duration = 16;
+                    speed = 255;
                 }
                 if (data.UsingItem)
                 {
