@@ -83,37 +83,52 @@ namespace IXLANO.Games.WarThunder
 
         /// <summary>
         /// Async void: an exception here cannot be caught by the caller. getData swallows HTTP
-        /// failures, but malformed JSON makes Deserialize throw inside this method.
+        /// failures; malformed JSON makes Deserialize throw, which is logged here and counts as no
+        /// reading.
         /// </summary>
         public async void getIndicatorsData()
         {
-            string result = await getData(UrlIndicators);
-            if (!String.IsNullOrEmpty(result))
+            try
             {
-                Indicators warThunderIndicators = JsonSerializer.Deserialize<Indicators>(result);
-
-                // Deserialize returns null for a JSON "null" body, so both the result and the
-                // presence of subscribers are checked before raising the event.
-                if (warThunderIndicators != null && this.OnReciveIndicatorsDataFromGame != null)
+                string result = await getData(UrlIndicators);
+                if (!String.IsNullOrEmpty(result))
                 {
-                    this.OnReciveIndicatorsDataFromGame(this, new DataEventArgs(warThunderIndicators));
+                    Indicators warThunderIndicators = JsonSerializer.Deserialize<Indicators>(result);
+
+                    // Deserialize returns null for a JSON "null" body, so both the result and the
+                    // presence of subscribers are checked before raising the event.
+                    if (warThunderIndicators != null && this.OnReciveIndicatorsDataFromGame != null)
+                    {
+                        this.OnReciveIndicatorsDataFromGame(this, new DataEventArgs(warThunderIndicators));
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Api.Log.writeLog(nameof(getIndicatorsData), ex, Api.Log.LogLeval.ERROR, true);
             }
 
         }
 
         public async void getStateData()
         {
-            string result = await getData(UrlState);
-            if (!String.IsNullOrEmpty(result))
+            try
             {
-                State warThunderState = JsonSerializer.Deserialize<State>(result);
-
-                // Only subscribers are checked here, so a listener may receive a null State.
-                if (this.OnReciveStateDataFromGame != null)
+                string result = await getData(UrlState);
+                if (!String.IsNullOrEmpty(result))
                 {
-                    this.OnReciveStateDataFromGame(this, new DataEventArgs(warThunderState));
+                    State warThunderState = JsonSerializer.Deserialize<State>(result);
+
+                    // Only subscribers are checked here, so a listener may receive a null State.
+                    if (this.OnReciveStateDataFromGame != null)
+                    {
+                        this.OnReciveStateDataFromGame(this, new DataEventArgs(warThunderState));
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Api.Log.writeLog(nameof(getStateData), ex, Api.Log.LogLeval.ERROR, true);
             }
         }
 
