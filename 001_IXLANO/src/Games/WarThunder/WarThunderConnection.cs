@@ -35,8 +35,8 @@ namespace IXLANO.Games.WarThunder
         private CancellationTokenSource tokenSource = new CancellationTokenSource();
 
         /// <summary>
-        /// Static, so every instance shares one client and each new constructor call replaces it
-        /// for all of them.
+        /// Static, so every instance shares one client and each new constructor call disposes it
+        /// and replaces it for all of them.
         /// </summary>
         private static HttpClient Client;
 
@@ -52,6 +52,7 @@ namespace IXLANO.Games.WarThunder
 
         public WarThunderConnection()
         {
+            Client?.Dispose();
             Client = new HttpClient();
             // The server is on the local machine; a 100 ms limit stops a game that is not running
             // from holding requests open, and a timed-out request counts as no data.
