@@ -102,6 +102,12 @@ namespace IXLANO.Games
                 throw new ArgumentException("Volume must be between 0 and 100!");
             }
 
+            // Before the first tick has set Device, the default endpoint is fetched as the tick does.
+            if (this.Device == null)
+            {
+                this.Device = Audio_Devices_Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+            }
+
             this.Device.AudioEndpointVolume.MasterVolumeLevelScalar = (Single)(volumeLevel / 100f);
         }
 
