@@ -56,9 +56,9 @@ namespace IXLANO.Games.XPlane
             {
                 // LIKE matches any process whose name contains X-Plane.exe. This runs on a
                 // thread-pool thread.
-                ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE Name LIKE '%X-Plane.exe%'");
+                using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE Name LIKE '%X-Plane.exe%'");
 
-                ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
+                using ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
                 if (managementObjectCollection != null && managementObjectCollection.Count > 0)
                 {
                     // Reconnects only from DISCONNECTED. While CONNECTING or CONNECTED, a tick
