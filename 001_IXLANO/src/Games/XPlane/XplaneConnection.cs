@@ -32,6 +32,8 @@ namespace IXLANO.Games.XPlane
 
         System.Timers.Timer telemetryRetryTimer;
 
+        private readonly object retryLock = new object();
+
         public event Action<RefDataSubscription, EffectType> onDataReceived;
 
         private ConnectionStatus connectionStatus { get; set; } = ConnectionStatus.DISCONNECTED;
@@ -59,23 +61,27 @@ namespace IXLANO.Games.XPlane
                 using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE Name LIKE '%X-Plane.exe%'");
 
                 using ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
-                if (managementObjectCollection != null && managementObjectCollection.Count > 0)
+                // A tick that overlaps a slow one waits here, then sees the status that one left.
+                lock (this.retryLock)
                 {
-                    // Reconnects only from DISCONNECTED. While CONNECTING or CONNECTED, a tick
-                    // leaves the sockets alone.
-                    if (this.connectionStatus == ConnectionStatus.DISCONNECTED && this.connectionStatus != ConnectionStatus.CONNECTING)
+                    if (managementObjectCollection != null && managementObjectCollection.Count > 0)
                     {
-                        // Releases sockets left from an earlier session before new ones are
-                        // opened.
-                        this.disconnect(false);
-                        this.connect(this.ipAddress, this.portNumber);
+                        // Reconnects only from DISCONNECTED. While CONNECTING or CONNECTED, a tick
+                        // leaves the sockets alone.
+                        if (this.connectionStatus == ConnectionStatus.DISCONNECTED && this.connectionStatus != ConnectionStatus.CONNECTING)
+                        {
+                            // Releases sockets left from an earlier session before new ones are
+                            // opened.
+                            this.disconnect(false);
+                            this.connect(this.ipAddress, this.portNumber);
+                        }
                     }
-                }
-                else if (this.connectionStatus != ConnectionStatus.DISCONNECTED)
-                {
-                    // The process is gone, so close the sockets. The timer keeps running, so a
-                    // later launch reconnects.
-                    this.disconnect(false);
+                    else if (this.connectionStatus != ConnectionStatus.DISCONNECTED)
+                    {
+                        // The process is gone, so close the sockets. The timer keeps running, so a
+                        // later launch reconnects.
+                        this.disconnect(false);
+                    }
                 }
             }catch (Exception ex)
             {
