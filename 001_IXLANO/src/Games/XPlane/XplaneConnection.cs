@@ -214,6 +214,12 @@ namespace IXLANO.Games.XPlane
                     buffer = this.server?.EndReceive(ar, ref remoteEndPoint);
                     if (buffer != null)
                     {
+                        // CONNECTED is set only here, once a datagram has arrived, and before it is
+                        // parsed, so a bad datagram or a disconnect meanwhile leaves DISCONNECTED.
+                        // Until the sim answers, status stays CONNECTING and disconnect sends no
+                        // unsubscribe requests.
+                        this.changeStatus(ConnectionStatus.CONNECTED);
+
                         this.parseResponse(buffer);
                         if (this.server != null)
                         {
@@ -222,11 +228,6 @@ namespace IXLANO.Games.XPlane
                             // socket, the loop ends.
                             this.server?.BeginReceive(this.receiveCallback, null);
                         }
-
-                        // CONNECTED is set only here, once a datagram has arrived. Until the sim
-                        // answers, status stays CONNECTING and disconnect sends no unsubscribe
-                        // requests.
-                        this.changeStatus(ConnectionStatus.CONNECTED);
                     }
                 }
             }
