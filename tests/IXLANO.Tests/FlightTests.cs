@@ -247,45 +247,46 @@ namespace IXLANO.Tests
             }
         }
 
-        /// <summary>
-        /// Plays the game's API on 127.0.0.1:8111, the address WarThunderConnection polls: each
-        /// request gets the body given for its path.
-        /// </summary>
-        static void serveWarThunder(HttpListener game, string indicators, string state)
-        {
-            game.Prefixes.Add("http://127.0.0.1:8111/");
-            game.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (game.IsListening)
-                    {
-                        HttpListenerContext request = game.GetContext();
-                        byte[] bytes = Encoding.UTF8.GetBytes(request.Request.Url.AbsolutePath == "/indicators" ? indicators : state);
-                        try
-                        {
-                            request.Response.ContentType = "application/json";
-                            request.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                            request.Response.Close();
-                        }
-                        catch (IOException) { } // the poll gave up waiting (100 ms)
-                    }
-                }
-                catch (HttpListenerException) { }
-                catch (ObjectDisposedException) { }
-                catch (InvalidOperationException) { }
-            }) { IsBackground = true }.Start();
-        }
-
         [Fact]
         public void WarThunderIndicatorsAndStateArePolledFromTheGamesLocalApi()
         {
+            // The game serves its API on 127.0.0.1:8111, the address WarThunderConnection polls.
             using (var game = new HttpListener())
             {
-                serveWarThunder(game,
-                    "{\"valid\": true, \"army\": \"air\", \"type\": \"yak-3\", \"speed\": 97.5, \"weapon1\": 1.0}",
-                    "{\"valid\": true, \"IAS, km/h\": 410, \"flaps, %\": 20, \"gear, %\": 100, \"throttle 1, %\": 105, \"AoA, deg\": 4.5, \"Ny\": 2.25}");
+                game.Prefixes.Add("http://127.0.0.1:8111/");
+                game.Start();
+                int indicatorReplies = 0;
+                var serving = new Thread(() =>
+                {
+                    try
+                    {
+                        while (game.IsListening)
+                        {
+                            HttpListenerContext request = game.GetContext();
+                            string body = request.Request.Url.AbsolutePath == "/indicators"
+                                ? "{\"valid\": true, \"army\": \"air\", \"type\": \"yak-3\", \"speed\": 97.5, \"weapon1\": 1.0}"
+                                : "{\"valid\": true, \"IAS, km/h\": 410, \"flaps, %\": 20, \"gear, %\": 100, \"throttle 1, %\": 105, \"AoA, deg\": 4.5, \"Ny\": 2.25}";
+                            // The first indicators replies break off mid-reply: each is dropped
+                            // and polling goes on.
+                            if (request.Request.Url.AbsolutePath == "/indicators" && ++indicatorReplies <= 3)
+                            {
+                                body = body.Substring(0, 30);
+                            }
+                            byte[] bytes = Encoding.UTF8.GetBytes(body);
+                            try
+                            {
+                                request.Response.ContentType = "application/json";
+                                request.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                                request.Response.Close();
+                            }
+                            catch (IOException) { } // the poll gave up waiting (100 ms)
+                        }
+                    }
+                    catch (HttpListenerException) { }
+                    catch (ObjectDisposedException) { }
+                    catch (InvalidOperationException) { }
+                }) { IsBackground = true };
+                serving.Start();
 
                 Indicators indicators = null;
                 State state = null;
@@ -334,35 +335,6 @@ namespace IXLANO.Tests
                 // Ny 2.25: 2.25 * 16 = 36 on the four seat motors, for 16 ms.
                 Assert.Equal(new List<(uint, uint)> { (16, 36) }, pulses(queued));
                 Assert.Equal(seatMotors, motors(queued));
-            }
-        }
-
-        [Fact]
-        public void WarThunderMalformedReplyIsDroppedAndPollingGoesOn()
-        {
-            using (var game = new HttpListener())
-            {
-                // The indicators body breaks off mid-reply.
-                serveWarThunder(game, "{\"valid\": true, \"army\": \"ai", "{\"valid\": true, \"IAS, km/h\": 410}");
-                int states = 0;
-                var connection = new WarThunderConnection();
-                connection.OnReciveStateDataFromGame += (sender, e) => states++;
-                connection.connect();
-                try
-                {
-                    var clock = Stopwatch.StartNew();
-                    while (states < 5 && clock.ElapsedMilliseconds < 10000)
-                    {
-                        Application.DoEvents();
-                        Thread.Sleep(5);
-                    }
-                }
-                finally
-                {
-                    connection.disconnect();
-                    game.Stop();
-                }
-                Assert.True(states >= 5, states + " states");
             }
         }
 
