@@ -110,14 +110,18 @@ namespace IXLANO.Games.rFactor2
             {
                 try
                 {
+                    // Files left open by an earlier attempt or an earlier Start are released first.
+                    this.telemetryMMF?.Dispose();
                     this.telemetryMMF = MemoryMappedFile.OpenExisting("$rFactor2SMMP_Telemetry$");
+                    this.scoringMMF?.Dispose();
                     this.scoringMMF = MemoryMappedFile.OpenExisting("$rFactor2SMMP_Scoring$");
+                    this.extendedBufferMMF?.Dispose();
                     this.extendedBufferMMF = MemoryMappedFile.OpenExisting("$rFactor2SMMP_Extended$");
                 }
                 catch (FileNotFoundException)
                 {
-                    // If a later OpenExisting fails, earlier files stay assigned and are opened
-                    // again on the next attempt.
+                    // If a later OpenExisting fails, earlier files stay assigned and are released
+                    // and opened again on the next attempt.
                     return false;
                 }
 
