@@ -335,15 +335,9 @@ namespace IXLANO.Tests
                     try
                     {
                         Assert.Equal(3, next(frames).mGear);
-                        // A new elapsed time is a new frame. (Reads of the 1 ms timer can overlap, so
-                        // the first frame may come more than once.)
+                        // A new elapsed time is a new frame.
                         maps.writeTelemetry(0, 12, 61.52, 4, 5200);
-                        VehicleTelemetry t;
-                        do
-                        {
-                            t = next(frames);
-                        }
-                        while (t.mGear == 3);
+                        VehicleTelemetry t = next(frames);
                         Assert.Equal(4, t.mGear);
                         Assert.Equal(61.52, t.mElapsedTime);
                     }

@@ -34,6 +34,8 @@ namespace IXLANO.Games.rFactor2
         /// </summary>
         private double previosTime = 0;
 
+        private readonly object telemetryLock = new object();
+
         /// <summary>
         /// mID of the player's vehicle from the scoring buffer; car telemetry is picked by matching
         /// this id.
@@ -171,14 +173,19 @@ namespace IXLANO.Games.rFactor2
 
         private void processTelemetry(object sender, ElapsedEventArgs e)
         {
-            VehicleTelemetry vehicleTelemetry = this.currentPlayerCarTelemetry();
-
-            // Telemetry is polled every millisecond, so the same frame is read many times; it is
-            // raised only when the simulation's elapsed time changes.
-            if (vehicleTelemetry.mElapsedTime != previosTime)
+            // Overlapping reads of the 1 ms timer run one at a time, so each frame is raised once
+            // and in order.
+            lock (this.telemetryLock)
             {
-                this.receiveRFactor2Data?.Invoke(vehicleTelemetry);
-                previosTime = vehicleTelemetry.mElapsedTime;
+                VehicleTelemetry vehicleTelemetry = this.currentPlayerCarTelemetry();
+
+                // Telemetry is polled every millisecond, so the same frame is read many times; it
+                // is raised only when the simulation's elapsed time changes.
+                if (vehicleTelemetry.mElapsedTime != previosTime)
+                {
+                    this.receiveRFactor2Data?.Invoke(vehicleTelemetry);
+                    previosTime = vehicleTelemetry.mElapsedTime;
+                }
             }
         }
 
