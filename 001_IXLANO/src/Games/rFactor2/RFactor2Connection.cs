@@ -127,13 +127,13 @@ namespace IXLANO.Games.rFactor2
                     return false;
                 }
 
-                this.telemetryTimer.Start();
-                // The first telemetry read runs before the first scoring read, so currentUserId is
-                // still 0 and that read picks the vehicle with id 0.
-                this.processTelemetry(null, null);
-
+                // The first scoring read runs before the first telemetry read, so that read already
+                // picks the player's vehicle.
                 this.scoringTimer.Start();
                 this.processScoring(null, null);
+
+                this.telemetryTimer.Start();
+                this.processTelemetry(null, null);
 
                 this.extendedBufferTimer.Start();
                 this.processExtendedBuffer(null, null);
