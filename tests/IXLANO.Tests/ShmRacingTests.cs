@@ -242,6 +242,7 @@ namespace IXLANO.Tests
             public void writeTelemetry(int slot, int id, double elapsedTime, int gear, double rpm)
             {
                 long v = 16 + slot * 1888;
+                Telemetry.View.Write(12, Math.Max(Telemetry.View.ReadInt32(12), slot + 1)); // mNumVehicles
                 Telemetry.View.Write(v, id);
                 Telemetry.View.Write(v + 184, 10.0);     // mLocalVel.x
                 Telemetry.View.Write(v + 200, -30.0);    // mLocalVel.z

@@ -177,24 +177,25 @@ namespace IXLANO.Games.rFactor2
             // and in order.
             lock (this.telemetryLock)
             {
-                VehicleTelemetry vehicleTelemetry = this.currentPlayerCarTelemetry();
+                VehicleTelemetry? vehicleTelemetry = this.currentPlayerCarTelemetry();
 
                 // Telemetry is polled every millisecond, so the same frame is read many times; it
                 // is raised only when the simulation's elapsed time changes.
-                if (vehicleTelemetry.mElapsedTime != previosTime)
+                if (vehicleTelemetry != null && vehicleTelemetry.Value.mElapsedTime != previosTime)
                 {
-                    this.receiveRFactor2Data?.Invoke(vehicleTelemetry);
-                    previosTime = vehicleTelemetry.mElapsedTime;
+                    this.receiveRFactor2Data?.Invoke(vehicleTelemetry.Value);
+                    previosTime = vehicleTelemetry.Value.mElapsedTime;
                 }
             }
         }
 
 
-        private VehicleTelemetry currentPlayerCarTelemetry()
+        private VehicleTelemetry? currentPlayerCarTelemetry()
         {
-            // FirstOrDefault yields a default struct when no vehicle matches, so an all-zero
-            // record can reach the elapsed-time check.
-            return readTelemetry().mVehicles.FirstOrDefault(v => v.mID == currentUserId);
+            // Only the first mNumVehicles entries are valid; null when none of them has the
+            // player's id, so no all-zero record reaches the elapsed-time check.
+            Telemetry telemetry = readTelemetry();
+            return telemetry.mVehicles.Take(telemetry.mNumVehicles).Cast<VehicleTelemetry?>().FirstOrDefault(v => v.Value.mID == currentUserId);
         }
 
         /// <summary>
