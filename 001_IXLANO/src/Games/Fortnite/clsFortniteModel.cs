@@ -43,8 +43,9 @@ namespace IXLANO.Games.Fortnite
         {
             try
             {
-                // For every timer tick queue loop until empty queue
-                DataProcess.Enqueue( Get_api_data());
+                // For every timer tick queue loop until empty queue. The task is queued unstarted;
+                // ProcessQueue runs it.
+                DataProcess.Enqueue(new Task(() => Get_api_data().Wait()));
                 new Thread(() => { ProcessQueue(); }).Start();
             }
             catch (Exception error)
@@ -63,11 +64,11 @@ namespace IXLANO.Games.Fortnite
                     while (DataProcess.Count != 0)
                     {
                         Task task = DataProcess.Dequeue();
-                        // Start is only valid on a task in the Created state; starting one that is
-                        // running or finished throws.
+                        // RunSynchronously is only valid on a task in the Created state. It runs the
+                        // request on this thread inside the lock, so requests run one at a time.
                         if (task.Status == TaskStatus.Created)
                         {
-                            task.Start();
+                            task.RunSynchronously();
                         }
                     }
 
