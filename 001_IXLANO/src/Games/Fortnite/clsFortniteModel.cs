@@ -44,8 +44,12 @@ namespace IXLANO.Games.Fortnite
             try
             {
                 // For every timer tick queue loop until empty queue. The task is queued unstarted;
-                // ProcessQueue runs it.
-                DataProcess.Enqueue(new Task(() => Get_api_data().Wait()));
+                // ProcessQueue runs it. The queue is touched only inside the lock, so a tick waits
+                // while a request runs.
+                lock (_object)
+                {
+                    DataProcess.Enqueue(new Task(() => Get_api_data().Wait()));
+                }
                 new Thread(() => { ProcessQueue(); }).Start();
             }
             catch (Exception error)
