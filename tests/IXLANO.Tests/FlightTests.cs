@@ -255,6 +255,7 @@ namespace IXLANO.Tests
             {
                 game.Prefixes.Add("http://127.0.0.1:8111/");
                 game.Start();
+                int indicatorReplies = 0;
                 var serving = new Thread(() =>
                 {
                     try
@@ -265,6 +266,12 @@ namespace IXLANO.Tests
                             string body = request.Request.Url.AbsolutePath == "/indicators"
                                 ? "{\"valid\": true, \"army\": \"air\", \"type\": \"yak-3\", \"speed\": 97.5, \"weapon1\": 1.0}"
                                 : "{\"valid\": true, \"IAS, km/h\": 410, \"flaps, %\": 20, \"gear, %\": 100, \"throttle 1, %\": 105, \"AoA, deg\": 4.5, \"Ny\": 2.25}";
+                            // The first indicators replies break off mid-reply: each is dropped
+                            // and polling goes on.
+                            if (request.Request.Url.AbsolutePath == "/indicators" && ++indicatorReplies <= 3)
+                            {
+                                body = body.Substring(0, 30);
+                            }
                             byte[] bytes = Encoding.UTF8.GetBytes(body);
                             try
                             {

@@ -242,6 +242,7 @@ namespace IXLANO.Tests
             public void writeTelemetry(int slot, int id, double elapsedTime, int gear, double rpm)
             {
                 long v = 16 + slot * 1888;
+                Telemetry.View.Write(12, Math.Max(Telemetry.View.ReadInt32(12), slot + 1)); // mNumVehicles
                 Telemetry.View.Write(v, id);
                 Telemetry.View.Write(v + 184, 10.0);     // mLocalVel.x
                 Telemetry.View.Write(v + 200, -30.0);    // mLocalVel.z
@@ -335,15 +336,9 @@ namespace IXLANO.Tests
                     try
                     {
                         Assert.Equal(3, next(frames).mGear);
-                        // A new elapsed time is a new frame. (Reads of the 1 ms timer can overlap, so
-                        // the first frame may come more than once.)
+                        // A new elapsed time is a new frame.
                         maps.writeTelemetry(0, 12, 61.52, 4, 5200);
-                        VehicleTelemetry t;
-                        do
-                        {
-                            t = next(frames);
-                        }
-                        while (t.mGear == 3);
+                        VehicleTelemetry t = next(frames);
                         Assert.Equal(4, t.mGear);
                         Assert.Equal(61.52, t.mElapsedTime);
                     }

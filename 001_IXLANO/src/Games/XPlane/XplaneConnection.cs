@@ -32,6 +32,8 @@ namespace IXLANO.Games.XPlane
 
         System.Timers.Timer telemetryRetryTimer;
 
+        private readonly object retryLock = new object();
+
         public event Action<RefDataSubscription, EffectType> onDataReceived;
 
         private ConnectionStatus connectionStatus { get; set; } = ConnectionStatus.DISCONNECTED;
@@ -56,26 +58,30 @@ namespace IXLANO.Games.XPlane
             {
                 // LIKE matches any process whose name contains X-Plane.exe. This runs on a
                 // thread-pool thread.
-                ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE Name LIKE '%X-Plane.exe%'");
+                using ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE Name LIKE '%X-Plane.exe%'");
 
-                ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
-                if (managementObjectCollection != null && managementObjectCollection.Count > 0)
+                using ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
+                // A tick that overlaps a slow one waits here, then sees the status that one left.
+                lock (this.retryLock)
                 {
-                    // Reconnects only from DISCONNECTED. While CONNECTING or CONNECTED, a tick
-                    // leaves the sockets alone.
-                    if (this.connectionStatus == ConnectionStatus.DISCONNECTED && this.connectionStatus != ConnectionStatus.CONNECTING)
+                    if (managementObjectCollection != null && managementObjectCollection.Count > 0)
                     {
-                        // Releases sockets left from an earlier session before new ones are
-                        // opened.
-                        this.disconnect(false);
-                        this.connect(this.ipAddress, this.portNumber);
+                        // Reconnects only from DISCONNECTED. While CONNECTING or CONNECTED, a tick
+                        // leaves the sockets alone.
+                        if (this.connectionStatus == ConnectionStatus.DISCONNECTED && this.connectionStatus != ConnectionStatus.CONNECTING)
+                        {
+                            // Releases sockets left from an earlier session before new ones are
+                            // opened.
+                            this.disconnect(false);
+                            this.connect(this.ipAddress, this.portNumber);
+                        }
                     }
-                }
-                else if (this.connectionStatus != ConnectionStatus.DISCONNECTED)
-                {
-                    // The process is gone, so close the sockets. The timer keeps running, so a
-                    // later launch reconnects.
-                    this.disconnect(false);
+                    else if (this.connectionStatus != ConnectionStatus.DISCONNECTED)
+                    {
+                        // The process is gone, so close the sockets. The timer keeps running, so a
+                        // later launch reconnects.
+                        this.disconnect(false);
+                    }
                 }
             }catch (Exception ex)
             {
@@ -208,6 +214,12 @@ namespace IXLANO.Games.XPlane
                     buffer = this.server?.EndReceive(ar, ref remoteEndPoint);
                     if (buffer != null)
                     {
+                        // CONNECTED is set only here, once a datagram has arrived, and before it is
+                        // parsed, so a bad datagram or a disconnect meanwhile leaves DISCONNECTED.
+                        // Until the sim answers, status stays CONNECTING and disconnect sends no
+                        // unsubscribe requests.
+                        this.changeStatus(ConnectionStatus.CONNECTED);
+
                         this.parseResponse(buffer);
                         if (this.server != null)
                         {
@@ -216,11 +228,6 @@ namespace IXLANO.Games.XPlane
                             // socket, the loop ends.
                             this.server?.BeginReceive(this.receiveCallback, null);
                         }
-
-                        // CONNECTED is set only here, once a datagram has arrived. Until the sim
-                        // answers, status stays CONNECTING and disconnect sends no unsubscribe
-                        // requests.
-                        this.changeStatus(ConnectionStatus.CONNECTED);
                     }
                 }
             }

@@ -34,6 +34,8 @@ namespace IXLANO.Games.rFactor2
         /// </summary>
         private double previosTime = 0;
 
+        private readonly object telemetryLock = new object();
+
         /// <summary>
         /// mID of the player's vehicle from the scoring buffer; car telemetry is picked by matching
         /// this id.
@@ -110,24 +112,28 @@ namespace IXLANO.Games.rFactor2
             {
                 try
                 {
+                    // Files left open by an earlier attempt or an earlier Start are released first.
+                    this.telemetryMMF?.Dispose();
                     this.telemetryMMF = MemoryMappedFile.OpenExisting("$rFactor2SMMP_Telemetry$");
+                    this.scoringMMF?.Dispose();
                     this.scoringMMF = MemoryMappedFile.OpenExisting("$rFactor2SMMP_Scoring$");
+                    this.extendedBufferMMF?.Dispose();
                     this.extendedBufferMMF = MemoryMappedFile.OpenExisting("$rFactor2SMMP_Extended$");
                 }
                 catch (FileNotFoundException)
                 {
-                    // If a later OpenExisting fails, earlier files stay assigned and are opened
-                    // again on the next attempt.
+                    // If a later OpenExisting fails, earlier files stay assigned and are released
+                    // and opened again on the next attempt.
                     return false;
                 }
 
-                this.telemetryTimer.Start();
-                // The first telemetry read runs before the first scoring read, so currentUserId is
-                // still 0 and that read picks the vehicle with id 0.
-                this.processTelemetry(null, null);
-
+                // The first scoring read runs before the first telemetry read, so that read already
+                // picks the player's vehicle.
                 this.scoringTimer.Start();
                 this.processScoring(null, null);
+
+                this.telemetryTimer.Start();
+                this.processTelemetry(null, null);
 
                 this.extendedBufferTimer.Start();
                 this.processExtendedBuffer(null, null);
@@ -167,23 +173,29 @@ namespace IXLANO.Games.rFactor2
 
         private void processTelemetry(object sender, ElapsedEventArgs e)
         {
-            VehicleTelemetry vehicleTelemetry = this.currentPlayerCarTelemetry();
-
-            // Telemetry is polled every millisecond, so the same frame is read many times; it is
-            // raised only when the simulation's elapsed time changes.
-            if (vehicleTelemetry.mElapsedTime != previosTime)
+            // Overlapping reads of the 1 ms timer run one at a time, so each frame is raised once
+            // and in order.
+            lock (this.telemetryLock)
             {
-                this.receiveRFactor2Data?.Invoke(vehicleTelemetry);
-                previosTime = vehicleTelemetry.mElapsedTime;
+                VehicleTelemetry? vehicleTelemetry = this.currentPlayerCarTelemetry();
+
+                // Telemetry is polled every millisecond, so the same frame is read many times; it
+                // is raised only when the simulation's elapsed time changes.
+                if (vehicleTelemetry != null && vehicleTelemetry.Value.mElapsedTime != previosTime)
+                {
+                    this.receiveRFactor2Data?.Invoke(vehicleTelemetry.Value);
+                    previosTime = vehicleTelemetry.Value.mElapsedTime;
+                }
             }
         }
 
 
-        private VehicleTelemetry currentPlayerCarTelemetry()
+        private VehicleTelemetry? currentPlayerCarTelemetry()
         {
-            // FirstOrDefault yields a default struct when no vehicle matches, so an all-zero
-            // record can reach the elapsed-time check.
-            return readTelemetry().mVehicles.FirstOrDefault(v => v.mID == currentUserId);
+            // Only the first mNumVehicles entries are valid; null when none of them has the
+            // player's id, so no all-zero record reaches the elapsed-time check.
+            Telemetry telemetry = readTelemetry();
+            return telemetry.mVehicles.Take(telemetry.mNumVehicles).Cast<VehicleTelemetry?>().FirstOrDefault(v => v.Value.mID == currentUserId);
         }
 
         /// <summary>
