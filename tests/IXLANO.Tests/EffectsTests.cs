@@ -143,7 +143,7 @@ namespace IXLANO.Tests
             effects.telemetryDataForza7(new DataPacket { Speed = 20, Gear = 3 });
             Assert.Equal(new List<(uint, uint)> { (60, 254) }, pulses(played()));
 
-            // iRacing: a change that is not one gear up is also a missed gear (200 ms).
+            // iRacing: a change that skips a gear up is also a missed gear (200 ms); a downshift is not.
             Constant.IsiRacingScreen = true;
             load(GameList.IRACING, Effects.GEAR_SHIFT, Effects.MISSED_GEAR);
             var iRacing = new GameControlEffects();
@@ -155,6 +155,8 @@ namespace IXLANO.Tests
                 Assert.Equal(new List<(uint, uint)> { (60, 254) }, pulses(played()));
                 sim.frame(iRacing, ("Gear", 5));
                 Assert.Equal(new List<(uint, uint)> { (60, 254), (200, 254) }, pulses(played()));
+                sim.frame(iRacing, ("Gear", 4));
+                Assert.Equal(new List<(uint, uint)> { (60, 254) }, pulses(played()));
             }
         }
 

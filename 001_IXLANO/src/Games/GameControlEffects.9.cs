@@ -53,10 +53,9 @@ namespace IXLANO.Games
                     {
                         if (obj.Gear.Value > 1)
                         {
-                            // A change to a gear above first that is not exactly one step up from
-                            // the last gear counts as a missed gear; downshifts and skipped gears
-                            // both match.
-                            if (Convert.ToInt32(gear) + 1 != obj.Gear.Value)
+                            // A change to a gear above first that skips past the next gear up
+                            // counts as a missed gear; an ordinary downshift does not.
+                            if (Convert.ToInt32(gear) + 1 < obj.Gear.Value)
                             {
                                 tactileChangeIntialInterval = 255;
                                 interval = 200;
