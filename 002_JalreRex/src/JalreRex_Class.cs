@@ -23,6 +23,9 @@ namespace JalreRex
         static List<Effect> effects = new List<Effect>();
         static List<Effect> effectsRepeated = new List<Effect>();
         static List<Effect> cachedEffects = new List<Effect>();
+        // The effect PlayEffectFromFile last queued on this thread, copied before playback could
+        // start it; the repeat of PlayEffectFromFile(path, playNumber) is taken from it.
+        [ThreadStatic] static Effect lastEffectFromFile;
         static bool enableLogging = false;
         static bool enableDirectMotorControlFlag = false;
         static uint[] directMotorControlAmplitudes = new uint[8];
@@ -614,6 +617,7 @@ namespace JalreRex
                 lock (effects)
                 {
                     effects.Add(effectStructure);
+                    lastEffectFromFile = new Effect(effectStructure);
                     log.LogWrite("Play effect from file " + effectFilePath + " requested");
                 }
                 return true;
@@ -642,11 +646,11 @@ namespace JalreRex
             {
                 if (playNumber > 1)
                 {
-                    // This relies on the effect just queued by the call above being the last one
-                    // in the list.
+                    // The repeat is copied from the effect the call above queued, as it was before
+                    // playback or another caller could change the list.
                     lock (effects)
                     {
-                        Effect additionalEffectData = new Effect(effects.Last());
+                        Effect additionalEffectData = new Effect(lastEffectFromFile);
                         additionalEffectData.playbackNumber = playNumber - 1;
                         lock (effectsRepeated)
                         {
