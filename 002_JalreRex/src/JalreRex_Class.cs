@@ -187,7 +187,6 @@ namespace JalreRex
                 soundLooped = effectToDeepCopy.soundLooped;
                 playbackNumber = effectToDeepCopy.playbackNumber;
                 vibrations = new List<Vibration>(effectToDeepCopy.vibrations);
-                this.wavPlayer = new SoundPlayer();
                 // The copy shares the original's SoundPlayer, so stopping or disposing one affects
                 // both.
                 this.wavPlayer = effectToDeepCopy.wavPlayer;
@@ -412,7 +411,6 @@ namespace JalreRex
                         {
                             effectStructure.soundLooped = true;
                         }
-                        ;
 
                         // get points into xml-pattern file
                         int i = 0;
@@ -464,13 +462,13 @@ namespace JalreRex
         /// </summary>
         public bool RemoveEffectFromEffectsCache(int effectID)
         {
-            int cachedEffectId = (cachedEffects.FindIndex(a => a.id == effectID));
-            if (-1 == cachedEffectId)
+            int cachedEffectIndex = cachedEffects.FindIndex(a => a.id == effectID);
+            if (-1 == cachedEffectIndex)
             {
                 log.LogWrite("Can't remove effect ID " + effectID + " from cache because it's not found");
                 return false;
             }
-            cachedEffects.RemoveAt(cachedEffectId);
+            cachedEffects.RemoveAt(cachedEffectIndex);
             log.LogWrite("Remove effect ID " + effectID + " from cache");
             return true;
         }
@@ -503,15 +501,15 @@ namespace JalreRex
         /// </summary>
         public bool PlayEffectFromEffectsCache(int effectID)
         {
-            int cachedEffectId = (cachedEffects.FindIndex(a => a.id == effectID));
-            if (-1 == cachedEffectId)
+            int cachedEffectIndex = cachedEffects.FindIndex(a => a.id == effectID);
+            if (-1 == cachedEffectIndex)
             {
                 log.LogWrite("Effect ID " + effectID + " not found in cache!!!");
                 return false;
             }
             // The cached entry is copied so that playback progress does not change the cache. The
             // vibration list is new, but the sound player object is shared.
-            Effect effectData = new Effect(cachedEffects.ElementAt(cachedEffectId));
+            Effect effectData = new Effect(cachedEffects.ElementAt(cachedEffectIndex));
             lock (effects)
             {
                 effects.Add(effectData);
@@ -582,7 +580,6 @@ namespace JalreRex
                         {
                             effectStructure.soundLooped = true;
                         }
-                        ;
 
                         // get points into xml-pattern file
                         int i = 0;
@@ -684,7 +681,6 @@ namespace JalreRex
                 {
                     effectStructure.soundLooped = true;
                 }
-                ;
 
                 lock (effects)
                 {
@@ -708,28 +704,28 @@ namespace JalreRex
         {
             try
             {
-                int usedEffectId = 0;
+                int usedEffectIndex = 0;
                 lock (effects)
                 {
                     // Only the first queued effect and the first repeat entry with this id are
                     // changed. Gain is a percent applied to motor power, and the result is capped
                     // at 100.
-                    usedEffectId = effects.FindIndex(a => a.id == effectId);
-                    if (-1 != usedEffectId)
+                    usedEffectIndex = effects.FindIndex(a => a.id == effectId);
+                    if (-1 != usedEffectIndex)
                     {
-                        Effect effect = effects[usedEffectId];
+                        Effect effect = effects[usedEffectIndex];
                         effect.gain = effectGain;
-                        effects[usedEffectId] = effect;
+                        effects[usedEffectIndex] = effect;
                     }
                 }
                 lock (effectsRepeated)
                 {
-                    usedEffectId = effectsRepeated.FindIndex(a => a.id == effectId);
-                    if (-1 != usedEffectId)
+                    usedEffectIndex = effectsRepeated.FindIndex(a => a.id == effectId);
+                    if (-1 != usedEffectIndex)
                     {
-                        Effect effect = effectsRepeated[usedEffectId];
+                        Effect effect = effectsRepeated[usedEffectIndex];
                         effect.gain = effectGain;
-                        effectsRepeated[usedEffectId] = effect;
+                        effectsRepeated[usedEffectIndex] = effect;
                     }
                 }
                 return true;
@@ -749,8 +745,8 @@ namespace JalreRex
         /// </summary>
         public bool SetCachedEffectGain(int effectId, uint effectGain)
         {
-            int cachedEffectId = (cachedEffects.FindIndex(a => a.id == effectId));
-            if (-1 == cachedEffectId)
+            int cachedEffectIndex = cachedEffects.FindIndex(a => a.id == effectId);
+            if (-1 == cachedEffectIndex)
             {
                 log.LogWrite("Can't change gain of effect ID " + effectId + " in cache because it's not found");
                 return false;
@@ -758,9 +754,9 @@ namespace JalreRex
             lock (cachedEffects)
             {
                 // Effect is a struct, so the changed copy has to be stored back into the list.
-                Effect effect = cachedEffects.ElementAt(cachedEffectId);
+                Effect effect = cachedEffects.ElementAt(cachedEffectIndex);
                 effect.gain = effectGain;
-                cachedEffects[cachedEffectId] = effect;
+                cachedEffects[cachedEffectIndex] = effect;
                 log.LogWrite("Change gain of effect ID " + effectId + " in cache");
                 return true;
             }
@@ -828,17 +824,17 @@ namespace JalreRex
                 {
                     // The first match by id is removed from the queue and from the pending
                     // repeats; returns true even when no match was found.
-                    int usedEffectId = (effects.FindIndex(a => a.id == vibrationId));
-                    if (-1 != usedEffectId)
+                    int usedEffectIndex = effects.FindIndex(a => a.id == vibrationId);
+                    if (-1 != usedEffectIndex)
                     {
-                        effects[usedEffectId].wavPlayer.Stop();
-                        effects[usedEffectId].wavPlayer.Dispose();
-                        effects.RemoveAt(usedEffectId);
+                        effects[usedEffectIndex].wavPlayer.Stop();
+                        effects[usedEffectIndex].wavPlayer.Dispose();
+                        effects.RemoveAt(usedEffectIndex);
                     }
-                    usedEffectId = (effectsRepeated.FindIndex(a => a.id == vibrationId));
-                    if (-1 != usedEffectId)
+                    usedEffectIndex = effectsRepeated.FindIndex(a => a.id == vibrationId);
+                    if (-1 != usedEffectIndex)
                     {
-                        effectsRepeated.RemoveAt(usedEffectId);
+                        effectsRepeated.RemoveAt(usedEffectIndex);
                     }
                     return true;
                 }
@@ -883,17 +879,17 @@ namespace JalreRex
             ManagementObjectSearcher searcherPort = new ManagementObjectSearcher("root\\cimv2",
                 "SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\"");
 
-            foreach (ManagementObject pandorasBox in searcherPort.Get())
+            foreach (ManagementObject portEntry in searcherPort.Get())
             {
                 // Splitting on parentheses turns "Name (COM5) - id" into the name, "COM5" and the
                 // rest, so index 1 is the port and index 2 holds the device id. Entries without
                 // parentheses throw and are skipped.
-                string[] smm = (pandorasBox["Caption"].ToString() + " - " + pandorasBox["deviceid"].ToString()).Split(delimiters);
+                string[] captionParts = (portEntry["Caption"].ToString() + " - " + portEntry["deviceid"].ToString()).Split(delimiters);
                 try
                 {
-                    if (("COM" == smm[1].Substring(0, 3)) && (smm[2].Contains("PID_EE96")))
+                    if (("COM" == captionParts[1].Substring(0, 3)) && (captionParts[2].Contains("PID_EE96")))
                     {
-                        selectedPortName = smm[1];
+                        selectedPortName = captionParts[1];
                         log.LogWrite("Selected port name: " + selectedPortName);
                         return true;
                     }
@@ -948,10 +944,10 @@ namespace JalreRex
                             // previous point's amplitude minus ramp times remaining/50, divided by
                             // 2.55. For example, amplitude 200, ramp 20 per 50 ms and 250 ms left
                             // give (200 - 100) / 2.55 = 39.
-                            uint delatTimeMsec = (uint)(vibrationElement.stepTimestampMS - milliseconds);
+                            uint remainingTimeMsec = (uint)(vibrationElement.stepTimestampMS - milliseconds);
                             vibrationElement.currentMotorPower[i]
                                 = (uint)((vibrationElement.amplitudes[(int)vibrationElement.playbackStep - 1]
-                                    - (int)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * (float)delatTimeMsec / 50f)) / 2.55);
+                                    - (int)(vibrationElement.ramps50ms[(int)vibrationElement.playbackStep - 1] * (float)remainingTimeMsec / 50f)) / 2.55);
                         }
                     }
                 }
@@ -1127,18 +1123,18 @@ namespace JalreRex
                                 // repeat count goes down by one per finished play, and the entry
                                 // is dropped when it reaches 0.
                                 int effID = effects[effectNumber].id;
-                                int pdx = (effectsRepeated.FindIndex(a => a.id == effID));
-                                if (0 <= pdx)
+                                int repeatedIndex = effectsRepeated.FindIndex(a => a.id == effID);
+                                if (0 <= repeatedIndex)
                                 {
-                                    Effect repeatedEffect = effectsRepeated[pdx];
+                                    Effect repeatedEffect = effectsRepeated[repeatedIndex];
                                     repeatedEffect.playbackNumber--;
                                     if (repeatedEffect.playbackNumber != 0)
                                     {
-                                        effectsRepeated[pdx] = repeatedEffect;
+                                        effectsRepeated[repeatedIndex] = repeatedEffect;
                                     }
                                     else
                                     {
-                                        effectsRepeated.RemoveAt(pdx);
+                                        effectsRepeated.RemoveAt(repeatedIndex);
                                     }
                                     // The copy starts from the step progress stored in the repeat
                                     // entry, which was taken when the effect was queued and before
@@ -1175,7 +1171,7 @@ namespace JalreRex
             SerialPort serialPort = null;
             bool devStatus = false;
             bool padUpdateNeeded = false;
-            decimal activeTimeoutms = 0, statTimeoutms = 0, commFailTimeout = 0;
+            decimal statTimeoutms = 0, commFailTimeout = 0;
             bool audioCaptureModeActive = false;
             int vibIntencity = 0, audioInpLvl = 0;
             uint[] motorCurrentPwr = new uint[8];
