@@ -159,7 +159,7 @@ namespace IXLANO.ViewModels
         public bool vehicleTypeChanged;
         #region Game model properties
 
-        #region Ics
+        #region Commands
 
 
         public ICommand backButtonCommand { get; private set; }
@@ -908,21 +908,21 @@ namespace IXLANO.ViewModels
                         .ToHashSet();
                     // Setting ids that are not members of Common.Effects are dropped, and rows
                     // from other sub-types are skipped at this stage.
-                    var controllists = controlSettingsList
+                    var effectIds = controlSettingsList
                         .Where(x => x.SubTypeId == subTypeId && validEffectIds.Contains(x.Game_Setting_Id))
                         .OrderBy(x => x.Game_Setting_Id)
                         .Select(x => x.Game_Setting_Id)
                     .Distinct()
                     .ToList();
-                    foreach (var effectId in controllists)
+                    foreach (var effectId in effectIds)
                     {
                         // This inner query filters by effect id only, not by sub-type. It
                         // therefore relies on getSingleGameSettings having already restricted the
                         // rows to subTypeId.
-                        var controllist = controlSettingsList
+                        var effectRows = controlSettingsList
                         .Where(x => x.Game_Setting_Id == effectId)
                         .OrderBy(x => x.Game_SD_Id).ToList();
-                        foreach (var item in controllist)
+                        foreach (var item in effectRows)
                         {
                             item.Setting_Name = commonFunctions.getTitleFromKey(item.Setting_Name?.Replace(" ", ""));
                             // getRowHeaderImage also sets the FL/FR/RR/RL/L/R/F/AllS motor flags
@@ -933,13 +933,13 @@ namespace IXLANO.ViewModels
                             
                             // Rows with the same effect id are added to the existing entry, so
                             // each effect appears once in the list.
-                            var controlList = gameControl.FirstOrDefault(x => x.gameSettingId == effectId) ?? createNewListDataClass(item);
-                            controlList.controlSettings.Add(item);
-                            controlList.controlImage = getControlImage(item, controlList.isToggleCheck);
+                            var effectEntry = gameControl.FirstOrDefault(x => x.gameSettingId == effectId) ?? createNewListDataClass(item);
+                            effectEntry.controlSettings.Add(item);
+                            effectEntry.controlImage = getControlImage(item, effectEntry.isToggleCheck);
 
-                            if (!gameControl.Contains(controlList))
+                            if (!gameControl.Contains(effectEntry))
                             {
-                                gameControl.Add(controlList);
+                                gameControl.Add(effectEntry);
                             }
                         }
                     }
@@ -971,7 +971,7 @@ namespace IXLANO.ViewModels
         private ListDataClass createNewListDataClass(GameSettingDetailsModel item)
         {
 
-            var controlList = new ListDataClass
+            var effectEntry = new ListDataClass
             {
                 controlName = item.Setting_Name,
                 gameSettingId = item.Game_Setting_Id,
@@ -988,10 +988,10 @@ namespace IXLANO.ViewModels
                     Settings.Default.currentGameId == Common.GameList.IRACING.GetHashCode() &&
                     item.SubTypeId == 0)
             {
-                controlList.isImageActive = false;
+                effectEntry.isImageActive = false;
             }
 
-            return controlList;
+            return effectEntry;
         }
 
         /// <summary>
@@ -1481,8 +1481,8 @@ namespace IXLANO.ViewModels
 
                 if (allChildrenCollapsed || grid.Children.Count == 0)
                 {
-                    Help helpWindow = new Help();
-                    grid.Children.Add(helpWindow);
+                    Help helpView = new Help();
+                    grid.Children.Add(helpView);
                 }
             }
         }
@@ -1504,8 +1504,8 @@ namespace IXLANO.ViewModels
 
                 if (allChildrenCollapsed || grid.Children.Count == 0)
                 {
-                    Troubleshoot troubleshootWindow = new Troubleshoot();
-                    grid.Children.Add(troubleshootWindow);
+                    Troubleshoot troubleshootView = new Troubleshoot();
+                    grid.Children.Add(troubleshootView);
                 }
             }
         }
@@ -1914,10 +1914,8 @@ namespace IXLANO.ViewModels
 
                         if (control != null)
                         {
-                            bool isToggleCheck = control.isToggleCheck;
-
                             updateControlSettingsRowHeader(control.controlSettings);
-                            control.controlImage = getControlImage(settings, isToggleCheck);
+                            control.controlImage = getControlImage(settings, control.isToggleCheck);
                         }
                     }
                 }
@@ -2122,88 +2120,88 @@ namespace IXLANO.ViewModels
         {
             switch (gameId)
             {
-                case 1:
-                case 2:
-                case 67:
-                case 75:
+                case (int)Common.GameList.ASSETO_CORSA:
+                case (int)Common.GameList.ASETTO_CORSA_COMPETIZIONE:
+                case (int)Common.GameList.ASSETTO_CORSA_EVO:
+                case (int)Common.GameList.ASSETTO_CORSA_RALLY:
                     connectACC(connect);
                     break;
-                case 3:
+                case (int)Common.GameList.IRACING:
                     connectIRacing(connect);
                     break;
-                case 4:
+                case (int)Common.GameList.DIRT_RALLY_2:
                     connectDirtRally2(connect);
                     break;
-                case 48:
+                case (int)Common.GameList.F1_2020:
                     connectF12020(connect);
                     break;
-                case 6:
+                case (int)Common.GameList.F1_2021:
                     connectF12021(connect);
                     break;
-                case 54:
+                case (int)Common.GameList.F1_22:
                     connectF12022(connect);
                     break;
-                case 60:
+                case (int)Common.GameList.F1_23:
                     connectF12023(connect);
                     break;
-                case 7:
-                case 8:
+                case (int)Common.GameList.FORZA_MOTORSPORT:
+                case (int)Common.GameList.FORZA_HORIZON_5:
                     connectForza(connect);
                     break;
-                case 9:        //AMS2    
-                case 46:
-                case 47:
+                case (int)Common.GameList.AMS_2:
+                case (int)Common.GameList.PROJECT_CARS_2:
+                case (int)Common.GameList.PROJECT_CARS_3:
                     connectAutoMobiPC2PC3(connect);
                     break;
-                case 10:
-                case 61:
+                case (int)Common.GameList.X_PLANE_11:
+                case (int)Common.GameList.X_PLANE_12:
                     connectXPlane(connect);
                     break;
-                case 11:
-                case 66:
+                case (int)Common.GameList.MICROSOFT_FLIGHT_SIMULATOR:
+                case (int)Common.GameList.MICROSOFT_FLIGHT_SIMULATOR_2024:
                     connectMSFS(connect);
                     break;
-                case 49:
+                case (int)Common.GameList.KARTKRAFT:
                     connectKartKraft(connect);
                     break;
                 case 53:
                     connectSoundCard(connect);
                     break;
-                case 56:
-                case 72:
+                case (int)Common.GameList.RFACTOR_2:
+                case (int)Common.GameList.LE_MANS_ULTIMATE:
                     connectRFactor2(connect);
                     break;
-                case 59:
+                case (int)Common.GameList.DCS_WORLD:
                     connectDCS(connect);
                     break;
-                case 62:
+                case (int)Common.GameList.WRC:
                     connectWRC(connect);
                     break;
-                case 63:
+                case (int)Common.GameList.F1_24:
                     connectF12024(connect);
                     break;
-                case 64:
+                case (int)Common.GameList.WAR_THUNDER:
                     connectWarThunder(connect);
                     break;
-                case 65:
+                case (int)Common.GameList.IL_2_STURMOVIK_BATTLE_OF_STALINGRAD:
                     connectIL2Sturmovik(connect);
                     break;
-                case 68:
+                case (int)Common.GameList.RACE_ROOM:
                     connectRaceRoom(connect);
                     break;
-                case 69:
+                case (int)Common.GameList.COUNTER_STRIKE_2:
                     connectCounterStrike2(connect);
                     break;
-                case 71:
+                case (int)Common.GameList.F1_25:
                     connectF12025(connect);
                     break;
-                case 70:
+                case (int)Common.GameList.GTA_5:
                     connectGTA5(connect);
                     break;
-                case 74:
+                case (int)Common.GameList.BEAMNG_DRIVE:
                     connectBeamNgDrive(connect);
                     break;
-                case 73:
+                case (int)Common.GameList.MINECRAFT:
                     connectMinecraft(connect);
                     break;
             }
@@ -2316,19 +2314,19 @@ namespace IXLANO.ViewModels
         /// One handler covers the F1 25, F1 24 and F1 23 extended motion formats. Only the first
         /// non-null packet is used, in that order.
         /// </summary>
-        private void motionExTelemetryDataF120252423(F1_2025.Packets.MotionExPacket packet, F1_2024.MotionEx Packet, F1_2023.MotionEx pAcket)
+        private void motionExTelemetryDataF120252423(F1_2025.Packets.MotionExPacket f125Packet, F1_2024.MotionEx f124Packet, F1_2023.MotionEx f123Packet)
         {
-            if (packet != null)
+            if (f125Packet != null)
             {
-                effects.motionExTelemetryF12025(packet);
+                effects.motionExTelemetryF12025(f125Packet);
             }
-            else if (Packet != null)
+            else if (f124Packet != null)
             {
-                effects.motionExtraTelemetryDataF12024(Packet);
+                effects.motionExtraTelemetryDataF12024(f124Packet);
             }
-            else if (pAcket != null)
+            else if (f123Packet != null)
             {
-                effects.motionExtraTelemetryDataF12023(pAcket);
+                effects.motionExtraTelemetryDataF12023(f123Packet);
             }
             TelemetryRecieved(true);
         }
@@ -2937,7 +2935,7 @@ namespace IXLANO.ViewModels
             UpdateGameConnectionStatus(connect);
         }
 
-        private void carTelemetryDataF12024(F1_2024.TelemetryPacket packet, Codemasters.F1_2021.TelemetryPacket Packet)
+        private void carTelemetryDataF12024(F1_2024.TelemetryPacket packet, Codemasters.F1_2021.TelemetryPacket packet21)
         {
             if (packet != null)
             {
@@ -2945,12 +2943,12 @@ namespace IXLANO.ViewModels
             }
             else
             {
-                effects.carTelemetryData20212022(Packet);
+                effects.carTelemetryData20212022(packet21);
             }
             TelemetryRecieved(true);
         }
 
-        private void motionExTelemetryDataF12024(F1_2024.MotionEx packet, F1_2023.MotionEx Packet)
+        private void motionExTelemetryDataF12024(F1_2024.MotionEx packet, F1_2023.MotionEx packet23)
         {
             if (packet != null)
             {
@@ -2958,7 +2956,7 @@ namespace IXLANO.ViewModels
             }
             else
             {
-                effects.motionExtraTelemetryDataF12023(Packet);
+                effects.motionExtraTelemetryDataF12023(packet23);
             }
             TelemetryRecieved(true);
         }
@@ -3215,8 +3213,7 @@ namespace IXLANO.ViewModels
         {
             if (e.NumberOfEngines != previousNumOfEngines)
             {
-                var NumberOfEngines = e.NumberOfEngines;
-                switch (NumberOfEngines)
+                switch (e.NumberOfEngines)
                 {
                     case 1:
                         updateEffectSettingsBasedOnEngine(3);
@@ -3240,16 +3237,15 @@ namespace IXLANO.ViewModels
         }
 
         /// <summary>
-        /// The argument is an effect mode, not an engine count. The list reloads for the first
-        /// sub-type, whatever sub-type is selected.
+        /// The list reloads for the first sub-type, whatever sub-type is selected.
         /// </summary>
-        private void updateEffectSettingsBasedOnEngine(int numOfEngines)
+        private void updateEffectSettingsBasedOnEngine(int effectMode)
         {
             var item = gameControl.Where(x => x.gameSettingId == Common.Effects.ENGINE.GetHashCode()).FirstOrDefault();
             if (item != null)
             {
                 var subTypeID = item.controlSettings.FirstOrDefault().SubTypeId;
-                dataBase.updateEffectMode(Settings.Default.currentGameId, item.gameSettingId, subTypeID, numOfEngines);
+                dataBase.updateEffectMode(Settings.Default.currentGameId, item.gameSettingId, subTypeID, effectMode);
                 getListData(vehicalSubTypeList.Count > 0 ? vehicalSubTypeList[0].Id : 0);
             }
         }
@@ -3579,12 +3575,12 @@ namespace IXLANO.ViewModels
 
                 // Last resort: Steam URL protocol if we know the AppID
                 string appId = getSteamAppId(currentGameId);
-                string steamUrl = getGameLaunchUrl(currentGameId);
+                string launchUrl = getGameLaunchUrl(currentGameId);
 
-                if (!string.IsNullOrEmpty(steamUrl))
+                if (!string.IsNullOrEmpty(launchUrl))
                 {
                     ProcessStartInfo psiUrl = new ProcessStartInfo();
-                    psiUrl.FileName = steamUrl;
+                    psiUrl.FileName = launchUrl;
                     psiUrl.UseShellExecute = true;
                     Process.Start(psiUrl);
                     return;
@@ -3877,8 +3873,7 @@ namespace IXLANO.ViewModels
                 {
                     // The Minecraft mods are initialized only when a new connection is created.
                     initializeGames.initializeMinecraftMods();
-                    int port = Settings.Default.gamePortNumber;
-                    minecraftConnection = new MinecraftConnection(port);
+                    minecraftConnection = new MinecraftConnection(Settings.Default.gamePortNumber);
                     minecraftConnection.OnTelemetryReceived += minecraftTelemetryData;
                     Console.WriteLine("[MinecraftConnection] Connected to Minecraft telemetry...");
                 }
