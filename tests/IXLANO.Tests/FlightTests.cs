@@ -294,8 +294,8 @@ namespace IXLANO.Tests
                 // War Thunder's sub-types: 1 tank, 2 aircraft.
                 using (var pad = new Pad(GameList.WAR_THUNDER, 2, Effects.G_FORCE))
                 {
-                    // As GameViewModel.connectWarThunder joins them (the indicators' effects are in
-                    // GameControlEffects.12, not built yet).
+                    // As GameViewModel.connectWarThunder joins them (the indicators are only read
+                    // back here; the state's effects are played).
                     var connection = new WarThunderConnection();
                     connection.OnReciveIndicatorsDataFromGame += (sender, e) => indicators = (Indicators)e.gameData;
                     connection.OnReciveStateDataFromGame += (sender, e) => { pad.Effects.telemetryDataWarThunderState((State)e.gameData); state = (State)e.gameData; };
