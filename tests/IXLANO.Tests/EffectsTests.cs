@@ -289,9 +289,9 @@ namespace IXLANO.Tests
             corners(GameList.RFACTOR_2);
             var car = new VehicleTelemetry { mLocalVel = new Vec3 { z = 20 }, mWheels = new Wheel[4] };
             for (int i = 0; i < 4; i++) car.mWheels[i].mRideHeight = 0.5;
-            effects.telemetryDataFactor2(car);
+            effects.telemetryDataRFactor2(car);
             car.mWheels[3].mRideHeight = 0.5078125;
-            effects.telemetryDataFactor2(car);
+            effects.telemetryDataRFactor2(car);
             Assert.Equal(new List<(int, uint, uint)> { (RR, 1, Pad.full(70)) }, played());
 
             // F1 25 motion ex: 0.5 to 1, 130 * 0.5 = 65.

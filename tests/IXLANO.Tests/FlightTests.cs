@@ -93,7 +93,7 @@ namespace IXLANO.Tests
                 {
                     connection.closeConnection();
                     connection.receiveDataTimer.Enabled = false;
-                    connection.checkExeTimer.Enabled = false;
+                    connection.reconnectTimer.Enabled = false;
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace IXLANO.Tests
                         (42, new byte[3])));                      // unknown type: skipped
 
                     StateData state = next<StateData>(raised);
-                    Assert.Equal(8, state.length);
+                    Assert.Equal(8, state.indicatorCount);
                     Assert.Equal(2, state.EngineCount);
                     Assert.Equal(new[] { 2400f, 2300f, 0f, 0f }, state.RPM);
                     Assert.Equal(3, state.LandingGearCount);

@@ -19,12 +19,12 @@ namespace IXLANO.Tests
             connection.receiveMSFSData += (sender, e) => frames.Add(e);
             try
             {
-                SimConnect.supplySimObjectData(new MSFSConnection.StructData { NumberOfEngines = 2, AirspeedTrueInKnot = 140, GeneralEngPctMaxRpm2 = 85, PlaneAltitudeAboveGround = true });
+                SimConnect.supplySimObjectData(new MSFSConnection.StructData { NumberOfEngines = 2, AirspeedTrueInKnot = 140, GeneralEngPctMaxRpm2 = 85, SimOnGround = true });
                 Assert.True(frames.TryTake(out MSFSConnection.StructData first, 5000));
                 Assert.Equal(2, first.NumberOfEngines);
                 Assert.Equal(140, first.AirspeedTrueInKnot);
                 Assert.Equal(85, first.GeneralEngPctMaxRpm2);
-                Assert.True(first.PlaneAltitudeAboveGround);
+                Assert.True(first.SimOnGround);
 
                 SimConnect.supplySimObjectData(new MSFSConnection.StructData { NumberOfEngines = 4 });
                 Assert.True(frames.TryTake(out MSFSConnection.StructData second, 5000));
@@ -34,7 +34,7 @@ namespace IXLANO.Tests
             {
                 connection.closeConnection();
                 connection.receiveDataTimer.Enabled = false;
-                connection.checkExeTimer.Enabled = false;
+                connection.reconnectTimer.Enabled = false;
             }
 
             // Closed as GameViewModel closes it: later frames no longer arrive.

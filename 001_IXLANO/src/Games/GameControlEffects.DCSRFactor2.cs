@@ -167,7 +167,7 @@ namespace IXLANO.Games
             }
         }
 
-        public void telemetryDataFactor2(VehicleTelemetry vehicleTelemetry)
+        public void telemetryDataRFactor2(VehicleTelemetry vehicleTelemetry)
         {
             try
             {

@@ -288,9 +288,9 @@ namespace IXLANO.Games
                 List<GameSettingDetailsModel> lstGForceMotors = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.G_FORCE.GetHashCode()).ToList().Where(x => x.value).ToList();
                 if (data.GForce > 0 || data.GForce < 0)
                 {
-                    // G-force only plays while PlaneAltitudeAboveGround is false. Positive g
+                    // G-force only plays while SimOnGround is false. Positive g
                     // drives the FRONT motors and negative g drives the REAR motors.
-                    if (lstGForceMotors.Count > 0 && !data.PlaneAltitudeAboveGround)
+                    if (lstGForceMotors.Count > 0 && !data.SimOnGround)
                     {
                         // The duration is set to 16 ms again here, even though nothing earlier in
                         // this method changes it from 16.
@@ -359,12 +359,12 @@ namespace IXLANO.Games
                     }
                 }
 
-                if (data.PlaneAltitudeAboveGround)
+                if (data.SimOnGround)
                 {
-                    if (data.PlaneAltitudeAboveGround && data.AirspeedTrueInKnot > 0)
+                    if (data.SimOnGround && data.AirspeedTrueInKnot > 0)
                     {
                         // Ground roll is 1.41 times the raw true airspeed, so 100 knots gives 141.
-                        // It only plays while PlaneAltitudeAboveGround is true.
+                        // It only plays while SimOnGround is true.
                         amplitude = (UInt32)(data.AirspeedTrueInKnot * 1.41);
                         objGameSettingDetails = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.Suspension.GetHashCode()).FirstOrDefault();
                         if (objGameSettingDetails != null && objGameSettingDetails.value)

@@ -232,10 +232,10 @@ namespace IXLANO.Games
                 if ((int)motionData.accZ > 4)
                 {
                     settingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
-                    // stateLengthIl2 comes from the state handler. Until a state packet with a
+                    // il2IndicatorCount comes from the state handler. Until a state packet with a
                     // positive length has arrived, the larger scale is used. For example, accZ 5
                     // gives 10 after that, or 300 before it.
-                    value = (uint)(stateLengthIl2 > 0 ? (int)motionData.accZ * 2 : (int)motionData.accZ * 60);
+                    value = (uint)(il2IndicatorCount > 0 ? (int)motionData.accZ * 2 : (int)motionData.accZ * 60);
 
                     if (settingDetails != null && settingDetails.value)
                     {
@@ -251,7 +251,7 @@ namespace IXLANO.Games
         }
 
         /// <summary>
-        /// Called per IL-2 state packet. It records stateLengthIl2 first so the motion handler can
+        /// Called per IL-2 state packet. It records il2IndicatorCount first so the motion handler can
         /// pick its scale.
         /// </summary>
         public void telemetryDataIL2SturmovicState(IXLANO.Games.IL_2_Sturmovik.State.StateData stateData)
@@ -263,7 +263,7 @@ namespace IXLANO.Games
                 uint value = 255;
                 uint length = 70;
 
-                stateLengthIl2 = stateData.length;
+                il2IndicatorCount = stateData.indicatorCount;
 
                 // Compute Gear
                 if (stateData.LandingGearPosition[0] > 0 || stateData.LandingGearPosition[1] > 0 || stateData.LandingGearPosition[2] > 0 || stateData.LandingGearPosition[3] > 0)
@@ -435,7 +435,7 @@ namespace IXLANO.Games
                         }
                         break;
 
-                    case IXLANO.Games.IL_2_Sturmovik.Events.Event6 _:
+                    case IXLANO.Games.IL_2_Sturmovik.Events.CollisionEvent _:
                         settingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.COLLISIONS.GetHashCode()).FirstOrDefault();
 
                         if (settingDetails != null && settingDetails.value)

@@ -41,7 +41,7 @@ namespace IXLANO.Games
         private static double Cf_Speed;
         public static float speedF1 = 0;
         public static float throttle = 0;
-        public static byte stateLengthIl2 = 0;
+        public static byte il2IndicatorCount = 0;
         /// <summary>
         /// The last normalized suspension travel for each corner. These are static, so they are
         /// shared across instances and across both Forza handlers.

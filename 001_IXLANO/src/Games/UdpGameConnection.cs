@@ -42,7 +42,7 @@ namespace IXLANO.Games
 
         public bool Connected { get; private set; } // we save the connection state internally to determine if we need to fire the timeout event.
 
-        public static float Currentgare;
+        public static float CurrentGear;
 
         private UdpClient _client;
 

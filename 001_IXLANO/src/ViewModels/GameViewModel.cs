@@ -3134,7 +3134,7 @@ namespace IXLANO.ViewModels
 
         private void telemetryDataRFactor2(VehicleTelemetry vehicleTelemetry)
         {
-            effects.telemetryDataFactor2(vehicleTelemetry);
+            effects.telemetryDataRFactor2(vehicleTelemetry);
         }
 
         private void connectDCS(bool connect)
@@ -3192,7 +3192,7 @@ namespace IXLANO.ViewModels
                         mSFSConnection.receiveMSFSData -= telemetryDataMSFS;
                         mSFSConnection.closeConnection();
                         mSFSConnection.receiveDataTimer.Enabled = false;
-                        mSFSConnection.checkExeTimer.Enabled = false;
+                        mSFSConnection.reconnectTimer.Enabled = false;
                         mSFSConnection = null;
                     }
                 }

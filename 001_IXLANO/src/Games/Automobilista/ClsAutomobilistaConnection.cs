@@ -8,7 +8,7 @@ namespace IXLANO.Games.Automobilista
 {
     internal class ClsAutomobilistaConnection : IDisposable
     {
-        public static float Currentgare;
+        public static float CurrentGear;
         public bool Connected { get; private set; }
         private UdpGameConnection _connection;
         private bool isDisposed;

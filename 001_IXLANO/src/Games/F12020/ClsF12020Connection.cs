@@ -56,7 +56,7 @@ namespace IXLANO.Games.F12020
         #endregion
         #region private members, types
         private object _Lock = new object();
-        public static float Currentgare = 0;
+        public static float CurrentGear = 0;
         /// <summary>
         /// Class members
         /// </summary>

@@ -116,7 +116,7 @@ namespace IXLANO.Games.F12021
                 Log.writeLog("ClsF12021Connection", ex, Log.LogLeval.ERROR, true);
             }
         }
-        public static float Currentgare = 0;
+        public static float CurrentGear = 0;
         private object _Lock = new object();
 
         /// <summary>

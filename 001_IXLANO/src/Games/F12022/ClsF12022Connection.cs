@@ -118,7 +118,7 @@ namespace IXLANO.Games.F12022
                 Log.writeLog("ClsF12022Connection", ex, Log.LogLeval.ERROR, true);
             }
         }
-        public static float Currentgare = 0;
+        public static float CurrentGear = 0;
         private object _Lock = new object();
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace IXLANO.Games.F12023
         // Track disposal state to call Dispose() only once.
         bool isDisposed = false;
 
-        public static float Currentgare = 0;
+        public static float CurrentGear = 0;
         UdpGameConnection _connection;
         Queue<byte[]> F1Queue = new Queue<byte[]>();
 

@@ -108,8 +108,8 @@ namespace IXLANO.Games.IL_2_Sturmovik
             reader.ReadUInt16();
             reader.ReadUInt32();
 
-            StateData state = new StateData { length = reader.ReadByte() };
-            for (int indicator = 0; indicator < state.length; indicator++)
+            StateData state = new StateData { indicatorCount = reader.ReadByte() };
+            for (int indicator = 0; indicator < state.indicatorCount; indicator++)
             {
                 ushort id = reader.ReadUInt16();
                 float[] values = new float[reader.ReadByte()];
@@ -170,7 +170,7 @@ namespace IXLANO.Games.IL_2_Sturmovik
                         gameEvent = new RocketLaunchEvent();
                         break;
                     case 6:
-                        gameEvent = new Event6();
+                        gameEvent = new CollisionEvent();
                         break;
                     case 7:
                         gameEvent = new HitEvent();

@@ -8,7 +8,7 @@ namespace IXLANO.Games.MSFS2020
 
     /// <summary>
     /// Reads the user's aircraft from Microsoft Flight Simulator through SimConnect and raises
-    /// receiveMSFSData with every data frame. checkExeTimer retries opening SimConnect until the
+    /// receiveMSFSData with every data frame. reconnectTimer retries opening SimConnect until the
     /// simulator accepts it; receiveDataTimer then pumps SimConnect's messages.
     /// </summary>
     public class MSFSConnection
@@ -25,7 +25,7 @@ namespace IXLANO.Games.MSFS2020
 
         /// <summary>
         /// One SimConnect data frame; the fields follow the AddToDataDefinition order in
-        /// openConnection. PlaneAltitudeAboveGround holds SIM ON GROUND.
+        /// openConnection. SimOnGround holds SIM ON GROUND.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
         public struct StructData
@@ -45,7 +45,7 @@ namespace IXLANO.Games.MSFS2020
             public double TrailingEdgeFlapsRightPercent;
             public double AngleOfAttackIndicator;
             [MarshalAs(UnmanagedType.Bool)]
-            public bool PlaneAltitudeAboveGround;
+            public bool SimOnGround;
         }
 
         private const int WM_USER_SIMCONNECT = 0x0402;
@@ -54,7 +54,7 @@ namespace IXLANO.Games.MSFS2020
 
         public System.Timers.Timer receiveDataTimer;
 
-        public System.Timers.Timer checkExeTimer;
+        public System.Timers.Timer reconnectTimer;
 
         public delegate void ReceiveMSFSData(object sender, StructData e);
 
@@ -66,16 +66,16 @@ namespace IXLANO.Games.MSFS2020
             this.receiveDataTimer.Interval = 16;
             this.receiveDataTimer.Elapsed += new ElapsedEventHandler(this.receiveDataTimerElapsed);
 
-            this.checkExeTimer = new System.Timers.Timer();
-            this.checkExeTimer.Interval = 2000;
-            this.checkExeTimer.Elapsed += new ElapsedEventHandler(this.checkExeTimerElapsed);
+            this.reconnectTimer = new System.Timers.Timer();
+            this.reconnectTimer.Interval = 2000;
+            this.reconnectTimer.Elapsed += new ElapsedEventHandler(this.reconnectTimerElapsed);
 
-            this.checkExeTimer.Start();
+            this.reconnectTimer.Start();
             this.receiveDataTimer.Start();
             openConnection();
         }
 
-        private void checkExeTimerElapsed(object sender, ElapsedEventArgs e)
+        private void reconnectTimerElapsed(object sender, ElapsedEventArgs e)
         {
             if (simConnect == null)
             {
@@ -85,7 +85,7 @@ namespace IXLANO.Games.MSFS2020
 
         /// <summary>
         /// Opens SimConnect and asks for the user's aircraft on every sim frame. SimConnect throws a
-        /// COMException while the simulator is not running; checkExeTimer then tries again.
+        /// COMException while the simulator is not running; reconnectTimer then tries again.
         /// </summary>
         private void openConnection()
         {
@@ -127,7 +127,7 @@ namespace IXLANO.Games.MSFS2020
 
         /// <summary>
         /// SimConnect only delivers messages when asked, so this timer asks every 16 ms. A
-        /// COMException means the simulator closed; the connection is closed and checkExeTimer
+        /// COMException means the simulator closed; the connection is closed and reconnectTimer
         /// opens it again when the simulator returns.
         /// </summary>
         private void receiveDataTimerElapsed(object sender, ElapsedEventArgs e)

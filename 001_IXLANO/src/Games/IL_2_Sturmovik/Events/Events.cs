@@ -17,7 +17,7 @@ namespace IXLANO.Games.IL_2_Sturmovik.Events
     }
 
     /// <summary>Event 6: two vectors, taken as a collision.</summary>
-    public class Event6
+    public class CollisionEvent
     {
     }
 

@@ -7,7 +7,7 @@ namespace IXLANO.Games.IL_2_Sturmovik.State
     public class StateData
     {
         /// <summary>Number of indicators in the packet.</summary>
-        public byte length;
+        public byte indicatorCount;
 
         /// <summary>Engine RPM, one per engine (indicator 0).</summary>
         public float[] RPM = new float[4];
