@@ -245,7 +245,7 @@ namespace IXLANO.Tests
             played();
 
             telemetry(new DataPacket { Speed = 40, NormalizedSuspensionTravelRearLeft = 0.5f, SurfaceRumbleRearLeft = 1 });
-            // Suspension rise 1000 * 0.5 = 500 (IsSpeed: 254 * 500 / 255), rumble 5 * 40 * 0.5 = 100.
+            // Suspension rise 1000 * 0.5 = 500 (scaleByIntensity: 254 * 500 / 255), rumble 5 * 40 * 0.5 = 100.
             var queued = played();
             Assert.Equal(new List<int> { RL }, motors(queued));
             Assert.Equal(new List<(uint, uint)> { (16, Pad.full(100)), (16, 254 * 500 / 255) }, pulses(queued));

@@ -54,7 +54,7 @@ namespace IXLANO.Tests
 
         /// <summary>
         /// At slider 100 and master 100 sendDataToMotors' base amplitude is (int)(2.55 * 100), which is
-        /// 254 in double arithmetic; levels it scales (IsSpeed) then play 254 * level / 255.
+        /// 254 in double arithmetic; levels it scales (scaleByIntensity) then play 254 * level / 255.
         /// </summary>
         public static uint full(uint level) => 254 * level / 255;
 

@@ -11,15 +11,15 @@ namespace IXLANO.Games
     public partial class GameControlEffects
     {
         /// <summary>
-        /// Handles one ACC physics frame. Each effect reuses mode and intensity, so an effect that
-        /// sets neither picks up whatever the effect before it left.
+        /// Handles one ACC physics frame. Each effect reuses duration and intensity, so an effect
+        /// that sets neither picks up whatever the effect before it left.
         /// </summary>
         public void telemetryDataACC(AssettoCorsaCompetizione.Physics physics)
         {
             try
             {
-                uint mode = 16; //priority
-                uint intensity = 255;//intensity
+                uint duration = 16;
+                uint intensity = 255;
                 if (string.IsNullOrEmpty(gear))
                 {
                     gear = physics.Gear.ToString();
@@ -37,9 +37,9 @@ namespace IXLANO.Games
                     {
                         Console.WriteLine("Gear Changed: " + physics.Gear.ToString());
                         intensity = 255;
-                        mode = 60; //priority
-                        sendDataToMotors(setting, mode, intensity, false);
-                        mode = 16; //priority
+                        duration = 60;
+                        sendDataToMotors(setting, duration, intensity, false);
+                        duration = 16;
 
                     }
 
@@ -53,27 +53,27 @@ namespace IXLANO.Games
                 if (physics.Brake != 0 && physics.SpeedKmh > 1)
                 {
 
-                    var setting3 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.BREAK.GetHashCode()).FirstOrDefault();
+                    var brakeSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.BREAK.GetHashCode()).FirstOrDefault();
 
-                    if (setting3 != null && setting3.value)
+                    if (brakeSetting != null && brakeSetting.value)
                     {
-                        mode = 1;
+                        duration = 1;
                         // This scales brake 0 to 1 onto 0 to 255. For example, 0.8 gives 204.
                         intensity = (uint)(physics.Brake * 255);
-                        sendDataToMotors(setting3, mode, intensity, true);
+                        sendDataToMotors(brakeSetting, duration, intensity, true);
 
                     }
                 }
 
                 if (physics.SpeedKmh > 1)//speed
                 {
-                    var setting4 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED.GetHashCode()).FirstOrDefault();
-                    if (setting4 != null && setting4.value)
+                    var speedSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED.GetHashCode()).FirstOrDefault();
+                    if (speedSetting != null && speedSetting.value)
                     {
                         // For example, 120 km/h gives 180. The value is not capped at 255.
                         intensity = (uint)(physics.SpeedKmh * 1.5);
-                        mode = 5;
-                        sendDataToMotors(setting4, mode, intensity, true);
+                        duration = 5;
+                        sendDataToMotors(speedSetting, duration, intensity, true);
 
                     }
                 }
@@ -81,12 +81,12 @@ namespace IXLANO.Games
                 // This fires within 200 RPM of the current maximum, or above it.
                 if(physics.Rpms > physics.CurrentMaxRpm - 200 && physics.Rpms > 0)
                 {
-                    var setting4 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
-                    if (setting4 != null && setting4.value)
+                    var rpmAlertSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
+                    if (rpmAlertSetting != null && rpmAlertSetting.value)
                     {
-                        mode = 1;
+                        duration = 1;
                         intensity = 255;
-                        sendDataToMotors(setting4, mode, intensity, false);
+                        sendDataToMotors(rpmAlertSetting, duration, intensity, false);
 
                     }
 
@@ -95,14 +95,14 @@ namespace IXLANO.Games
 
                 if (physics.Rpms > 1 && physics.CurrentMaxRpm > 0)//rpm
                 {
-                    var setting5 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPMS.GetHashCode()).FirstOrDefault();
+                    var rpmSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPMS.GetHashCode()).FirstOrDefault();
 
-                    if (setting5 != null && setting5.value)
+                    if (rpmSetting != null && rpmSetting.value)
                     {
                         intensity = (uint)(255 * physics.Rpms / physics.CurrentMaxRpm);
-                        // No mode is set here, so this uses whatever value the brake, speed or RPM
-                        // alert step left (1 or 5), or 16.
-                        sendDataToMotors(setting5, mode, intensity, true);
+                        // No duration is set here, so this uses whatever value the brake, speed or
+                        // RPM alert step left (1 or 5), or 16.
+                        sendDataToMotors(rpmSetting, duration, intensity, true);
 
                     }
                 }
@@ -111,12 +111,12 @@ namespace IXLANO.Games
                 {
                     // AccG[2] times 300. For example, 0.5 g gives 150.
                     intensity = (uint)(physics.AccG[2] * 300);
-                    mode = 16; //priority
-                    var setting3 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
+                    duration = 16;
+                    var accelerationSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
 
-                    if (setting3 != null && setting3.value)
+                    if (accelerationSetting != null && accelerationSetting.value)
                     {
-                        sendDataToMotors(setting3, mode, intensity, true);
+                        sendDataToMotors(accelerationSetting, duration, intensity, true);
 
                     }
 
@@ -140,9 +140,9 @@ namespace IXLANO.Games
                     {
                         if (rumbleData[i].CanVibrate)
                         {
-                            mode = 16;
+                            duration = 16;
                             intensity = (uint)physics.SpeedKmh;
-                            sendDataToMotors(gameSettings.Where(x => x.ControlName.ToUpper() == rumbleData[i].ControlName).FirstOrDefault(), mode, intensity, true);
+                            sendDataToMotors(gameSettings.Where(x => x.ControlName.ToUpper() == rumbleData[i].ControlName).FirstOrDefault(), duration, intensity, true);
                         }
                     }
                 }
@@ -164,14 +164,14 @@ namespace IXLANO.Games
                     {
                         var wheelSetting = gameSettings.Where(x => x.ControlName.ToUpper() == suspensionData[i].ControlName).FirstOrDefault();
                         // Only compression that grows between frames fires, and only when both
-                        // readings are positive. The mode is whatever the effect before this one
-                        // left.
+                        // readings are positive. The duration is whatever the effect before this
+                        // one left.
                         if (suspensionData[i].Previous > 0 && suspensionData[i].Current > 0 && suspensionData[i].Current > suspensionData[i].Previous && wheelSetting != null && wheelSetting.value == true)
                         {
                             // The per-frame change is tiny, so it is scaled up a lot. For example,
                             // a delta of 0.002 gives 100.
                             intensity = (uint)(50000 * (suspensionData[i].Current - suspensionData[i].Previous));
-                            sendDataToMotors(wheelSetting, mode, intensity, true);
+                            sendDataToMotors(wheelSetting, duration, intensity, true);
                         }
                         // The previous value is stored for every corner, even one with no setting.
                         // That keeps the next delta relative to the last frame.
@@ -186,9 +186,9 @@ namespace IXLANO.Games
                 }
 
 
-                var setting6 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.TRACTION_LOSS.GetHashCode()).FirstOrDefault();
+                var tractionLossSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.TRACTION_LOSS.GetHashCode()).FirstOrDefault();
 
-                if (setting6 != null && physics.SlipAngle != null && physics.SlipAngle.Length >= 4 && physics.SpeedKmh > 20 && setting6.value == true)
+                if (tractionLossSetting != null && physics.SlipAngle != null && physics.SlipAngle.Length >= 4 && physics.SpeedKmh > 20 && tractionLossSetting.value == true)
                 {
                     float slipFrontL = Math.Abs(physics.SlipAngle[0]);
                     float slipFrontR = Math.Abs(physics.SlipAngle[1]);
@@ -214,10 +214,10 @@ namespace IXLANO.Games
                         // 0.33 ≈ 0.0483. Anything at or below it stays silent.
                         if (normalized > 0.08571429f)
                         {
-                            mode = 16; //priority
+                            duration = 16;
                             // For example, a score of 0.185 normalises to 0.5, which gives 127.
                             intensity = (uint)(normalized * 255); // for effect strength
-                            sendDataToMotors(setting6, mode, intensity, true);
+                            sendDataToMotors(tractionLossSetting, duration, intensity, true);
                         }
                     }
                 }
@@ -245,7 +245,7 @@ namespace IXLANO.Games
                         {
                             // For example, a slip of 2.5 gives 30.
                             intensity = (uint)((10 * wheelSlip[i].Current) + 5);
-                            sendDataToMotors(slipSetting, mode, intensity, true);
+                            sendDataToMotors(slipSetting, duration, intensity, true);
                         }
                         switch (wheelSlip[i].ControlName)
                         {
@@ -258,28 +258,28 @@ namespace IXLANO.Games
                 }
 
 
-                var setting7 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.TRACTION_CONTROL.GetHashCode()).FirstOrDefault();
+                var tractionControlSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.TRACTION_CONTROL.GetHashCode()).FirstOrDefault();
 
                 
                  // TC and ABS use the speed in km/h as the strength. For example, 90 km/h gives
                  // 90.
-                 if (setting7 != null && setting7.value && physics.SpeedKmh > 20 && physics.TC == 1)
+                 if (tractionControlSetting != null && tractionControlSetting.value && physics.SpeedKmh > 20 && physics.TC == 1)
                 {
-                    mode = 16;
+                    duration = 16;
                     intensity = (uint)physics.SpeedKmh;
-                    sendDataToMotors(setting7, mode, intensity, true);
+                    sendDataToMotors(tractionControlSetting, duration, intensity, true);
                 }
                 
 
-                var setting8 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ABS_ACTIVE.GetHashCode()).FirstOrDefault();
+                var absSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ABS_ACTIVE.GetHashCode()).FirstOrDefault();
 
 
-                if (setting8 != null && setting8.value && physics.SpeedKmh > 20 && physics.Abs == 1)
+                if (absSetting != null && absSetting.value && physics.SpeedKmh > 20 && physics.Abs == 1)
                 {
                     Console.WriteLine("ABS " + physics.Abs);
-                    mode = 16;
+                    duration = 16;
                     intensity = (uint)physics.SpeedKmh;
-                    sendDataToMotors(setting8, mode, intensity, true);
+                    sendDataToMotors(absSetting, duration, intensity, true);
                 }
 
             }

@@ -17,140 +17,140 @@ namespace IXLANO.Games
         /// <summary>
         ///     Mother method of all Assetto Corsa effects
         /// </summary>
-        public void telemetryDataAC(RTCarInfo _Packeges)
+        public void telemetryDataAC(RTCarInfo carInfo)
         {
             // Every call is one telemetry packet. State kept in fields (gear, suspension heights)
             // carries over between calls, so each effect reacts to changes between packets.
             try
             {
-                UInt32 screemMark = 16;
-                UInt32 translateValue = 255;
+                UInt32 duration = 16;
+                UInt32 intensity = 255;
 
                 // Seeds the last gear from the first packet so the first call never counts as a
                 // shift.
                 if (string.IsNullOrEmpty(gear))
                 {
-                    gear = _Packeges.gear.ToString();
+                    gear = carInfo.gear.ToString();
                 }
 
 
-                GameSettingDetailsModel data;
+                GameSettingDetailsModel setting;
 
 
-                if (gear != _Packeges.gear.ToString())
+                if (gear != carInfo.gear.ToString())
                 {
                     // Only the first row for the effect is used. A missing row or a disabled
                     // effect sends nothing.
-                    data = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
-                    if (data != null && data.value)
+                    setting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
+                    if (setting != null && setting.value)
                     {
-                        translateValue = 255; // Maximum value for servo motor
+                        intensity = 255; // Maximum value for servo motor
                         // A gear shift gets a longer period (60) than the other effects (16).
-                        screemMark = 60; // It will time period
-                        sendDataToMotors(data, screemMark, translateValue, false);
-                        // Put back to 16 because the effects below reuse screemMark and expect the
+                        duration = 60; // It will time period
+                        sendDataToMotors(setting, duration, intensity, false);
+                        // Put back to 16 because the effects below reuse duration and expect the
                         // normal period.
-                        screemMark = 16; // It will time period
+                        duration = 16; // It will time period
                     }
                     // Stored even when the effect is off, so turning it on later does not fire for
                     // an old shift.
-                    gear = _Packeges.gear.ToString();
+                    gear = carInfo.gear.ToString();
                 }
 
-                if (_Packeges.brake > 0 && _Packeges.speed_Kmh > 1)
+                if (carInfo.brake > 0 && carInfo.speed_Kmh > 1)
                 {
-                    data = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.BREAK.GetHashCode()).FirstOrDefault();
-                    if (data != null && data.value)
+                    setting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.BREAK.GetHashCode()).FirstOrDefault();
+                    if (setting != null && setting.value)
                     {
                         // Brake is scaled to 0-255, for example 0.5 gives 127.
-                        translateValue = (UInt32)(_Packeges.brake * 255f);
-                        sendDataToMotors(data, screemMark, translateValue, true);
+                        intensity = (UInt32)(carInfo.brake * 255f);
+                        sendDataToMotors(setting, duration, intensity, true);
                     }
                 }
 
-                if (_Packeges.speed_Kmh > 1)
+                if (carInfo.speed_Kmh > 1)
                 {
-                    data = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
-                    if (data != null && data.value)
+                    setting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
+                    if (setting != null && setting.value)
                     {
                         // For example 100 km/h gives 120. Higher speeds go past 255 with no clamp
                         // here.
-                        translateValue = (UInt32)(_Packeges.speed_Kmh * 1.2);
-                        sendDataToMotors(data, screemMark, translateValue, true);
+                        intensity = (UInt32)(carInfo.speed_Kmh * 1.2);
+                        sendDataToMotors(setting, duration, intensity, true);
                     }
                 }
 
                 // Goes through a string conversion and fires at full strength only above 7000 RPM
                 // while moving.
-                if (_Packeges.speed_Kmh > 1 && Convert.ToDouble(_Packeges.engineRPM.ToString()) > 7000)
+                if (carInfo.speed_Kmh > 1 && Convert.ToDouble(carInfo.engineRPM.ToString()) > 7000)
                 {
-                    data = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
-                    if (data != null && data.value)
+                    setting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
+                    if (setting != null && setting.value)
                     {
-                        translateValue = 255; // Maximum value for servo motor
-                        sendDataToMotors(data, screemMark, translateValue, false);
+                        intensity = 255; // Maximum value for servo motor
+                        sendDataToMotors(setting, duration, intensity, false);
                     }
                 }
 
-                if (_Packeges.engineRPM > 0)
+                if (carInfo.engineRPM > 0)
                 {
-                    data = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPMS.GetHashCode()).FirstOrDefault();
+                    setting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPMS.GetHashCode()).FirstOrDefault();
 
-                    if (_Packeges.engineRPM < 3500)
+                    if (carInfo.engineRPM < 3500)
                     {
                         // The pulse gets stronger as RPM drops. 1750 RPM gives 200 - 100 = 100,
                         // and values close to 3500 give about 0.
-                        translateValue = (UInt32)(200 - (int)(_Packeges.engineRPM * 200f / 3500));
-                        screemMark = 16; // It will time period
-                        if (data != null && data.value)
+                        intensity = (UInt32)(200 - (int)(carInfo.engineRPM * 200f / 3500));
+                        duration = 16; // It will time period
+                        if (setting != null && setting.value)
                         {
-                            sendDataToMotors(data, screemMark, translateValue, true);
+                            sendDataToMotors(setting, duration, intensity, true);
                         }
                     }
 
                     // Above 7000 RPM the RPMS effect uses speed instead of RPM, with the same 1.2
                     // factor as SPEED.
-                    if (_Packeges.engineRPM > 7000)
+                    if (carInfo.engineRPM > 7000)
                     {
-                        translateValue = (UInt32)(_Packeges.speed_Kmh * 1.2);
-                        screemMark = 16; // It will time period
-                        if (data != null && data.value)
+                        intensity = (UInt32)(carInfo.speed_Kmh * 1.2);
+                        duration = 16; // It will time period
+                        if (setting != null && setting.value)
                         {
-                            sendDataToMotors(data, screemMark, translateValue, true);
+                            sendDataToMotors(setting, duration, intensity, true);
                         }
                     }
                 }
 
-                if (_Packeges.accG_frontal > 0)
+                if (carInfo.accG_frontal > 0)
                 {
-                    screemMark = 16; // It will time period
+                    duration = 16; // It will time period
                     // Only forward acceleration is used. 0.5 G gives 150.
-                    translateValue = (UInt32)(_Packeges.accG_frontal * 300f);
-                    data = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
-                    if (data != null && data.value)
+                    intensity = (UInt32)(carInfo.accG_frontal * 300f);
+                    setting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
+                    if (setting != null && setting.value)
                     {
-                        sendDataToMotors(data, screemMark, translateValue, true);
+                        sendDataToMotors(setting, duration, intensity, true);
                     }
                 }
 
                 // Only enabled rows are kept. Each wheel is then matched by ControlName without
                 // regard to case.
-                List<GameSettingDetailsModel> lstGameData = (Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ROAD_RUMBLE.GetHashCode()).ToList()).Where(x => x.value).ToList();
-                if (lstGameData != null && lstGameData.Count > 0 && _Packeges.speed_Kmh > 1)
+                List<GameSettingDetailsModel> rumbleSettings = (Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ROAD_RUMBLE.GetHashCode()).ToList()).Where(x => x.value).ToList();
+                if (rumbleSettings != null && rumbleSettings.Count > 0 && carInfo.speed_Kmh > 1)
                 {
                     // 100 km/h gives 200. Every wheel that passes its Dy check gets the same
                     // strength.
-                    translateValue = (UInt32)(_Packeges.speed_Kmh * 2.0f);
-                    screemMark = 16; // It will time period
+                    intensity = (UInt32)(carInfo.speed_Kmh * 2.0f);
+                    duration = 16; // It will time period
                     // A wheel whose row is missing passes null to sendDataToMotors.
-                    if (_Packeges.Dy[0] < 1)
-                    { sendDataToMotors(lstGameData.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), screemMark, translateValue, true); }
-                    if (_Packeges.Dy[1] < 1)
-                    { sendDataToMotors(lstGameData.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), screemMark, translateValue, true); }
-                    if (_Packeges.Dy[2] < 1)
-                    { sendDataToMotors(lstGameData.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), screemMark, translateValue, true); }
-                    if (_Packeges.Dy[3] < 1)
-                    { sendDataToMotors(lstGameData.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), screemMark, translateValue, true); }
+                    if (carInfo.Dy[0] < 1)
+                    { sendDataToMotors(rumbleSettings.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, intensity, true); }
+                    if (carInfo.Dy[1] < 1)
+                    { sendDataToMotors(rumbleSettings.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, intensity, true); }
+                    if (carInfo.Dy[2] < 1)
+                    { sendDataToMotors(rumbleSettings.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, intensity, true); }
+                    if (carInfo.Dy[3] < 1)
+                    { sendDataToMotors(rumbleSettings.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, intensity, true); }
                 }
 
                 // Only enabled suspension rows are kept, so the list can have fewer than four
@@ -159,41 +159,41 @@ namespace IXLANO.Games
 
                 // Below 1 km/h the stored heights are not updated, so the first moving packet
                 // compares with heights from before the stop.
-                if (settings.Count > 0 && (int)_Packeges.speed_Kmh > 0)
+                if (settings.Count > 0 && (int)carInfo.speed_Kmh > 0)
                 {
                     var suspensionData = new[]
                     {
-                        new { Current = _Packeges.suspensionHeight[0], Previous = suspensionFl, ControlName = "FRONT LEFT" },
-                        new { Current = _Packeges.suspensionHeight[1], Previous = suspensionFr, ControlName = "FRONT RIGHT" },
-                        new { Current = _Packeges.suspensionHeight[2], Previous = suspensionRl, ControlName = "REAR LEFT" },
-                        new { Current = _Packeges.suspensionHeight[3], Previous = suspensionRr, ControlName = "REAR RIGHT" }
+                        new { Current = carInfo.suspensionHeight[0], Previous = suspensionFl, ControlName = "FRONT LEFT" },
+                        new { Current = carInfo.suspensionHeight[1], Previous = suspensionFr, ControlName = "FRONT RIGHT" },
+                        new { Current = carInfo.suspensionHeight[2], Previous = suspensionRl, ControlName = "REAR LEFT" },
+                        new { Current = carInfo.suspensionHeight[3], Previous = suspensionRr, ControlName = "REAR RIGHT" }
                     };
 
                     for (int i = 0; i < suspensionData.Length; i++)
                     {
-                        var data1 = suspensionData[i];
+                        var corner = suspensionData[i];
 
                         // Fires only while the suspension height rises. A zero height, which is
                         // the stored value before the first packet, is skipped. The first moving
                         // packet only records heights.
-                        if (data1.Previous > 0 && data1.Current > 0 && data1.Current > data1.Previous)
+                        if (corner.Previous > 0 && corner.Current > 0 && corner.Current > corner.Previous)
                         {
-                            screemMark = 16;
+                            duration = 16;
                             // The height change is multiplied by 50000, so a rise of 0.002 gives
                             // 100.
-                            translateValue = (UInt32)(50000.0f * (data1.Current - data1.Previous));
-                            sendDataToMotors(settings.FirstOrDefault(x => x.ControlName.ToUpper() == data1.ControlName), screemMark, translateValue, true);
+                            intensity = (UInt32)(50000.0f * (corner.Current - corner.Previous));
+                            sendDataToMotors(settings.FirstOrDefault(x => x.ControlName.ToUpper() == corner.ControlName), duration, intensity, true);
                         }
 
                         // Dynamically assign the Previous value to the correct variable
-                        switch (data1.ControlName)
+                        switch (corner.ControlName)
                         {
                             // The previous height is updated after the comparison, so the next
                             // packet is measured against this one.
-                            case "FRONT LEFT": suspensionFl = data1.Current; break;
-                            case "FRONT RIGHT": suspensionFr = data1.Current; break;
-                            case "REAR LEFT": suspensionRl = data1.Current; break;
-                            case "REAR RIGHT": suspensionRr = data1.Current; break;
+                            case "FRONT LEFT": suspensionFl = corner.Current; break;
+                            case "FRONT RIGHT": suspensionFr = corner.Current; break;
+                            case "REAR LEFT": suspensionRl = corner.Current; break;
+                            case "REAR RIGHT": suspensionRr = corner.Current; break;
                         }
                     }
                 }
@@ -218,8 +218,8 @@ namespace IXLANO.Games
             // values of all of them.
             try
             {
-                UInt32 axisPosition = 255;
-                UInt32 screemMark = 16; // It will time period
+                UInt32 intensity = 255;
+                UInt32 duration = 16; // It will time period
 
                 switch (effectType)
                 {
@@ -258,53 +258,49 @@ namespace IXLANO.Games
                         // at 255.
                         if (refDataSubscription.Value > 14 && indicatedAirSpeedReal > 0)
                         {
-                            GameSettingDetailsModel data = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.STALL.GetHashCode()).FirstOrDefault();
-                            if (data != null && data.value)
+                            GameSettingDetailsModel stallSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.STALL.GetHashCode()).FirstOrDefault();
+                            if (stallSetting != null && stallSetting.value)
                             {
-                                axisPosition = (UInt32)(Math.Min(refDataSubscription.Value * 3 * 255f / 100, 255));
-                                sendDataToMotors(data, screemMark, axisPosition, true);
+                                intensity = (UInt32)(Math.Min(refDataSubscription.Value * 3 * 255f / 100, 255));
+                                sendDataToMotors(stallSetting, duration, intensity, true);
                             }
                         }
 
                         break;
                     case EffectType.G_FORCE:
-                        List<GameSettingDetailsModel> lstGameData = (Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.G_FORCE.GetHashCode()).ToList()).Where(x => x.value).ToList();
+                        List<GameSettingDetailsModel> gForceSettings = (Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.G_FORCE.GetHashCode()).ToList()).Where(x => x.value).ToList();
                         // Values between -1 and 1 send nothing.
                         if (refDataSubscription.Value > 1 || refDataSubscription.Value < -1)
                         {
-                            if (lstGameData.Count > 0)
+                            if (gForceSettings.Count > 0)
                             {
                                 // The absolute G is scaled by 25 with an offset of 30, so 2 G and
                                 // -2 G both give 80. Positive G goes to the FRONT row and negative
                                 // G goes to the REAR row.
-                                axisPosition = (UInt32)Math.Abs((refDataSubscription.Value) * 100 / 4); // Scale-up G-force
-                                axisPosition = axisPosition + 30;
+                                intensity = (UInt32)Math.Abs((refDataSubscription.Value) * 100 / 4); // Scale-up G-force
+                                intensity = intensity + 30;
                                 if (refDataSubscription.Value > 1)
                                 {
-                                    sendDataToMotors(lstGameData.Where(lstdata => lstdata.ControlName.ToUpper() == "FRONT").FirstOrDefault(), screemMark, axisPosition, true);
+                                    sendDataToMotors(gForceSettings.Where(x => x.ControlName.ToUpper() == "FRONT").FirstOrDefault(), duration, intensity, true);
                                 }
                                 else if (refDataSubscription.Value < -1) // For negative values (G < -1)
                                 {
-                                    sendDataToMotors(lstGameData.Where(lstdata => lstdata.ControlName.ToUpper() == "REAR").FirstOrDefault(), screemMark, axisPosition, true);
+                                    sendDataToMotors(gForceSettings.Where(x => x.ControlName.ToUpper() == "REAR").FirstOrDefault(), duration, intensity, true);
                                 }
                             }
                         }
                         break;
                     case EffectType.TIRE_VERTICAL_DEFLECTION:
                         // Fetch game settings for GROUND_EFFECTS
-                        GameSettingDetailsModel data2 = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == Common.Effects.GROUND_EFFECTS.GetHashCode());
+                        GameSettingDetailsModel groundEffectsSetting = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == Common.Effects.GROUND_EFFECTS.GetHashCode());
 
-                        if (data2 != null && data2.value) // Check if ground effects are enabled
+                        if (groundEffectsSetting != null && groundEffectsSetting.value) // Check if ground effects are enabled
                         {
                             // Only the first three tire indices are handled. Others skip the
                             // effect but still reach the shared effects below.
                             if (refDataSubscription.ArrayIndex >= 0 && refDataSubscription.ArrayIndex < 3) // Ensure valid array index
                             {
-                                float[] tireDeflections = new float[3];
-                                tireDeflections[refDataSubscription.ArrayIndex] = refDataSubscription.Value;
-                                // The deflection is stored in a fresh array, so this is the same
-                                // as the received value.
-                                float currentDeflection = tireDeflections[refDataSubscription.ArrayIndex];
+                                float currentDeflection = refDataSubscription.Value;
                                 // Calculate the change in deflection from the last known value
                                 if (Math.Abs(currentDeflection - lastTireDeflections[refDataSubscription.ArrayIndex]) > 0.01f) // Small threshold filter
                                 {
@@ -312,7 +308,7 @@ namespace IXLANO.Games
                                     uint baseVibration = (uint)(Math.Min(1f, currentDeflection) * 255);
 
                                     // Amplify for a stronger effect
-                                    baseVibration = (uint)(baseVibration * 5);
+                                    baseVibration *= 5;
 
                                     // Clamp to 255 max
                                     if (baseVibration > 255) baseVibration = 255;
@@ -321,7 +317,7 @@ namespace IXLANO.Games
                                     // multiplied by 5. For example 0.1 gives 25 * 5 = 125, and 0.2
                                     // or more reaches the 255 clamp.
                                     Console.WriteLine($"Tire Deflection: {currentDeflection}, Speed: {baseVibration}");
-                                    sendDataToMotors(data2, screemMark, baseVibration, true);
+                                    sendDataToMotors(groundEffectsSetting, duration, baseVibration, true);
                                 }
 
                                 // Store the last received deflection value
@@ -332,21 +328,21 @@ namespace IXLANO.Games
                         }
                         break;
                     case EffectType.ON_GROUND_FAILURE_ALL:
-                        GameSettingDetailsModel data1 = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.DAMAGE.GetHashCode()).FirstOrDefault();
-                        if (refDataSubscription.Value > 0 && data1 != null && data1.value)
+                        GameSettingDetailsModel damageSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.DAMAGE.GetHashCode()).FirstOrDefault();
+                        if (refDataSubscription.Value > 0 && damageSetting != null && damageSetting.value)
                         {
                             // Strength is airspeed times the failure value. For example 150 knots
                             // with a value of 1 gives 150.
-                            axisPosition = (UInt32)(indicatedAirSpeedReal * refDataSubscription.Value);
-                            sendDataToMotors(data1, screemMark, axisPosition, true);
+                            intensity = (UInt32)(indicatedAirSpeedReal * refDataSubscription.Value);
+                            sendDataToMotors(damageSetting, duration, intensity, true);
                         }
                         break;
                 }
                 // ENGINE Vibration
-                List<GameSettingDetailsModel> lstGameData1 = (Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ENGINE.GetHashCode()).ToList()).Where(x => x.value).ToList();
+                List<GameSettingDetailsModel> engineSettings = (Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ENGINE.GetHashCode()).ToList()).Where(x => x.value).ToList();
                 // This part runs after every call, whatever the effect type, using the stored
                 // engine values.
-                if (lstGameData1.Count > 0)
+                if (engineSettings.Count > 0)
                 {
                     // Engine counts other than 1, 2, 4 or 5 send nothing. With 5 engines the fifth
                     // is ignored.
@@ -354,23 +350,23 @@ namespace IXLANO.Games
                     {
                         // N1 times refined airspeed over 100, capped at 255. N1 80 at 150 gives
                         // 120. Below 100 airspeed, the floor of 100 gives 80.
-                        UInt32 leftPostion = (UInt32)Math.Min(((flightEngines[0] * indicatedAirSpeedRefined) / 100), 255);
-                        if (leftPostion > 0)
+                        UInt32 leftEngineIntensity = (UInt32)Math.Min(((flightEngines[0] * indicatedAirSpeedRefined) / 100), 255);
+                        if (leftEngineIntensity > 0)
                         {
-                            sendDataToMotors(lstGameData1.Where(lstdata => lstdata.ControlName.ToUpper() == "ALL").FirstOrDefault(), screemMark, leftPostion, true);
+                            sendDataToMotors(engineSettings.Where(x => x.ControlName.ToUpper() == "ALL").FirstOrDefault(), duration, leftEngineIntensity, true);
                         }
                     }
                     else if (numberOfEngines == 2)
                     {
-                        UInt32 leftPostion = (UInt32)Math.Min(((flightEngines[0] * indicatedAirSpeedRefined) / 100), 255);
-                        UInt32 rightPosition = (UInt32)Math.Min(((flightEngines[1] * indicatedAirSpeedRefined) / 100), 255);
-                        if (leftPostion > 0)
+                        UInt32 leftEngineIntensity = (UInt32)Math.Min(((flightEngines[0] * indicatedAirSpeedRefined) / 100), 255);
+                        UInt32 rightEngineIntensity = (UInt32)Math.Min(((flightEngines[1] * indicatedAirSpeedRefined) / 100), 255);
+                        if (leftEngineIntensity > 0)
                         {
-                            sendDataToMotors(lstGameData1.Where(lstdata => lstdata.ControlName.ToUpper() == "LEFT").FirstOrDefault(), screemMark, leftPostion, true);
+                            sendDataToMotors(engineSettings.Where(x => x.ControlName.ToUpper() == "LEFT").FirstOrDefault(), duration, leftEngineIntensity, true);
                         }
-                        if (rightPosition > 0)
+                        if (rightEngineIntensity > 0)
                         {
-                            sendDataToMotors(lstGameData1.Where(lstdata => lstdata.ControlName.ToUpper() == "RIGHT").FirstOrDefault(), screemMark, rightPosition, true);
+                            sendDataToMotors(engineSettings.Where(x => x.ControlName.ToUpper() == "RIGHT").FirstOrDefault(), duration, rightEngineIntensity, true);
                         }
                     }
                     else if (numberOfEngines == 4 || numberOfEngines == 5)
@@ -383,19 +379,19 @@ namespace IXLANO.Games
                         UInt32 fourthEngine = (UInt32)Math.Min(((flightEngines[3] * indicatedAirSpeedRefined) / 100), 255);
                         if (firstEngine > 0)
                         {
-                            sendDataToMotors(lstGameData1.Where(lstdata => lstdata.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), screemMark, firstEngine, true);
+                            sendDataToMotors(engineSettings.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, firstEngine, true);
                         }
                         if (seocondEngine > 0)
                         {
-                            sendDataToMotors(lstGameData1.Where(lstdata => lstdata.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), screemMark, seocondEngine, true);
+                            sendDataToMotors(engineSettings.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, seocondEngine, true);
                         }
                         if (thirdEngine > 0)
                         {
-                            sendDataToMotors(lstGameData1.Where(lstdata => lstdata.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), screemMark, thirdEngine, true);
+                            sendDataToMotors(engineSettings.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, thirdEngine, true);
                         }
                         if (fourthEngine > 0)
                         {
-                            sendDataToMotors(lstGameData1.Where(lstdata => lstdata.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), screemMark, fourthEngine, true);
+                            sendDataToMotors(engineSettings.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, fourthEngine, true);
                         }
                     }
                 }
@@ -408,18 +404,18 @@ namespace IXLANO.Games
                     // Flaps 0.5 at 150 gives 75.
                     if (lflaps > 0 && flaps != lflaps)
                     {
-                        axisPosition = (UInt32)((lflaps * 100) * indicatedAirSpeedRefined / 100);
+                        intensity = (UInt32)((lflaps * 100) * indicatedAirSpeedRefined / 100);
                         flaps = lflaps;
-                        sendDataToMotors(dataFlaps, screemMark, axisPosition, true);
+                        sendDataToMotors(dataFlaps, duration, intensity, true);
                     }
                     else
                     {
                         // A steady flap position uses real airspeed, so it sends nothing when
                         // stopped.
-                        axisPosition = (UInt32)((lflaps * 100) * indicatedAirSpeedReal / 100);
-                        if (axisPosition > 0)
+                        intensity = (UInt32)((lflaps * 100) * indicatedAirSpeedReal / 100);
+                        if (intensity > 0)
                         {
-                            sendDataToMotors(dataFlaps, screemMark, axisPosition, true);
+                            sendDataToMotors(dataFlaps, duration, intensity, true);
                         }
                     }
                 }
@@ -430,16 +426,16 @@ namespace IXLANO.Games
                     // Spoilers follow the same scheme as flaps. A ratio of 0.5 at 150 gives 75.
                     if (spoilers > 0 && lSpoilers != spoilers)
                     {
-                        axisPosition = (UInt32)(spoilers * indicatedAirSpeedRefined);
+                        intensity = (UInt32)(spoilers * indicatedAirSpeedRefined);
                         lSpoilers = spoilers;
-                        sendDataToMotors(dataSpeedAirBreak, screemMark, axisPosition, true);
+                        sendDataToMotors(dataSpeedAirBreak, duration, intensity, true);
                     }
                     else
                     {
-                        axisPosition = (UInt32)(spoilers * indicatedAirSpeedReal);
-                        if (axisPosition > 0)
+                        intensity = (UInt32)(spoilers * indicatedAirSpeedReal);
+                        if (intensity > 0)
                         {
-                            sendDataToMotors(dataSpeedAirBreak, screemMark, axisPosition, true);
+                            sendDataToMotors(dataSpeedAirBreak, duration, intensity, true);
                         }
                     }
                 }
@@ -449,22 +445,22 @@ namespace IXLANO.Games
                 {
                     // Gear pulses only when its position changes. A position of 0 resets nothing,
                     // because the whole block is skipped.
-                    if (landingGear > 0 && lGear != landingGear)
+                    if (landingGear > 0 && lastLandingGear != landingGear)
                     {
                         // While extending, strength is airspeed minus the capped product. While
                         // retracting, it is the capped product alone. Gear 0.5 at 150 gives 75 in
                         // both cases.
-                        if (landingGear > lGear)
-                        { axisPosition = (UInt32)(Math.Max(indicatedAirSpeedReal - (Math.Min((landingGear * indicatedAirSpeedReal), 255)), 0)); }
+                        if (landingGear > lastLandingGear)
+                        { intensity = (UInt32)(Math.Max(indicatedAirSpeedReal - (Math.Min((landingGear * indicatedAirSpeedReal), 255)), 0)); }
                         else
-                        { axisPosition = (UInt32)(Math.Min((landingGear * indicatedAirSpeedReal), 255)); }
+                        { intensity = (UInt32)(Math.Min((landingGear * indicatedAirSpeedReal), 255)); }
 
                         // Stored before the zero check so that a change which produces 0 is not
                         // sent again.
-                        lGear = landingGear;
-                        if (axisPosition > 0)
+                        lastLandingGear = landingGear;
+                        if (intensity > 0)
                         {
-                            sendDataToMotors(dataGear, screemMark, axisPosition, true);
+                            sendDataToMotors(dataGear, duration, intensity, true);
                         }
                     }
                 }

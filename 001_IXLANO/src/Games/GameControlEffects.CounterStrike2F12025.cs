@@ -19,7 +19,7 @@ namespace IXLANO.Games
         {
             try
             {
-                uint _damage = 255;
+                uint intensity = 255;
                 uint _duration = 16;
 
                 if (string.IsNullOrEmpty(previousWeapon))
@@ -29,8 +29,7 @@ namespace IXLANO.Games
 
                 GameSettingDetailsModel gameSettingDetailsModel;
 
-                var totalHealth = gameState?.Player?.State.Health + gameState?.Player?.State.Armor;
-                int totalCharacterHealth = totalHealth.Value;
+                int totalCharacterHealth = (gameState?.Player?.State.Health + gameState?.Player?.State.Armor).Value;
 
                 gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.WEAPON_CHANGE.GetHashCode()).FirstOrDefault();
                 if (gameSettingDetailsModel != null)
@@ -41,9 +40,9 @@ namespace IXLANO.Games
                         {
                             if (gameState?.Player.Weapons?.ActiveWeapon?.Type != CounterStrike2.Nodes.WeaponType.Undefined)
                             {
-                                _damage = (gameState?.Player?.Weapons?.ActiveWeapon?.WeaponDamageWeight).Value;
+                                intensity = (gameState?.Player?.Weapons?.ActiveWeapon?.WeaponDamageWeight).Value;
                                 _duration = 60;
-                                sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                                sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                             }
                         }
                     }
@@ -67,17 +66,17 @@ namespace IXLANO.Games
                                 // weapons pulse on every update while the reload state lasts.
                                 if (gameState?.Player?.Weapons?.ActiveWeapon?.AmmoClip > counter)
                                 {
-                                    _damage = 255;
+                                    intensity = 255;
                                     _duration = 100;
-                                    sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                                    sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                                 }
                             }
                             else
                             {
                                 // The duration is still 16 here unless an earlier effect in this
                                 // call changed it.
-                                _damage = 100;
-                                sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                                intensity = 100;
+                                sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                             }
                         }
                     }
@@ -94,20 +93,20 @@ namespace IXLANO.Games
                     {
                         // A shot is detected as a drop in the clip count since the last update. A
                         // count of -1 is excluded, so weapons reporting it never pulse.
-                        if ((gameState?.Player?.Weapons?.ActiveWeapon?.AmmoClip) < gunFire
+                        if ((gameState?.Player?.Weapons?.ActiveWeapon?.AmmoClip) < previousAmmoCount
                             && gameState?.Player?.Weapons?.ActiveWeapon?.AmmoClip != -1)
                         {
                             if (gameState?.Player?.Weapons?.ActiveWeapon?.Type != CounterStrike2.Nodes.WeaponType.Undefined)
                             {
                                 _duration = 60;
-                                _damage = (gameState?.Player?.Weapons?.ActiveWeapon?.WeaponDamageWeight).Value;
-                                sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                                intensity = (gameState?.Player?.Weapons?.ActiveWeapon?.WeaponDamageWeight).Value;
+                                sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                             }
                         }
                     }
                 }
                 // This stored clip count is what the next call compares against to detect a shot.
-                gunFire = (gameState?.Player?.Weapons.ActiveWeapon.AmmoClip).Value;
+                previousAmmoCount = (gameState?.Player?.Weapons.ActiveWeapon.AmmoClip).Value;
 
                 gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RECEIVE_DAMAGE.GetHashCode()).FirstOrDefault();
                 if (gameSettingDetailsModel != null)
@@ -116,7 +115,7 @@ namespace IXLANO.Games
                     {
                         // Only a fall in combined health and armor counts as damage. Healing, or
                         // an unchanged total, sends nothing.
-                        if (totalCharacterHealth < currentDamage)
+                        if (totalCharacterHealth < previousDamage)
                         {
                             // When health reads -1, the damage pulse is skipped, but the stored
                             // total is still updated below.
@@ -128,15 +127,15 @@ namespace IXLANO.Games
                                 // 150 to 130 gives 255 * 20 / 100 * 2 = 102. Integer division
                                 // happens before the doubling, so 255 * 20 = 5100, then 5100 / 100
                                 // = 51, then 51 * 2 = 102.
-                                _damage = (uint)(255 * (currentDamage - totalCharacterHealth) / 100 * 2);
-                                sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                                intensity = (uint)(255 * (previousDamage - totalCharacterHealth) / 100 * 2);
+                                sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                             }
                         }
                     }
                 }
                 // The total is stored whether or not the damage effect is enabled, so turning the
                 // effect on later does not fire a pulse for old damage.
-                currentDamage = totalCharacterHealth;
+                previousDamage = totalCharacterHealth;
 
                 gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.FLASHED.GetHashCode()).FirstOrDefault();
                 if (gameSettingDetailsModel != null)
@@ -149,14 +148,14 @@ namespace IXLANO.Games
                         // resets to 255 for the next flash.
                         if (gameState?.Player?.State.Flashed > 0)
                         {
-                            _damage = (uint)flashCounter;
+                            intensity = (uint)flashCounter;
                             flashCounter = flashCounter - 5;
                             if (flashCounter < 0)
                             {
                                 flashCounter = 0;
                             }
 
-                            sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                            sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                         }
                         else
                         {
@@ -177,7 +176,7 @@ namespace IXLANO.Games
                             // sent for as long as the player stays in smoke.
                             if (smokeCounter > 0)
                             {
-                                _damage = (uint)smokeCounter;
+                                intensity = (uint)smokeCounter;
                                 smokeCounter = smokeCounter - 5;
                                 if (smokeCounter < 50)
                                 {
@@ -187,10 +186,10 @@ namespace IXLANO.Games
                             else
                             {
                                 smokeCounter = 0;
-                                _damage = 50;
+                                intensity = 50;
                             }
 
-                            sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                            sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                         }
                         else
                         {
@@ -206,8 +205,8 @@ namespace IXLANO.Games
                     {
                         if (gameState?.Player?.State.Burning > 0)
                         {
-                            _damage = (uint)(gameState?.Player?.State.Burning ?? 0);
-                            sendDataToMotors(gameSettingDetailsModel, _duration, _damage, true);
+                            intensity = (uint)(gameState?.Player?.State.Burning ?? 0);
+                            sendDataToMotors(gameSettingDetailsModel, _duration, intensity, true);
                         }
                     }
                 }
@@ -227,7 +226,7 @@ namespace IXLANO.Games
         {
             try
             {
-                uint _damage = 255;
+                uint intensity = 255;
                 uint _duration = 16;
 
                 // The gear is seeded on the first packet, so no shift pulse fires at startup.
@@ -247,17 +246,17 @@ namespace IXLANO.Games
 
                 if (gear != packet.FieldTelemetryData[packet.PlayerCarIndex].Gear.ToString())
                 {
-                    var gameSettingDetailsModel1 = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
-                    if (gameSettingDetailsModel1 != null)
+                    var gearShiftSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
+                    if (gearShiftSetting != null)
                     {
-                        if (gameSettingDetailsModel1.value == true)
+                        if (gearShiftSetting.value == true)
                         {
                             _duration = 60;
-                            _damage = 255;
+                            intensity = 255;
                             // A gear shift is sent with the final argument set to false, unlike
                             // the other effects. The duration is then put back to 16 for the
                             // effects that follow.
-                            sendDataToMotors(gameSettingDetailsModel1, _duration, _damage, false);
+                            sendDataToMotors(gearShiftSetting, _duration, intensity, false);
 
                             _duration = 16;
                         }
@@ -270,14 +269,14 @@ namespace IXLANO.Games
                 {
                     // Speed in mph is scaled by 1.35, so 100 mph gives 135. Above about 189 mph,
                     // the result passes 255 before the cast.
-                    _damage = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
+                    intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
                     _duration = 16;
-                    var gameSettingDetailsModel2 = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED.GetHashCode()).FirstOrDefault();
-                    if (gameSettingDetailsModel2 != null)
+                    var speedSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED.GetHashCode()).FirstOrDefault();
+                    if (speedSetting != null)
                     {
-                        if (gameSettingDetailsModel2.value == true)
+                        if (speedSetting.value == true)
                         {
-                            sendDataToMotors(gameSettingDetailsModel2, _duration, _damage, true);
+                            sendDataToMotors(speedSetting, _duration, intensity, true);
                         }
                     }
                 }
@@ -289,16 +288,16 @@ namespace IXLANO.Games
                         maxRpm = packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm;
                     }
 
-                    var gameSettingDetailsModel3 = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPMS.GetHashCode()).FirstOrDefault();
-                    if (gameSettingDetailsModel3 != null)
+                    var rpmSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPMS.GetHashCode()).FirstOrDefault();
+                    if (rpmSetting != null)
                     {
-                        if (gameSettingDetailsModel3.value == true)
+                        if (rpmSetting.value == true)
                         {
                             // Revs as a share of the highest RPM seen so far. For example, 9000 /
                             // 12000 gives 191. Because maxRpm only ever grows, the result never
                             // goes above 255.
-                            _damage = (uint)(255 * packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm / maxRpm);
-                            sendDataToMotors(gameSettingDetailsModel3, _duration, _damage, true);
+                            intensity = (uint)(255 * packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm / maxRpm);
+                            sendDataToMotors(rpmSetting, _duration, intensity, true);
 
                         }
                     }
@@ -306,31 +305,31 @@ namespace IXLANO.Games
 
                 if (packet.FieldTelemetryData[packet.PlayerCarIndex].Brake > 0 && packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedKph > 0)
                 {
-                    var gameSettingDetailsModel4 = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.BREAK.GetHashCode()).FirstOrDefault();
-                    if (gameSettingDetailsModel4 != null)
+                    var brakeSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.BREAK.GetHashCode()).FirstOrDefault();
+                    if (brakeSetting != null)
                     {
-                        if (gameSettingDetailsModel4.value == true)
+                        if (brakeSetting.value == true)
                         {
                             // Brake input is multiplied by 255, so full braking at 1.0 gives 255.
-                            _damage = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].Brake * 255);
+                            intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].Brake * 255);
                             _duration = 16;
-                            sendDataToMotors(gameSettingDetailsModel4, _duration, _damage, true);
+                            sendDataToMotors(brakeSetting, _duration, intensity, true);
                         }
                     }
                 }
 
                 if (packet.FieldTelemetryData[packet.PlayerCarIndex].RevLightsPercentage > 97)
                 {
-                    var gameSettingDetailsModel5 = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
-                    if (gameSettingDetailsModel5 != null)
+                    var rpmAlertSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
+                    if (rpmAlertSetting != null)
                     {
-                        if (gameSettingDetailsModel5.value == true)
+                        if (rpmAlertSetting.value == true)
                         {
                             _duration = 16;
                             // This only fires above 97 percent, which gives roughly 171 to 175
                             // when multiplied by 1.75.
-                            _damage = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].RevLightsPercentage * 1.75);
-                            sendDataToMotors(gameSettingDetailsModel5, _duration, _damage, true);
+                            intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].RevLightsPercentage * 1.75);
+                            sendDataToMotors(rpmAlertSetting, _duration, intensity, true);
                         }
                     }
                 }
@@ -339,7 +338,7 @@ namespace IXLANO.Games
                 {
                     // Rumble strength is speed in mph times 1.75, so 100 mph gives 175. The same
                     // value goes to every wheel that is touching grass, a rumble strip or gravel.
-                    _damage = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.75f);
+                    intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.75f);
                     _duration = 16;
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontLeft == F1_2025.Enums.SurfaceType.Grass
@@ -348,25 +347,25 @@ namespace IXLANO.Games
                     {
                         // Each wheel is sent to the enabled setting whose control name matches it,
                         // ignoring case. If no setting matches, null is passed.
-                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), _duration, _damage, true);
+                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), _duration, intensity, true);
                     }
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == F1_2025.Enums.SurfaceType.Grass
                         || packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == F1_2025.Enums.SurfaceType.RumbleStrip
                         || packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == F1_2025.Enums.SurfaceType.Gravel)
                     {
-                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), _duration, _damage, true);
+                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), _duration, intensity, true);
                     }
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == F1_2025.Enums.SurfaceType.Grass
                         || packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == F1_2025.Enums.SurfaceType.RumbleStrip
                         || packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == F1_2025.Enums.SurfaceType.Gravel)
                     {
-                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), _duration, _damage, true);
+                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), _duration, intensity, true);
                     }
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == F1_2025.Enums.SurfaceType.Grass
                         || packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == F1_2025.Enums.SurfaceType.RumbleStrip
                         || packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == F1_2025.Enums.SurfaceType.Gravel)
                     {
-                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), _duration, _damage, true);
+                        sendDataToMotors(Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value == true).Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), _duration, intensity, true);
                     }
                 }
 
@@ -391,7 +390,7 @@ namespace IXLANO.Games
                     return;
                 }
 
-                uint _damage = 255;
+                uint intensity = 255;
                 uint _duration = 16;
 
                 var suspensionSettings = Database.Database.gameSettingDetails
@@ -421,13 +420,13 @@ namespace IXLANO.Games
                             suspensionSettings.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
                         {
                             // The rise is scaled by 130, so a change of 0.5 gives 65.
-                            _damage = (uint)(130f * (suspensionData[i].Current - suspensionData[i].Previous));
+                            intensity = (uint)(130f * (suspensionData[i].Current - suspensionData[i].Previous));
 
                             sendDataToMotors(
                                 suspensionSettings
                                     .FirstOrDefault(x => x.ControlName.ToUpper() == suspensionData[i].ControlName),
                                 _duration,
-                                _damage,
+                                intensity,
                                 true
                             );
                         }
@@ -472,22 +471,22 @@ namespace IXLANO.Games
                 }
                 // These starting values are swapped compared with the other handlers, but both are
                 // reassigned before any send.
-                uint _damage = 16;
+                uint intensity = 16;
                 uint _duration = 255;
 
                 if (throttle > 0 && packet.FieldMotionData[packet.PlayerCarIndex].gForceLongitudinal > 0)
                 {
                     // Longitudinal g times 255 times throttle. For example, 0.8 g at full throttle
                     // (1.0) gives 204.
-                    _damage = (uint)(packet.FieldMotionData[packet.PlayerCarIndex].gForceLongitudinal * 255 * throttle);
+                    intensity = (uint)(packet.FieldMotionData[packet.PlayerCarIndex].gForceLongitudinal * 255 * throttle);
                     _duration = 16;
 
-                    var gameSettingDetailsModel1 = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
-                    if (gameSettingDetailsModel1 != null)
+                    var accelerationSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
+                    if (accelerationSetting != null)
                     {
-                        if (gameSettingDetailsModel1.value == true)
+                        if (accelerationSetting.value == true)
                         {
-                            sendDataToMotors(gameSettingDetailsModel1, _duration, _damage, true);
+                            sendDataToMotors(accelerationSetting, _duration, intensity, true);
                         }
                     }
                 }
@@ -496,8 +495,7 @@ namespace IXLANO.Games
             }
             catch (Exception ex)
             {
-                // The log tag here differs from the method name.
-                Log.writeLog("carMotionTelemetryDataF12023", ex, Log.LogLeval.ERROR, true);
+                Log.writeLog("motionTelemetryF12025", ex, Log.LogLeval.ERROR, true);
             }
         }
 

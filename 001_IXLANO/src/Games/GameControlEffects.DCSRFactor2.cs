@@ -17,25 +17,25 @@ namespace IXLANO.Games
         {
             try
             {
-                uint device = 1;
-                uint value = 255;
-                float currentValue = dcsModel.IAS * 1.94f < 100f ? 100f : dcsModel.IAS * 1.94f;
+                uint duration = 1;
+                uint intensity = 255;
+                float speedKnots = dcsModel.IAS * 1.94f < 100f ? 100f : dcsModel.IAS * 1.94f;
                 //For Landing Gear
                 {
                     GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.LANDING_GEAR.GetHashCode()).FirstOrDefault();
-                    float value_Lg = dcsModel.LG * 100;
-                    if (value_Lg > 0 && itemGameSettingDetail != null && itemGameSettingDetail.value && value_Lg > 0 && currentValue > 0 && landingGear != (value_Lg))
+                    float landingGearPercent = dcsModel.LG * 100;
+                    if (landingGearPercent > 0 && itemGameSettingDetail != null && itemGameSettingDetail.value && landingGearPercent > 0 && speedKnots > 0 && landingGear != (landingGearPercent))
                     {
-                        if (value_Lg > landingGear)
+                        if (landingGearPercent > landingGear)
                         {
-                            value = (uint)Math.Max(currentValue - (Math.Min(value_Lg * (currentValue) / 100, 255)), 0);
+                            intensity = (uint)Math.Max(speedKnots - (Math.Min(landingGearPercent * (speedKnots) / 100, 255)), 0);
                         }
                         else
                         {
-                            value = (uint)Math.Min(value_Lg * (currentValue) / 100, 255);
+                            intensity = (uint)Math.Min(landingGearPercent * (speedKnots) / 100, 255);
                         }
-                        landingGear = value_Lg;
-                        sendDataToMotors(itemGameSettingDetail, device, value, true);
+                        landingGear = landingGearPercent;
+                        sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -46,14 +46,14 @@ namespace IXLANO.Games
                     {
                         if (dcsModel.FLAPS > 0 && flaps != dcsModel.FLAPS)
                         {
-                            value = (uint)(dcsModel.FLAPS * 100f * currentValue / 100f);
+                            intensity = (uint)(dcsModel.FLAPS * 100f * speedKnots / 100f);
                             flaps = dcsModel.FLAPS;
-                            sendDataToMotors(itemGameSettingDetail, device, value, true);
+                            sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                         }
                         else
                         {
-                            value = (uint)(dcsModel.FLAPS * 100f * (dcsModel.IAS * 1.94f) / 100f);
-                            sendDataToMotors(itemGameSettingDetail, device, value, true);
+                            intensity = (uint)(dcsModel.FLAPS * 100f * (dcsModel.IAS * 1.94f) / 100f);
+                            sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                         }
                     }
                 }
@@ -65,53 +65,53 @@ namespace IXLANO.Games
                     {
                         if (dcsModel.SB > 0 && lSpoilers != dcsModel.SB)
                         {
-                            value = (uint)(dcsModel.SB * 100f * currentValue / 100f);
+                            intensity = (uint)(dcsModel.SB * 100f * speedKnots / 100f);
                             lSpoilers = dcsModel.SB;
-                            sendDataToMotors(itemGameSettingDetail, device, value, true);
+                            sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                         }
                         else
                         {
-                            value = (uint)(dcsModel.SB * 100f * (dcsModel.IAS * 1.94f) / 100f);
-                            sendDataToMotors(itemGameSettingDetail, device, value, true);
+                            intensity = (uint)(dcsModel.SB * 100f * (dcsModel.IAS * 1.94f) / 100f);
+                            sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                         }
                     }
                 }
                 //For Gun Fire
                 {
-                    if (currentValue > 0 && gunFire > dcsModel.WEAPONCOUNT && gunFire > 0)
+                    if (speedKnots > 0 && previousAmmoCount > dcsModel.WEAPONCOUNT && previousAmmoCount > 0)
                     {
-                        device = 1;
-                        value = 255;
+                        duration = 1;
+                        intensity = 255;
                         GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.GUN_FIRE.GetHashCode()).FirstOrDefault();
                         if (itemGameSettingDetail != null && itemGameSettingDetail.value)
                         {
-                            sendDataToMotors(itemGameSettingDetail, device, value, true);
+                            sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                         }
                     }
-                    gunFire = dcsModel.WEAPONCOUNT;
+                    previousAmmoCount = dcsModel.WEAPONCOUNT;
                 }
 
                 //For Ejection
                 {
                     if (dcsModel.EJECTION == "0")
                     {
-                        value = 255;
+                        intensity = 255;
                         GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.EJECTION.GetHashCode()).FirstOrDefault();
                         if (itemGameSettingDetail != null && itemGameSettingDetail.value)
                         {
-                            if (ejectionStarted <= 15)
+                            if (ejectionPulseCount <= 15)
                             {
-                                ejectionStarted++;
+                                ejectionPulseCount++;
                             }
-                            if (ejectionStarted <= 15)
+                            if (ejectionPulseCount <= 15)
                             {
-                                sendDataToMotors(itemGameSettingDetail, device, value, true);
+                                sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                             }
                         }
                     }
                     else
                     {
-                        ejectionStarted = 0;
+                        ejectionPulseCount = 0;
                     }
                 }
 
@@ -120,8 +120,8 @@ namespace IXLANO.Games
                     GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.STALL.GetHashCode()).FirstOrDefault();
                     if (dcsModel.STALL > 18.5 && itemGameSettingDetail != null && itemGameSettingDetail.value)
                     {
-                        value = (uint)(255 * (dcsModel.STALL * 1.5f) / 100);
-                        sendDataToMotors(itemGameSettingDetail, device, value, true);
+                        intensity = (uint)(255 * (dcsModel.STALL * 1.5f) / 100);
+                        sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -132,15 +132,15 @@ namespace IXLANO.Games
                     {
                         if (itemGameSettingDetails.Count > 0)
                         {
-                            device = 16;
-                            value = (uint)(Math.Abs(dcsModel.GFORCE) * (100) / 4);
+                            duration = 16;
+                            intensity = (uint)(Math.Abs(dcsModel.GFORCE) * (100) / 4);
                             if (dcsModel.GFORCE > 0)
                             {
-                                sendDataToMotors(itemGameSettingDetails.Where(lstdata => lstdata.ControlName.ToUpper() == "FRONT").FirstOrDefault(), device, value, true);
+                                sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "FRONT").FirstOrDefault(), duration, intensity, true);
                             }
                             else if (dcsModel.GFORCE < 0)
                             {
-                                sendDataToMotors(itemGameSettingDetails.Where(lstdata => lstdata.ControlName.ToUpper() == "REAR").FirstOrDefault(), device, (uint)(value * 1.5), true);
+                                sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "REAR").FirstOrDefault(), duration, (uint)(intensity * 1.5), true);
                             }
                         }
                     }
@@ -148,18 +148,18 @@ namespace IXLANO.Games
 
                 //For Dmage
                 {
-                    if (dcsModel.DAMAGE > currentDamage)
+                    if (dcsModel.DAMAGE > previousDamage)
                     {
-                        device = 5;
-                        value = 255;
+                        duration = 5;
+                        intensity = 255;
                         GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.DAMAGE.GetHashCode()).FirstOrDefault();
                         if (itemGameSettingDetail != null && itemGameSettingDetail.value)
                         {
-                            sendDataToMotors(itemGameSettingDetail, device, value, true);
+                            sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                         }
                     }
                 }
-                currentDamage = dcsModel.DAMAGE;
+                previousDamage = dcsModel.DAMAGE;
             }
             catch (Exception ex)
             {
@@ -171,8 +171,8 @@ namespace IXLANO.Games
         {
             try
             {
-                uint value = 255;
-                uint device = 1;
+                uint intensity = 255;
+                uint duration = 1;
 
                 uint speedKmph = (uint)(Math.Sqrt(vehicleTelemetry.mLocalVel.x * vehicleTelemetry.mLocalVel.x + vehicleTelemetry.mLocalVel.y * vehicleTelemetry.mLocalVel.y + vehicleTelemetry.mLocalVel.z * vehicleTelemetry.mLocalVel.z) * 3.6);
 
@@ -186,8 +186,8 @@ namespace IXLANO.Games
                     GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
                     if (speedKmph > 1 && itemGameSettingDetail != null && itemGameSettingDetail.value)
                     {
-                        value = speedKmph;
-                        sendDataToMotors(itemGameSettingDetail, device, value, true);
+                        intensity = speedKmph;
+                        sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -204,8 +204,8 @@ namespace IXLANO.Games
                             {
                                 if (itemGameSettingDetail != null && itemGameSettingDetail.value)
                                 {
-                                    value = 255;
-                                    sendDataToMotors(itemGameSettingDetail, device, value, true);
+                                    intensity = 255;
+                                    sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                                 }
                                 lastGearShiftTime = DateTime.Now;
                             }
@@ -221,14 +221,14 @@ namespace IXLANO.Games
                     GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
                     if (speedKmph > 1)
                     {
-                        if (currentSpeed < speedKmph && itemGameSettingDetail != null && itemGameSettingDetail.value && vehicleTelemetry.mGear >= 1 && vehicleTelemetry.mFilteredThrottle > 0)
+                        if (previousSpeed < speedKmph && itemGameSettingDetail != null && itemGameSettingDetail.value && vehicleTelemetry.mGear >= 1 && vehicleTelemetry.mFilteredThrottle > 0)
                         {
-                            value = (uint)Math.Max(250 - (speedKmph * 1.5), 0);
-                            device = 200;
-                            sendDataToMotors(itemGameSettingDetail, device, value, true);
+                            intensity = (uint)Math.Max(250 - (speedKmph * 1.5), 0);
+                            duration = 200;
+                            sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                         }
 
-                        currentSpeed = speedKmph;
+                        previousSpeed = speedKmph;
                     }
                 }
 
@@ -237,8 +237,8 @@ namespace IXLANO.Games
                     GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.BREAK.GetHashCode()).FirstOrDefault();
                     if (vehicleTelemetry.mFilteredBrake > 0 && speedKmph > 0 && itemGameSettingDetail != null && itemGameSettingDetail.value)
                     {
-                        value = (uint)((vehicleTelemetry.mFilteredBrake) * 255 * ((speedKmph * 0.8) / 100));
-                        sendDataToMotors(itemGameSettingDetail, device, value, true);
+                        intensity = (uint)((vehicleTelemetry.mFilteredBrake) * 255 * ((speedKmph * 0.8) / 100));
+                        sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -247,8 +247,8 @@ namespace IXLANO.Games
                     GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPMS.GetHashCode()).FirstOrDefault();
                     if (vehicleTelemetry.mEngineRPM > 0 && itemGameSettingDetail != null && itemGameSettingDetail.value)
                     {
-                        value = (uint)(vehicleTelemetry.mEngineRPM * 255 / vehicleTelemetry.mEngineMaxRPM);
-                        sendDataToMotors(itemGameSettingDetail, device, value, true);
+                        intensity = (uint)(vehicleTelemetry.mEngineRPM * 255 / vehicleTelemetry.mEngineMaxRPM);
+                        sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -257,8 +257,8 @@ namespace IXLANO.Games
                     GameSettingDetailsModel itemGameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
                     if (vehicleTelemetry.mEngineRPM >= (vehicleTelemetry.mEngineMaxRPM - 350) && itemGameSettingDetail != null && itemGameSettingDetail.value)
                     {
-                        value = 255;
-                        sendDataToMotors(itemGameSettingDetail, device, value, true);
+                        intensity = 255;
+                        sendDataToMotors(itemGameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -267,22 +267,22 @@ namespace IXLANO.Games
                     List<GameSettingDetailsModel> itemGameSettingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value).ToList();
                     if (itemGameSettingDetails != null && itemGameSettingDetails.Count > 0 && speedKmph > 0)
                     {
-                        value = speedKmph * 2;
+                        intensity = speedKmph * 2;
                         if (vehicleTelemetry.mWheels[0].mSurfaceType != 0)
                         {
-                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), device, value, true);
+                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, intensity, true);
                         }
                         if (vehicleTelemetry.mWheels[1].mSurfaceType != 0)
                         {
-                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), device, value, true);
+                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, intensity, true);
                         }
                         if (vehicleTelemetry.mWheels[2].mSurfaceType != 0)
                         {
-                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), device, value, true);
+                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, intensity, true);
                         }
                         if (vehicleTelemetry.mWheels[3].mSurfaceType != 0)
                         {
-                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), device, value, true);
+                            sendDataToMotors(itemGameSettingDetails.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, intensity, true);
                         }
                     }
 
@@ -308,8 +308,8 @@ namespace IXLANO.Games
                         {
                             if (suspensionData[i].Previous > 0 && suspensionData[i].Current > 0 && suspensionData[i].Current > suspensionData[i].Previous && itemGameSettingDetails.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
                             {
-                                value = (uint)(9000d * (suspensionData[i].Current - suspensionData[i].Previous));
-                                sendDataToMotors(itemGameSettingDetails.FirstOrDefault(x => x.ControlName.ToUpper() == suspensionData[i].ControlName), device, value, true);
+                                intensity = (uint)(9000d * (suspensionData[i].Current - suspensionData[i].Previous));
+                                sendDataToMotors(itemGameSettingDetails.FirstOrDefault(x => x.ControlName.ToUpper() == suspensionData[i].ControlName), duration, intensity, true);
                             }
 
                             switch (suspensionData[i].ControlName)

@@ -101,17 +101,17 @@ namespace IXLANO.Games {
 					// gate uses km/h while the scale uses mph.
 					power = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
 					timer = 16;
-					var speed = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
-					if (speed != null && speed.value) {
-						sendDataToMotors(speed, timer, power);
+					var speedSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
+					if (speedSetting != null && speedSetting.value) {
+						sendDataToMotors(speedSetting, timer, power);
 					}
 				}
 				if (packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedKph > 1 && packet.FieldTelemetryData[packet.PlayerCarIndex].Brake > 0) {
 					power = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].Brake * 255f);
 					timer = 16;
-					var brk = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.BREAK.GetHashCode()).FirstOrDefault();
-					if (brk != null && brk.value) {
-						sendDataToMotors(brk, timer, power);
+					var brakeSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.BREAK.GetHashCode()).FirstOrDefault();
+					if (brakeSetting != null && brakeSetting.value) {
+						sendDataToMotors(brakeSetting, timer, power);
 					}
 				}
 
@@ -129,13 +129,13 @@ namespace IXLANO.Games {
 				if (packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm > 1 && maxRpm > 0) {
 					if (packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm > maxRpm)
 						maxRpm = packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm;
-					var rpm = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPMS.GetHashCode()).FirstOrDefault();
-					if (rpm != null && rpm.value) {
+					var rpmSetting = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPMS.GetHashCode()).FirstOrDefault();
+					if (rpmSetting != null && rpmSetting.value) {
 						// Power is the share of the highest rpm seen, e.g. 6000 of 12000 gives
 						// 127. This line reuses whatever timer earlier steps in this packet left
 						// behind.
 						power = (uint)((255 * packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm) / maxRpm);
-						sendDataToMotors(rpm, timer, power);
+						sendDataToMotors(rpmSetting, timer, power);
 					}
 				}
 

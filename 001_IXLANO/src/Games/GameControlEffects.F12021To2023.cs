@@ -26,8 +26,8 @@ namespace IXLANO.Games
                     return;
                 }
 
-                uint offset = 16;
-                uint motor1Vibration = 255;
+                uint duration = 16;
+                uint intensity = 255;
 
                 // The first packet seeds the stored gear, so the gear-shift pulse does not fire as
                 // soon as the stream starts.
@@ -57,16 +57,16 @@ namespace IXLANO.Games
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        motor1Vibration = 255;
-                        // A gear change is sent with offset 60 and a false final flag, unlike the
-                        // continuous effects, which use 16 and true.
-                        offset = 60;
+                        intensity = 255;
+                        // A gear change is sent with duration 60 and a false final flag, unlike
+                        // the continuous effects, which use 16 and true.
+                        duration = 60;
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, false);
-                        // Offset goes back to 16 because the RPM effect below reuses the current
-                        // offset without setting it. Without this reset, a shift below 1 kph would
-                        // send RPM with offset 60.
-                        offset = 16;
+                        sendDataToMotors(gameSettingDetail, duration, intensity, false);
+                        // Duration goes back to 16 because the RPM effect below reuses the
+                        // current duration without setting it. Without this reset, a shift below
+                        // 1 kph would send RPM with duration 60.
+                        duration = 16;
                     }
 
                     // The new gear is stored even when the shift effect is off, so turning it on
@@ -77,14 +77,14 @@ namespace IXLANO.Games
                 if (packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedKph > 1)
                 {
                     // Worked example: 100 mph times 1.35 gives 135.
-                    motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
-                    offset = 16;
+                    intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
+                    duration = 16;
 
                     var gameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == (int)Effects.SPEED).FirstOrDefault();
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -102,9 +102,9 @@ namespace IXLANO.Games
                     {
                         // Worked example: with a peak of 12000 rpm, 9000 rpm gives 255 * 9000 /
                         // 12000, about 191.
-                        motor1Vibration = (uint)(255 * packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm / maxRpm);
+                        intensity = (uint)(255 * packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm / maxRpm);
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -116,10 +116,10 @@ namespace IXLANO.Games
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
                         // Brake is scaled by 255, so a value of 0.5 gives 127.
-                        motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].Brake * 255);
-                        offset = 16;
+                        intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].Brake * 255);
+                        duration = 16;
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -130,11 +130,11 @@ namespace IXLANO.Games
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        offset = 16;
+                        duration = 16;
                         // Worked example: 98 times 1.75 is 171.5, which truncates to 171.
-                        motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].RevLightsPercentage * 1.75);
+                        intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].RevLightsPercentage * 1.75);
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -146,35 +146,35 @@ namespace IXLANO.Games
                 // grass, a rumble strip or gravel.
                 if (gameSettingDetailsRoadRumble != null && gameSettingDetailsRoadRumble.Count > 0)
                 {
-                    motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
-                    offset = 16;
+                    intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
+                    duration = 16;
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontLeft == SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontLeft == SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontLeft == SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, intensity, true);
                     }
                 }
             }
@@ -199,8 +199,8 @@ namespace IXLANO.Games
                     return;
                 }
 
-                uint offset = 16;
-                uint motor1Vibration = 255;
+                uint duration = 16;
+                uint intensity = 255;
 
                 List<GameSettingDetailsModel> gameSettingDetailsSuspension = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == (int)Effects.Suspension).ToList().Where(x => x.value).ToList();
 
@@ -212,30 +212,30 @@ namespace IXLANO.Games
                     if (packet.SuspensionPosition.FrontLeft > 0 && suspensionFl > 0 && packet.SuspensionPosition.FrontLeft > suspensionFl)
                     {
                         // Worked example: a rise from 10.2 to 10.7 gives 0.5 * 100 = 50.
-                        motor1Vibration = (uint)((packet.SuspensionPosition.FrontLeft - suspensionFl) * 100);
+                        intensity = (uint)((packet.SuspensionPosition.FrontLeft - suspensionFl) * 100);
 
-                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.SuspensionPosition.FrontRight > 0 && suspensionFr > 0 && packet.SuspensionPosition.FrontRight > suspensionFr)
                     {
-                        motor1Vibration = (uint)((packet.SuspensionPosition.FrontRight - suspensionFr) * 100);
+                        intensity = (uint)((packet.SuspensionPosition.FrontRight - suspensionFr) * 100);
 
-                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.SuspensionPosition.RearLeft > 0 && suspensionRl > 0 && packet.SuspensionPosition.RearLeft > suspensionRl)
                     {
-                        motor1Vibration = (uint)((packet.SuspensionPosition.RearLeft - suspensionRl) * 100);
+                        intensity = (uint)((packet.SuspensionPosition.RearLeft - suspensionRl) * 100);
 
-                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.SuspensionPosition.RearRight > 0 && suspensionRr > 0 && packet.SuspensionPosition.RearRight > suspensionRr)
                     {
-                        motor1Vibration = (uint)((packet.SuspensionPosition.RearRight - suspensionRr) * 100);
+                        intensity = (uint)((packet.SuspensionPosition.RearRight - suspensionRr) * 100);
 
-                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsSuspension.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     // Previous positions are saved only inside this block. While stopped or
@@ -265,8 +265,8 @@ namespace IXLANO.Games
                     return;
                 }
 
-                uint offset = 16;
-                uint motor1Vibration = 255;
+                uint duration = 16;
+                uint intensity = 255;
 
                 // Only forward acceleration with throttle applied counts. Braking g is negative
                 // and gives no pulse here.
@@ -274,14 +274,14 @@ namespace IXLANO.Games
                 {
                     // Worked example: 1.2 g times 255 times a throttle of 0.8 gives 244.8, which
                     // truncates to 244.
-                    motor1Vibration = (uint)(packet.FieldMotionData[packet.PlayerCarIndex].gForceLongitudinal * 255 * throttle);
-                    offset = 16;
+                    intensity = (uint)(packet.FieldMotionData[packet.PlayerCarIndex].gForceLongitudinal * 255 * throttle);
+                    duration = 16;
 
                     var gameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == (int)Effects.ACCELERATION_G_FOURCE).FirstOrDefault();
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
             }
@@ -305,8 +305,8 @@ namespace IXLANO.Games
                     return;
                 }
 
-                uint offset = 16;
-                uint motor1Vibration = 255;
+                uint duration = 16;
+                uint intensity = 255;
 
                 // The first packet seeds the stored gear, so no shift pulse fires on start-up.
                 if (string.IsNullOrEmpty(gear))
@@ -329,13 +329,13 @@ namespace IXLANO.Games
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        offset = 60;
-                        motor1Vibration = 255;
+                        duration = 60;
+                        intensity = 255;
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, false);
-                        // Offset goes back to 16 because the RPM effect below reuses the current
-                        // offset without setting it.
-                        offset = 16;
+                        sendDataToMotors(gameSettingDetail, duration, intensity, false);
+                        // Duration goes back to 16 because the RPM effect below reuses the
+                        // current duration without setting it.
+                        duration = 16;
                     }
 
                     // The gear is stored even when the shift effect is off.
@@ -344,14 +344,14 @@ namespace IXLANO.Games
 
                 if (packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedKph > 1)
                 {
-                    motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
-                    offset = 16;
+                    intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
+                    duration = 16;
 
                     var gameSettingDetail = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == (int)Effects.SPEED).FirstOrDefault();
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -367,9 +367,9 @@ namespace IXLANO.Games
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
                         // Worked example: with a peak of 12000 rpm, 9000 rpm gives about 191.
-                        motor1Vibration = (uint)(255 * packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm / maxRpm);
+                        intensity = (uint)(255 * packet.FieldTelemetryData[packet.PlayerCarIndex].EngineRpm / maxRpm);
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -379,10 +379,10 @@ namespace IXLANO.Games
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].Brake * 255);
-                        offset = 16;
+                        intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].Brake * 255);
+                        duration = 16;
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -392,11 +392,11 @@ namespace IXLANO.Games
 
                     if (gameSettingDetail != null && gameSettingDetail.value)
                     {
-                        offset = 16;
+                        duration = 16;
                         // Worked example: 98 times 1.75 truncates to 171.
-                        motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].RevLightsPercentage * 1.75);
+                        intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].RevLightsPercentage * 1.75);
 
-                        sendDataToMotors(gameSettingDetail, offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetail, duration, intensity, true);
                     }
                 }
 
@@ -406,35 +406,35 @@ namespace IXLANO.Games
                 // grass, a rumble strip or gravel.
                 if (gameSettingDetailsRoadRumble != null && gameSettingDetailsRoadRumble.Count > 0)
                 {
-                    motor1Vibration = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
-                    offset = 16;
+                    intensity = (uint)(packet.FieldTelemetryData[packet.PlayerCarIndex].SpeedMph * 1.35f);
+                    duration = 16;
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontLeft == F1_2023.SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontLeft == F1_2023.SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontLeft == F1_2023.SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == F1_2023.SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == F1_2023.SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_FrontRight == F1_2023.SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == F1_2023.SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == F1_2023.SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearLeft == F1_2023.SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, intensity, true);
                     }
 
                     if (packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == F1_2023.SurfaceType.Grass ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == F1_2023.SurfaceType.RumbleStrip ||
                         packet.FieldTelemetryData[packet.PlayerCarIndex].SurfaceType_RearRight == F1_2023.SurfaceType.Gravel)
                     {
-                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), offset, motor1Vibration, true);
+                        sendDataToMotors(gameSettingDetailsRoadRumble.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, intensity, true);
                     }
                 }
             }

@@ -212,7 +212,7 @@ namespace IXLANO.Games
             }
             catch (Exception ex)
             {
-                Log.writeLog("motionExtraTelemetryDataF12023", ex, Log.LogLeval.ERROR, true);
+                Log.writeLog("motionExtraTelemetryDataF12024", ex, Log.LogLeval.ERROR, true);
             }
         }
 
@@ -244,10 +244,11 @@ namespace IXLANO.Games
                 }
 
                 float speed;
-                // For games 46 and 47, sSpeed is multiplied by 3.6 and then divided by 1.60934.
+                // For Project CARS 2 and 3, sSpeed is multiplied by 3.6 and then divided by
+                // 1.60934.
                 // For example, 20 becomes 72 and then about 44.7. Other games multiply sSpeed by
                 // 4.
-                if (Settings.Default.currentGameId == 46 || Settings.Default.currentGameId == 47)
+                if (Settings.Default.currentGameId == (int)GameList.PROJECT_CARS_2 || Settings.Default.currentGameId == (int)GameList.PROJECT_CARS_3)
                 {
                     speed = uDPTelemetryData.sSpeed* 360f / 100f;
                     speed = (float)(speed / 1.60934);
@@ -267,17 +268,17 @@ namespace IXLANO.Games
 
                 }
                 //based on accelaration
-                if (Settings.Default.currentGameId == 46 || Settings.Default.currentGameId == 47)
+                if (Settings.Default.currentGameId == (int)GameList.PROJECT_CARS_2 || Settings.Default.currentGameId == (int)GameList.PROJECT_CARS_3)
                 {
                     // The acceleration pulse compares the speed, rounded to one decimal, with the
                     // last stored value. A rise of 0.4 gives intensity 100, held for 200 ms. Any
                     // drop only stores the new value.
                     if (uDPTelemetryData.sSpeed > 1)
                     {
-                        if (Cf_Speed < Math.Round(uDPTelemetryData.sSpeed, 1))
+                        if (previousRoundedSpeed < Math.Round(uDPTelemetryData.sSpeed, 1))
                         {
-                            intensity = (uint)((Math.Round(uDPTelemetryData.sSpeed, 1) - Cf_Speed) * 250);
-                            Cf_Speed = Math.Round(uDPTelemetryData.sSpeed, 1);
+                            intensity = (uint)((Math.Round(uDPTelemetryData.sSpeed, 1) - previousRoundedSpeed) * 250);
+                            previousRoundedSpeed = Math.Round(uDPTelemetryData.sSpeed, 1);
                             // The acceleration pulse lasts 200 ms; time goes back to the 80 ms
                             // default so the later pulses in this frame do not inherit it.
                             time = 200;
@@ -291,18 +292,18 @@ namespace IXLANO.Games
                         }
                         else
                         {
-                            Cf_Speed = Math.Round(uDPTelemetryData.sSpeed, 1);
+                            previousRoundedSpeed = Math.Round(uDPTelemetryData.sSpeed, 1);
                         }
                     }
                 }
-                else if (Settings.Default.currentGameId == 9 && uDPTelemetryData.sSpeed > 1)
+                else if (Settings.Default.currentGameId == (int)GameList.AMS_2 && uDPTelemetryData.sSpeed > 1)
                 {
-                    // Game 9 rounds to two decimals and uses a factor of 350, so a rise of 0.2
+                    // AMS 2 rounds to two decimals and uses a factor of 350, so a rise of 0.2
                     // gives intensity 70.
-                    if (Cf_Speed < Math.Round(uDPTelemetryData.sSpeed, 2))
+                    if (previousRoundedSpeed < Math.Round(uDPTelemetryData.sSpeed, 2))
                     {
-                        intensity = (uint)((Math.Round(uDPTelemetryData.sSpeed, 2) - Cf_Speed) * 350);
-                        Cf_Speed = Math.Round(uDPTelemetryData.sSpeed, 2);
+                        intensity = (uint)((Math.Round(uDPTelemetryData.sSpeed, 2) - previousRoundedSpeed) * 350);
+                        previousRoundedSpeed = Math.Round(uDPTelemetryData.sSpeed, 2);
                         time = 200;
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
@@ -314,7 +315,7 @@ namespace IXLANO.Games
                     }
                     else
                     {
-                        Cf_Speed = Math.Round(uDPTelemetryData.sSpeed, 2);
+                        previousRoundedSpeed = Math.Round(uDPTelemetryData.sSpeed, 2);
                     }
                 }
 
@@ -357,20 +358,20 @@ namespace IXLANO.Games
                 {
                     // Ride height has to reach this per-game minimum before rumble fires. Game ids
                     // not listed use 0.
-                    int terrainSpeedThreshold = 0;
-                    if (Settings.Default.currentGameId == 46)
+                    int minRideHeight = 0;
+                    if (Settings.Default.currentGameId == (int)GameList.PROJECT_CARS_2)
                     {
-                        terrainSpeedThreshold = 10;
+                        minRideHeight = 10;
                     }
-                    else if (Settings.Default.currentGameId == 47)
+                    else if (Settings.Default.currentGameId == (int)GameList.PROJECT_CARS_3)
                     {
-                        terrainSpeedThreshold = 17;
+                        minRideHeight = 17;
                     }
-                    else if (Settings.Default.currentGameId == 9)
+                    else if (Settings.Default.currentGameId == (int)GameList.AMS_2)
                     {
-                        terrainSpeedThreshold = 5;
+                        minRideHeight = 5;
                     }
-                    if (uDPTelemetryData.sTerrain[0] > 0 && uDPTelemetryData.sSuspensionRideHeight[0] >= terrainSpeedThreshold)
+                    if (uDPTelemetryData.sTerrain[0] > 0 && uDPTelemetryData.sSuspensionRideHeight[0] >= minRideHeight)
                     {
                         // Intensity grows with ride height and speed and falls as the terrain code
                         // nears 50. Ride height 20, terrain 10 and speed 30 give 20 × 40 × 30 / 50
@@ -378,17 +379,17 @@ namespace IXLANO.Games
                         intensity = (uint)(uDPTelemetryData.sSuspensionRideHeight[0] * ((50 - uDPTelemetryData.sTerrain[0]) * uDPTelemetryData.sSpeed) / 50);
                         sendDataToMotors(gameSettingDetailsModels.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), time, intensity, true);
                     }
-                    if (uDPTelemetryData.sTerrain[1] > 0 && uDPTelemetryData.sSuspensionRideHeight[1] >= terrainSpeedThreshold)
+                    if (uDPTelemetryData.sTerrain[1] > 0 && uDPTelemetryData.sSuspensionRideHeight[1] >= minRideHeight)
                     {
                         intensity = (uint)(uDPTelemetryData.sSuspensionRideHeight[1] * ((50 - uDPTelemetryData.sTerrain[1]) * uDPTelemetryData.sSpeed) / 50);
                         sendDataToMotors(gameSettingDetailsModels.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), time, intensity, true);
                     }
-                    if (uDPTelemetryData.sTerrain[2] > 0 && uDPTelemetryData.sSuspensionRideHeight[2] >= terrainSpeedThreshold)
+                    if (uDPTelemetryData.sTerrain[2] > 0 && uDPTelemetryData.sSuspensionRideHeight[2] >= minRideHeight)
                     {
                         intensity = (uint)(uDPTelemetryData.sSuspensionRideHeight[2] * ((50 - uDPTelemetryData.sTerrain[2]) * uDPTelemetryData.sSpeed) / 50);
                         sendDataToMotors(gameSettingDetailsModels.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), time, intensity, true);
                     }
-                    if (uDPTelemetryData.sTerrain[3] > 0 && uDPTelemetryData.sSuspensionRideHeight[3] >= terrainSpeedThreshold)
+                    if (uDPTelemetryData.sTerrain[3] > 0 && uDPTelemetryData.sSuspensionRideHeight[3] >= minRideHeight)
                     {
                         intensity = (uint)(uDPTelemetryData.sSuspensionRideHeight[3] * ((50 - uDPTelemetryData.sTerrain[3]) * uDPTelemetryData.sSpeed) / 50);
                         sendDataToMotors(gameSettingDetailsModels.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), time, intensity, true);

@@ -18,7 +18,7 @@ namespace IXLANO.Games
         {
             try
             {
-                uint velocity = 255;
+                uint intensity = 255;
                 uint duration = 1;
                 // Saved for telemetryGTA5Vehicle, which skips all vehicle effects while this is 0.
                 isInVehicle = playerData.InVehicle;
@@ -30,8 +30,8 @@ namespace IXLANO.Games
                 {
                     if (playerData.IsPressingHorn > 0)
                     {
-                        velocity = (uint)(playerData.IsPressingHorn * 255);
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = (uint)(playerData.IsPressingHorn * 255);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
 
@@ -39,39 +39,39 @@ namespace IXLANO.Games
                 objDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.WEAPON_FIRE.GetHashCode()).FirstOrDefault();
                 if (objDetails != null && objDetails.value)
                 {
-                    // gunFire holds the clip count from the previous call, so a drop of any size
-                    // counts as one shot pulse. The update below runs even when the effect is off,
-                    // so enabling it later does not fire on stale data.
-                    if (playerData.AmmoInClip < gunFire)
+                    // previousAmmoCount holds the clip count from the previous call, so a drop of
+                    // any size counts as one shot pulse. The update below runs even when the
+                    // effect is off, so enabling it later does not fire on stale data.
+                    if (playerData.AmmoInClip < previousAmmoCount)
                     {
-                        velocity = 255;
+                        intensity = 255;
                         duration = 60;
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                         duration = 1;
                     }
                 }
                 // Updated every call, reloads included, so a refilled clip becomes the new
                 // baseline for detecting the next shot.
-                gunFire = (float)playerData.AmmoInClip;
+                previousAmmoCount = (float)playerData.AmmoInClip;
 
                 // Damage Receive
                 objDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RECEIVE_DAMAGE.GetHashCode()).FirstOrDefault();
                 int healthArmor = playerData.Health + playerData.Armor;
                 if (objDetails != null && objDetails.value)
                 {
-                    // currentDamage holds last call's health plus armor, so only a fall between
+                    // previousDamage holds last call's health plus armor, so only a fall between
                     // consecutive calls triggers a pulse.
-                    if (healthArmor < currentDamage)
+                    if (healthArmor < previousDamage)
                     {
-                        // currentDamage is a float, so the loss divides exactly: one point gives
-                        // 127, and from two points up the velocity is capped at 255.
-                        velocity = (uint)Math.Min(255, ((currentDamage - (healthArmor)) / 100) * 50 * 255);
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        // previousDamage is a float, so the loss divides exactly: one point gives
+                        // 127, and from two points up the intensity is capped at 255.
+                        intensity = (uint)Math.Min(255, ((previousDamage - (healthArmor)) / 100) * 50 * 255);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
                 // Stored whether or not the effect is enabled, so turning it on later does not
                 // fire for damage taken while it was off.
-                currentDamage = playerData.Health + playerData.Armor;
+                previousDamage = playerData.Health + playerData.Armor;
 
                 // Wanted Level / Police (5★ stacking bursts + longer dwell + softer start)
                 objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == Common.Effects.WANTED.GetHashCode());
@@ -94,7 +94,7 @@ namespace IXLANO.Games
                     if (level > 0 && _wantedBurstRemaining > 0 && now >= _wantedNextPulseMs)
                     {
                         // Strength & timing tuned for 5★: stronger at higher stars + faster repeats
-                        velocity = (uint)Math.Min(255, 100 + (level * 28)); // 128..240
+                        intensity = (uint)Math.Min(255, 100 + (level * 28)); // 128..240
                         duration = (level >= 3) ? 2U : 1U;                  // a bit longer at 3+
                         // Example: 1★ waits 265 ms between pulses, 5★ waits 125 ms; the 110 ms
                         // floor is never reached for levels 0..5.
@@ -102,9 +102,9 @@ namespace IXLANO.Games
 
                         // Each subsequent pulse is slightly stronger so viewers feel the build-up
                         int idx = (_lastWantedLevel - _wantedBurstRemaining); // 0..4 for 5 stars
-                        velocity = (uint)Math.Min(255, velocity + (idx * 20)); // +0,+20,..+80
+                        intensity = (uint)Math.Min(255, intensity + (idx * 20)); // +0,+20,..+80
 
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
 
                         _wantedBurstRemaining--;
                         _wantedNextPulseMs = now + intervalMs;
@@ -121,10 +121,10 @@ namespace IXLANO.Games
                 {
                     if (!movementPulseActive)
                     {
-                        float gForce = Math.Abs(playerData.VelocityX);
+                        float lateralSpeed = Math.Abs(playerData.VelocityX);
                         // The threshold is tiny, so nearly any sideways velocity starts a burst;
                         // while the flag is set further readings are ignored.
-                        if (gForce >= 0.001f)   // trigger threshold
+                        if (lateralSpeed >= 0.001f)   // trigger threshold
                         {
                             movementPulseActive = true;
 
@@ -143,7 +143,7 @@ namespace IXLANO.Games
                                 {
                                     while (pulsesFired < maxPulses)
                                     {
-                                        sendDataToMotors(movementDetails, 30, (uint)150, true);
+                                        sendDataToMotors(movementDetails, 30, 150, true);
                                         Thread.Sleep(pulseDelay);
                                         pulsesFired++;
                                     }
@@ -163,9 +163,9 @@ namespace IXLANO.Games
                 {
                     if (playerData.IsDead > 0)
                     {
-                        velocity = 155;
+                        intensity = 155;
                         duration = 16;
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                         duration = 1;
                     }
                 }
@@ -187,9 +187,9 @@ namespace IXLANO.Games
                         // reload has fired yet.
                         if (_lastReloadMs < 0 || (now - _lastReloadMs) >= 250)
                         {
-                            velocity = 255;
+                            intensity = 255;
                             duration = 60;
-                            sendDataToMotors(objDetails, duration, velocity, true);
+                            sendDataToMotors(objDetails, duration, intensity, true);
                             _lastReloadMs = now;
                         }
                     }
@@ -205,8 +205,8 @@ namespace IXLANO.Games
                     if (playerData.IsJumping > 0)
                     {
                         duration = 60;
-                        velocity = 100;
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = 100;
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
 
@@ -217,8 +217,8 @@ namespace IXLANO.Games
                     if (playerData.IsClimbing > 0)
                     {
                         duration = 60;
-                        velocity = 100;
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = 100;
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
 
@@ -229,8 +229,8 @@ namespace IXLANO.Games
                     if (playerData.IsFalling > 0)
                     {
                         duration = 20;
-                        velocity = 150;
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = 150;
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
 
@@ -241,8 +241,8 @@ namespace IXLANO.Games
                     if (playerData.IsDucking > 0)
                     {
                         duration = 150;
-                        velocity = 120;
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = 120;
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
 
@@ -256,12 +256,12 @@ namespace IXLANO.Games
                 {
                     int swimIntervalMs = 520;   // pulse rate
                     uint swimDuration = 1;
-                    uint swimVelocity = 165;    // motor strength (tune)
+                    uint swimIntensity = 165;    // motor strength
 
                     long now = _pulseSw.ElapsedMilliseconds;
                     if (now >= _nextSwimMs)
                     {
-                        sendDataToMotors(objDetails, swimDuration, swimVelocity, true);
+                        sendDataToMotors(objDetails, swimDuration, swimIntensity, true);
                         _nextSwimMs = now + swimIntervalMs;
                     }
                 }
@@ -282,12 +282,12 @@ namespace IXLANO.Games
                     // faster pulse when oxygen is low
                     int underIntervalMs = (playerData.RemainingUnderwaterTime < 5.0f) ? 520 : 800;
                     uint underDuration = 2;
-                    uint underVelocity = 150;
+                    uint underIntensity = 150;
 
                     long now = _pulseSw.ElapsedMilliseconds;
                     if (now >= _nextUnderMs)
                     {
-                        sendDataToMotors(objDetails, underDuration, underVelocity, true);
+                        sendDataToMotors(objDetails, underDuration, underIntensity, true);
                         _nextUnderMs = now + underIntervalMs;
                     }
                 }
@@ -308,7 +308,7 @@ namespace IXLANO.Games
         {
             try
             {
-                uint velocity = 255;
+                uint intensity = 255;
                 uint duration = 1;
 
                 // Vehicle packets can keep arriving after the player leaves the car; this check
@@ -324,18 +324,18 @@ namespace IXLANO.Games
                 objDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
                 if (vehicleData.Speed > 1 && objDetails != null && objDetails.value)
                 {
-                    // Speed is scaled by 3.6, so 20 gives velocity 72. Nothing caps it at 255
+                    // Speed is scaled by 3.6, so 20 gives intensity 72. Nothing caps it at 255
                     // before the uint cast.
-                    velocity = (uint)(vehicleData.Speed * 3.6);
-                    sendDataToMotors(objDetails, duration, velocity, true);
+                    intensity = (uint)(vehicleData.Speed * 3.6);
+                    sendDataToMotors(objDetails, duration, intensity, true);
                 }
 
                 //Brake
                 objDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.BREAK.GetHashCode()).FirstOrDefault();
                 if (vehicleData.BrakePower > 0 && vehicleData.Speed > 1 && objDetails != null && objDetails.value)
                 {
-                    velocity = (uint)((vehicleData.BrakePower * 125));
-                    sendDataToMotors(objDetails, duration, velocity, true);
+                    intensity = (uint)((vehicleData.BrakePower * 125));
+                    sendDataToMotors(objDetails, duration, intensity, true);
                 }
 
                 //Gear Shift
@@ -347,8 +347,8 @@ namespace IXLANO.Games
                     if (gear != vehicleData.CurrentGear.ToString())
                     {
                         duration = 30;
-                        velocity = 255;
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = 255;
+                        sendDataToMotors(objDetails, duration, intensity, true);
                         duration = 1;
                         gear = vehicleData.CurrentGear.ToString();
                     }
@@ -360,8 +360,8 @@ namespace IXLANO.Games
                 {
                     if (vehicleData.CurrentRPM > 0)
                     {
-                        velocity = (uint)(vehicleData.CurrentRPM * 255);
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = (uint)(vehicleData.CurrentRPM * 255);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
 
@@ -390,12 +390,12 @@ namespace IXLANO.Games
                             }
                         }
 
-                        velocity = (uint)(roofState);
+                        intensity = (uint)(roofState);
                         // Pulses only while the roof is in state 1 or 3 and the decayed strength
                         // is still above zero.
-                        if (velocity > 0 && vehicleData.RoofState != 0 && vehicleData.RoofState != 2)
+                        if (intensity > 0 && vehicleData.RoofState != 0 && vehicleData.RoofState != 2)
                         {
-                            sendDataToMotors(objDetails, duration, velocity, true);
+                            sendDataToMotors(objDetails, duration, intensity, true);
                         }
                     }
                 }
@@ -405,11 +405,11 @@ namespace IXLANO.Games
                 if (objDetails != null && objDetails.value)
                 {
                     // Wheels turning while the car barely moves under throttle counts as
-                    // wheelspin. Example: WheelSpeed 2.5 gives velocity 250.
+                    // wheelspin. Example: WheelSpeed 2.5 gives intensity 250.
                     if (vehicleData.WheelSpeed > 1 && vehicleData.Speed < 2 && vehicleData.Throttle > 0)
                     {
-                        velocity = (uint)(vehicleData.WheelSpeed * 100);
-                        sendDataToMotors(objDetails, duration, velocity, true);
+                        intensity = (uint)(vehicleData.WheelSpeed * 100);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                 }
             }
@@ -426,7 +426,7 @@ namespace IXLANO.Games
         {
             try
             {
-                uint velocity = 255;
+                uint intensity = 255;
                 uint duration = 16;
 
                 // Seeds the last-seen gear from the first packet so no shift pulse fires at start;
@@ -444,8 +444,8 @@ namespace IXLANO.Games
                     if (gearChange != null && gearChange.value)
                     {
                         duration = 60;
-                        velocity = 255;
-                        sendDataToMotors(gearChange, duration, velocity, true);
+                        intensity = 255;
+                        sendDataToMotors(gearChange, duration, intensity, true);
                         duration = 16;
                     }
 
@@ -459,9 +459,9 @@ namespace IXLANO.Games
                     
                     if (speedModel != null && speedModel.value)
                     {
-                        velocity = (uint)(beamNGTelemetryPacket.speed * 3.6f);
+                        intensity = (uint)(beamNGTelemetryPacket.speed * 3.6f);
 
-                        sendDataToMotors(speedModel, duration, velocity, true);
+                        sendDataToMotors(speedModel, duration, intensity, true);
                     }
                 }
 
@@ -473,20 +473,20 @@ namespace IXLANO.Games
                     // Pulses only while speed rises in a forward gear with throttle applied.
                     // Strength falls off with speed: at speed 10 and full throttle it is (250 -
                     // 70) * 1 = 180, and from about 36 upward the Math.Max holds it at 0.
-                    if (currentSpeed < beamNGTelemetryPacket.speed && gForceModel != null && gForceModel.value && beamNGTelemetryPacket.throttle > 0 && beamNGTelemetryPacket.gear > 0)
+                    if (previousSpeed < beamNGTelemetryPacket.speed && gForceModel != null && gForceModel.value && beamNGTelemetryPacket.throttle > 0 && beamNGTelemetryPacket.gear > 0)
                     {
-                        velocity = (uint)(Math.Max((250 - (beamNGTelemetryPacket.speed * 7)) * beamNGTelemetryPacket.throttle,0));
+                        intensity = (uint)(Math.Max((250 - (beamNGTelemetryPacket.speed * 7)) * beamNGTelemetryPacket.throttle,0));
 
                         duration = 200;
 
-                        sendDataToMotors(gForceModel, duration, velocity, true);
+                        sendDataToMotors(gForceModel, duration, intensity, true);
 
                         duration = 16;
                     }
 
                     // Updated only above speed 1, so after stopping, the first packet back above 1
                     // is compared with the last moving speed.
-                    currentSpeed = beamNGTelemetryPacket.speed;
+                    previousSpeed = beamNGTelemetryPacket.speed;
                 }
 
                 // RPM
@@ -498,9 +498,9 @@ namespace IXLANO.Games
                     {
                         // max_rpm divides here, so a packet with max_rpm of 0 gives an infinite or
                         // NaN ratio before the uint cast.
-                        velocity = (uint)(255f * beamNGTelemetryPacket.rpm / beamNGTelemetryPacket.max_rpm);
+                        intensity = (uint)(255f * beamNGTelemetryPacket.rpm / beamNGTelemetryPacket.max_rpm);
                         
-                        sendDataToMotors(rpmModel, duration, velocity, true);
+                        sendDataToMotors(rpmModel, duration, intensity, true);
                     }
                 }
 
@@ -511,9 +511,9 @@ namespace IXLANO.Games
                     
                     if (brakeModel != null && brakeModel.value)
                     {
-                        // Convert brake force (0.0-1.0) to motor velocity (0-255)
-                        velocity = (uint)(beamNGTelemetryPacket.brake * 255);
-                        sendDataToMotors(brakeModel, duration, velocity, true);
+                        // Convert brake force (0.0-1.0) to motor intensity (0-255)
+                        intensity = (uint)(beamNGTelemetryPacket.brake * 255);
+                        sendDataToMotors(brakeModel, duration, intensity, true);
                     }
                 }
 
@@ -526,9 +526,9 @@ namespace IXLANO.Games
                     if (rpmAlertModel != null && rpmAlertModel.value)
                     {
                         // Fire Motor
-                        velocity = 255;
+                        intensity = 255;
 
-                        sendDataToMotors(rpmAlertModel, duration, velocity, true);
+                        sendDataToMotors(rpmAlertModel, duration, intensity, true);
                     }
                 }
 
@@ -546,28 +546,28 @@ namespace IXLANO.Games
                     {
                         if (beamNGTelemetryPacket.speed > 1)
                         {
-                            // Example: speed 20 gives velocity 100.
-                            velocity = (uint)(beamNGTelemetryPacket.speed * 5);
+                            // Example: speed 20 gives intensity 100.
+                            intensity = (uint)(beamNGTelemetryPacket.speed * 5);
                         
                             if (beamNGTelemetryPacket.wheel_contactMaterial_fl != 10)
                             {
                                 // Front Left
-                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, velocity, true);
+                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, intensity, true);
                             }
                             if (beamNGTelemetryPacket.wheel_contactMaterial_fr != 10)
                             {
                                 // Front Right
-                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, velocity, true);
+                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, intensity, true);
                             }
                             if (beamNGTelemetryPacket.wheel_contactMaterial_rl != 10)
                             {
                                 // Rear Left
-                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, velocity, true);
+                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, intensity, true);
                             }
                             if (beamNGTelemetryPacket.wheel_contactMaterial_rr != 10)
                             {
                                 // Rear Right
-                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, velocity, true);
+                                sendDataToMotors(roadRumbles.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, intensity, true);
                             }
                         }
                     }
@@ -598,9 +598,9 @@ namespace IXLANO.Games
                         if (suspensionData[i].Previous > 0 && suspensionData[i].Current > 0 && 
                             suspensionData[i].Current > suspensionData[i].Previous && suspensions.Any(x => x.ControlName.ToUpper() == suspensionData[i].ControlName))
                         {
-                            // Example: a rise of 0.05 gives velocity 60.
-                            velocity = (uint)(1200 * (suspensionData[i].Current - suspensionData[i].Previous));
-                            sendDataToMotors(suspensions.FirstOrDefault(x => x.ControlName.ToUpper() == suspensionData[i].ControlName), duration, velocity, true);
+                            // Example: a rise of 0.05 gives intensity 60.
+                            intensity = (uint)(1200 * (suspensionData[i].Current - suspensionData[i].Previous));
+                            sendDataToMotors(suspensions.FirstOrDefault(x => x.ControlName.ToUpper() == suspensionData[i].ControlName), duration, intensity, true);
                         }
 
                         // Update suspension values

@@ -28,8 +28,8 @@ namespace IXLANO.Games
                 {
                     return;
                 }
-                uint interval = 200;
-                uint tactileChangeIntialInterval = 255;
+                uint duration = 200;
+                uint intensity = 255;
 
                 // On the first frame the stored gear is seeded from telemetry, so no shift or
                 // missed gear fires at startup.
@@ -57,9 +57,9 @@ namespace IXLANO.Games
                             // counts as a missed gear; an ordinary downshift does not.
                             if (Convert.ToInt32(gear) + 1 < obj.Gear.Value)
                             {
-                                tactileChangeIntialInterval = 255;
-                                interval = 200;
-                                sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, false);
+                                intensity = 255;
+                                duration = 200;
+                                sendDataToMotors(effectDetils, duration, intensity, false);
                             }
                         }
                     }
@@ -70,12 +70,12 @@ namespace IXLANO.Games
                     effectDetils = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
                     if (effectDetils != null && effectDetils.value)
                     {
-                        interval = 60;
-                        tactileChangeIntialInterval = 255;
-                        sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, false);
-                        // Interval is reset to the common 16 so later effects that do not set
-                        // their own interval start from it.
-                        interval = 16;
+                        duration = 60;
+                        intensity = 255;
+                        sendDataToMotors(effectDetils, duration, intensity, false);
+                        // Duration is reset to the common 16 so later effects that do not set
+                        // their own duration start from it.
+                        duration = 16;
                     }
                     // The shift time is recorded even when the gear shift effect is disabled,
                     // because the wheel slip check relies on it.
@@ -87,25 +87,25 @@ namespace IXLANO.Games
                 if (obj.Speed.Value > 1 && BrakeRaw > 0)
                 {
                     // For deceleration g force
-                    tactileChangeIntialInterval = (uint)(BrakeRaw * (obj.Speed.Value * incrementOfSpeed));
-                    interval = 16;
+                    intensity = (uint)(BrakeRaw * (obj.Speed.Value * incrementOfSpeed));
+                    duration = 16;
                     effectDetils = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.BREAK.GetHashCode()).FirstOrDefault();
                     if (effectDetils != null && effectDetils.value)
                     {
-                        sendDataToMotors(effectDetils!, interval, tactileChangeIntialInterval, true);
+                        sendDataToMotors(effectDetils!, duration, intensity, true);
                     }
                 }
                 // For airflow
                 if (obj.Speed.Value > 1)
                 {
-                    // Airflow strength is three times speed and its interval shrinks as speed
-                    // rises; at 40 m/s the strength is 120 and the interval 215.
-                    tactileChangeIntialInterval = (uint)(obj.Speed.Value * 3);
-                    interval = (uint)(255 - obj.Speed.Value);
+                    // Airflow strength is three times speed and its duration shrinks as speed
+                    // rises; at 40 m/s the strength is 120 and the duration 215.
+                    intensity = (uint)(obj.Speed.Value * 3);
+                    duration = (uint)(255 - obj.Speed.Value);
                     effectDetils = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
                     if (effectDetils != null && effectDetils.value)
                     {
-                        sendDataToMotors(effectDetils!, interval, tactileChangeIntialInterval, true);
+                        sendDataToMotors(effectDetils!, duration, intensity, true);
                     }
                 }
                 // For RPM alert
@@ -114,9 +114,9 @@ namespace IXLANO.Games
                     effectDetils = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
                     if (effectDetils != null && effectDetils.value)
                     {
-                        interval = 16;
-                        tactileChangeIntialInterval = (uint)(obj.ShiftIndicatorPct.Value * 255);
-                        sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, false);
+                        duration = 16;
+                        intensity = (uint)(obj.ShiftIndicatorPct.Value * 255);
+                        sendDataToMotors(effectDetils, duration, intensity, false);
                     }
                 }
                 // For RPM
@@ -131,9 +131,9 @@ namespace IXLANO.Games
                     {
                         // RPM is scaled against the highest RPM seen so far, so 3500 of 7000 gives
                         // 127 and the peak always gives 255.
-                        tactileChangeIntialInterval = (uint)(255 * (obj.RPM.Value / maxRpm));
-                        interval = 16;
-                        sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, true);
+                        intensity = (uint)(255 * (obj.RPM.Value / maxRpm));
+                        duration = 16;
+                        sendDataToMotors(effectDetils, duration, intensity, true);
                     }
                 }
                 // For acceleration g force
@@ -144,12 +144,12 @@ namespace IXLANO.Games
                 {
                     // Acceleration strength is g times 20 times throttle; 1.5 g at full throttle
                     // gives 30.
-                    tactileChangeIntialInterval = (uint)(accelG * 20 * obj.Throttle.Value);
-                    interval = 16;
+                    intensity = (uint)(accelG * 20 * obj.Throttle.Value);
+                    duration = 16;
                     effectDetils = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
                     if (effectDetils != null && effectDetils.value)
                     {
-                        sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, true);
+                        sendDataToMotors(effectDetils, duration, intensity, true);
                     }
                 }
                 if (obj.IsOnTrack.Value && obj.WindVel.Value > 0)
@@ -163,9 +163,9 @@ namespace IXLANO.Games
                         // The motor position is clamped to the 30 to 200 range, so light wind
                         // still moves the motor.
                         int mphToPosition = mph < 30 ? 30 : mph > 200 ? 200 : (int)mph;
-                        interval = 500 - mph * 2;
-                        tactileChangeIntialInterval = (uint)mphToPosition;
-                        sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, false);
+                        duration = 500 - mph * 2;
+                        intensity = (uint)mphToPosition;
+                        sendDataToMotors(effectDetils, duration, intensity, false);
                     }
                 }
                 // An incident effect fires once per increase in the incident count; the stored
@@ -176,9 +176,9 @@ namespace IXLANO.Games
                     incidentCount = obj.PlayerCarDriverIncidentCount.Value;
                     if (effectDetils != null && effectDetils.value)
                     {
-                        interval = 500;
-                        tactileChangeIntialInterval = 255;
-                        sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, false);
+                        duration = 500;
+                        intensity = 255;
+                        sendDataToMotors(effectDetils, duration, intensity, false);
                     }
                 }
                 var isBrakeAbsActive = ClsRSDKWrapper.GetWrraperData("BrakeABSactive");
@@ -189,9 +189,9 @@ namespace IXLANO.Games
                     effectDetils = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.ABS_ACTIVE.GetHashCode()).FirstOrDefault();
                     if (effectDetils != null && effectDetils.value)
                     {
-                        interval = 16;
-                        tactileChangeIntialInterval = 255;
-                        sendDataToMotors(effectDetils, interval, tactileChangeIntialInterval, true);
+                        duration = 16;
+                        intensity = 255;
+                        sendDataToMotors(effectDetils, duration, intensity, true);
                     }
                 }
                 // Only enabled suspension entries are loaded, and each is matched to a corner by
@@ -199,7 +199,7 @@ namespace IXLANO.Games
                 var suspensionEffects = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.Suspension.GetHashCode() && x.value).ToList();
                 if (suspensionEffects != null && suspensionEffects.Count > 0 && (int)obj.Speed.Value > 0)
                 {
-                    interval = 16;
+                    duration = 16;
                     var suspensionData = new[]
                     {
                         (Current: (float)ClsRSDKWrapper.GetWrraperData("LFshockVel")* 1000,ControlName:"FRONT LEFT"),
@@ -213,8 +213,8 @@ namespace IXLANO.Games
                         var suspensionEffect = suspensionEffects.FirstOrDefault(x => x.ControlName.ToUpper() == suspensionData[i].ControlName);
                         if (suspensionData[i].Current > 0 && suspensionEffect != null)
                         {
-                            tactileChangeIntialInterval = (uint)suspensionData[i].Current;
-                            sendDataToMotors(suspensionEffect, interval, tactileChangeIntialInterval, true);
+                            intensity = (uint)suspensionData[i].Current;
+                            sendDataToMotors(suspensionEffect, duration, intensity, true);
                         }
                     }
                 }
@@ -226,79 +226,79 @@ namespace IXLANO.Games
                     // pitch channels; the LF, RF, LR or RR part of the key picks the corner.
                     if (header.Where(x => x.Key.ToUpper().Contains("RUMBLEPITCH")).Count() > 0)
                     {
-                        // Rumble strength is eight times speed, and the interval shrinks as speed
+                        // Rumble strength is eight times speed, and the duration shrinks as speed
                         // rises; at 30 m/s that is 240 and 440.
-                        tactileChangeIntialInterval = (uint)obj.Speed.Value * 8;
-                        interval = (uint)(500 - obj.Speed.Value * 2);
+                        intensity = (uint)obj.Speed.Value * 8;
+                        duration = (uint)(500 - obj.Speed.Value * 2);
 
                         foreach (var kvp in header.Where(x => x.Key.ToUpper().Contains("RUMBLEPITCH")))
                         {
-                            var raw = ClsRSDKWrapper.GetWrraperData(kvp.Key.ToString());
+                            var raw = ClsRSDKWrapper.GetWrraperData(kvp.Key);
                             // A rumble channel only fires while its pitch is positive, meaning
                             // that wheel is on a kerb.
                             if (raw != null && (float)raw > 0)
                             {
                                 if (kvp.Key.ToUpper().Contains("LF"))
                                 {
-                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, duration, intensity, true);
                                 }
                                 if (kvp.Key.ToUpper().Contains("RF"))
                                 {
-                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, duration, intensity, true);
                                 }
                                 if (kvp.Key.ToUpper().Contains("LR"))
                                 {
-                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, duration, intensity, true);
                                 }
                                 if (kvp.Key.ToUpper().Contains("RR"))
                                 {
-                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                    sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, duration, intensity, true);
                                 }
                             }
                         }
                     }
                 }
                 // Calling for TRACTION LOSS EFFECT
-                roadRumbleEffects = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.TRACTION_LOSS.GetHashCode()).ToList().Where(x => x.value == true).ToList();
+                var tractionLossEffects = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.TRACTION_LOSS.GetHashCode()).ToList().Where(x => x.value == true).ToList();
                 var velocityY = (float)ClsRSDKWrapper.GetWrraperData("VelocityY");
-                if ((float)obj.Speed.Value > 0)
+                if (obj.Speed.Value > 0)
                 {
                     // The dead band of plus or minus 1 keeps ordinary cornering drift from firing
                     // the traction loss effect and keeps the divisor above 1.
                     if (velocityY > 1 || velocityY < -1)
                     {
-                        if (roadRumbleEffects.Count() > 0)
+                        if (tractionLossEffects.Count() > 0)
                         {
                             // Lateral velocity maps to strength by 255 - 255/|v|, scaled by 1.5:
                             // at 2 m/s this gives (255 - 127.5) * 1.5 = 191, at 5 m/s (255 - 51) *
                             // 1.5 = 306, so the value rises toward 382 as sideways speed grows.
-                            tactileChangeIntialInterval = (uint)((255 - 255 / Math.Abs(velocityY)) * 1.5);
-                            interval = 30;
+                            intensity = (uint)((255 - 255 / Math.Abs(velocityY)) * 1.5);
+                            duration = 30;
                             // Positive lateral velocity drives the right-hand motors, negative
                             // drives the left-hand ones; the front and rear motor on one side
                             // always fire together.
                             if (velocityY > 1)
                             {
-                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
-                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                sendDataToMotors(tractionLossEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, duration, intensity, true);
+                                sendDataToMotors(tractionLossEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, duration, intensity, true);
                             }
                             else if (velocityY < -1)
                             {
-                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
-                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                sendDataToMotors(tractionLossEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, duration, intensity, true);
+                                sendDataToMotors(tractionLossEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, duration, intensity, true);
                             }
-                            interval = 16;
+                            duration = 16;
                         }
                     }
                 }
 
                 // Calling for WHEEL LOCK EFFECT
-                roadRumbleEffects = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.WHEEL_LOCK.GetHashCode()).ToList().Where(x => x.value == true).ToList();
+                var wheelLockEffects = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.WHEEL_LOCK.GetHashCode()).ToList().Where(x => x.value == true).ToList();
                 // Wheel lock and wheel slip both need the shock deflection channels in the header,
                 // since those keys choose which motors to drive.
                 if (header.Where(x => x.Key.ToUpper().Contains("SHOCKDEFL")).Count() > 0)
                 {
-                    if (roadRumbleEffects != null && roadRumbleEffects.Count > 0)
+                    if (wheelLockEffects != null && wheelLockEffects.Count > 0)
                     {
                         // Wheel lock is only considered while moving and not accelerating forward,
                         // with the brake more than 20 percent applied.
@@ -307,10 +307,10 @@ namespace IXLANO.Games
                             // From here on BrakeRaw holds the brake input from the telemetry
                             // object rather than the wrapper value, and the wheel slip check below
                             // reads this value.
-                            BrakeRaw = (float)obj.Brake.Value;
+                            BrakeRaw = obj.Brake.Value;
                             if (BrakeRaw > 0.2)
                             {
-                                interval = 30;
+                                duration = 30;
                                 // Wheel lock only fires when the whole-number part of the
                                 // deceleration changes from the previous frame, so a steady
                                 // braking force does not retrigger the motors every update.
@@ -321,26 +321,26 @@ namespace IXLANO.Games
                                         // Strength is whole g of deceleration times speed in km/h
                                         // (m/s times 3.6) times brake pressure; at 2 g, 30 m/s and
                                         // brake 0.5 this gives 2 * 108 * 0.5 = 108.
-                                        tactileChangeIntialInterval = (uint)(Math.Abs((int)accelG) * (obj.Speed.Value * 3.6) * BrakeRaw);
+                                        intensity = (uint)(Math.Abs((int)accelG) * (obj.Speed.Value * 3.6) * BrakeRaw);
                                         // Telemetry keys that contain "_ST" are skipped, so only
                                         // the remaining shock deflection channels select a motor.
-                                        if (tactileChangeIntialInterval > 0 && !kvp.Key.ToString().ToUpper().Contains("_ST"))
+                                        if (intensity > 0 && !kvp.Key.ToUpper().Contains("_ST"))
                                         {
                                             if (kvp.Key.ToUpper().Contains("LF"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelLockEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("RF"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelLockEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("LR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelLockEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("RR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelLockEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                         }
                                     }
@@ -352,7 +352,7 @@ namespace IXLANO.Games
                                 {
                                     previousAcc = Math.Abs((int)accelG);
                                 }
-                                interval = 16;
+                                duration = 16;
                             }
                         }
                     }
@@ -361,10 +361,10 @@ namespace IXLANO.Games
                 // regardless of whether that effect is enabled.
                 var rateOfChange = ClsRSDKWrapper.calculateRateOfChange(obj.RPM.Value);
                 // Calling for WHEEL SLIP EFFECT
-                roadRumbleEffects = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.WHEEL_SLIP.GetHashCode()).ToList().Where(x => x.value == true).ToList();
+                var wheelSlipEffects = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.WHEEL_SLIP.GetHashCode()).ToList().Where(x => x.value == true).ToList();
                 if (header.Where(x => x.Key.ToUpper().Contains("SHOCKDEFL")).Count() > 0)
                 {
-                    if (roadRumbleEffects != null && roadRumbleEffects.Count > 0)
+                    if (wheelSlipEffects != null && wheelSlipEffects.Count > 0)
                     {
                         if ((uint)obj.Speed.Value > 0)
                         {
@@ -374,7 +374,7 @@ namespace IXLANO.Games
                             {
                                 // The strength left by the effects above is cleared, so only a
                                 // rate of change inside a window below sets one.
-                                tactileChangeIntialInterval = 0;
+                                intensity = 0;
                                 if (obj.Throttle.Value > 0.8f)
                                 {
                                     // Under throttle a moderate RPM rate of change with forward
@@ -382,7 +382,7 @@ namespace IXLANO.Games
                                     // strength of 200.
                                     if (rateOfChange > 20 && rateOfChange < 200 && (int)accelG > 0)
                                     {
-                                        tactileChangeIntialInterval = (uint)(rateOfChange * 4);
+                                        intensity = (uint)(rateOfChange * 4);
                                     }
                                 }
                                 else if (BrakeRaw > 0.8f)
@@ -392,41 +392,41 @@ namespace IXLANO.Games
                                     // 200.
                                     if (rateOfChange > 200 && rateOfChange < 600)
                                     {
-                                        tactileChangeIntialInterval = (uint)rateOfChange / 2;
+                                        intensity = (uint)rateOfChange / 2;
                                     }
                                 }
                                 else
                                 {
                                     // Neither throttle nor brake is pressed hard, so the strength
                                     // is cleared and no slip effect is sent.
-                                    tactileChangeIntialInterval = 0;
+                                    intensity = 0;
                                 }
-                                if (tactileChangeIntialInterval > 0)
+                                if (intensity > 0)
                                 {
-                                    interval = 60;
+                                    duration = 60;
                                     foreach (var kvp in header.Where(x => x.Key.ToUpper().Contains("SHOCKDEFL")))
                                     {
-                                        if (!kvp.Key.ToString().ToUpper().Contains("_ST"))
+                                        if (!kvp.Key.ToUpper().Contains("_ST"))
                                         {
                                             if (kvp.Key.ToUpper().Contains("LF"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelSlipEffects.Where(x => x.ControlName.ToUpper() == $"FRONT LEFT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("RF"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelSlipEffects.Where(x => x.ControlName.ToUpper() == $"FRONT RIGHT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("LR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelSlipEffects.Where(x => x.ControlName.ToUpper() == $"REAR LEFT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                             if (kvp.Key.ToUpper().Contains("RR"))
                                             {
-                                                sendDataToMotors(roadRumbleEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, interval, tactileChangeIntialInterval, true);
+                                                sendDataToMotors(wheelSlipEffects.Where(x => x.ControlName.ToUpper() == $"REAR RIGHT").FirstOrDefault()!, duration, intensity, true);
                                             }
                                         }
                                     }
-                                    interval = 16;
+                                    duration = 16;
                                 }
                             }
                         }

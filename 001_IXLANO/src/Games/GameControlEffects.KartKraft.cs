@@ -19,8 +19,8 @@ namespace IXLANO.Games
             {
                 // These two locals are shared by every effect below, so a value set by one effect
                 // carries into the next unless it is reset.
-                uint inetnsity = 16; //priority
-                uint duration = 255;//intensity
+                uint duration = 16;
+                uint intensity = 255;
 
                 if (frame.Dash.HasValue)
                 {
@@ -44,8 +44,8 @@ namespace IXLANO.Games
 
                                 if (setting != null && setting.value)
                                 {
-                                    duration = 255;
-                                    sendDataToMotors(setting, inetnsity, duration, false);
+                                    intensity = 255;
+                                    sendDataToMotors(setting, duration, intensity, false);
                                 }
                             }
 
@@ -60,12 +60,12 @@ namespace IXLANO.Games
 
                         if (setting != null && setting.value)
                         {
-                            inetnsity = 60; //priority
-                            duration = 255;//intensity
-                            sendDataToMotors(setting, inetnsity, duration, false);
-                            // The priority goes back to 16 so that the later effects don't inherit
+                            duration = 60;
+                            intensity = 255;
+                            sendDataToMotors(setting, duration, intensity, false);
+                            // The duration goes back to 16 so that the later effects don't inherit
                             // 60.
-                            inetnsity = 16; //priority
+                            duration = 16;
 
                         }
 
@@ -75,14 +75,14 @@ namespace IXLANO.Games
                    
                     if (frame.Dash.Value.Brake != 0 )
                     {
-                        if (Convert.ToDouble(frame.Dash.Value.Speed) > 1.0)
+                        if (frame.Dash.Value.Speed > 1)
                         {
                             // Brake times 255. For example, a brake of 0.5 gives 127.
-                            duration = (uint)Convert.ToDouble(frame.Dash.Value.Brake * 255);
-                            var setting3 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.BREAK.GetHashCode()).FirstOrDefault();
-                            if (setting3 != null && setting3.value)
+                            intensity = (uint)Convert.ToDouble(frame.Dash.Value.Brake * 255);
+                            var brakeSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.BREAK.GetHashCode()).FirstOrDefault();
+                            if (brakeSetting != null && brakeSetting.value)
                             {
-                                sendDataToMotors(setting3, inetnsity, duration, true);
+                                sendDataToMotors(brakeSetting, duration, intensity, true);
 
                             }
 
@@ -92,12 +92,12 @@ namespace IXLANO.Games
                     {
                         // Speed is cast to uint before the multiply, so the fraction is dropped
                         // first. For example, 40.7 gives 200.
-                        duration = (uint)frame.Dash.Value.Speed * 5;
-                        var setting4 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED.GetHashCode()).FirstOrDefault();
+                        intensity = (uint)frame.Dash.Value.Speed * 5;
+                        var speedSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED.GetHashCode()).FirstOrDefault();
 
-                        if (setting4 != null && setting4.value)
+                        if (speedSetting != null && speedSetting.value)
                         {
-                            sendDataToMotors(setting4, inetnsity, duration, true);
+                            sendDataToMotors(speedSetting, duration, intensity, true);
 
                         }
                     }
@@ -108,12 +108,12 @@ namespace IXLANO.Games
                         // drops every effect that comes after this one in the frame.
                         if (frame.Dash.Value.Rpm > frame.VehicleConfig.Value.RpmLimit)
                         {
-                            var setting8 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
+                            var rpmAlertSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
 
-                            if (setting8 != null && setting8.value)
+                            if (rpmAlertSetting != null && rpmAlertSetting.value)
                             {
-                                duration = 255;//intensity
-                                sendDataToMotors(setting8, inetnsity, duration, false);
+                                intensity = 255;
+                                sendDataToMotors(rpmAlertSetting, duration, intensity, false);
 
                             }
                         }
@@ -125,15 +125,15 @@ namespace IXLANO.Games
 
                         if (frame.VehicleConfig.Value.RpmMax > 0)
                         {
-                            var setting5 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPMS.GetHashCode()).FirstOrDefault();
+                            var rpmSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPMS.GetHashCode()).FirstOrDefault();
 
-                            if (setting5 != null && setting5.value)
+                            if (rpmSetting != null && rpmSetting.value)
                             {
                                 // This scales the RPM as a fraction of the maximum onto 0 to 255.
                                 // For example, 6000 of 12000 gives 127.
-                                duration = (uint)(255 * frame.Dash.Value.Rpm / frame.VehicleConfig.Value.RpmMax);
-                                inetnsity = 16; //priority
-                                sendDataToMotors(setting5, inetnsity, duration, true);
+                                intensity = (uint)(255 * frame.Dash.Value.Rpm / frame.VehicleConfig.Value.RpmMax);
+                                duration = 16;
+                                sendDataToMotors(rpmSetting, duration, intensity, true);
 
                             }
                         }
@@ -142,13 +142,13 @@ namespace IXLANO.Games
                     // The int cast drops the fraction, so this fires only from 2.0 upward.
                     if ((int)frame.Motion.Value.AccelerationX > 1)//acceleration
                     {
-                        var setting3 = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
+                        var accelerationSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
 
-                        duration = (uint)(frame.Motion.Value.AccelerationX * 25);
+                        intensity = (uint)(frame.Motion.Value.AccelerationX * 25);
 
-                        if (setting3 != null && setting3.value)
+                        if (accelerationSetting != null && accelerationSetting.value)
                         {
-                            sendDataToMotors(setting3, inetnsity, duration, true);
+                            sendDataToMotors(accelerationSetting, duration, intensity, true);
 
                         }
 

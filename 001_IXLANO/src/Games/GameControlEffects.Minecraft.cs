@@ -21,8 +21,8 @@ namespace IXLANO.Games
         System.DateTime lastGearShiftTime = System.DateTime.MinValue;
 
         double? wtCrewMemberCounter = 0;
-        double? wtGunnerDead = 0;
-        double? wtDriverDead = 0;
+        double? wtGunnerDeadPulseCount = 0;
+        double? wtDriverDeadPulseCount = 0;
 
         private List<float> flightEngines = new List<float>() { 0f, 0f, 0f, 0f };
         private float flashCounter = 255f;
@@ -42,10 +42,10 @@ namespace IXLANO.Games
             Models.GameControl.GameSettingDetailsModel objDetails;
             try
             {
-                // Defaults for one-shot effects. Damage and healing leave speed at 250 for the
+                // Defaults for one-shot effects. Damage and healing leave intensity at 250 for the
                 // effects after them; the fall and water branches put both defaults back.
                 uint duration = 16;
-                uint speed = 255;
+                uint intensity = 255;
                 // Walking pulses only while not sprinting, so sprint and walk trains do not
                 // overlap; the flag blocks a new train until the running one clears it.
                 if (!data.Sprinting && !movementPulseActive)
@@ -61,7 +61,7 @@ namespace IXLANO.Games
                             int pulseCount = 2;
                             uint pulseDuration = 1;
                             int pulseGap = 400;
-                            uint pulseSpeed = 200;
+                            uint pulseIntensity = 200;
                             objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.MOVEMENT);
                             if (objDetails != null && objDetails.value)
                             {
@@ -74,7 +74,7 @@ namespace IXLANO.Games
                                 {
                                     for (int i = 0; i < pulseCount; i++)
                                     {
-                                        sendDataToMotors(movementDetails, pulseDuration, pulseSpeed, true);
+                                        sendDataToMotors(movementDetails, pulseDuration, pulseIntensity, true);
                                         Thread.Sleep(pulseGap);
                                     }
                                     movementPulseActive = false;
@@ -94,7 +94,7 @@ namespace IXLANO.Games
                     int pulseCount = 4;
                     uint pulseDuration = 1;
                     int pulseGap = 200;
-                    uint pulseSpeed = 250;
+                    uint pulseIntensity = 250;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.SPRINT);
                     if (objDetails != null && objDetails.value)
                     {
@@ -104,7 +104,7 @@ namespace IXLANO.Games
                         {
                             for (int i = 0; i < pulseCount; i++)
                             {
-                                sendDataToMotors(sprintDetails, pulseDuration, pulseSpeed, true);
+                                sendDataToMotors(sprintDetails, pulseDuration, pulseIntensity, true);
                                 Thread.Sleep(pulseGap);
                             }
                             sprintingPulseActive = false;
@@ -115,31 +115,31 @@ namespace IXLANO.Games
                 // lastHealth starts at 20, so a first packet below 20 counts as damage.
                 if (data.Health < lastHealth)
                 {
-                    speed = 250;
+                    intensity = 250;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.RECEIVE_DAMAGE);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     lastHealth = data.Health;
                 }
                 if (data.Health > lastHealth)
                 {
-                    speed = 250;
+                    intensity = 250;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.HEALING);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     lastHealth = data.Health;
                 }
                 if (data.PlayerDead)
                 {
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.DEAD);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.HandSwinging)
                 {
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.HAND_SWING);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.Sneaking && !sneakingPulseActive)
                 {
@@ -148,7 +148,7 @@ namespace IXLANO.Games
                     int pulseCount = 4;
                     uint pulseDuration = 1;
                     int pulseGap = 600;
-                    uint pulseSpeed = 250;
+                    uint pulseIntensity = 250;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.SNEAK);
                     if (objDetails != null && objDetails.value)
                     {
@@ -158,7 +158,7 @@ namespace IXLANO.Games
                         {
                             for (int i = 0; i < pulseCount; i++)
                             {
-                                sendDataToMotors(sneakDetails, pulseDuration, pulseSpeed, true);
+                                sendDataToMotors(sneakDetails, pulseDuration, pulseIntensity, true);
                                 Thread.Sleep(pulseGap);
                             }
                             sneakingPulseActive = false;
@@ -169,10 +169,10 @@ namespace IXLANO.Games
                 {
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.BLOCKING);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 // Falls up to 1.5 are ignored. The distance is truncated and capped at 10, so
-                // speed runs from 25 to 250; for example, a fall of 4.8 gives 4 × 25 = 100.
+                // intensity runs from 25 to 250; for example, a fall of 4.8 gives 4 × 25 = 100.
                 if (data.Fall > 1.5)
                 {
                     duration = 30;
@@ -184,78 +184,78 @@ namespace IXLANO.Games
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.FALL);
                     if (objDetails != null && objDetails.value)
                     {
-                        speed = (uint)((uint)distanceFall * 25);
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        intensity = (uint)distanceFall * 25;
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     }
                     duration = 16;
-                    speed = 255;
+                    intensity = 255;
                 }
                 if (data.Water)
                 {
-                    speed = 50;
+                    intensity = 50;
                     duration = 1;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.WATER);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                     duration = 16;
-                    speed = 255;
+                    intensity = 255;
                 }
                 if (data.UsingItem)
                 {
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.USING_ITEM);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.Attack)
                 {
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.ATTACK);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.DropItem)
                 {
                     System.Console.WriteLine($"[minecraftTelemetry] Drop item detected: {data.DropItem}");
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.DROP_ITEM);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.Jump)
                 {
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.JUMP);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.horizontalCollision)
                 {
                     duration = 1;
-                    speed = 100;
+                    intensity = 100;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.HORRIZONTAL_COLLISION);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.verticalCollision)
                 {
                     duration = 1;
-                    speed = 150;
+                    intensity = 150;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.VERTICAL_COLLISION);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.entityCollision)
                 {
                     duration = 1;
-                    speed = 150;
+                    intensity = 150;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.ENTITY_COLLISION);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
                 if (data.Lava)
                 {
                     duration = 1;
-                    speed = 50;
+                    intensity = 50;
                     objDetails = Database.Database.gameSettingDetails.FirstOrDefault(x => x.Game_Setting_Id == (int)IXLANO.Common.Effects.LAVA);
                     if (objDetails != null && objDetails.value)
-                        sendDataToMotors(objDetails, duration, speed, true);
+                        sendDataToMotors(objDetails, duration, intensity, true);
                 }
             }
             catch (Exception ex)

@@ -18,9 +18,9 @@ namespace IXLANO.Games
         /// </summary>
         /// <param name="objGameSettingDetails"></param>
         /// <param name="duration"></param>
-        /// <param name="speed"></param>
-        /// <param name="IsSpeed"></param>
-        private void sendDataToMotors(GameSettingDetailsModel objGameSettingDetails, uint duration, uint speed, bool IsSpeed = false)
+        /// <param name="intensity"></param>
+        /// <param name="scaleByIntensity"></param>
+        private void sendDataToMotors(GameSettingDetailsModel objGameSettingDetails, uint duration, uint intensity, bool scaleByIntensity = false)
         {
 
             try
@@ -55,12 +55,13 @@ namespace IXLANO.Games
                         amplitude = (Int32)(2.55 * (objGameSettingDetails.VibrationIntensity * objGameSettingDetails.Intensity / 100));
                     }
 
-                    if (IsSpeed)
+                    if (scaleByIntensity)
                     {
-                        // With IsSpeed the amplitude is scaled by speed/255, so speed 255 leaves
-                        // it unchanged and speed 128 roughly halves it. The multiply runs before
-                        // the divide so integer division does not round it to zero.
-                        amplitude = (amplitude * (Int32)speed) / 255;
+                        // With scaleByIntensity the amplitude is scaled by intensity/255, so
+                        // intensity 255 leaves it unchanged and intensity 128 roughly halves it.
+                        // The multiply runs before the divide so integer division does not round
+                        // it to zero.
+                        amplitude = (amplitude * (Int32)intensity) / 255;
                     }
 
                     // Each of the eight seat motors gets the same amplitude, but only those the
@@ -85,38 +86,38 @@ namespace IXLANO.Games
         /// Send Telemetry data to the Sound  card
         /// </summary>
         /// <param name="duration"></param>
-        /// <param name="speed"></param>
-        public void telemetryDataSoundCard(UInt32 duration, decimal speed)
+        /// <param name="audioLevel"></param>
+        public void telemetryDataSoundCard(UInt32 duration, decimal audioLevel)
         {
             try
             {
-                GameSettingDetailsModel lstdata = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SOUND.GetHashCode()).FirstOrDefault();
-                if (lstdata != null && lstdata.value)
+                GameSettingDetailsModel soundSetting = Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Common.Effects.SOUND.GetHashCode()).FirstOrDefault();
+                if (soundSetting != null && soundSetting.value)
                 {
-                    // The cast to UInt32 drops the fraction, so any speed below 1 gives 0 and
-                    // nothing plays.
-                    uint amplitude = (UInt32)speed;
+                    // The cast to UInt32 drops the fraction, so any audioLevel below 1 gives 0
+                    // and nothing plays.
+                    uint amplitude = (UInt32)audioLevel;
                     if (amplitude > 0)
                     {
-                        if (lstdata.VibrationIntensity < 100 && lstdata.VibrationIntensity > 0 && amplitude > 0)
+                        if (soundSetting.VibrationIntensity < 100 && soundSetting.VibrationIntensity > 0 && amplitude > 0)
                         {
                             // The amplitude is divided and then multiplied by itself again, so the
-                            // result is about VibrationIntensity no matter the speed. For example,
-                            // speed 50 with intensity 40 gives 50*(4000/50)/100 = 40. This only
-                            // runs when intensity is between 1 and 99.
-                            amplitude = (UInt32)((amplitude * ((long)lstdata.VibrationIntensity * 100 / amplitude)) / 100);
+                            // result is about VibrationIntensity no matter the audioLevel. For
+                            // example, audioLevel 50 with intensity 40 gives 50*(4000/50)/100 = 40.
+                            // This only runs when intensity is between 1 and 99.
+                            amplitude = (UInt32)((amplitude * ((long)soundSetting.VibrationIntensity * 100 / amplitude)) / 100);
                         }
                         // 3x by default
                         amplitude *= 3;
 
-                        vibrateMotors(Common.SeatMotors.SeatFR.GetHashCode(), lstdata.IsFirstMotorOn, duration, amplitude);
-                        vibrateMotors(Common.SeatMotors.SeatFL.GetHashCode(), lstdata.IsSecondMotorOn, duration, amplitude);
-                        vibrateMotors(Common.SeatMotors.SeatRR.GetHashCode(), lstdata.IsThirdMotorOn, duration, amplitude);
-                        vibrateMotors(Common.SeatMotors.SeatRL.GetHashCode(), lstdata.IsFourthMotorOn, duration, amplitude);
-                        vibrateMotors(Common.SeatMotors.BackLL.GetHashCode(), lstdata.IsFifthMotorOn, duration, amplitude);
-                        vibrateMotors(Common.SeatMotors.BackLR.GetHashCode(), lstdata.IsSixethMotorOn, duration, amplitude);
-                        vibrateMotors(Common.SeatMotors.BackHR.GetHashCode(), lstdata.IsSeventhMotorOn, duration, amplitude);
-                        vibrateMotors(Common.SeatMotors.BackHL.GetHashCode(), lstdata.IsEightMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.SeatFR.GetHashCode(), soundSetting.IsFirstMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.SeatFL.GetHashCode(), soundSetting.IsSecondMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.SeatRR.GetHashCode(), soundSetting.IsThirdMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.SeatRL.GetHashCode(), soundSetting.IsFourthMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.BackLL.GetHashCode(), soundSetting.IsFifthMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.BackLR.GetHashCode(), soundSetting.IsSixethMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.BackHR.GetHashCode(), soundSetting.IsSeventhMotorOn, duration, amplitude);
+                        vibrateMotors(Common.SeatMotors.BackHL.GetHashCode(), soundSetting.IsEightMotorOn, duration, amplitude);
                     }
                 }
             }
@@ -130,29 +131,29 @@ namespace IXLANO.Games
         /// used to vrate motors for including gforce,left right,forward and backward motors
         /// </summary>
         /// <param name="motorId"></param>
-        /// <param name="onOff"></param>
+        /// <param name="isMotorOn"></param>
         /// <param name="duration"></param>
-        /// <param name="amplitudes"></param>
-        private void vibrateMotors(int motorId, bool onOff, UInt32 duration, UInt32 amplitudes)
+        /// <param name="amplitude"></param>
+        private void vibrateMotors(int motorId, bool isMotorOn, UInt32 duration, UInt32 amplitude)
         {
             try
             {
-                if (vibroPadObject != null && onOff)
+                if (vibroPadObject != null && isMotorOn)
                 {
                     // Audio mode is switched off before each vibration so the pad plays the given
                     // amplitudes and not the sound-card signal.
                     vibroPadObject.SetAudioMode(false);
                     uint vibrationTarget = 0;
-                    uint[] durations = { (UInt32)duration };
-                    uint[] amplitude = { amplitudes };
+                    uint[] durations = { duration };
+                    uint[] amplitudes = { amplitude };
 
-                    // onOff is already known to be true here, so the stop branch below is not
-                    // reached from this method.
-                    if (onOff)
+                    // isMotorOn is already known to be true here, so the stop branch below is
+                    // not reached from this method.
+                    if (isMotorOn)
                     {
                         // The target is a bit mask with one bit per motor; motorId 3 sets bit 8.
                         vibrationTarget |= (uint)(1 << motorId);
-                        vibroPadObject.PlayVibration(vibrationTarget, false, durations, amplitude, motorId, null);
+                        vibroPadObject.PlayVibration(vibrationTarget, false, durations, amplitudes, motorId, null);
                     }
                     else
                     {
@@ -195,7 +196,7 @@ namespace IXLANO.Games
                         // 100, capped at 255. For example, 80 % at 150 knots gives 120, and 90 %
                         // at 400 knots gives 255.
                         amplitude = (UInt32)Math.Min((data.GeneralEngPctMaxRpm1 * SpeedKnots) / 100, 255);
-                        sendDataToMotors(lstEngineMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "ALL").FirstOrDefault(), duration, amplitude, true);
+                        sendDataToMotors(lstEngineMotors.Where(x => x.ControlName.ToUpper() == "ALL").FirstOrDefault(), duration, amplitude, true);
                     }
                     else if (data.NumberOfEngines == 2)
                     {
@@ -203,8 +204,8 @@ namespace IXLANO.Games
                         {
                             uint amplitudeForLeft = (UInt32)Math.Min((data.GeneralEngPctMaxRpm1 * SpeedKnots) / 100, 255);
                             uint amplitudeForRight = (UInt32)Math.Min((data.GeneralEngPctMaxRpm2 * SpeedKnots) / 100, 255);
-                            sendDataToMotors(lstEngineMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "LEFT").FirstOrDefault(), duration, amplitudeForLeft, true);
-                            sendDataToMotors(lstEngineMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "RIGHT").FirstOrDefault(), duration, amplitudeForRight, true);
+                            sendDataToMotors(lstEngineMotors.Where(x => x.ControlName.ToUpper() == "LEFT").FirstOrDefault(), duration, amplitudeForLeft, true);
+                            sendDataToMotors(lstEngineMotors.Where(x => x.ControlName.ToUpper() == "RIGHT").FirstOrDefault(), duration, amplitudeForRight, true);
                         }
                     }
                     else if (data.NumberOfEngines == 4)
@@ -215,10 +216,10 @@ namespace IXLANO.Games
                             uint amplitudeForEngine2 = (UInt32)Math.Min((data.GeneralEngPctMaxRpm2 * SpeedKnots) / 100, 255);
                             uint amplitudeForEngine3 = (UInt32)Math.Min((data.GeneralEngPctMaxRpm3 * SpeedKnots) / 100, 255);
                             uint amplitudeForEngine4 = (UInt32)Math.Min((data.GeneralEngPctMaxRpm4 * SpeedKnots) / 100, 255);
-                            sendDataToMotors(lstEngineMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, amplitudeForEngine1, true);
-                            sendDataToMotors(lstEngineMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, amplitudeForEngine2, true);
-                            sendDataToMotors(lstEngineMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, amplitudeForEngine3, true);
-                            sendDataToMotors(lstEngineMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, amplitudeForEngine4, true);
+                            sendDataToMotors(lstEngineMotors.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), duration, amplitudeForEngine1, true);
+                            sendDataToMotors(lstEngineMotors.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), duration, amplitudeForEngine2, true);
+                            sendDataToMotors(lstEngineMotors.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), duration, amplitudeForEngine3, true);
+                            sendDataToMotors(lstEngineMotors.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), duration, amplitudeForEngine4, true);
                         }
                     }
                 }
@@ -260,7 +261,7 @@ namespace IXLANO.Games
                         if (data.TrailingEdgeFlapsLeftPercent > 0 && lflaps != (float)data.TrailingEdgeFlapsLeftPercent)
                         {
                             // Percent*100*speed/100 equals percent*speed. The result is not capped
-                            // here; sendDataToMotors then scales it by speed/255.
+                            // here; sendDataToMotors then scales it by intensity/255.
                             amplitude = (UInt32)((data.TrailingEdgeFlapsLeftPercent * 100 * SpeedKnots) / 100);
                             lflaps = (float)data.TrailingEdgeFlapsLeftPercent;
                             sendDataToMotors(objGameSettingDetails, duration, amplitude, true);
@@ -299,11 +300,11 @@ namespace IXLANO.Games
                         amplitude = (UInt32)Math.Abs(data.GForce * 100 / 4);
                         if (data.GForce > 0)
                         {
-                            sendDataToMotors(lstGForceMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "FRONT").FirstOrDefault(), duration, amplitude, true);
+                            sendDataToMotors(lstGForceMotors.Where(x => x.ControlName.ToUpper() == "FRONT").FirstOrDefault(), duration, amplitude, true);
                         }
                         else if (data.GForce < 0)
                         {
-                            sendDataToMotors(lstGForceMotors.Where(lstdata => lstdata.ControlName.ToUpper() == "REAR").FirstOrDefault(), duration, amplitude, true);
+                            sendDataToMotors(lstGForceMotors.Where(x => x.ControlName.ToUpper() == "REAR").FirstOrDefault(), duration, amplitude, true);
                         }
                     }
                 }

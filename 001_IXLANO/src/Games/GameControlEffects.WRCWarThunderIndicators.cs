@@ -16,7 +16,7 @@ namespace IXLANO.Games
         {
             try
             {
-                uint id = 16, value = 255;
+                uint duration = 16, intensity = 255;
                 GameSettingDetailsModel gameSettingDetailsModel;
 
                 // Compute speed once, used by multiple effects
@@ -37,11 +37,11 @@ namespace IXLANO.Games
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPMS.GetHashCode()).FirstOrDefault();
                     if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                     {
-                        // Value is scaled by the RPM ratio to 0..255. For example, 3500 of 7000
-                        // gives 127.
-                        value = (uint)((255 * wRCGameData.vehicleEngineRpmCurrent) / wRCGameData.vehicleEngineRpmMax);
-                        id = 16;
-                        sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                        // Intensity is scaled by the RPM ratio to 0..255. For example, 3500 of
+                        // 7000 gives 127.
+                        intensity = (uint)((255 * wRCGameData.vehicleEngineRpmCurrent) / wRCGameData.vehicleEngineRpmMax);
+                        duration = 16;
+                        sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                     }
                 }
 
@@ -49,12 +49,12 @@ namespace IXLANO.Games
                 if (speedKmh > 0)
                 {
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED.GetHashCode()).FirstOrDefault();
-                    // For example, 10 m/s gives 43 km/h, which gives a value of 64.
-                    value = (uint)(speedKmh * 1.5);
-                    id = 1;
+                    // For example, 10 m/s gives 43 km/h, which gives an intensity of 64.
+                    intensity = (uint)(speedKmh * 1.5);
+                    duration = 1;
                     if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                     {
-                        sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                        sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                     }
                 }
 
@@ -66,13 +66,13 @@ namespace IXLANO.Games
                 if (forwardAccel > 0 && speedKmh > 0)
                 {
                     // The cast truncates before multiplying, so the step is whole multiples of 50:
-                    // a forward acceleration of 2.7 gives 2 * 50 = 100. The id is whatever earlier
-                    // steps left, which is 1 when the speed step ran and 16 otherwise.
-                    value = (uint)(forwardAccel) * 50;
+                    // a forward acceleration of 2.7 gives 2 * 50 = 100. The duration is whatever
+                    // earlier steps left, which is 1 when the speed step ran and 16 otherwise.
+                    intensity = (uint)(forwardAccel) * 50;
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ACCELERATION_G_FOURCE.GetHashCode()).FirstOrDefault();
                     if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                     {
-                        sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                        sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                     }
                 }
 
@@ -82,11 +82,11 @@ namespace IXLANO.Games
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.BREAK.GetHashCode()).FirstOrDefault();
                     // Brake scales with speed, so braking at a standstill gives 0. For example,
                     // 0.5 at 43 km/h gives 43.
-                    value = (uint)(wRCGameData.vehicleBrake * speedKmh * 2);
-                    id = 1;
+                    intensity = (uint)(wRCGameData.vehicleBrake * speedKmh * 2);
+                    duration = 1;
                     if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                     {
-                        sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                        sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                     }
                 }
 
@@ -96,12 +96,12 @@ namespace IXLANO.Games
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
                     if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                     {
-                        id = 60;
-                        value = 255;
-                        sendDataToMotors(gameSettingDetailsModel, id, value, true);
-                        // This restores the default id after the shift pulse so the steps after it
-                        // do not inherit 60.
-                        id = 16;
+                        duration = 60;
+                        intensity = 255;
+                        sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
+                        // This restores the default duration after the shift pulse so the steps
+                        // after it do not inherit 60.
+                        duration = 16;
                     }
 
                     // The gear is remembered even when the effect is disabled, so enabling it
@@ -115,9 +115,9 @@ namespace IXLANO.Games
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
                     if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                     {
-                        id = 1;
-                        value = 255;
-                        sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                        duration = 1;
+                        intensity = 255;
+                        sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                     }
                 }
 
@@ -146,10 +146,10 @@ namespace IXLANO.Games
                             suspensionData[i].Current > suspensionData[i].Previous &&
                             suspensionModel != null)
                         {
-                            value = (uint)(500 * (suspensionData[i].Current - suspensionData[i].Previous));
-                            // The id is not set here. It carries over from the earlier steps in
-                            // this packet, which can be 16, 1 or 60.
-                            sendDataToMotors(suspensionModel, id, value, true);
+                            intensity = (uint)(500 * (suspensionData[i].Current - suspensionData[i].Previous));
+                            // The duration is not set here. It carries over from the earlier steps
+                            // in this packet, which can be 16, 1 or 60.
+                            sendDataToMotors(suspensionModel, duration, intensity, true);
                         }
 
                         // The stored hub velocities are refreshed only while suspension is enabled
@@ -180,7 +180,7 @@ namespace IXLANO.Games
                 if (indicatorDatas.valid != null && (bool)indicatorDatas.valid && indicatorDatas.type != null)
                 {
                     GameSettingDetailsModel gameSettingDetailsModel;
-                    uint id = 16, value = 255;
+                    uint duration = 16, intensity = 255;
 
                     // Speed effect
                     gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
@@ -188,11 +188,11 @@ namespace IXLANO.Games
                     // below for tanks.
                     if (indicatorDatas.speed > 0)
                     {
-                        value = (uint)indicatorDatas.speed;
+                        intensity = (uint)indicatorDatas.speed;
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 100;
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            duration = 100;
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                     }
 
@@ -200,12 +200,12 @@ namespace IXLANO.Games
                     if (indicatorDatas.airbrake_lever > 0)
                     {
                         // The lever position is scaled to 0..255. For example, 0.4 gives 102.
-                        value = (uint)(indicatorDatas.airbrake_lever * 255);
+                        intensity = (uint)(indicatorDatas.airbrake_lever * 255);
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.SPEED_AIR_BREAK.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 100;
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            duration = 100;
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                     }
 
@@ -214,12 +214,12 @@ namespace IXLANO.Games
                         indicatorDatas.weapon4 > 0 || indicatorDatas.weapon5 > 0 || indicatorDatas.weapon6 > 0 ||
                         indicatorDatas.weapon7 > 0 || indicatorDatas.weapon8 > 0)
                     {
-                        value = 255;
-                        id = 1;
+                        intensity = 255;
+                        duration = 1;
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.GUN_FIRE.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                     }
 
@@ -229,10 +229,10 @@ namespace IXLANO.Games
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.GEAR_SHIFT.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 60;
-                            value = 255;
+                            duration = 60;
+                            intensity = 255;
                             // This is the only call here that passes false as the last argument.
-                            sendDataToMotors(gameSettingDetailsModel, id, value, false);
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, false);
                         }
 
                         // The gear is remembered even when the shift effect is disabled, just as
@@ -246,10 +246,10 @@ namespace IXLANO.Games
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.SPEED.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 16;
+                            duration = 16;
                             // For example, a speed of 30 gives 90.
-                            value = (uint)indicatorDatas.speed * 3;
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            intensity = (uint)indicatorDatas.speed * 3;
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                     }
 
@@ -257,12 +257,12 @@ namespace IXLANO.Games
                     if (indicatorDatas.rpm > 0 && indicatorDatas.army == "tank" && indicatorDatas.speed > 0)
                     {
                         // For example, 2400 rpm gives 120.
-                        value = (uint)indicatorDatas.rpm / 20;
+                        intensity = (uint)indicatorDatas.rpm / 20;
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.RPMS.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 100;
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            duration = 100;
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                     }
 
@@ -271,12 +271,12 @@ namespace IXLANO.Games
                     {
                         // A longer heal time gives a stronger value. For example, 5 gives 255 - 51
                         // = 204.
-                        value = (uint)(255 - (255 / indicatorDatas.gunner_time_to_heal));
+                        intensity = (uint)(255 - (255 / indicatorDatas.gunner_time_to_heal));
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.HEALING_GUNNER.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 16;
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            duration = 16;
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                     }
 
@@ -284,24 +284,24 @@ namespace IXLANO.Games
                     if (indicatorDatas.driver_time_to_heal > 0)
                     {
                         // This uses the same scale as the gunner heal: a time of 1 gives 0.
-                        value = (uint)(255 - (255 / indicatorDatas.driver_time_to_heal));
+                        intensity = (uint)(255 - (255 / indicatorDatas.driver_time_to_heal));
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.HEALING_DRIVER.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 16;
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            duration = 16;
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                     }
 
                     // Crew member dead effect
                     if (indicatorDatas.crew_current != wtCrewMemberCounter)
                     {
-                        value = 255;
+                        intensity = 255;
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.CREW_MEMBER_DEAD.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
-                            id = 100;
-                            sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                            duration = 100;
+                            sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                         }
                         // The count is stored on both branches, so a change fires once and is then
                         // treated as the new baseline.
@@ -313,53 +313,53 @@ namespace IXLANO.Games
                     }
 
                     // Driver dead effect
-                    if (indicatorDatas.driver_state == (double)1)
+                    if (indicatorDatas.driver_state == 1)
                     {
-                        value = 255;
+                        intensity = 255;
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.DRIVER_DEAD.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
                             // The counter stops at 16, so at most 15 pulses are sent per death. It
                             // restarts only after driver_state leaves 1.
-                            if (wtDriverDead <= 15)
+                            if (wtDriverDeadPulseCount <= 15)
                             {
-                                wtDriverDead += 1;
+                                wtDriverDeadPulseCount += 1;
                             }
-                            if (wtDriverDead <= 15)
+                            if (wtDriverDeadPulseCount <= 15)
                             {
-                                // The id is not set in this step. It is the value left by the
-                                // earlier steps in this packet.
-                                sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                                // The duration is not set in this step. It is the value left by
+                                // the earlier steps in this packet.
+                                sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                             }
                         }
                     }
                     else
                     {
-                        wtDriverDead = 0;
+                        wtDriverDeadPulseCount = 0;
                     }
 
                     // Gunner dead effect
-                    if (indicatorDatas.gunner_state == (double)1)
+                    if (indicatorDatas.gunner_state == 1)
                     {
-                        value = 255;
+                        intensity = 255;
                         gameSettingDetailsModel = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == IXLANO.Common.Effects.GUNNER_DEAD.GetHashCode()).FirstOrDefault();
                         if (gameSettingDetailsModel != null && gameSettingDetailsModel.value)
                         {
                             // This works the same as the driver counter: at most 15 pulses until
                             // gunner_state changes from 1.
-                            if (wtGunnerDead <= 15)
+                            if (wtGunnerDeadPulseCount <= 15)
                             {
-                                wtGunnerDead += 1;
+                                wtGunnerDeadPulseCount += 1;
                             }
-                            if (wtGunnerDead <= 15)
+                            if (wtGunnerDeadPulseCount <= 15)
                             {
-                                sendDataToMotors(gameSettingDetailsModel, id, value, true);
+                                sendDataToMotors(gameSettingDetailsModel, duration, intensity, true);
                             }
                         }
                     }
                     else
                     {
-                        wtGunnerDead = 0;
+                        wtGunnerDeadPulseCount = 0;
                     }
                 }
             }

@@ -88,18 +88,18 @@ namespace IXLANO.Games
                         {
                             if (stateData.gear > landingGear)
                             {
-                                // Lowering: for example, 80 gives 255 - 160 = 95, which line 83
-                                // halves to 47.
+                                // Lowering: for example, 80 gives 255 - 160 = 95, which the
+                                // halving below takes to 47.
                                 value = (uint)(255 - (stateData.gear * 2));
                             }
                             else
                             {
-                                // Raising: for example, 80 gives 255 - 40 = 215, which line 83
-                                // halves to 107.
+                                // Raising: for example, 80 gives 255 - 40 = 215, which the
+                                // halving below takes to 107.
                                 value = (uint)(255 - (100 - stateData.gear) * 2);
                             }
 
-                            value = (uint)((double)value * 0.5);
+                            value = (uint)(value * 0.5);
 
                             // landingGear is also written by the IL-2 state handler, so both games
                             // share this last-position field.
@@ -270,23 +270,23 @@ namespace IXLANO.Games
                 {
                     // The four gear positions are summed and divided by LandingGearCount. A count
                     // of 0 throws, and the error is logged below.
-                    var aux = (stateData.LandingGearPosition[0] + stateData.LandingGearPosition[1] + stateData.LandingGearPosition[2] + stateData.LandingGearPosition[3]) / stateData.LandingGearCount;
+                    var averageGearPosition = (stateData.LandingGearPosition[0] + stateData.LandingGearPosition[1] + stateData.LandingGearPosition[2] + stateData.LandingGearPosition[3]) / stateData.LandingGearCount;
 
-                    if (aux != landingGear)
+                    if (averageGearPosition != landingGear)
                     {
-                        if (aux > landingGear)
+                        if (averageGearPosition > landingGear)
                         {
                             // Lowering: a fraction in 0..1 is mapped inversely onto 255. For
                             // example, 0.5 gives 127.
-                            value = (uint)(255 - (aux * 255));
+                            value = (uint)(255 - (averageGearPosition * 255));
                         }
                         else
                         {
                             // Raising: for example, 0.5 gives 255 - 50 * 2.5 = 130.
-                            value = (uint)(255 - (100 - aux * 100) * 2.5);
+                            value = (uint)(255 - (100 - averageGearPosition * 100) * 2.5);
                         }
 
-                        landingGear = aux;
+                        landingGear = averageGearPosition;
 
                         settingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.LANDING_GEAR.GetHashCode()).FirstOrDefault();
 
@@ -317,7 +317,7 @@ namespace IXLANO.Games
                     {
                         // For example, a g value of 0.2 gives 100. The sign picks seat or back
                         // motors, the same as in War Thunder.
-                        value = (uint)Math.Abs((float)stateData.Gforce * 500);
+                        value = (uint)Math.Abs(stateData.Gforce * 500);
 
                         settingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.G_FORCE.GetHashCode()).FirstOrDefault();
 
@@ -333,7 +333,7 @@ namespace IXLANO.Games
                             else if (stateData.Gforce < 0)
                             {
                                 // Negative g is doubled for the back motors.
-                                value = (uint)value * 2;
+                                value = value * 2;
 
                                 vibrateMotors(SeatMotors.BackHL.GetHashCode(), settingDetails.IsEightMotorOn, length, value);
                                 vibrateMotors(SeatMotors.BackHR.GetHashCode(), settingDetails.IsSeventhMotorOn, length, value);
@@ -353,17 +353,19 @@ namespace IXLANO.Games
                     {
                         if (stateData.FlapsPosition > flaps)
                         {
-                            // Extending: for example, 0.4 gives 153, which line 307 halves to 76.
+                            // Extending: for example, 0.4 gives 153, which the halving below
+                            // takes to 76.
                             value = (uint)(255 - (stateData.FlapsPosition * 255));
                         }
                         else
                         {
-                            // Retracting: for example, 0.4 gives 105, which line 307 halves to 52.
+                            // Retracting: for example, 0.4 gives 105, which the halving below
+                            // takes to 52.
                             value = (uint)(255 - (100 - stateData.FlapsPosition * 100) * 2.5);
                         }
 
                         flaps = stateData.FlapsPosition;
-                        value = (uint)((double)value * 0.5);
+                        value = (uint)(value * 0.5);
 
                         settingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.FLAPS.GetHashCode()).FirstOrDefault();
 
@@ -378,7 +380,7 @@ namespace IXLANO.Games
                 if (stateData.AirBrakePosition > 0)
                 {
                     // The air brake fraction is scaled to 0..255. For example, 0.5 gives 127.
-                    value = (uint)((stateData.AirBrakePosition * 255) / 1);
+                    value = (uint)(stateData.AirBrakePosition * 255);
 
                     settingDetails = Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.SPEED_AIR_BREAK.GetHashCode()).FirstOrDefault();
 

@@ -26,7 +26,7 @@ namespace IXLANO.Games
         private static bool sneakingPulseActive = false;
         private static bool sprintingPulseActive = false;
 
-        double currentSpeed = 0;
+        double previousSpeed = 0;
         public int incidentCount = 0;
         private float landingGear = 0;
         private float flaps = 0;
@@ -34,11 +34,11 @@ namespace IXLANO.Games
         private float rflaps = 0;
         private float rSpoilers = 0;
         private float lSpoilers = 0;
-        private float gunFire = 0;
-        private float currentDamage = 0;
+        private float previousAmmoCount = 0;
+        private float previousDamage = 0;
 
-        private int ejectionStarted = 0;
-        private static double Cf_Speed;
+        private int ejectionPulseCount = 0;
+        private static double previousRoundedSpeed;
         public static float speedF1 = 0;
         public static float throttle = 0;
         public static byte il2IndicatorCount = 0;
@@ -65,7 +65,7 @@ namespace IXLANO.Games
         private static float numberOfEngines = 0;
         float spoilers = 0;
 
-        float lGear = 0;
+        float lastLandingGear = 0;
         public static double maxRpm = 0;
         int counter = 0;
 
@@ -151,7 +151,7 @@ namespace IXLANO.Games
 
 
                 // RPM ALERT
-                if (dataPacket.Speed > 1 && Convert.ToDouble(dataPacket.CurrentEngineRpm) > Convert.ToDouble(dataPacket.EngineMaxRpm - dataPacket.EngineIdleRpm))
+                if (dataPacket.Speed > 1 && dataPacket.CurrentEngineRpm > dataPacket.EngineMaxRpm - dataPacket.EngineIdleRpm)
                 {
 
                     gameSettingDetailsModel = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
@@ -255,51 +255,51 @@ namespace IXLANO.Games
 
                 // Only enabled rumble rows are kept, and each block below plays only when its
                 // corner has a row, found by control name.
-                List<GameSettingDetailsModel> suspensionsConfig = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value).ToList();
+                List<GameSettingDetailsModel> rumbleConfig = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value).ToList();
 
-                if (suspensionsConfig != null && suspensionsConfig.Count > 0 && System.Convert.ToInt32(dataPacket.Speed) > 0)
+                if (rumbleConfig != null && rumbleConfig.Count > 0 && System.Convert.ToInt32(dataPacket.Speed) > 0)
                 {
                     // Detalhes do painel da suspensão frontal esquerda (Front left panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT LEFT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "FRONT LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontLeft > 0 || dataPacket.WheelOnRumbleStripFrontLeft > 0)
                         {
                             // Rumble strength grows with speed and with how far this wheel's
                             // suspension is compressed. At speed 40 and travel 0.5 this gives 100.
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelFrontLeft);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
 
                         }
                     }
 
                     // Detalhes do painel da suspensão frontal direita (Front right panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT RIGHT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "FRONT RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontRight > 0 || dataPacket.WheelOnRumbleStripFrontRight > 0)
                         {
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelFrontRight);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
 
                         }
                     }
 
                     // Detalhes do painel da suspensão traseira esquerda (Rear left panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR LEFT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "REAR LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleRearLeft > 0 || dataPacket.WheelOnRumbleStripRearLeft > 0)
                         {
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelRearLeft);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
                         }
                     }
 
                     // Detalhes do painel da suspensão traseira direita (Rear right panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR RIGHT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "REAR RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleRearRight > 0 || dataPacket.WheelOnRumbleStripRearRight > 0)
                         {
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelRearRight);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
                         }
                     }
 
@@ -386,7 +386,7 @@ namespace IXLANO.Games
 
 
                 // RPM ALERT
-                if (dataPacket.Speed > 1 && Convert.ToDouble(dataPacket.CurrentEngineRpm) > Convert.ToDouble(dataPacket.EngineMaxRpm - dataPacket.EngineIdleRpm))
+                if (dataPacket.Speed > 1 && dataPacket.CurrentEngineRpm > dataPacket.EngineMaxRpm - dataPacket.EngineIdleRpm)
                 {
 
                     gameSettingDetailsModel = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.RPM_ALERT.GetHashCode()).FirstOrDefault();
@@ -479,51 +479,51 @@ namespace IXLANO.Games
 
                 // Only enabled rumble rows are kept, and each block below plays only when its
                 // corner has a row, found by control name.
-                List<GameSettingDetailsModel> suspensionsConfig = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value).ToList();
+                List<GameSettingDetailsModel> rumbleConfig = IXLANO.Database.Database.gameSettingDetails.Where(x => x.Game_Setting_Id == Effects.ROAD_RUMBLE.GetHashCode()).ToList().Where(x => x.value).ToList();
 
-                if (suspensionsConfig != null && suspensionsConfig.Count > 0 && System.Convert.ToInt32(dataPacket.Speed) > 0)
+                if (rumbleConfig != null && rumbleConfig.Count > 0 && System.Convert.ToInt32(dataPacket.Speed) > 0)
                 {
                     // Detalhes do painel da suspensão frontal esquerda (Front left panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT LEFT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "FRONT LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontLeft > 0 || dataPacket.WheelOnRumbleStripFrontLeft > 0)
                         {
                             // Rumble strength grows with speed and with how far this wheel's
                             // suspension is compressed. At speed 40 and travel 0.5 this gives 100.
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelFrontLeft);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "FRONT LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
 
                         }
                     }
 
                     // Detalhes do painel da suspensão frontal direita (Front right panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "FRONT RIGHT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "FRONT RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleFrontRight > 0 || dataPacket.WheelOnRumbleStripFrontRight > 0)
                         {
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelFrontRight);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "FRONT RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
 
                         }
                     }
 
                     // Detalhes do painel da suspensão traseira esquerda (Rear left panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR LEFT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "REAR LEFT"))
                     {
                         if (dataPacket.SurfaceRumbleRearLeft > 0 || dataPacket.WheelOnRumbleStripRearLeft > 0)
                         {
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelRearLeft);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "REAR LEFT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
                         }
                     }
 
                     // Detalhes do painel da suspensão traseira direita (Rear right panel suspension details)
-                    if (suspensionsConfig.Any(x => x.ControlName.ToUpper() == "REAR RIGHT"))
+                    if (rumbleConfig.Any(x => x.ControlName.ToUpper() == "REAR RIGHT"))
                     {
                         if (dataPacket.SurfaceRumbleRearRight > 0 || dataPacket.WheelOnRumbleStripRearRight > 0)
                         {
                             actuatorIntesityCode = (uint)((5 * dataPacket.Speed) * dataPacket.NormalizedSuspensionTravelRearRight);
-                            sendDataToMotors(suspensionsConfig.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
+                            sendDataToMotors(rumbleConfig.Where(x => x.ControlName.ToUpper() == "REAR RIGHT").FirstOrDefault(), actuatorTimeCode, actuatorIntesityCode, true);
                         }
                     }
 
