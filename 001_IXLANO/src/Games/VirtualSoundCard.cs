@@ -27,9 +27,9 @@ namespace IXLANO.Games
     {
         private bool _disposedValue;
 
-        public delegate void OnClickSoundCardData(Object sender, SoundCardEventArgs packet);
+        public delegate void SoundCardDataHandler(Object sender, SoundCardEventArgs packet);
 
-        public event OnClickSoundCardData GetSoundCardData;
+        public event SoundCardDataHandler GetSoundCardData;
 
         /// <summary>
         /// The lock is static, so ticks and wavethreadmethod calls of all instances run one at a
@@ -85,8 +85,7 @@ namespace IXLANO.Games
         {
             try
             {
-                int volumnlevel = (int)(this.Device.AudioEndpointVolume.MasterVolumeLevelScalar * 100);
-                return volumnlevel;
+                return (int)(this.Device.AudioEndpointVolume.MasterVolumeLevelScalar * 100);
             }
             catch
             {
@@ -108,10 +107,10 @@ namespace IXLANO.Games
                 this.Device = Audio_Devices_Enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
             }
 
-            this.Device.AudioEndpointVolume.MasterVolumeLevelScalar = (Single)(volumeLevel / 100f);
+            this.Device.AudioEndpointVolume.MasterVolumeLevelScalar = volumeLevel / 100f;
         }
 
-        private float getCurrentPitValue()
+        private float getCurrentPeakValue()
         {
             return Device.AudioMeterInformation.MasterPeakValue;
         }
@@ -129,7 +128,7 @@ namespace IXLANO.Games
                     x_level = 0;
 
 
-                    float peak = 0; peak = getCurrentPitValue();
+                    float peak = getCurrentPeakValue();
 
                     // Silence raises no event. Otherwise the level is peak (0–1) × volume (0–100);
                     // for example, a peak of 0.5 at volume 40 gives 20.

@@ -31,7 +31,7 @@ namespace IXLANO.Games.BeamNgDrive
             if (e.gameData.Length == 1228)
             {
                 BeamNGTelemetryPacket receivedData = byteArrayToStructure<BeamNGTelemetryPacket>(e.gameData);
-                receiveBeamNgData?.Invoke((receivedData));
+                receiveBeamNgData?.Invoke(receivedData);
             }
         }
 

@@ -106,7 +106,7 @@ namespace IXLANO.Games.DirtRally
                             // Reflection runs once per field on every datagram. If a property is
                             // missing or the read fails, the empty catch leaves that field at 0
                             // and the remaining fields are still filled.
-                            result.GetType().GetProperty(t.ToString()).SetValue(result, (float)DirtRallyEnum.ByteArrayManager.getValueFromByte((int)t, e.gameData));
+                            result.GetType().GetProperty(t.ToString()).SetValue(result, DirtRallyEnum.ByteArrayManager.getValueFromByte((int)t, e.gameData));
                         }
                         catch
                         {

@@ -163,7 +163,6 @@ namespace IXLANO.Games.F12020
                     GCHandle pinnedPacketHandle = GCHandle.Alloc(packetData, GCHandleType.Pinned);
                     try
                     {
-                        var packet = new Codemasters.F1_2020.Packet();
                         // The packet kind is read from the header only. Kinds without a case here,
                         // such as car damage, produce no event.
                         switch (Codemasters.F1_2020.CodemastersToolkit.GetPacketType(packetData))

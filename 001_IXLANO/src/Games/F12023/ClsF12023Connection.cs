@@ -152,11 +152,11 @@ namespace IXLANO.Games.F12023
                         try
                         {
                             {
-                                PacketType ret = F1_2023Toolkit.GetPacketType(bytes);
+                                PacketType packetType = F1_2023Toolkit.GetPacketType(bytes);
 
-                                if (ret != PacketType.NoFound)
+                                if (packetType != PacketType.NoFound)
                                 {
-                                    switch (ret)
+                                    switch (packetType)
                                     {
                                         case PacketType.Motion:
                                             // Only the length tells the layouts apart: 1349 bytes
@@ -198,9 +198,9 @@ namespace IXLANO.Games.F12023
                                         // is decoded with the 2023 layout. A decode error ends up
                                         // in the catch below.
                                         case PacketType.MotionEx:
-                                        var packetx = new F1_2023.MotionEx();
-                                        packetx.LoadBytes(bytes);
-                                        OnMotionExDataReceive?.Invoke(packetx);
+                                        var motionExPacket = new F1_2023.MotionEx();
+                                        motionExPacket.LoadBytes(bytes);
+                                        OnMotionExDataReceive?.Invoke(motionExPacket);
                                         break;
                                 }
                                 }

@@ -38,19 +38,19 @@ namespace IXLANO.Games.F12024
         /// One argument is non-null per call: 1352 bytes gives the 2024 packet and 1347 bytes the
         /// 2021 one.
         /// </summary>
-        public delegate void CarTelemetryDataReceive(F1_2024.TelemetryPacket packet, Codemasters.F1_2021.TelemetryPacket Packet);
+        public delegate void CarTelemetryDataReceive(F1_2024.TelemetryPacket packet, Codemasters.F1_2021.TelemetryPacket packet21);
         public event CarTelemetryDataReceive OnCarTelemetryDataReceive;
         /// <summary>
         /// 237 bytes fills the first argument with the 2024 layout, and 217 bytes fills the second
         /// with the 2023 layout.
         /// </summary>
-        public delegate void MotionExDataReceive(F1_2024.MotionEx packet,F1_2023.MotionEx Packet);
+        public delegate void MotionExDataReceive(F1_2024.MotionEx packet,F1_2023.MotionEx packet23);
         public event MotionExDataReceive OnMotionExDataReceive;
         /// <summary>
-        /// 1349 bytes fills packet1 with the 2023 layout, and 1464 bytes fills packet with the 2021
-        /// layout. The other argument is always null.
+        /// 1349 bytes fills packet23 with the 2023 layout, and 1464 bytes fills packet21 with the
+        /// 2021 layout. The other argument is always null.
         /// </summary>
-        public delegate void MotionDataReceive(F1_2023.MotionPacket packet1, Codemasters.F1_2021.MotionPacket packet);
+        public delegate void MotionDataReceive(F1_2023.MotionPacket packet23, Codemasters.F1_2021.MotionPacket packet21);
         public event MotionDataReceive OnMotionDataReceive;
 
         /// <summary>
@@ -142,11 +142,11 @@ namespace IXLANO.Games.F12024
                         try
                         {
                             {
-                                PacketType ret = F1_2024Toolkit.GetPacketType(bytes);
+                                PacketType packetType = F1_2024Toolkit.GetPacketType(bytes);
 
-                                if (ret != PacketType.NoFound)
+                                if (packetType != PacketType.NoFound)
                                 {
-                                    switch (ret)
+                                    switch (packetType)
                                     {
                                         case PacketType.CarTelemetry:
                                             if (bytes.Length == 1352)//2024
@@ -181,15 +181,15 @@ namespace IXLANO.Games.F12024
                                         case PacketType.MotionEx:
                                         if(bytes.Length == 237)
                                         {
-                                            var packetx = new F1_2024.MotionEx();
-                                            packetx.LoadBytes(bytes);
-                                            OnMotionExDataReceive?.Invoke(packetx,null);
+                                            var motionExPacket = new F1_2024.MotionEx();
+                                            motionExPacket.LoadBytes(bytes);
+                                            OnMotionExDataReceive?.Invoke(motionExPacket,null);
                                         }
                                         if (bytes.Length == 217)
                                         {
-                                            var packetx = new F1_2023.MotionEx();
-                                            packetx.LoadBytes(bytes);
-                                            OnMotionExDataReceive?.Invoke(null, packetx);
+                                            var motionExPacket = new F1_2023.MotionEx();
+                                            motionExPacket.LoadBytes(bytes);
+                                            OnMotionExDataReceive?.Invoke(null, motionExPacket);
                                         }
                                         break;
                                     }

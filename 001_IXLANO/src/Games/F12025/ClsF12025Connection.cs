@@ -41,7 +41,7 @@ namespace IXLANO.Games.F12025
         /// Exactly one argument is non-null per call, chosen by length: 273 bytes gives the 2025
         /// packet, 237 the 2024 one and 217 the 2023 one.
         /// </summary>
-        public delegate void MotionExDataReceive(MotionExPacket packet,F1_2024.MotionEx Packet, F1_2023.MotionEx pAcket);
+        public delegate void MotionExDataReceive(MotionExPacket packet,F1_2024.MotionEx packet24, F1_2023.MotionEx packet23);
         public event MotionExDataReceive OnMotionExDataReceive;
         public delegate void MotionDataReceive(MotionPacket packet);
         public event MotionDataReceive OnMotionDataReceive;
@@ -132,11 +132,11 @@ namespace IXLANO.Games.F12025
                     try
                     {
                         {
-                            PacketType ret = F1_2025Toolkit.GetPacketType(bytes);
+                            PacketType packetType = F1_2025Toolkit.GetPacketType(bytes);
 
-                            if (ret != PacketType.NoFound)
+                            if (packetType != PacketType.NoFound)
                             {
-                                switch (ret)
+                                switch (packetType)
                                 {
                                     case PacketType.CarTelemetry:
                                         // Only the 1352-byte layout is decoded here; any other
@@ -163,21 +163,21 @@ namespace IXLANO.Games.F12025
                                         // runs per datagram.
                                         if(bytes.Length == 273)//2025
                                         {
-                                            var packetx = new MotionExPacket();
-                                            packetx.LoadBytes(bytes);
-                                            OnMotionExDataReceive?.Invoke(packetx,null,null);
+                                            var motionExPacket = new MotionExPacket();
+                                            motionExPacket.LoadBytes(bytes);
+                                            OnMotionExDataReceive?.Invoke(motionExPacket,null,null);
                                         }
                                         if(bytes.Length == 237)//2024
                                         {
-                                            var packetx = new F1_2024.MotionEx();
-                                            packetx.LoadBytes(bytes);
-                                            OnMotionExDataReceive?.Invoke(null,packetx, null);
+                                            var motionExPacket = new F1_2024.MotionEx();
+                                            motionExPacket.LoadBytes(bytes);
+                                            OnMotionExDataReceive?.Invoke(null,motionExPacket, null);
                                         }
                                         if (bytes.Length == 217)//2023
                                         {
-                                            var packetx = new F1_2023.MotionEx();
-                                            packetx.LoadBytes(bytes);
-                                            OnMotionExDataReceive?.Invoke(null,null, packetx);
+                                            var motionExPacket = new F1_2023.MotionEx();
+                                            motionExPacket.LoadBytes(bytes);
+                                            OnMotionExDataReceive?.Invoke(null,null, motionExPacket);
                                         }
                                         break;
                                 }

@@ -43,13 +43,13 @@ namespace IXLANO.Games.Forza
             {
                 // Offset of the dash part (position, speed, inputs); -1 for Sled packets, which
                 // have none. Other lengths are dropped.
-                int dash;
+                int dashOffset;
                 switch (e.gameData.Length)
                 {
-                    case 232: dash = -1; break;
-                    case 311: dash = 232; break;
-                    case 324: dash = 244; break;
-                    case 331: dash = 232; break;
+                    case 232: dashOffset = -1; break;
+                    case 311: dashOffset = 232; break;
+                    case 324: dashOffset = 244; break;
+                    case 331: dashOffset = 232; break;
                     default: return;
                 }
 
@@ -73,11 +73,11 @@ namespace IXLANO.Games.Forza
                     SurfaceRumbleRearLeft = BitConverter.ToSingle(b, 156),
                     SurfaceRumbleRearRight = BitConverter.ToSingle(b, 160)
                 };
-                if (dash > 0)
+                if (dashOffset > 0)
                 {
-                    packet.Speed = BitConverter.ToSingle(b, dash + 12);
-                    packet.Brake = b[dash + 72];
-                    packet.Gear = b[dash + 75];
+                    packet.Speed = BitConverter.ToSingle(b, dashOffset + 12);
+                    packet.Brake = b[dashOffset + 72];
+                    packet.Gear = b[dashOffset + 75];
                 }
 
                 OnReceiveDataFromGame?.Invoke(this, new ForzatEventArgs(packet));

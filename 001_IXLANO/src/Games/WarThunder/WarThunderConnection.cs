@@ -158,8 +158,7 @@ namespace IXLANO.Games.WarThunder
             {
                 HttpResponseMessage response = await Client.GetAsync(url);
                 response.EnsureSuccessStatusCode();
-                string content = await response.Content.ReadAsStringAsync();
-                return content;
+                return await response.Content.ReadAsStringAsync();
             }
             catch
             {

@@ -113,7 +113,7 @@ namespace IXLANO.Games.XPlane
                     this.server?.BeginReceive(this.receiveCallback, null);
 
                     // If the local endpoint is null, nothing is sent and status stays CONNECTING.
-                    this.dequestRefs(true);
+                    this.requestRefs(true);
                 }
 
 
@@ -143,7 +143,7 @@ namespace IXLANO.Games.XPlane
                 // Unsubscribe with rate 0 only if the sim has answered. These requests must go out
                 // before the client socket is disposed below.
                 if (this.connectionStatus == ConnectionStatus.CONNECTED) {
-                    this.dequestRefs(false);
+                    this.requestRefs(false);
                 }
                 // Status is set before the sockets close, so the receive callback that then fails
                 // leaves it DISCONNECTED.
@@ -163,7 +163,7 @@ namespace IXLANO.Games.XPlane
         /// calls in getRefDataContractList therefore fixes the ids. A rate of 100 subscribes and 0
         /// cancels.
         /// </summary>
-        private void dequestRefs(bool subscribe) {
+        private void requestRefs(bool subscribe) {
 
             for (int refIndex = 0; refIndex < this.subscriptions.Count; refIndex++)
             {
@@ -171,7 +171,7 @@ namespace IXLANO.Games.XPlane
             }
         }
 
-        private void sendRef(string refName, int refId, int interval)
+        private void sendRef(string refName, int refId, int rate)
         {
             try
             {
@@ -182,16 +182,15 @@ namespace IXLANO.Games.XPlane
                 byte[] data = new byte[413];
                 int pos = 0;
 
-                void incPart(byte[] part)
+                void append(byte[] part)
                 {
                     Array.Copy(part, 0, data, pos, part.Length);
                     pos += part.Length;
                 }
-                ;
-                incPart(Encoding.ASCII.GetBytes("RREF\0"));
-                incPart(BitConverter.GetBytes(interval));
-                incPart(BitConverter.GetBytes(refId));
-                incPart(Encoding.ASCII.GetBytes(refName));
+                append(Encoding.ASCII.GetBytes("RREF\0"));
+                append(BitConverter.GetBytes(rate));
+                append(BitConverter.GetBytes(refId));
+                append(Encoding.ASCII.GetBytes(refName));
                 this.client?.Send(data, data.Length);
             }
             catch (Exception)
@@ -254,20 +253,20 @@ namespace IXLANO.Games.XPlane
                 {
                     int refId = BitConverter.ToInt32(buffer, pos);
                     float value = BitConverter.ToSingle(buffer, pos + 4);
-                    // Ids were sent as list index + 1 in dequestRefs, so subtracting 1 maps back.
+                    // Ids were sent as list index + 1 in requestRefs, so subtracting 1 maps back.
                     // An id outside the list throws and marks the connection disconnected.
-                    var refDataContract = this.subscriptions[refId - 1];
+                    var subscription = this.subscriptions[refId - 1];
 
                     // Only the first value and later changes are forwarded. The comparison is
                     // exact, and NaN never equals itself, so a NaN value is forwarded on every
                     // packet.
-                    if (!refDataContract.AlreadyLoadedOnce || refDataContract.Value != value)
+                    if (!subscription.AlreadyLoadedOnce || subscription.Value != value)
                     {
-                        refDataContract.Value = value;
-                        refDataContract.AlreadyLoadedOnce = true;
+                        subscription.Value = value;
+                        subscription.AlreadyLoadedOnce = true;
 
                         this.runSync(() =>
-                            refDataContract.Contract.Proc(refDataContract)
+                            subscription.Contract.Proc(subscription)
                         );
                     }
                 }

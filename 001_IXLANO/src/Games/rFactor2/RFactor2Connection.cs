@@ -40,7 +40,7 @@ namespace IXLANO.Games.rFactor2
         /// mID of the player's vehicle from the scoring buffer; car telemetry is picked by matching
         /// this id.
         /// </summary>
-        private int currentUserId { get; set; }
+        private int playerVehicleId { get; set; }
 
         public delegate void ReceiveRFactor2Data(VehicleTelemetry vehicleTelemetry);
 
@@ -168,7 +168,7 @@ namespace IXLANO.Games.rFactor2
         private void processScoring(object sender, ElapsedEventArgs e)
         {
             Scoring scoring = readScoring();
-            currentUserId = getPlayerScoring(scoring).mID;
+            playerVehicleId = getPlayerScoring(scoring).mID;
         }
 
         private void processTelemetry(object sender, ElapsedEventArgs e)
@@ -195,7 +195,7 @@ namespace IXLANO.Games.rFactor2
             // Only the first mNumVehicles entries are valid; null when none of them has the
             // player's id, so no all-zero record reaches the elapsed-time check.
             Telemetry telemetry = readTelemetry();
-            return telemetry.mVehicles.Take(telemetry.mNumVehicles).Cast<VehicleTelemetry?>().FirstOrDefault(v => v.Value.mID == currentUserId);
+            return telemetry.mVehicles.Take(telemetry.mNumVehicles).Cast<VehicleTelemetry?>().FirstOrDefault(v => v.Value.mID == playerVehicleId);
         }
 
         /// <summary>
