@@ -627,7 +627,7 @@ namespace IXLANO
                             cmd.Parameters["paramDate"].Value = fi.LastWriteTimeUtc;
                             cmd.Parameters["paramSize"].Value = fi.Length;
                             cmd.Parameters["paramFullname"].Value = fi.FullName;
-                            int i = cmd.ExecuteNonQuery();
+                            cmd.ExecuteNonQuery();
                         } catch (Exception ex) {
                             // A failed insert is counted rather than shown, so one bad row does
                             // not stop the walk. The total appears in the completion message.

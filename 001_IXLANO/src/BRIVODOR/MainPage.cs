@@ -92,7 +92,7 @@ namespace BRIVODOR
                             dashboard = new Views.Dashboard(this);
                         }
                         elementHost.Child = dashboard;
-                        dashboard.getLables();
+                        dashboard.refreshView();
                         break;
                     case ScreenName.SETTINGS:
                         elementHost.Child = new Views.Setting(this);

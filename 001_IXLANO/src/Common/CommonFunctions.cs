@@ -180,7 +180,7 @@ namespace IXLANO.Common
                 {
                     string resourceFileName = languageFile.Replace(".tsv", string.Empty);
                     byte[] languageFileContent = (byte[])BRIVODOR.Properties.Resources.ResourceManager.GetObject(resourceFileName);
-                    writeFileIfNotExists($"{Path.Combine(Constant.ApplicationFolderPath, languageFile)}", languageFileContent);
+                    writeFileIfNotExists(Path.Combine(Constant.ApplicationFolderPath, languageFile), languageFileContent);
 
                 }
             } catch (Exception ex) {
@@ -197,14 +197,14 @@ namespace IXLANO.Common
                 {
                     createLanguageFile(languagefile);
                 }
-                string consumerDetails = File.ReadAllText(Path.Combine(Constant.ApplicationFolderPath, languagefile));
+                string fileText = File.ReadAllText(Path.Combine(Constant.ApplicationFolderPath, languagefile));
                 string[] newLine = { "\r\n" };
 
-                string[] words = consumerDetails.Split(newLine, StringSplitOptions.None);
+                string[] lines = fileText.Split(newLine, StringSplitOptions.None);
                 {
-                    for (int i = 0; i < words.Count(); i++)
+                    for (int i = 0; i < lines.Count(); i++)
                     {
-                        string[] tabSplit = words[i].Split(new string[] { "\t" }, StringSplitOptions.None);
+                        string[] tabSplit = lines[i].Split(new string[] { "\t" }, StringSplitOptions.None);
                         if (tabSplit.Length < 2)
                         {
                             continue;
@@ -366,18 +366,18 @@ namespace IXLANO.Common
             string userPath = string.Empty;
             try
             {
-                List<string> filteredList = new List<string>();
+                List<string> profilePaths = new List<string>();
                 string interactiveUser;
                 var localUsernames = getAllLocalUsernames();
 
 
                 foreach (var uname in localUsernames)
                 {
-                    filteredList.Add(getUserProfilePathFromRegistry(uname));
+                    profilePaths.Add(getUserProfilePathFromRegistry(uname));
                 }
 
                 interactiveUser = getInteractiveLoggedInUsername();
-                return userPath = findUserProfilePathForUsername(filteredList, interactiveUser);
+                return userPath = findUserProfilePathForUsername(profilePaths, interactiveUser);
             }
             catch (Exception ex)
             {

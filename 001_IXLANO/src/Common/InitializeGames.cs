@@ -28,11 +28,11 @@ namespace IXLANO.Common
         {
             try
             {
-                string gameMainPath = commonFunctions.getCurrentLoggedInUserPath();
+                string loggedInUserPath = commonFunctions.getCurrentLoggedInUserPath();
                 // When no logged-in user's path can be resolved, this falls back to the profile of
                 // the account running the process.
-                string parentDirectoryPath = string.IsNullOrEmpty(gameMainPath) ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : gameMainPath;
-                string dirtRallyPath = Path.Combine(parentDirectoryPath, Constant.DirtRally2_0UDP);
+                string userProfilePath = string.IsNullOrEmpty(loggedInUserPath) ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : loggedInUserPath;
+                string dirtRallyPath = Path.Combine(userProfilePath, Constant.DirtRally2_0UDP);
 
                 if (!string.IsNullOrEmpty(dirtRallyPath) && !Directory.Exists(dirtRallyPath))
                 {
@@ -106,25 +106,25 @@ namespace IXLANO.Common
         
         public bool initializeDCS()
         {
-            string gameMainPath = commonFunctions.getCurrentLoggedInUserPath();
-            string parentDirectoryPath = string.IsNullOrEmpty(gameMainPath) ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : gameMainPath;
-            string dcsExportPath = Path.Combine(parentDirectoryPath, Constant.DCS);
-            return updateDCSFiles(dcsExportPath);
+            string loggedInUserPath = commonFunctions.getCurrentLoggedInUserPath();
+            string userProfilePath = string.IsNullOrEmpty(loggedInUserPath) ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : loggedInUserPath;
+            string scriptsFolderPath = Path.Combine(userProfilePath, Constant.DCS);
+            return updateDCSFiles(scriptsFolderPath);
         }
 
-        private bool updateDCSFiles(string gamePath)
+        private bool updateDCSFiles(string scriptsFolderPath)
         {
             try
             {
-                string createVariable = @"local HFSlfs=require('lfs');";
-                string writeFile = @"dofile(HFSlfs.writedir()..'Scripts/IXLANOExport.lua')";
+                string requireLfsLine = @"local HFSlfs=require('lfs');";
+                string dofileExportLine = @"dofile(HFSlfs.writedir()..'Scripts/IXLANOExport.lua')";
 
-                if (!Directory.Exists(gamePath))
+                if (!Directory.Exists(scriptsFolderPath))
                 {
-                    Directory.CreateDirectory(gamePath);
+                    Directory.CreateDirectory(scriptsFolderPath);
                 }
                     
-                string exportLuaPath = Path.Combine(gamePath, "IXLANOExport.lua");
+                string exportLuaPath = Path.Combine(scriptsFolderPath, "IXLANOExport.lua");
                 Console.WriteLine("IXLANO Export Path: " + exportLuaPath);
 
                 // The export script is only written when absent, so an edited copy already on disk
@@ -134,13 +134,13 @@ namespace IXLANO.Common
                     return false;
                 }
 
-                string filePath = Path.Combine(gamePath, "Export.lua");
+                string filePath = Path.Combine(scriptsFolderPath, "Export.lua");
 
                 if (!File.Exists(filePath))
                 {
                     // A fresh Export.lua holds only these two lines. An existing file keeps all of
                     // its lines and only gets whichever of them is absent.
-                    File.WriteAllText(filePath, $"{createVariable}{Environment.NewLine}{writeFile}");
+                    File.WriteAllText(filePath, $"{requireLfsLine}{Environment.NewLine}{dofileExportLine}");
                 }
                 else
                 {
@@ -150,17 +150,17 @@ namespace IXLANO.Common
                     // with other text around it, counts as present. Missing lines are appended at
                     // the end, with the require line first so the variable exists before dofile
                     // uses it.
-                    bool initializeIsExist = lines.Any(line => line.Contains(createVariable));
-                    bool writeFileIsExist = lines.Any(line => line.Contains(writeFile));
+                    bool hasRequireLine = lines.Any(line => line.Contains(requireLfsLine));
+                    bool hasDofileLine = lines.Any(line => line.Contains(dofileExportLine));
 
-                    if (!initializeIsExist)
+                    if (!hasRequireLine)
                     {
-                        lines.Add(createVariable);
+                        lines.Add(requireLfsLine);
                     }
 
-                    if (!writeFileIsExist)
+                    if (!hasDofileLine)
                     {
-                        lines.Add(writeFile);
+                        lines.Add(dofileExportLine);
                     }
 
                     File.WriteAllLines(filePath, lines);
@@ -302,9 +302,9 @@ namespace IXLANO.Common
             try
             {
                 // Get Current Logged in User path.
-                string gameMainPath = commonFunctions.getCurrentLoggedInUserPath();
-                string parentDirectoryPath = string.IsNullOrEmpty(gameMainPath) ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : gameMainPath;
-                string wrcPath = Path.Combine(parentDirectoryPath, Constant.wRCFolderPath);
+                string loggedInUserPath = commonFunctions.getCurrentLoggedInUserPath();
+                string userProfilePath = string.IsNullOrEmpty(loggedInUserPath) ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : loggedInUserPath;
+                string wrcPath = Path.Combine(userProfilePath, Constant.wRCFolderPath);
 
                 // CreateDirectory does nothing when the folder already exists, so the Exists check
                 // that follows only guards against creation having silently failed.
@@ -313,38 +313,38 @@ namespace IXLANO.Common
                 if (Directory.Exists(wrcPath))
                 {
                     //Check if the path With config exsists.
-                    string WRCINIFilePath = Path.Combine(wrcPath, "telemetry");
-                    string WRCINIPath = Path.Combine(WRCINIFilePath, "udp");
+                    string telemetryFolderPath = Path.Combine(wrcPath, "telemetry");
+                    string udpFolderPath = Path.Combine(telemetryFolderPath, "udp");
 
-                    Directory.CreateDirectory(WRCINIFilePath);
-                    Directory.CreateDirectory(WRCINIPath);
+                    Directory.CreateDirectory(telemetryFolderPath);
+                    Directory.CreateDirectory(udpFolderPath);
 
                     // The structure definition is written before config.json is touched, so any
                     // packet entry added below refers to a file already on disk.
-                    if (!commonFunctions.writeFileIfNotExists(Path.Combine(WRCINIPath, "wrc_ixlano.json"), Encoding.UTF8.GetBytes(Resources.wrc_ixlano)))
+                    if (!commonFunctions.writeFileIfNotExists(Path.Combine(udpFolderPath, "wrc_ixlano.json"), Encoding.UTF8.GetBytes(Resources.wrc_ixlano)))
                     {
                         return false;
                     }
 
-                    string jsonFile2 = Path.Combine(WRCINIFilePath, "config.json");
+                    string configJsonPath = Path.Combine(telemetryFolderPath, "config.json");
 
-                    if (File.Exists(jsonFile2))
+                    if (File.Exists(configJsonPath))
                     {
                         // Read and parse the existing JSON file.
-                        string jsonContent2 = File.ReadAllText(jsonFile2);
-                        JsonNode rootNode2 = JsonNode.Parse(jsonContent2);
+                        string configText = File.ReadAllText(configJsonPath);
+                        JsonNode configRoot = JsonNode.Parse(configText);
 
                         // An existing config.json with no "udp" object or no "packets" array is
                         // left unchanged, yet the method still returns true. A null parse result
                         // (the literal "null") is handled the same way.
-                        if (rootNode2 != null && rootNode2["udp"] is JsonObject udpObject2)
+                        if (configRoot != null && configRoot["udp"] is JsonObject udpObject)
                         {
-                            if (udpObject2["packets"] is JsonArray packetsArray2)
+                            if (udpObject["packets"] is JsonArray packetsArray)
                             {
                                 // The entry is matched on all six fields. An existing wrc_ixlano
                                 // entry that differs in any field, such as the port, is kept, and
                                 // a second entry is appended next to it.
-                                var hasPacket = packetsArray2.Any(packet =>
+                                var hasPacket = packetsArray.Any(packet =>
                                     packet?["structure"]?.GetValue<string>() == "wrc_ixlano" &&
                                     packet?["packet"]?.GetValue<string>() == "session_update" &&
                                     packet?["ip"]?.GetValue<string>() == "127.0.0.1" &&
@@ -366,11 +366,11 @@ namespace IXLANO.Common
                                     };
 
                                     // Add the new packet to the "packets" array.
-                                    packetsArray2.Add(newPacket);
+                                    packetsArray.Add(newPacket);
 
                                     // Save the updated JSON back to the file.
-                                    string updatedJson = rootNode2.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
-                                    File.WriteAllText(jsonFile2, updatedJson);
+                                    string updatedJson = configRoot.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
+                                    File.WriteAllText(configJsonPath, updatedJson);
                                 }
                             }
                         }
@@ -405,7 +405,7 @@ namespace IXLANO.Common
                         string jsonString = jsonObject.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
 
                         // Write the JSON content to the specified file path.
-                        File.WriteAllText(jsonFile2, jsonString);
+                        File.WriteAllText(configJsonPath, jsonString);
                     }
 
                 }
@@ -679,13 +679,13 @@ namespace IXLANO.Common
 
         private bool InstallGTAVFiles(string appInstallationPath)
         {
-            // --- 1) Ensure base dir and Scripts folder
+            // Ensure base dir and Scripts folder
             string scriptsPath = Path.Combine(appInstallationPath, "Scripts");
 
             if (!Directory.Exists(scriptsPath))
                 Directory.CreateDirectory(scriptsPath);
 
-            // --- 2) Remove any old DLL that might exist
+            // Remove any old DLL that might exist
             try
             {
                
@@ -704,7 +704,7 @@ namespace IXLANO.Common
                 return false;
             }
 
-            // --- 3) Write hard-coded target files
+            // Write hard-coded target files
             if (!commonFunctions.writeFileIfNotExists(Path.Combine(scriptsPath, "GTAVTelemetryPlugin.dll"), Resources.GTAVTelemetryPlugin))
                 return false;
 
@@ -760,32 +760,32 @@ namespace IXLANO.Common
         {
             switch (gameID)
             {
-                case 4:
+                case (int)GameList.DIRT_RALLY_2:
                     return initializeDirtRally();
 
-                case 59:
+                case (int)GameList.DCS_WORLD:
                     return initializeDCS();
 
-                case 65:
+                case (int)GameList.IL_2_STURMOVIK_BATTLE_OF_STALINGRAD:
                     return initializeIl2Staurmovik();
 
-                case 62:
+                case (int)GameList.WRC:
                     return initializeWRC();
 
-                case 69:
+                case (int)GameList.COUNTER_STRIKE_2:
                     // The first config file is overwritten on every run. The write-if-absent calls
                     // then cover both the csgo\cfg and game\csgo\cfg layouts.
                     return initializeCounterStrike2();
-                case 72:
+                case (int)GameList.LE_MANS_ULTIMATE:
                     return initializeLeMansUltimate();
 
-                case 70:
+                case (int)GameList.GTA_5:
                     return initializeGTA5();
 
-                case 74:
+                case (int)GameList.BEAMNG_DRIVE:
                     return initializeBeamNgDrive();
 
-                case 73:
+                case (int)GameList.MINECRAFT:
                     return initializeMinecraftMods();
 
                 default:

@@ -32,7 +32,7 @@ namespace IXLANO.Database
         /// The path is fixed when the object is built. Every method opens its own short-lived
         /// connection with this string.
         /// </summary>
-        private string databasePath = $"Data Source={Path.Combine(Constant.ApplicationDatabasePath, Constant.LocalDBName)};";
+        private string connectionString = $"Data Source={Path.Combine(Constant.ApplicationDatabasePath, Constant.LocalDBName)};";
         #endregion
 
         #region Getter Setter
@@ -114,7 +114,7 @@ namespace IXLANO.Database
         /// <returns></returns>
         public bool addLoginDetails(UserDetailModel userDetailModel)
         {
-            using (SqliteConnection conn = new SqliteConnection(databasePath))
+            using (SqliteConnection conn = new SqliteConnection(connectionString))
             {
                 using (SqliteCommand command = new SqliteCommand())
                 {
@@ -157,7 +157,7 @@ namespace IXLANO.Database
         /// <returns></returns>
         public bool deleteLoginUserToken()
         {
-            using (SqliteConnection conn = new SqliteConnection(databasePath))
+            using (SqliteConnection conn = new SqliteConnection(connectionString))
             {
                 using (SqliteCommand command = new SqliteCommand())
                 {
@@ -190,7 +190,7 @@ namespace IXLANO.Database
         /// <returns></returns>
         public bool updateAppSettings(int settingID, bool settingValue)
         {
-            using (SqliteConnection conn = new SqliteConnection(databasePath))
+            using (SqliteConnection conn = new SqliteConnection(connectionString))
             {
                 using (SqliteCommand command = new SqliteCommand())
                 {
@@ -223,7 +223,7 @@ namespace IXLANO.Database
         /// <param name="intensity"></param>
          public bool updateVibrationIntensity(int gameSettingID, int intensity, int gameID, int subTypeId)
         {
-            using (SqliteConnection conn = new SqliteConnection(databasePath))
+            using (SqliteConnection conn = new SqliteConnection(connectionString))
             {
                 using (SqliteCommand command = new SqliteCommand())
                 {
@@ -302,7 +302,7 @@ namespace IXLANO.Database
         /// <returns></returns>
         public bool updateSingleGameSettings(int gameSettingID, bool value, int gameID, int subTypeId)
         {
-            using (SqliteConnection conn = new SqliteConnection(databasePath))
+            using (SqliteConnection conn = new SqliteConnection(connectionString))
             {
                 using (SqliteCommand command = new SqliteCommand())
                 {
@@ -367,7 +367,7 @@ namespace IXLANO.Database
                       game_id = @game_id, category_id = @category_id 
                   WHERE id = @id";
             }
-            using (SqliteConnection conn = new SqliteConnection(databasePath))
+            using (SqliteConnection conn = new SqliteConnection(connectionString))
             {
                 try
                 {
@@ -409,7 +409,7 @@ namespace IXLANO.Database
             string sql = "SELECT * FROM Gameitem";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -455,7 +455,7 @@ namespace IXLANO.Database
             string sql = "DELETE FROM Gameitem";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -481,7 +481,7 @@ namespace IXLANO.Database
             string sql = "DELETE FROM RollbackVersions";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -505,7 +505,7 @@ namespace IXLANO.Database
         /// <returns></returns>
         public bool addVersions(RollbackVersionModel rollbackVersionModel)
         {
-            using (SqliteConnection conn = new SqliteConnection(databasePath))
+            using (SqliteConnection conn = new SqliteConnection(connectionString))
             {
                 using (SqliteCommand command = new SqliteCommand())
                 {
@@ -543,7 +543,7 @@ namespace IXLANO.Database
         {
             try
             {
-                using (var conn = new SqliteConnection(databasePath))
+                using (var conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -637,7 +637,7 @@ namespace IXLANO.Database
             try
             {
                 string sql = "UPDATE Game_Setting_Details SET " + columnsName[btnNumber - 1] + "=@SetValue WHERE Game_SD_Id=@Game_Setting_Id";
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -705,7 +705,7 @@ namespace IXLANO.Database
             string sql = "SELECT * FROM IXLANOSettings Where IsActive=1";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -721,13 +721,13 @@ namespace IXLANO.Database
                                 // id, 5 included, falls back to the name stored in the table.
                                 switch (settingID)
                                 {
-                                    case 1:
+                                    case (int)IXLANOSetting.START_WITH_WINDOWS:
                                         displayValue = commonFunctions.getTitleFromKey("StartWithWindows");
                                         break;
-                                    case 2:
+                                    case (int)IXLANOSetting.MINIMIZE_IN_TRAY:
                                         displayValue = commonFunctions.getTitleFromKey("StartMinimized");
                                         break;
-                                    case 3:
+                                    case (int)IXLANOSetting.CLOSE_IN_TRAY:
                                         displayValue = commonFunctions.getTitleFromKey("CloseInTray");
                                         break;
                                     case 4:
@@ -774,7 +774,7 @@ namespace IXLANO.Database
             string sql = $"SELECT * FROM settings WHERE id = @userid";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -825,7 +825,7 @@ namespace IXLANO.Database
                      ORDER BY g.Game_Id, gs.Game_Setting_Id, gsd.Game_SD_Id";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     // The cache is replaced before the query runs. If the query then fails, the
                     // shared list is left empty while this method returns null.
@@ -899,7 +899,7 @@ namespace IXLANO.Database
         WHERE g.Map_id = @gameID";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -963,7 +963,7 @@ namespace IXLANO.Database
             string sql = $"SELECT * FROM Gameitem WHERE id = @ID";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -1015,7 +1015,7 @@ namespace IXLANO.Database
             string sql = "UPDATE Game SET Game_Ip = @Game_Ip, Game_Port = @Game_Port WHERE Map_id = @Game_Id";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -1047,7 +1047,7 @@ namespace IXLANO.Database
             string sql = "UPDATE Game SET Game_Intensity = @Game_Intensity";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -1080,7 +1080,7 @@ namespace IXLANO.Database
             string sql = @"SELECT gs.* FROM game_subtype gs JOIN Game g ON gs.Game_Id = g.Game_Id WHERE g.Map_id = @gameID;";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -1122,7 +1122,7 @@ namespace IXLANO.Database
             string sql = "SELECT * From RollbackVersions";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 
@@ -1164,7 +1164,7 @@ namespace IXLANO.Database
             string sql = "UPDATE Game_Settings SET Effect_Mode = @Effect_Mode WHERE sub_type_id = @sub_type_id AND GMSID = @Game_Setting_Id AND Game_Id = (SELECT Game_Id FROM Game WHERE Map_id = @Map_Id);";
             try
             {
-                using (SqliteConnection conn = new SqliteConnection(databasePath))
+                using (SqliteConnection conn = new SqliteConnection(connectionString))
                 {
                     conn.Open();
 

@@ -155,16 +155,16 @@ namespace IXLANO.ViewModels
             }
         }
 
-        public int index
+        public int categoryIndex
         {
             get
             {
-                return dashboardModel.index;
+                return dashboardModel.categoryIndex;
             }
             set
             {
-                dashboardModel.index = value;
-                OnPropertyChanged(nameof(index));
+                dashboardModel.categoryIndex = value;
+                OnPropertyChanged(nameof(categoryIndex));
             }
         }
 
@@ -826,12 +826,12 @@ namespace IXLANO.ViewModels
         /// <param name="parameter"></param>
         private void helpButtonClicked(object parameter)
         {
-            Grid DashBoardGrid = parameter as Grid;
-            if (DashBoardGrid != null)
+            Grid helpGrid = parameter as Grid;
+            if (helpGrid != null)
             {
                 bool allHidden = true;
 
-                foreach (UIElement child in DashBoardGrid.Children)
+                foreach (UIElement child in helpGrid.Children)
                 {
                     if (child is FrameworkElement fe && fe.Visibility != Visibility.Collapsed)
                     {
@@ -842,10 +842,10 @@ namespace IXLANO.ViewModels
 
                 // Help is added only when the grid is empty or every child is collapsed. This
                 // prevents stacking help views over visible content.
-                if (allHidden || DashBoardGrid.Children.Count == 0)
+                if (allHidden || helpGrid.Children.Count == 0)
                 {
-                    BRIVODOR.Views.Help helpConnection = new BRIVODOR.Views.Help();
-                    DashBoardGrid.Children.Add(helpConnection);
+                    BRIVODOR.Views.Help helpView = new BRIVODOR.Views.Help();
+                    helpGrid.Children.Add(helpView);
                 }
             }
 
@@ -914,24 +914,24 @@ namespace IXLANO.ViewModels
                 {
                     switch (response.code)
                     {
-                        case 200:
+                        case (int)APICodes.OK:
                             categoryList = JsonSerializer.Deserialize<ObservableCollection<CategoryItemModel>>(response.data);
                             // A null deserialization leaves categoryList null and skips
                             // translation.
                             if (categoryList == null) break;
                             updateFilterList(categoryList);
                             break;
-                        case 201:
-                        case 203:
-                        case 205:
-                        case 206:
-                        case 500:
+                        case (int)APICodes.NO_CONTENT:
+                        case (int)APICodes.CUSTOM:
+                        case (int)APICodes.UNPROCESSABLE_ENTITIES:
+                        case (int)APICodes.PRECONDITION_FAILED:
+                        case (int)APICodes.INTERNAL_SERVER_ERROR:
                             // These status codes always alert. Codes 202 and 204 alert only when a
                             // message is present, and any other code is ignored.
                             commonFunctions.showAlertMessage(response.msg, "Alert", MessageBoxImage.Warning);
                             break;
-                        case 202:
-                        case 204:
+                        case (int)APICodes.BAD_REQUEST:
+                        case (int)APICodes.NOT_FOUND:
                             if (!string.IsNullOrEmpty(response.msg))
                             {
                                 commonFunctions.showAlertMessage(response.msg, "Alert", MessageBoxImage.Warning);
@@ -963,7 +963,7 @@ namespace IXLANO.ViewModels
                 {
                     switch (response.code)
                     {
-                        case 200:
+                        case (int)APICodes.OK:
                             Models.Dashboard.ApiVersionModel apiVersionModel = JsonSerializer.Deserialize<Models.Dashboard.ApiVersionModel>(response.appversion);
                             // The popup visibility is set on every successful response, so an
                             // up-to-date app hides it again.
@@ -982,15 +982,15 @@ namespace IXLANO.ViewModels
                                 }
                             }
                             break;
-                        case 201:
-                        case 203:
-                        case 205:
-                        case 206:
-                        case 500:
+                        case (int)APICodes.NO_CONTENT:
+                        case (int)APICodes.CUSTOM:
+                        case (int)APICodes.UNPROCESSABLE_ENTITIES:
+                        case (int)APICodes.PRECONDITION_FAILED:
+                        case (int)APICodes.INTERNAL_SERVER_ERROR:
                             commonFunctions.showAlertMessage(response.msg, "Alert", MessageBoxImage.Warning);
                             break;
-                        case 202:
-                        case 204:
+                        case (int)APICodes.BAD_REQUEST:
+                        case (int)APICodes.NOT_FOUND:
                             if (!string.IsNullOrEmpty(response.msg))
                             {
                                 commonFunctions.showAlertMessage(response.msg, "Alert", MessageBoxImage.Warning);
@@ -1067,7 +1067,7 @@ namespace IXLANO.ViewModels
             {
                 // Category id 1 stands for "all". The placeholder text means no search is applied.
                 // Matching is case-insensitive through ToLower.
-                if (categoryList[index].id == 1) // if category is all
+                if (categoryList[categoryIndex].id == 1) // if category is all
                 {
                     if (searchBoxText != searchLabel)
                     { // take the category all as well as search option as well
@@ -1082,7 +1082,7 @@ namespace IXLANO.ViewModels
                 {
                     // In any other category, games are kept whose category ids contain the
                     // selected one, further narrowed by the search text when a search is active.
-                    filteredList = new ObservableCollection<DashboadGameListModel>(searchBoxText == searchLabel ? allGameList.Where(x => x.categoryId.Contains(categoryList[index].id)) : allGameList.Where(x => x.categoryId.Contains(categoryList[index].id) && x.gameName.ToLower().Contains(searchBoxText.ToLower())));
+                    filteredList = new ObservableCollection<DashboadGameListModel>(searchBoxText == searchLabel ? allGameList.Where(x => x.categoryId.Contains(categoryList[categoryIndex].id)) : allGameList.Where(x => x.categoryId.Contains(categoryList[categoryIndex].id) && x.gameName.ToLower().Contains(searchBoxText.ToLower())));
                 }
             }
             catch (Exception ex)
@@ -1099,16 +1099,16 @@ namespace IXLANO.ViewModels
                 // placeholder label.
                 if (!(string.IsNullOrEmpty(searchBoxText.Trim()) || searchBoxText == searchLabel))
                 {
-                    if (categoryList[index].id == 1)
+                    if (categoryList[categoryIndex].id == 1)
                     {
                         // In the "all" category (id 1) a game matches on its name or on carrying
                         // category 1. In other categories both the name and the category must
                         // match.
-                        filteredList = new ObservableCollection<DashboadGameListModel>(allGameList.Where(x => x.gameName.ToLower().Contains(searchBoxText.ToLower().Trim()) || x.categoryId.Contains(categoryList[index].id)));
+                        filteredList = new ObservableCollection<DashboadGameListModel>(allGameList.Where(x => x.gameName.ToLower().Contains(searchBoxText.ToLower().Trim()) || x.categoryId.Contains(categoryList[categoryIndex].id)));
                     }
                     else
                     {
-                        filteredList = new ObservableCollection<DashboadGameListModel>(allGameList.Where(x => x.gameName.ToLower().Contains(searchBoxText.ToLower().Trim()) && x.categoryId.Contains(categoryList[index].id)));
+                        filteredList = new ObservableCollection<DashboadGameListModel>(allGameList.Where(x => x.gameName.ToLower().Contains(searchBoxText.ToLower().Trim()) && x.categoryId.Contains(categoryList[categoryIndex].id)));
                     }
                 }
                 else
@@ -1116,11 +1116,11 @@ namespace IXLANO.ViewModels
                     // With no active search, the list goes back to the full list for "all" or to
                     // the category's games. This only happens when the current list holds fewer
                     // games than that, so an unfiltered list is not rebuilt.
-                    ObservableCollection<DashboadGameListModel> filteredTempList = new ObservableCollection<DashboadGameListModel>(allGameList.Where(x => x.categoryId.Contains(categoryList[index].id)));
-                    if ((categoryList[index].id == 1 && filteredList.Count < allGameList.Count) || (filteredList.Count < filteredTempList.Count))
+                    ObservableCollection<DashboadGameListModel> filteredTempList = new ObservableCollection<DashboadGameListModel>(allGameList.Where(x => x.categoryId.Contains(categoryList[categoryIndex].id)));
+                    if ((categoryList[categoryIndex].id == 1 && filteredList.Count < allGameList.Count) || (filteredList.Count < filteredTempList.Count))
                     { // binding if search box empty sort by recently played games as per selected category.
                         // when category is all then, filteredList.Count < allGameCount / when category is any other then, filteredList.Count < filteredTempList.Count
-                        filteredList = categoryList[index].id == 1 ? allGameList : filteredTempList;
+                        filteredList = categoryList[categoryIndex].id == 1 ? allGameList : filteredTempList;
                     }
                 }
 
@@ -1333,18 +1333,18 @@ namespace IXLANO.ViewModels
         /// <summary>
         /// set selected mode from settings(sound card or usb)
         /// </summary>
-        /// <param name="mode"></param>
-        public void setSelectedMode(bool mode)
+        /// <param name="audioMode"></param>
+        public void setSelectedMode(bool audioMode)
         {
             // false sets isUsbMode to true and true sets isAudioMode to true. The other flag is
             // not changed here.
-            if (!mode)
+            if (!audioMode)
             {
-                isUsbMode = !mode;
+                isUsbMode = !audioMode;
             }
             else
             {
-                isAudioMode = mode;
+                isAudioMode = audioMode;
             }
 
         }
@@ -1384,12 +1384,12 @@ namespace IXLANO.ViewModels
         /// <summary>
         /// update category list if language changed
         /// </summary>
-        /// <param name="categoryItemModel"></param>
-        public void updateFilterList(ObservableCollection<CategoryItemModel> categoryItemModel)
+        /// <param name="categories"></param>
+        public void updateFilterList(ObservableCollection<CategoryItemModel> categories)
         {
             try
             {
-                foreach (var item in categoryItemModel)
+                foreach (var item in categories)
                 {
                     // The translation key is the category name without spaces. For example,
                     // "Racing Games" looks up "RacingGames". If no translation exists, the raw
@@ -1453,7 +1453,7 @@ namespace IXLANO.ViewModels
                     return;
                 // The gain is clamped to 0–100 so the cast to uint can never wrap a negative value
                 // into a huge one.
-                int sliderInt = (int)sliderValue;
+                int sliderInt = sliderValue;
                 if (sliderInt < 0) sliderInt = 0;
                 if (sliderInt > 100) sliderInt = 100;
                 uint intensity = (uint)sliderInt;

@@ -260,15 +260,15 @@ namespace IXLANO.ViewModels
                 // its text would become two questions. If the string is null, the exception is
                 // caught and null is returned, which makes callers that call AddRange on the
                 // result throw.
-                string[] val = allChoiceBasedQuestions.Split('@');
+                string[] questions = allChoiceBasedQuestions.Split('@');
                 List<QuestionAnswer> questionsList = new List<QuestionAnswer>();
-                for (int i = 0; i < val.Length; i++)
+                for (int i = 0; i < questions.Length; i++)
                 {
                     List<string> choices = fillChoices(i) ?? new List<string>();
                       questionsList.Add(new QuestionAnswer()
                       {
                           questionId = (i + 1).ToString(),
-                          question = val[i],
+                          question = questions[i],
                           choices = choices,
                           selectedAnswer = "",
                           questionType = false
@@ -341,13 +341,13 @@ namespace IXLANO.ViewModels
         /// <returns></returns>
         private List<QuestionAnswer> populateDescriptiveList()
         {
-            string[] val = allDescriptiveBasedQuestions.Split('@');
+            string[] questions = allDescriptiveBasedQuestions.Split('@');
             List<QuestionAnswer> questionsList = new List<QuestionAnswer>();
-            for (int i = 0; i < val.Length; i++)
+            for (int i = 0; i < questions.Length; i++)
             {
                // Ids for free-text questions start at 8, following rating questions 1 to 7; if the
                // rating list grows past seven, ids will collide.
-               questionsList.Add(new QuestionAnswer() { questionId = (i+8).ToString(), question = val[i], answer = "" , questionType = true });
+               questionsList.Add(new QuestionAnswer() { questionId = (i+8).ToString(), question = questions[i], answer = "" , questionType = true });
             }
             return questionsList;
         }
@@ -482,7 +482,7 @@ namespace IXLANO.ViewModels
         /// <param name="parameter"></param>
         private void sendButtonClicked(object parameter)
         {
-            if (authenticateDetails())
+            if (validateForm())
             {
                 try
                 {
@@ -584,7 +584,7 @@ namespace IXLANO.ViewModels
         /// to check if all details present properly in the appropriate form
         /// </summary>
         /// <returns></returns>
-        private bool authenticateDetails()
+        private bool validateForm()
         {
             if (string.IsNullOrEmpty(name) || name == namePlaceholder)
             {
@@ -625,7 +625,7 @@ namespace IXLANO.ViewModels
 
 
             // The placeholder text is also stored as the value itself, so an untouched field holds
-            // the placeholder, and authenticateDetails treats that as empty.
+            // the placeholder, and validateForm treats that as empty.
             name = namePlaceholder = commonFunctions.getTitleFromKey("NamePara");
             email = emailPlaceholder = commonFunctions.getTitleFromKey("EmailPara");
             productId = productIdPlaceholder = commonFunctions.getTitleFromKey("ProductIdPara");

@@ -118,16 +118,16 @@ namespace IXLANO.ViewModels
                 OnPropertyChanged("passwordUnMaskBoxVisibility");
             }
         }
-        public bool isChecked
+        public bool rememberMe
         {
             get
             {
-                return loginModel.isChecked;
+                return loginModel.rememberMe;
             }
             set
             {
-                loginModel.isChecked = value;
-                OnPropertyChanged("isChecked");
+                loginModel.rememberMe = value;
+                OnPropertyChanged("rememberMe");
             }
         }
 
@@ -180,16 +180,16 @@ namespace IXLANO.ViewModels
                 OnPropertyChanged("newUserLabel");
             }
         }
-        public string registerNow1Label
+        public string registerNowLabel
         {
             get
             {
-                return loginModel.registerNow1Label;
+                return loginModel.registerNowLabel;
             }
             set
             {
-                loginModel.registerNow1Label = value;
-                OnPropertyChanged("registerNow1Label");
+                loginModel.registerNowLabel = value;
+                OnPropertyChanged("registerNowLabel");
             }
         }
         public string forgotPasswordLabel
@@ -352,7 +352,7 @@ namespace IXLANO.ViewModels
                             database.addLoginDetails(userDetail);
                             BRIVODOR.Properties.Settings.Default.UserId = userDetail.id;
                             BRIVODOR.Properties.Settings.Default.email = userDetail.email;
-                            BRIVODOR.Properties.Settings.Default.IsRemember = loginModel.isChecked;
+                            BRIVODOR.Properties.Settings.Default.IsRemember = loginModel.rememberMe;
                             BRIVODOR.Properties.Settings.Default.Save();
                             // The analytics event is fired on a separate task and not awaited, so
                             // a slow or failing call never delays navigation to the dashboard.
@@ -483,8 +483,7 @@ namespace IXLANO.ViewModels
             {
                 ResendEmailApiModel resendEmailApiModel = new ResendEmailApiModel();
                 resendEmailApiModel.email = email;
-                var responseData = new API().sendRequest(BRIVODOR.Properties.Settings.Default.resendVerfication, resendEmailApiModel, true);
-                ResponseReturn? data = responseData;
+                ResponseReturn? data = new API().sendRequest(BRIVODOR.Properties.Settings.Default.resendVerfication, resendEmailApiModel, true);
                 if (data != null)
                 {
                     if (data.code == Convert.ToInt32(ResponseCode.success))
@@ -526,7 +525,7 @@ namespace IXLANO.ViewModels
         public void getLabelsByLanguage()
         {
             newUserLabel = commonFunctions.getTitleFromKey("NewUser");
-            registerNow1Label = commonFunctions.getTitleFromKey("RegisterNow");
+            registerNowLabel = commonFunctions.getTitleFromKey("RegisterNow");
             forgotPasswordLabel = commonFunctions.getTitleFromKey("Forgot_Password");
             linkForgotpasswordLabel = commonFunctions.getTitleFromKey("Clickhere");
             rememberMeLabel = commonFunctions.getTitleFromKey("RememberMe");

@@ -457,8 +457,7 @@ namespace IXLANO.ViewModels
 
                                     if (canReportProgress)
                                     {
-                                        var progress = (totalRead * 1d / (totalBytes * 1d)) * 100;
-                                        progressBarValue = progress;
+                                        progressBarValue = (totalRead * 1d / (totalBytes * 1d)) * 100;
                                     }
                                 }
                             }
@@ -479,8 +478,8 @@ namespace IXLANO.ViewModels
                 // Define file paths
                 string bat = System.IO.Path.Combine(Constant.DegradeFolderPath, "DegradeProject.bat"); // path of bat file
                 string installerZipPath = System.IO.Path.Combine(Constant.DegradeFolderPath, "IXLANO_Setup.Zip"); // IXLANO setup zip file path
-                string installerexePath = System.IO.Path.Combine(Constant.DegradeFolderPath, "Extracted"); // folder containing extracted installer files
-                string mainAppPath = System.IO.Path.Combine(Constant.ApplicationFolderPath, "unins000.exe"); // Uninstaller path of IXLANO
+                string extractedFolderPath = System.IO.Path.Combine(Constant.DegradeFolderPath, "Extracted"); // folder containing extracted installer files
+                string uninstallerPath = System.IO.Path.Combine(Constant.ApplicationFolderPath, "unins000.exe"); // Uninstaller path of IXLANO
 
                 // Check if bat file already exists and remove it
                 if (File.Exists(bat))
@@ -489,24 +488,23 @@ namespace IXLANO.ViewModels
                 }
 
                 // Remove extracted directory if it exists
-                if (Directory.Exists(installerexePath))
+                if (Directory.Exists(extractedFolderPath))
                 {
-                    Directory.Delete(installerexePath, true);
+                    Directory.Delete(extractedFolderPath, true);
                 }
 
                 // PowerShell command to extract the installer zip file
-                string Command = $"Expand-Archive -LiteralPath '{installerZipPath.Replace("'", "''")}' -DestinationPath '{installerexePath.Replace("'", "''")}'";
+                string Command = $"Expand-Archive -LiteralPath '{installerZipPath.Replace("'", "''")}' -DestinationPath '{extractedFolderPath.Replace("'", "''")}'";
                 executePowerShellCommand(Command, installerZipPath);
 
 
                 // Find the installer .exe file
-                string installerPath = Directory.GetFiles(installerexePath, "*.exe").FirstOrDefault();
-                string appPath = System.IO.Path.Combine(Constant.ApplicationFolderPath, "IXLANO.exe");
+                string installerPath = Directory.GetFiles(extractedFolderPath, "*.exe").FirstOrDefault();
                 var batCommands = new[]
                 {
                     "@echo off",
                     "taskkill /F /IM IXLANO.exe",
-                    $"\"{mainAppPath}\" /S /v /qn /VERYSILENT /SUPPRESSMSGBOXES /NORESTART", // uninstall ixlano
+                    $"\"{uninstallerPath}\" /S /v /qn /VERYSILENT /SUPPRESSMSGBOXES /NORESTART", // uninstall ixlano
                     $"\"{installerPath}\" /S /v\"/qn\"", // run the extracted installer silently
                     $"if exist \"{Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}\\IXLANO\\IXLANO.exe\" (", // Relaunch only if IXLANO.exe exists
                     $"    start \"\" \"{Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}\\IXLANO\\IXLANO.exe\"",
@@ -708,31 +706,30 @@ namespace IXLANO.ViewModels
                 {
                     if (settingId == (int)IXLANOSetting.START_WITH_WINDOWS)
                     {
-                        bool checkValue = ((ToggleButton)parameter).IsChecked.Value;
+                        bool checkValue = settingToggle.IsChecked.Value;
                         dataBase.updateAppSettings(settingId, checkValue);
                         autoLaunch(checkValue);
                     }
                     else if (settingId == (int)IXLANOSetting.MINIMIZE_IN_TRAY)
                     {
-                        bool checkValue = ((ToggleButton)parameter).IsChecked.Value;
+                        bool checkValue = settingToggle.IsChecked.Value;
                         dataBase.updateAppSettings(settingId, checkValue);
                         BRIVODOR.MainPage.Instance.WindowState = System.Windows.Forms.FormWindowState.Minimized;
                     }
                     else if (settingId == (int)IXLANOSetting.CLOSE_IN_TRAY)
                     {
-                        bool checkValue = ((ToggleButton)parameter).IsChecked.Value;
+                        bool checkValue = settingToggle.IsChecked.Value;
                         dataBase.updateAppSettings(settingId, checkValue);
-                        var mainPage = BRIVODOR.MainPage.Instance;
-                        mainPage?.SetCloseInTray(checkValue);
+                        BRIVODOR.MainPage.Instance?.SetCloseInTray(checkValue);
                     }
                     else if (settingId == (int)IXLANOSetting.AGREE_DATA_COLLECT)
                     {
-                        bool checkValue = ((ToggleButton)parameter).IsChecked.Value;
+                        bool checkValue = settingToggle.IsChecked.Value;
                         dataBase.updateAppSettings(settingId, checkValue);
                     }
                     else if (settingId == (int)IXLANOSetting.AERO_DYNAMIC_ALERT)//aerodynamic warning off/on value updated
                     {
-                        bool checkValue = ((ToggleButton)parameter).IsChecked.Value;
+                        bool checkValue = settingToggle.IsChecked.Value;
                         dataBase.updateAppSettings(settingId, checkValue);
                     }
                 }
@@ -743,20 +740,20 @@ namespace IXLANO.ViewModels
             }
         }
 
-        private void autoLaunch(bool isChecked)
+        private void autoLaunch(bool enabled)
         {
             try
             {
-                string appPath = System.IO.Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
+                string runValueName = System.IO.Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath);
                 string exePath = System.Windows.Forms.Application.ExecutablePath;
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                if (isChecked)
+                RegistryKey runKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                if (enabled)
                 {
-                    rk.SetValue(appPath, exePath);
+                    runKey.SetValue(runValueName, exePath);
                 }
                 else
                 {
-                    rk.DeleteValue(appPath, false);
+                    runKey.DeleteValue(runValueName, false);
                 }
             }
             catch (Exception ex)
@@ -785,7 +782,7 @@ namespace IXLANO.ViewModels
             selectedVersionLabel = commonFunctions.getTitleFromKey("SelectVersionPara");
             unbleAccessLabel = commonFunctions.getTitleFromKey("UnbleAccessPara");
             BRIVODOR.MainPage.Instance.labelAppVersion.Text = commonFunctions.getTitleFromKey("Title");
-            BRIVODOR.MainPage.Instance.labelAppVersion.Text = BRIVODOR.MainPage.Instance.labelAppVersion.Text.ToString() + " v " + System.Windows.Forms.Application.ProductVersion;
+            BRIVODOR.MainPage.Instance.labelAppVersion.Text = BRIVODOR.MainPage.Instance.labelAppVersion.Text + " v " + System.Windows.Forms.Application.ProductVersion;
         }
 
     }

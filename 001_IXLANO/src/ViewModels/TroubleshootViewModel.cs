@@ -434,7 +434,7 @@ namespace IXLANO.ViewModels
 
                 // Each bit in the mask selects one channel. For example, ch 0 gives 1, ch 3 gives
                 // 8 and ch 7 gives 128.
-                uint flags = (uint)(1u << ch);      // one channel bit
+                uint flags = 1u << ch;      // one channel bit
                 uint[] durations = new uint[] { 250 }; // 250ms pulse
                 uint[] intensities = new uint[] { 255 }; // full power test
 
@@ -490,7 +490,7 @@ namespace IXLANO.ViewModels
 
                 // A non-200 code, a missing response or an empty appversion goes to the catch
                 // block and produces the "could not verify" warning.
-                if (response == null || response.code != 200 || string.IsNullOrWhiteSpace(response.appversion))
+                if (response == null || response.code != (int)APICodes.OK || string.IsNullOrWhiteSpace(response.appversion))
                     throw new Exception("Update check failed");
 
                 // appversion holds a JSON string that is parsed again into ApiVersionModel.

@@ -30,7 +30,7 @@ namespace BRIVODOR.Views
             viewModel.getApiData();
             viewModel.progressBarVisibility = false;
         }
-        public void getLables()
+        public void refreshView()
         {
             viewModel.setSearchToInitial();
             viewModel.setSelectedMode(Properties.Settings.Default.Mode);
@@ -45,12 +45,12 @@ namespace BRIVODOR.Views
         /// The slider commands take the mouse and value-changed events themselves; the view model
         /// reads the slider from their Source.
         /// </summary>
-        private void SLIDERVALUEM_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void intensitySlider_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             viewModel.intensitySliderPreviewMouseUpCommand.Execute(e);
         }
 
-        private void SLIDERVALUEM_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void intensitySlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             viewModel.intensitySliderValueChangedCommand.Execute(e);
         }

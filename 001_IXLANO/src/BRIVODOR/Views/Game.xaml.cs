@@ -32,15 +32,13 @@ namespace BRIVODOR.Views
 
         private CustomPopupPlacement[] interactivePopupCustomPopupPlacementCallback(Size popupSize, Size targetSize, Point offset)
         {
-            double verticalOffset = -20;
-            // Point takes x first, so -20 shifts the popup left and the target height puts its top
-            // at the image's bottom. A 32-pixel-high image gives (-20, 32).
-            double horizontalOffset = targetSize.Height;
-            CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[]{
-                 new CustomPopupPlacement(new Point(verticalOffset, horizontalOffset), PopupPrimaryAxis.Horizontal)
+            double horizontalOffset = -20;
+            // -20 shifts the popup left and the target height puts its top at the image's bottom.
+            // A 32-pixel-high image gives (-20, 32).
+            double verticalOffset = targetSize.Height;
+            return new CustomPopupPlacement[]{
+                 new CustomPopupPlacement(new Point(horizontalOffset, verticalOffset), PopupPrimaryAxis.Horizontal)
                 };
-
-            return ttplaces;
         }
 
         public void refeshView()
@@ -73,7 +71,7 @@ namespace BRIVODOR.Views
         /// <summary>
         /// The intensity slider command reads the slider from the mouse event's Source.
         /// </summary>
-        private void SLIDERVALUEM_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        private void intensitySlider_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             viewModel.intensitySliderPreviewMouseUpCommand.Execute(e);
         }

@@ -11,7 +11,7 @@ namespace IXLANO.Models.Api
     /// </summary>
     public class ResponseReturn : BaseViewModel
     {
-        Crypto encrypt;
+        Crypto crypto;
         private bool Status;
         private int Code;
         private string Msg;
@@ -21,7 +21,7 @@ namespace IXLANO.Models.Api
 
         public ResponseReturn()
         {
-            encrypt = new Crypto();
+            crypto = new Crypto();
         }
 
         public bool status
@@ -53,13 +53,13 @@ namespace IXLANO.Models.Api
             get { return Data; }
             // Decryption runs in the setter, so a deserializer filling this property stores the
             // decrypted text. Any exception thrown by DecryptString surfaces here.
-            set { Data = encrypt.DecryptString(value); OnPropertyChanged("data"); }
+            set { Data = crypto.DecryptString(value); OnPropertyChanged("data"); }
         }
 
         public string appversion
         {
             get { return AppVersion; }
-            set { AppVersion = encrypt.DecryptString(value); OnPropertyChanged("appversion"); }
+            set { AppVersion = crypto.DecryptString(value); OnPropertyChanged("appversion"); }
         }
     }
 }

@@ -37,7 +37,7 @@ namespace IXLANO.Models.Dashboard
         public string intensityLabel { get; set; }
         public string gameLabel { get; set; }
         public string chooseGameLabel { get; set; }
-        public int index { get; set; }
+        public int categoryIndex { get; set; }
         public bool progressBarVisibility { get; set; }
         public string hyperlinkLabel { get; set; }
         public bool isAudioMode { get; set; }

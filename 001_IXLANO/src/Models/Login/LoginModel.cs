@@ -12,12 +12,12 @@ namespace IXLANO.Models.Login
         public string passwordErrorWarning { get; set; }
         public bool passwordErrorWarningVisibility { get; set; }
         public bool passwordUnMaskBoxVisibility { get; set; }
-        public bool isChecked { get; set; }
+        public bool rememberMe { get; set; }
         public bool progressBarVisibility { get; set; }
         public bool accNotVerifiedPopup { get; set; }
         public string appVersion { get; set; }
         public string newUserLabel { get; set; }
-        public string registerNow1Label { get; set; }
+        public string registerNowLabel { get; set; }
         public string forgotPasswordLabel { get; set; }
         public string linkForgotpasswordLabel { get; set; }
         public string rememberMeLabel { get; set; }
